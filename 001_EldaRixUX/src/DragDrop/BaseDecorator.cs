@@ -1,0 +1,37 @@
+using System.Windows.Controls;
+using System.Windows;
+using EldaRix.MCL.Logging;
+
+namespace EldaRix.UX.DragDrop
+{
+    public abstract class BaseDecorator : Decorator
+    {
+        #region Constructors
+
+        protected BaseDecorator()
+        {
+        }
+        #endregion
+
+        #region Utility Functions
+
+        /// <summary>
+        /// Unwraps nested BaseDecorators and returns the innermost child that is not one; null when
+        /// some level has no child.
+        /// </summary>
+        protected UIElement DecoratedUIElement
+        {
+            get
+            {
+                if (Child is BaseDecorator)
+                {
+                    return (((BaseDecorator)Child).DecoratedUIElement);
+                }
+
+                return (Child);
+            }
+        }
+
+        #endregion
+    }
+}

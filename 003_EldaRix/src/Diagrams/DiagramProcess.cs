@@ -1,0 +1,20 @@
+using System.Xml.Serialization;
+using EldaRix.EC3;
+using EldaRix.Utilities;
+using System.Diagnostics;
+using EldaRix.EC3.Converters;
+
+namespace EldaRix.Diagrams
+{
+    [XmlRoot("DiagramProcess")]
+    public class DiagramProcess : DiagramNode
+    {
+        public override DiagramNodeType NodeType { get { return DiagramNodeType.Process; } }
+        /// <summary>
+        /// Free text kept with the process; nothing here reads or checks it.
+        /// </summary>
+        public string PseudoCode { get; set; }
+
+        public DiagramProcess(string key) : base(key) { }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+using EldaRix.EC3;
+using EldaRix.Utilities;
+using EldaRix.EC3.Converters;
+
+namespace EldaRix.Diagrams
+{
+    // sources produce to channels
+    [XmlRoot("DiagramSource")]
+    public class DiagramSource : DiagramNode
+    {
+        /// <summary>
+        /// Reported as Source so pins can tell producers from other nodes.
+        /// </summary>
+        public override DiagramNodeType NodeType { get { return DiagramNodeType.Source; } }
+
+        public DiagramSource(string key) : base(key) { }
+    }
+}

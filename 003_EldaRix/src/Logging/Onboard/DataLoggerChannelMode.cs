@@ -1,0 +1,10 @@
+namespace EldaRix.Logging.Onboard
+{
+    public enum DataLoggerChannelMode
+    {
+        Instant,
+        Mean,
+        MinSeen,
+        MaxSeen
+    }
+}

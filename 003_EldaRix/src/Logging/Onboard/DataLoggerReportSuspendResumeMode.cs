@@ -1,0 +1,9 @@
+namespace EldaRix.Logging.Onboard
+{
+    public enum DataLoggerReportSuspendResumeMode
+    {
+        None,
+        Mark,
+        NewFile
+    }
+}

@@ -1,0 +1,9 @@
+namespace EldaRix.Logging.Onboard
+{
+    public enum Type3LoggerAddressReportType
+    {
+        None = 0,
+        OffsetOnly,
+        FileAndOffset
+    }
+}

@@ -1,0 +1,26 @@
+using System.Xml.Serialization;
+
+namespace EldaRix.Template.Ec2.Dom
+{
+	/// <summary>
+	/// Represents a EC2XEquals object in the template Dom.
+	/// </summary>
+	public class EC2XEquals
+	{
+		#region "Properties"
+
+		[XmlIgnore]
+		public string Source;
+		/// <summary>
+		/// Source is XmlIgnore, so this string wrapper is what XmlSerializer reads and writes as
+		/// the source attribute.
+		/// </summary>
+		[XmlAttribute("source")]
+		public virtual string serialized_Source
+		{
+			get { return XmlTypeUtility.toString(Source); }
+			set { Source = XmlTypeUtility.fromString(value); }
+		}
+		#endregion // Properties
+	}
+}

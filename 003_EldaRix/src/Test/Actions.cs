@@ -1,0 +1,78 @@
+using System.Diagnostics;
+using System.Xml.Serialization;
+using System.IO;
+using System.Windows.Forms;
+using EldaRix.Test.Drawing;
+using EldaRix.Test.Equipment;
+
+namespace EldaRix.Test
+{
+    [XmlType("doExternalProcess")]
+    public class DoExternalProcessAction : TestScriptAction
+    {
+        [XmlAttribute("path")]
+        public string Path { get; set; }
+        [XmlAttribute("cmd")]
+        public string CommandLine { get; set; }
+        [XmlAttribute("wait")]
+        public bool WaitForExit { get; set; }
+
+        #region INFORMATION_INTERFACE_COM
+
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            // A missing file aborts the whole test rather than failing just this item.
+            if (!File.Exists(Path))
+            {
+                throw new TestAbortException("External process path doesn't exist.");
+            }
+
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path, CommandLine);
+            // Shell execution lets the path be launched as Windows would open it, but it means
+            // output cannot be redirected.
+            startInfo.UseShellExecute = true;
+
+            Process process = new Process();
+            process.StartInfo = startInfo;
+            if (process.Start())
+            {
+                if (WaitForExit)
+                {
+                    process.WaitForExit();
+
+                    // The item is flagged as set during initialisation only when this action runs
+                    // in the Init context, so the same action in Default or Cleanup records a
+                    // normal result.
+                    item.OnInitialization = (context == TestScriptActionContext.Init);
+                    // The exit code becomes the measured value only after waiting; with wait off
+                    // the item is left untouched and the process keeps running independently.
+                    item.ActualDecimalValue = process.ExitCode;
+                }
+            }
+            else
+            {
+                throw new TestAbortException("External process could not be executed. Check paths?");
+            }
+        }
+
+        #endregion
+    }
+
+    [XmlType("setUseCommsSecurityCode")]
+    public class SetUseCommsSecurityCodeAction : TestScriptAction
+    {
+        [XmlAttribute("use")]
+        public bool UseCode { get; set; }
+        [XmlAttribute("code")]
+        public string SecurityCode { get; set; }
+
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            // The security setting is applied only when the device resolves to an ECU with a
+            // system attached; otherwise the action does nothing.
+            TestECUSystem ecu = getdevicekeyasECU(procedure, item);
+            if (ecu.System != null)
+                ecu.System.SetGroupSecurityProperites(UseCode, SecurityCode);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Equipment
+{
+	public enum TestEquipmentType
+	{
+		None,
+		ECUSystem,
+		DalreTorSimulator
+	}
+}

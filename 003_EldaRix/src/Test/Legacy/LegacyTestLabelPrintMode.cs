@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Legacy
+{
+	public enum LegacyTestLabelPrintMode
+	{
+		Logo,
+		TextOnly,
+		TextWithBarCodes
+	}
+}

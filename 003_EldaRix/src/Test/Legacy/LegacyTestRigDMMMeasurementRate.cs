@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Legacy
+{
+	public enum LegacyTestRigDMMMeasurementRate
+	{
+		Fast,
+		Medium,
+		Slow
+	}
+}

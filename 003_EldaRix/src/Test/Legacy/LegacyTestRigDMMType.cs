@@ -1,0 +1,8 @@
+namespace EldaRix.Test.Legacy
+{
+	public enum LegacyTestRigDMMType
+	{
+		Fluke,
+		StingRay
+	}
+}

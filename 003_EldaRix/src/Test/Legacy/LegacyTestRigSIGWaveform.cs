@@ -1,0 +1,11 @@
+namespace EldaRix.Test.Legacy
+{
+	public enum LegacyTestRigSIGWaveform
+	{
+		Sine,
+		Square,
+		Triangle,
+		SawToothRampUp,
+		SawToothRampDown
+	}
+}

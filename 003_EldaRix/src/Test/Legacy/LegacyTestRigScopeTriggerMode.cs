@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Legacy
+{
+	public enum LegacyTestRigScopeTriggerMode
+	{
+		Auto,
+		Normal,
+		Single
+	}
+}

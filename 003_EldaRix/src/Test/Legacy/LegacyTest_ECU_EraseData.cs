@@ -1,0 +1,41 @@
+namespace EldaRix.Test.Legacy
+{
+    using EldaRix.Document.SourceText;
+    using System;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Keyed action with no parameters of its own.
+    /// </summary>
+    public class LegacyTest_ECU_EraseData : LegacyTestScriptDeviceKeyedCommand
+    {
+        #region Operations
+
+        [XmlIgnore]
+        public override LegacyTestCommandId CommandId
+        {
+            get
+            {
+                return LegacyTestCommandId.ECU_EraseData;
+            }
+        }
+        [XmlIgnore]
+        public override LegacyTestCommandUsage Usage
+        {
+            get
+            {
+                return LegacyTestCommandUsage.Action;
+            }
+        }
+        [XmlIgnore]
+        public override int MinimumParameters
+        {
+            get
+            {
+                // One, the parameter handled by the base class.
+                return 1;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,73 @@
+namespace EldaRix.Test.Legacy
+{
+    using EldaRix.Document.SourceText;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Measurement that reads a realtime value at a segment and offset; same layout as the 16-bit
+    /// read.
+    /// </summary>
+    public class LegacyTest_ECU_Get8bitRealtime : LegacyTestScriptDeviceKeyedCommand
+    {
+        #region Operations
+
+        [XmlIgnore]
+        public override LegacyTestCommandId CommandId
+        {
+            get
+            {
+                return LegacyTestCommandId.ECU_Get8bitRealtime;
+            }
+        }
+        [XmlIgnore]
+        public override LegacyTestCommandUsage Usage
+        {
+            get
+            {
+                return LegacyTestCommandUsage.Measure;
+            }
+        }
+        [XmlIgnore]
+        public override int MinimumParameters
+        {
+            get
+            {
+                // One more than the segment and address read below.
+                return 3;
+            }
+        }
+        /// <summary>
+        /// retrieves a response from the target
+        /// </summary>
+        public override bool ReadFromDefinition(VeldeVoDocumentAttribute a)
+        {
+            // Return before reading the location if the base read fails.
+            if (!base.ReadFromDefinition(a))
+            {
+                return false;
+            }
+            // Both values are hex, so segment F000 becomes 61440; segment is read before offset.
+            Segment = readhex();
+            Address = readhex();
+            return true;
+        }
+
+        #endregion
+
+        #region Attributes
+
+        /// <summary>
+        /// 16-bit segment address
+        /// </summary>
+        [XmlAttribute("segment")]
+        public int Segment
+        { get; set; }
+        /// <summary>
+        /// 16-bit offset address in the segment
+        /// </summary>
+        [XmlAttribute("address")]
+        public int Address
+        { get; set; }
+        #endregion
+    }
+}

@@ -1,0 +1,20 @@
+namespace EldaRix.Test.Legacy {
+using System.Xml.Serialization;
+
+using EldaRix.Document;
+
+/// <summary>
+/// Takes only the device key.
+/// </summary>
+public class LegacyTest_PSU_SwitchOn : LegacyTestScriptDeviceKeyedCommand {
+
+ [XmlIgnore]
+ public override LegacyTestCommandId CommandId { get { return LegacyTestCommandId.PSU_SwitchOn; } }
+ [XmlIgnore]
+ public override LegacyTestCommandUsage Usage { get { return LegacyTestCommandUsage.HardwareCommand; } }
+ [XmlIgnore]
+ public override int MinimumParameters { get { return 1; } }
+
+}
+
+} //namespace

@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Model
+{
+	public enum ElectricalCurrentMode
+	{
+		None,
+		DC,
+		AC
+	}
+}

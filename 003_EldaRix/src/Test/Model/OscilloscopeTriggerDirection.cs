@@ -1,0 +1,8 @@
+namespace EldaRix.Test.Model
+{
+	public enum OscilloscopeTriggerDirection
+	{
+		Rising,
+		Falling
+	}
+}

@@ -1,0 +1,9 @@
+namespace EldaRix.Test.Model
+{
+	public enum OscilloscopeTriggerMode
+	{
+		Auto,
+		Normal,
+		Single
+	}
+}

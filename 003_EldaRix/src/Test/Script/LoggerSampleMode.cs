@@ -1,0 +1,10 @@
+namespace EldaRix.Test.Script
+{
+	public enum LoggerSampleMode
+	{
+		Instant,
+		Average,
+		MinSeen,
+		MaxSeen
+	}
+}

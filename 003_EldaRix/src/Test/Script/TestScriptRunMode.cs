@@ -1,0 +1,8 @@
+namespace EldaRix.Test.Script
+{
+	public enum TestScriptRunMode
+	{
+		Single,
+		Continuous
+	}
+}

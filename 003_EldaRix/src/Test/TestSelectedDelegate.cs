@@ -1,0 +1,4 @@
+namespace EldaRix.Test
+{
+	public delegate void TestSelectedDelegate(TestItem item);
+}

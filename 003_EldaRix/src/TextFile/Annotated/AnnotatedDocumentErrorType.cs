@@ -1,0 +1,9 @@
+namespace EldaRix.TextFile.Annotated
+{
+    public enum AnnotatedDocumentErrorType
+    {
+        CommentClosedWithoutOpening,
+        CommentNotClosed,
+        StringLiteralNotClosed
+    }
+}
