@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Resources;
 
-using EldaRix.UX.Windows;
 using EldaRix.UX.CommonDialogs;
 
 using EldaRix.App;

@@ -1,6 +1,17 @@
 namespace EldaRix
 {
     /// <summary>
+    /// Summary of a list of pass/fail outcomes.
+    /// </summary>
+    public enum DataListProcessResult
+    {
+        NoData,
+        PassedAll,
+        FailedAll,
+        SomeFailedSomePassed,
+    }
+
+    /// <summary>
     /// Combines pass and fail outcomes into one of four summary states. NoData means nothing has
     /// been seen yet.
     /// </summary>

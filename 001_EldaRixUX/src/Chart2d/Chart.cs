@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Xml.Linq;
-using EldaRix.UX.Chart2d.Renderers;
 namespace EldaRix.UX.Chart2d
 {
     [TemplatePart(Name = "PART_leftaxis", Type = typeof(ChartAxis))]

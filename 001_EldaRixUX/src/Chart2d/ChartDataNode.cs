@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media;
 using System.Windows;
 using EldaRix.UX;
-using EldaRix.UX.Input;
 
 namespace EldaRix.UX.Chart2d
 {

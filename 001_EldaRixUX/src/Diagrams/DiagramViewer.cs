@@ -1,7 +1,6 @@
 using EldaRix.UX.ViewModel;
 using System.ComponentModel;
 using System.Windows.Controls;
-using LANVATO.Diagram;
 
 namespace EldaRix.UX.Diagrams
 {

@@ -1,4 +1,3 @@
-using EldaRix.MCL.Logging;
 using System;
 using System.Linq;
 using System.Windows;

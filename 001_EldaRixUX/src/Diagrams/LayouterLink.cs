@@ -1,5 +1,3 @@
-using EldaRix.MCL.Collections;
-using EldaRix.MCL.Logging;
 using System;
 using System.Windows;
 

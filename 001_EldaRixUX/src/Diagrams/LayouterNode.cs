@@ -1,5 +1,3 @@
-using EldaRix.MCL.Logging;
-using EldaRix.MCL.Mathematics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using EldaRix.MCL.Logging;
 
 namespace EldaRix.UX.DragDrop
 {

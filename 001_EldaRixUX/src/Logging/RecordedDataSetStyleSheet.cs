@@ -1,5 +1,4 @@
 using EldaRix.Collections;
-using EldaRix.ComponentModel;
 using System;
 using System.Linq;
 using System.Windows.Media;

@@ -1,4 +1,3 @@
-using EldaRix.ComponentModel;
 using EldaRix.Logging;
 using EldaRix.UX.ViewModel;
 using EldaRix.ViewModel;

@@ -1,6 +1,5 @@
-using CoreEvents;
+using static CoreEvents;
 using EldaRix.App.Data;
-using EldaRix.Diagnostics;
 using EldaRix.IO;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using CoreEvents;
+using static CoreEvents;
 using EldaRix.App.Data;
 using EldaRix.App.Settings;
 using EldaRix.IO;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 using EldaRix.EC3;
-using EldaRix.EC3.Schema.Types;
 using EldaRix.IO;
 using EldaRix.Identifiers;
 using EldaRix.VirtualECUManagement;

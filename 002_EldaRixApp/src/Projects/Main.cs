@@ -9,11 +9,9 @@ using EldaRix.Collections;
 using EldaRix.Identifiers;
 using EldaRix.IO;
 using EldaRix.IO.CAN;
-using EldaRix.EC1;
 using EldaRix.EC3;
 using EldaRix.App.Settings;
 using EldaRix.App.Files;
-using EldaRix.App.Communications;
 using EldaRix.VirtualECUManagement;
 
 namespace EldaRix.App.Projects

@@ -8,7 +8,6 @@ using EldaRix.Collections;
 using EldaRix.Identifiers;
 using EldaRix.IO;
 using EldaRix.IO.CAN;
-using EldaRix.EC1;
 using EldaRix.EC3;
 using EldaRix.App.Settings;
 using EldaRix.App.Files;

@@ -1,5 +1,3 @@
-using EldaRix.ECU;
-using EldaRix.Utility;
 using System;
 using System.IO;
 using System.Xml.Serialization;

@@ -2,7 +2,6 @@ using System;
 using EldaRix.Logging.Onboard;
 using EldaRix.IO;
 using EldaRix.VirtualECUManagement;
-using EldaRix.IO.Protocol.KWP2000RC;
 
 namespace EldaRix.App.Tasks
 {

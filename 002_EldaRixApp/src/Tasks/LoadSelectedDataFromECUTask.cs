@@ -1,6 +1,5 @@
 using EldaRix.IO;
 using System.Windows.Forms;
-using EldaRix.IO.Protocol.KWP2000RC;
 using EldaRix.VirtualECUManagement;
 
 namespace EldaRix.App.Tasks

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EldaRix.Device;
 using System.IO;
 using System.Xml.Serialization;
 using EldaRix.Document;

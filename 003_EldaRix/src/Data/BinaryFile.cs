@@ -4,7 +4,6 @@ using System.Linq;
 
 using System.IO;
 using EldaRix.IO;
-using EldaRix.Exceptions;
 
 using EldaRix.Document;
 using EldaRix.EC3.Data;

@@ -1,6 +1,4 @@
 using System.Xml.Serialization;
-using EldaRix.Utilities;
-using EldaRix.EC3.Converters;
 using EldaRix.EC3;
 
 namespace EldaRix.Diagrams

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using EldaRix.EC3;
-using EldaRix.Utilities;
-using EldaRix.EC3.Converters;
 
 namespace EldaRix.Diagrams
 {

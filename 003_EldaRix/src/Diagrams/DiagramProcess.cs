@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using EldaRix.EC3;
-using EldaRix.Utilities;
 using System.Diagnostics;
-using EldaRix.EC3.Converters;
 
 namespace EldaRix.Diagrams
 {

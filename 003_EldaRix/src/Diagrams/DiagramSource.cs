@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
 using EldaRix.EC3;
-using EldaRix.Utilities;
-using EldaRix.EC3.Converters;
 
 namespace EldaRix.Diagrams
 {

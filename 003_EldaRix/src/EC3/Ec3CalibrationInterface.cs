@@ -1,11 +1,8 @@
 using System;
 using System.Xml.Serialization;
 using System.Xml;
-using EldaRix.Framework.IO;
 using EldaRix.Collections;
-using EldaRix.Framework;
 using System.ComponentModel;
-using EldaRix.Framework.Collections;
 
 namespace EldaRix.EC3
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using EldaRix.Serialization;
 using EldaRix.Collections;
 
 namespace EldaRix.EC3

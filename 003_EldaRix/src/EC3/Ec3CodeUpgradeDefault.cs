@@ -1,9 +1,6 @@
 using System.Xml.Serialization;
 using System.Xml;
-using EldaRix.Framework.IO;
 using EldaRix.Collections;
-using EldaRix.Framework;
-using EldaRix.Framework.Collections;
 
 namespace EldaRix.EC3
 {

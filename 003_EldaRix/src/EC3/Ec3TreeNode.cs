@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
-using EldaRix.Serialization;
-using EldaRix.Maths;
+using static EldaRix.Maths;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using EldaRix.Serialization;
-using EldaRix.Maths;
+using static EldaRix.Maths;
 using System.Windows.Forms;
 using EldaRix.UI;
 using EldaRix.Collections;

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
 using EldaRix.IO;
-using EldaRix.Structures;
 using EldaRix.Collections;
-using EldaRix.Enumerations;
 
 namespace EldaRix.Expressions
 {

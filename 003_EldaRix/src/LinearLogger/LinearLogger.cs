@@ -1,4 +1,3 @@
-using EldaRix.Utilities;
 
 namespace EldaRix.LinearLogger
 {

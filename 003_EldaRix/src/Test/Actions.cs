@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using System.IO;
 using System.Windows.Forms;
-using EldaRix.Test.Drawing;
 using EldaRix.Test.Equipment;
 
 namespace EldaRix.Test

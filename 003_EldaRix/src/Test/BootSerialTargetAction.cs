@@ -3,9 +3,7 @@ using System.Xml.Serialization;
 
 using EldaRix.Document;
 using EldaRix.Document.CodeObject.IEEE695;
-using EldaRix.IO.Interfaces;
 using EldaRix.IO.Serial;
-using EldaRix.Test.Serializer;
 
 namespace EldaRix.Test
 {

@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 using EldaRix.Document;
 using EldaRix.Document.CodeObject.IEEE695;
 using EldaRix.IO;
-using EldaRix.IO.Interfaces;
-using EldaRix.Test.Serializer;
 
 namespace EldaRix.Test
 {

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using EldaRix.Document;
 using EldaRix.Document.CodeObject.IEEE695;
 using EldaRix.IO.Debug;
-using EldaRix.Test.Serializer;
 
 namespace EldaRix.Test
 {

@@ -1,9 +1,6 @@
 using System.Xml.Serialization;
 
-using EldaRix.Helpers;
-using EldaRix.IO.Interfaces;
 using EldaRix.Test.Equipment;
-using EldaRix.Test.Serializer;
 
 namespace EldaRix.Test
 {

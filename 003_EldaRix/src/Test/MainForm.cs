@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Management;
 using Microsoft.Win32;
 using EldaRix.Identifiers;
-using EldaRix.Global;
 using EldaRix.EC3;
 using EldaRix.EC3.Data;
 using EldaRix.IO;

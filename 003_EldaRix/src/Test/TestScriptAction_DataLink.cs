@@ -9,7 +9,6 @@ namespace EldaRix.Test
     using EldaRix.EC3;
     using EldaRix.EC3.Data;
     using EldaRix.IO;
-    using EldaRix.IO.Broadcast.UET;
     using EldaRix.IO.Serial.ObmenixRs422;
     using EldaRix.Logging.Onboard;
     using EldaRix.Test.Equipment;

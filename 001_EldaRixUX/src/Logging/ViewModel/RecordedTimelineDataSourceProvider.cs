@@ -1,7 +1,6 @@
 using System.Windows.Data;
 using EldaRix.Collections;
 using EldaRix.Logging;
-using EldaRix.Logging.Reader;
 
 namespace EldaRix.UX.Logging.ViewModel
 {

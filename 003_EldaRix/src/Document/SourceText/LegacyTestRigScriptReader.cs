@@ -5,10 +5,8 @@ namespace EldaRix.Document.SourceText
     using System;
     using System.IO;
 
-    using EldaRix.MCL.Reader;
 
     using EldaRix.Document;
-    using EldaRix.Document.SourceCode;
     using EldaRix.Document.SourceText;
 
     #endregion

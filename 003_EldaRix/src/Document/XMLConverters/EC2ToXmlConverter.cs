@@ -1,7 +1,6 @@
 using System;
 using System.Xml.XPath;
 using EldaRix.Document;
-using EldaRix.Document.Parser;
 using System.Xml.Schema;
 using EldaRix.Document.XMLSchema;
 

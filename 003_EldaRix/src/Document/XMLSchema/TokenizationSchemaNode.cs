@@ -7,7 +7,6 @@ namespace EldaRix.Document.XMLSchema
     using System.Xml.Linq;
     using System.Xml.Serialization;
 
-    using EldaRix.Exceptions;
 
     #endregion
     #region TokenizationSchemaNode

@@ -9,9 +9,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Presentation;
 
 using EldaRix.VirtualECUManagement;
-using EldaRix.ECUMeasurement;
-using EldaRix.ECUMeasurement.ECU;
-using EldaRix.SimulationManagement;
 using EldaRix.Data;
 
 namespace EldaRix.EC3.DataModel

@@ -151,7 +151,7 @@ namespace EldaRix.IO.CAN
 					{
 						eres = dev.SendUnlockCode(SecurityCode);
 						if (eres != DeviceResult.Success)
-							EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
+							CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
 					}
 					
 					// The handler is attached only for this call and removed afterwards, so
@@ -194,7 +194,7 @@ namespace EldaRix.IO.CAN
 					{
 						eres = dev.SendUnlockCode(SecurityCode);
 						if (eres != DeviceResult.Success)
-							EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
+							CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
 					}
 
 					dev.NewProgress += ecu_NewProgress;
@@ -232,7 +232,7 @@ namespace EldaRix.IO.CAN
 
 			uint blocksize;
 			string data = string.Format("Total number of bytes to load: {0} in {1} maps", totalbytes, LoadDataList.Count);
-			EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsNote, data);
+			CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsNote, data);
 			DeviceResult devres;
 			ushort address, readbytes;
 			uint blockleft, count;
@@ -252,7 +252,7 @@ namespace EldaRix.IO.CAN
 			{
 				devres = dev.SendUnlockCode(SecurityCode);
 				if (devres != DeviceResult.Success)
-					EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
+					CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
 
 			}
 
@@ -532,7 +532,7 @@ namespace EldaRix.IO.CAN
 				else
 				{
 					Thread.Sleep(20);
-					EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("CAN realtime loop failed with result: {0} {1} retries left", devres.ToString(), retries.ToString()));
+					CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("CAN realtime loop failed with result: {0} {1} retries left", devres.ToString(), retries.ToString()));
 				}
 				retries--;
 			}
@@ -583,7 +583,7 @@ namespace EldaRix.IO.CAN
 
 			uint blocksize;
 			string str = string.Format("Total number of bytes to send: {0}", totalbytes);
-			EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsNote, str);
+			CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsNote, str);
 			DeviceResult devres;
 			ushort address, segment;
 			uint writebytes;
@@ -701,7 +701,7 @@ namespace EldaRix.IO.CAN
 						{
 							devres = dev.SendUnlockCode(SecurityCode);
 							if (devres != DeviceResult.Success)
-								EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
+								CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
 						}
 						
 						dev.NewProgress += ecu_NewProgress;
@@ -740,7 +740,7 @@ namespace EldaRix.IO.CAN
 
 			uint blocksize;
 			string data = string.Format("Total number of bytes to send: {0} in {1} maps", totalbytes, SendDataList.Count);
-			EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsNote, data);
+			CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsNote, data);
 			DeviceResult devres;
 			ushort address, writebytes;
 			uint blockleft, count;
@@ -760,7 +760,7 @@ namespace EldaRix.IO.CAN
 			{
 				devres = dev.SendUnlockCode(SecurityCode);
 				if (devres != DeviceResult.Success)
-					EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
+					CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", devres.ToString()));
 
 			}
 
@@ -876,7 +876,7 @@ namespace EldaRix.IO.CAN
 				return commonerror(SystemResult.InvalidParameters, out res, null, "No bytes to load?");
 
 			string data = string.Format("Total number of bytes to load: {0} ({1} segments)", nbbytestotal, LoadDataList.Count);
-			EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsNote, data);
+			CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsNote, data);
 			DeviceResult res1;
 			CANBaudRate originalspeed;
 			uint blocksize;
@@ -901,7 +901,7 @@ namespace EldaRix.IO.CAN
 			{
 				res1 = dev.SendUnlockCode(SecurityCode);
 				if (res1 != DeviceResult.Success)
-					EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", res1.ToString()));
+					CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", res1.ToString()));
 
 			}
 
@@ -1015,7 +1015,7 @@ namespace EldaRix.IO.CAN
 				{
 					res1 = dev.ReturnToDefaultBaudRate();
 					if (res1 != DeviceResult.Success)
-						EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to return can device to original baud rate after USB-CAN interface baud change fail. Result: {0}", res1.ToString()));
+						CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to return can device to original baud rate after USB-CAN interface baud change fail. Result: {0}", res1.ToString()));
 
 					LogDebugWrite("Failed to set USB interface baud rate after CAN baud rate change with result {0}.", res1.ToString());
 					SystemResult res;
@@ -1145,7 +1145,7 @@ namespace EldaRix.IO.CAN
 			{
 				DeviceResult eres = dev.SendUnlockCode(SecurityCode);
 				if (eres != DeviceResult.Success)
-					EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
+					CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to unlock ECU with result: {0}", eres.ToString()));
 			}
 
 			uint blocksize = dev.GetUSBInterfaceBufferSize();
@@ -1173,7 +1173,7 @@ namespace EldaRix.IO.CAN
 
 					res1 = dev.ReturnToDefaultBaudRate();
 					if (res1 != DeviceResult.Success)
-						EldaRix.CoreEvents.Log.Add(EldaRix.CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to return can device to original baud rate after USB-CAN interface baud change fail. Result: {0}", res1.ToString()));
+						CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsWarning, string.Format("Failed to return can device to original baud rate after USB-CAN interface baud change fail. Result: {0}", res1.ToString()));
 
 					sw.Close();
 					return commonerror(SystemResultFromDeviceResult(res1), out res, dev, string.Format("USB-CAN interface failed to select baud rate {0} with result: {1}.", CurrentHighSpeedTransfer.ToString(), res1.ToString()));

@@ -2,10 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
-using CoreEvents = EldaRix.Events.RENTEVANCommon.CoreEvents;
-using RENTEVANCommon = EldaRix.Events.RENTEVANCommon.RENTEVANCommon;
 
-using EldaRix.IO.Core;
 using EldaRix.IO.USB;
 
 namespace EldaRix.IO.CAN

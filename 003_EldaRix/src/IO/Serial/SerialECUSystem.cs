@@ -5,10 +5,8 @@ using System.IO.Ports;
 using EldaRix;
 using EldaRix.Data;
 using EldaRix.IO;
-using EldaRix.IO.Drivers;
 using EldaRix.IO.Serial;
 using EldaRix.TextFile.IntelHex;
-using EldaRix.VBEZone;
 
 
 namespace EldaRix.IO.Serial

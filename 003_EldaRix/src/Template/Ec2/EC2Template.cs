@@ -2,14 +2,9 @@ using System;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using EldaRix.Document;
-using EldaRix.Document.Compound;
-using EldaRix.Document.Dom;
 using EldaRix.Document.XMLConverters;
-using EldaRix.Diagnostics;
 using EldaRix.Properties;
-using EldaRix.Schemas;
 using EldaRix.Template;
-using EldaRix.Utility;
 
 namespace EldaRix.Template.Ec2
 {

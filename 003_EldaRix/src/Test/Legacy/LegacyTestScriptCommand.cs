@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using System.Xml.Serialization;
-using LANVATONet;
 
 
 using EldaRix.Document.SourceText;
-using EldaRix.Document.SourceText.INF;
 
 namespace EldaRix.Test.Legacy
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using EldaRix.Document.SourceText;
-using EldaRix.Shared;
 
 namespace EldaRix.Test.Legacy
 {

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
-using EldaRix.DatabaseFramework;
 
-using EldaRix.Office.Mail;
 using EldaRix.Test.Equipment;
 
-using EldaRix.Test.TestHelper;
 using EldaRix.Office.Word;
 using System.Windows.Forms;
-using EldaRix.Helpers;
 
 namespace EldaRix.Test.Script
 {

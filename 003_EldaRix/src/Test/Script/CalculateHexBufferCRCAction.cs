@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using EldaRix;
-using EldaRix.Math;
 using EldaRix.TextFile;
 using EldaRix.TextFile.IntelHex;
 using EldaRix.Collections;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using EldaRix.Test.Utilities;
 
 namespace EldaRix.Test.Script
 {

@@ -1,7 +1,4 @@
 using EldaRix.EC3.Data;
-using EldaRix.EC3.Data.IO;
-using EldaRix.EC3.Host.Operations;
-using EldaRix.EC3.Session.Views;
 using EldaRix.Test.Equipment;
 using System.Linq;
 using System.Xml.Serialization;

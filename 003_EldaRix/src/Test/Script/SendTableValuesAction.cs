@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using EldaRix.Collections;
-using EldaRix.EC3.Devices;
 using EldaRix.EC3.Data;
 using EldaRix.Data;
 using EldaRix.IO;

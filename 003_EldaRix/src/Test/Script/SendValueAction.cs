@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using EldaRix.Collections;
-using EldaRix.EC3.Devices;
 using EldaRix.EC3.Data;
 using EldaRix.Data;
 using EldaRix.IO;

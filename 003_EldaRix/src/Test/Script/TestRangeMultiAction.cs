@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 
 using EldaRix.Collections;
-using EldaRix.Utils;
 
 namespace EldaRix.Test.Script {
 	[XmlType("testRangeMulti")]

@@ -10,13 +10,7 @@ using System.Text;
 using EldaRix;
 using EldaRix.Collections;
 using EldaRix.Logging;
-using EldaRix.Reporting;
-using EldaRix.Threading;
-using EldaRix.Plugin;
-using EldaRix.Security;
 using EldaRix.EC3;
-using EldaRix.EC3.Stub;
-using EldaRix.Resource;
 using DateTime = System.DateTime;
 using TimeSpan = System.TimeSpan;
 

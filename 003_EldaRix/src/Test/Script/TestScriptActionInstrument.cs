@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using EldaRix.IO.Serial;
 using EldaRix.IO.Serial.TestEquipment;
-using EldaRix.Math;
 using EldaRix.Test.Equipment;
 
 namespace EldaRix.Test.Script

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using EldaRix.Math;
 using EldaRix.IO.Serial.TestEquipment;
 using EldaRix.Collections;
 using EldaRix.Test.Equipment;

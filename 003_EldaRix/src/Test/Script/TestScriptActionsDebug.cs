@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using EldaRix.Translation;
 using EldaRix.Test;
 using EldaRix.Test.Equipment;
 using EldaRix.IO;

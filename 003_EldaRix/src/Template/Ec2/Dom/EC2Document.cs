@@ -1,13 +1,9 @@
 using System.Xml;
 using System.Xml.Serialization;
 using EldaRix.Properties;
-using EldaRix.Utility;
-using EldaRix.Hardware;
 using EldaRix.Collections;
 using System.Xml.Schema;
-using EldaRix.Schemas;
 using EldaRix.Document;
-using EldaRix.Document.Dom;
 
 namespace EldaRix.Template.Ec2.Dom
 {
