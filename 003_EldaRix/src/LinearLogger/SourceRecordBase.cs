@@ -28,7 +28,7 @@ namespace EldaRix.LinearLogger
 
         protected void read(byte typecode, ushort addresscode)
         {
-            Type = (SourceType)(typecode & 0b_1110_0000);
+            Type = (SourceType)((typecode & 0b_1110_0000) >> 5);
 
             if ((int)Type > 7)
             {

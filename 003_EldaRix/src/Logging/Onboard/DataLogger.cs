@@ -193,7 +193,7 @@ namespace EldaRix.Logging.Onboard
             byte param1, param2;
             byte id1, id2, conditions;
             ushort timerdivisor;
-            if (ecu.GetDataLoggerProperties(out id1, out totalbytes, out id2, out conditions, out param1, out param2, out timerdivisor) != FunctionResult.Success)
+            if (ecu.GetDataLoggerProperties(out id1, out totalbytes, out id2, out conditions, out param1, out param2, out timerdivisor) != SystemResult.Success)
             {
                 return false;
             }
@@ -768,7 +768,7 @@ namespace EldaRix.Logging.Onboard
                 sector = sectornode.Value;
                 if (sectornode == sectorsinorder.First || thissession != sectornode.Value.SessionIndex) {
                     if (timeline != null) {
-                        timeline.EndWriting(RecordedEventType.NewLoggingSession);
+                        timeline.EndWriting(RecordedEventType.NewLoggingSession, null);
                     }
                     timelinegroup = dataset.NewTimelineGroup();
                     timeline = timelinegroup.NewTimeline(RecordedTimebaseUnit.Milliseconds, template);
@@ -784,7 +784,7 @@ namespace EldaRix.Logging.Onboard
                 sectornode = sectornode.Next;
             }
             if (timeline != null) {
-                timeline.EndWriting(RecordedEventType.None);
+                timeline.EndWriting(RecordedEventType.None, null);
             }
             return dataset;
         }

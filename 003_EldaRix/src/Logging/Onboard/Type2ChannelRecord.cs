@@ -52,7 +52,7 @@ namespace EldaRix.Logging.Onboard
                 return;
             }
 
-            if (SourceType != DataLoggerSourceDataType.Empty)
+            if (SourceType != DataLoggerSourceDataType.None)
             {
                 byte sourcecode = encodeSourceType(SourceType);
                 // Address bits above 21 are dropped by the 0x3F0000 mask; the type code must not

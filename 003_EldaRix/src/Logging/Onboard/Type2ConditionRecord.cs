@@ -23,7 +23,7 @@ namespace EldaRix.Logging.Onboard
                 return;
             }
 
-            if (SourceType != DataLoggerSourceDataType.Empty)
+            if (SourceType != DataLoggerSourceDataType.None)
             {
                 byte sourcecode = encodeSourceType(SourceType);
                 data[offset] = (byte)(sourcecode + (byte)((AbsoluteAddress & 0x3F0000) >> 16));

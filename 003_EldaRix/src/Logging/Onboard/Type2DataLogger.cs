@@ -336,7 +336,7 @@ namespace EldaRix.Logging.Onboard
     {
       addr = new EldaRix.IO.AddressRange();
       data = new EldaRix.Data.Blob();
-      addr.FromStartAndSize(EldaRix.IO.DataClass.Nvram, sector, 0, (ushort)Type2DataLogger.SectorStatusSize);
+      addr.FromStartAndSize(EldaRix.IO.DataClass.Logger, sector, 0, (ushort)Type2DataLogger.SectorStatusSize, false);
       data.Create(1, (uint)Type2DataLogger.SectorStatusSize, false);
     }
 
@@ -345,7 +345,7 @@ namespace EldaRix.Logging.Onboard
     {
       addr = new EldaRix.IO.AddressRange();
       data = new EldaRix.Data.Blob();
-      addr.FromStartAndSize(EldaRix.IO.DataClass.Nvram, sector, 0, (ushort)SectorHeaderSize);
+      addr.FromStartAndSize(EldaRix.IO.DataClass.Logger, sector, 0, (ushort)SectorHeaderSize, false);
       data.Create(1, (uint)SectorHeaderSize, false);
     }
 
@@ -354,7 +354,7 @@ namespace EldaRix.Logging.Onboard
     {
       addr = new EldaRix.IO.AddressRange();
       data = new EldaRix.Data.Blob();
-      addr.FromStartAndSize(EldaRix.IO.DataClass.Nvram, sector, (ushort)Type2DataLogger.DataStreamOffset, (ushort)SectorDataSize);
+      addr.FromStartAndSize(EldaRix.IO.DataClass.Logger, sector, (ushort)Type2DataLogger.DataStreamOffset, (ushort)SectorDataSize, false);
       data.Create(1, (uint)Type2DataLogger.SectorDataSize, false);
     }
 
@@ -364,7 +364,7 @@ namespace EldaRix.Logging.Onboard
       addr = new EldaRix.IO.AddressRange();
       data = new EldaRix.Data.Blob();
       // A whole 64 KB segment, from offset 0 to 0xFFFF, header included.
-      addr.FromStartAndEnd(EldaRix.IO.DataClass.Nvram, sector, 0, 0xffff);
+      addr.FromStartAndEnd(EldaRix.IO.DataClass.Logger, sector, 0, 0xffff, false);
       data.Create(1, (uint)0x10000, false);
     }
 

@@ -339,7 +339,7 @@ namespace EldaRix.Logging.Onboard
       while (node != null)
       {
         channelrecord = node.Value as Type2ChannelRecord;
-        if (channelrecord.SourceType != DataLoggerSourceDataType.Invalid)
+        if (channelrecord.SourceType != DataLoggerSourceDataType.None)
         {
           if (channelrecord.IntervalCode < 29)
           {
@@ -457,7 +457,7 @@ namespace EldaRix.Logging.Onboard
         while (node != null)
         {
           channelrecord = node.Value as Type2ChannelRecord;
-          if (channelrecord.SourceType != DataLoggerSourceDataType.Invalid)
+          if (channelrecord.SourceType != DataLoggerSourceDataType.None)
           {
             if (channelrecord.IntervalCode < 29)
             {
@@ -548,7 +548,7 @@ namespace EldaRix.Logging.Onboard
           while (node != null)
           {
             channelrecord = node.Value as Type2ChannelRecord;
-            if (channelrecord.SourceType != DataLoggerSourceDataType.Invalid)
+            if (channelrecord.SourceType != DataLoggerSourceDataType.None)
             {
               if (channelrecord.IntervalCode < 29)
               {

@@ -288,7 +288,7 @@ namespace EldaRix.Logging.Onboard
 
 			while ( channelnode != null )
 			{
-				LinkedList<Ec3UserItem> useritemdefs = template.UserInterface.GetAllRealUserItemsAtAddress( DataClass.Calibration, channelnode.Value.Segment, channelnode.Value.Address );
+				LinkedList<Ec3UserItem> useritemdefs = template.UserInterface.GetAllRealUserItemsAtAddress( DataClass.RAM, channelnode.Value.Segment, channelnode.Value.Address );
 				filteruseritemlist( useritemdefs );
 
 				// Key packs address in bits 0-15, segment in bits 16-23 and mode from bit 24; for

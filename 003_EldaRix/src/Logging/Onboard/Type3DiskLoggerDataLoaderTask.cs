@@ -318,7 +318,7 @@ namespace EldaRix.Logging.Onboard
 					5, header.Channels, m_generator);
 				m_generator.Flush();
 				// handle any errors.
-				if (LastDecodeResult != Type3LoggerData.DecodeResult.Success)
+				if (LastDecodeResult != Type3LoggerData.DecodeResult.Done)
 				{
 					CurrentResult = Result.FailedToDecodeData;
 					notifynewmessage(String.Format("Failed to decode on file {0:X} failed with result {1}", m_currentfile, LastDecodeResult.ToString()));
@@ -386,7 +386,7 @@ namespace EldaRix.Logging.Onboard
 						5, header.Channels, m_generator);
 					m_generator.Flush();
 					// handle any errors.
-					if (LastDecodeResult != Type3LoggerData.DecodeResult.Success)
+					if (LastDecodeResult != Type3LoggerData.DecodeResult.Done)
 					{
 						CurrentResult = Result.FailedToDecodeData;
 						notifynewmessage(String.Format("Failed to decode on file {0:X} failed with result {1}", m_currentfile, LastDecodeResult.ToString()));

@@ -139,7 +139,7 @@ namespace EldaRix.Logging.Onboard
 
 				result = ECU.ReadDiskLoggerFileHeader( nfile, headerbytes );
 
-				if ( result == SystemResult.OK )
+				if ( result == SystemResult.Success )
 				{
 					return result;
 				}
@@ -172,7 +172,7 @@ namespace EldaRix.Logging.Onboard
 
 				SystemResult result = ECU.GetLoggingSystemStatus( out nfileindex, out nlogged, out nextevent );
 
-				if ( result != SystemResult.OK )
+				if ( result != SystemResult.Success )
 				{
 					notifynewmessage( String.Format( "Failed to get current logger system status {0}", result.ToString() ));
 					this.notifyloadcomplete();
@@ -203,7 +203,7 @@ namespace EldaRix.Logging.Onboard
 
 				SystemResult result = this.readECUfileheader( this.CurrentFileIndex, headerbytes );
 
-				if ( result != SystemResult.OK )
+				if ( result != SystemResult.Success )
 				{
 					notifynewmessage( String.Format( "Failed to load end file {0}", result.ToString() ));
 					this.CurrentResult = Result.FailedToLoadEndOfSpan;
@@ -244,7 +244,7 @@ namespace EldaRix.Logging.Onboard
 
 						result = this.readECUfileheader( nloadindex, headerbytes );
 
-						if ( result != SystemResult.OK )
+						if ( result != SystemResult.Success )
 						{
 							notifynewmessage( String.Format( "Failed to load start file {0}", result.ToString() ));
 							this.CurrentResult = Result.FailedToLoadStartOfSpan;
