@@ -69,10 +69,9 @@ namespace EldaRix.Identifiers
 
             // handle index file
             string indexfile;
-            // The index file always sits inside the template folder and is joined with a
-            // backslash.
+            // The index file always sits inside the template folder.
             if (indexfilename != null && indexfilename != "")
-                indexfile = string.Format(@"{0}\{1}", templatefolder, indexfilename);
+                indexfile = Path.Combine(templatefolder, indexfilename);
             else indexfile = null;
 
             LinkedListNode<DeviceTemplateFileIdentifier> te;

@@ -602,7 +602,7 @@ namespace EldaRix.Logging.Onboard
                                         LinkedList<string> outputfiles)
         {
             int i, size, partcount, partsplitcount;
-			string pathname = String.Format("{0}\\{1}-Session {2}", folder, fileprefix, sessionindex + 1);
+			string pathname = Path.Combine(folder, String.Format("{0}-Session {1}", fileprefix, sessionindex + 1));
             size = sessiondata.Count;
 			if (fragment)
 			{ 
