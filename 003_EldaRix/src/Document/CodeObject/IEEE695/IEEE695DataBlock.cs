@@ -92,8 +92,8 @@ namespace EldaRix.Document.CodeObject.IEEE695
 
 			// Append data.
 			this.Data = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(this.Data, data));
-			// Adjust end address.
-			this.EndAddress += (uint)(data.Length - 1);
+			// Adjust end address (inclusive) to the last byte now held.
+			this.EndAddress = this.StartAddress + this.Size - 1;
 
 			return true;
 		}
