@@ -71,7 +71,7 @@ namespace EldaRix.Compression {
         [XmlIgnore]
         public string CodeExtractedPath {
             get {
-                return (m_handle.WorkingFolder + @"\CODE");
+                return Path.Combine(m_handle.WorkingFolder, "CODE");
             }
         }
 
@@ -101,7 +101,7 @@ namespace EldaRix.Compression {
         [XmlIgnore]
         public string DataExtractedPath {
             get {
-                return (m_handle.WorkingFolder + @"\DATA");
+                return Path.Combine(m_handle.WorkingFolder, "DATA");
             }
         }
 
@@ -135,7 +135,7 @@ namespace EldaRix.Compression {
         [XmlIgnore]
         public string TemplateExtractedPath {
             get {
-                return (m_handle.WorkingFolder + @"\TEMPLATE");
+                return Path.Combine(m_handle.WorkingFolder, "TEMPLATE");
             }
         }
 
@@ -165,7 +165,7 @@ namespace EldaRix.Compression {
         [XmlIgnore]
         public string BootExtractedPath {
             get {
-                return (m_handle.WorkingFolder + @"\BOOT");
+                return Path.Combine(m_handle.WorkingFolder, "BOOT");
             }
         }
 

@@ -101,7 +101,7 @@ namespace EldaRix.Compression
     {
         protected string m_workingfolder;
         public string WorkingFolder { get { return m_workingfolder; } }
-        public string DirectoryFile { get { return m_workingfolder + "\\" + "directory.xml"; } }
+        public string DirectoryFile { get { return Path.Combine(m_workingfolder, "directory.xml"); } }
 
         /// <summary>
         /// Creates an empty, uniquely named folder under the temp path. It throws after the sixth
@@ -419,8 +419,8 @@ namespace EldaRix.Compression
             if (String.IsNullOrEmpty(name)) return null;
             try
             {
-                string basefolder = Path.GetFullPath(m_handle.WorkingFolder).TrimEnd('\\', '/') + "\\";
-                string fullpath = Path.GetFullPath(m_handle.WorkingFolder + "\\" + name);
+                string basefolder = Path.GetFullPath(m_handle.WorkingFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                string fullpath = Path.GetFullPath(Path.Combine(m_handle.WorkingFolder, name));
                 if (fullpath.StartsWith(basefolder, StringComparison.OrdinalIgnoreCase) == false) return null;
                 return fullpath;
             }

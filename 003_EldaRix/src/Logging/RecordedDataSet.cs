@@ -73,7 +73,7 @@ namespace EldaRix.Logging
         /// <param name="pathname">Filesystem Path to a file containing a dataset</param>
         public static RecordedDataSet Open(string pathname)
         {
-            BaseFile file = Open(pathname, true);
+            PackedFile file = Open(pathname, true);
             // A file that is not a dataset gives null here, and PostRead is then skipped.
             RecordedDataSet document = file as RecordedDataSet;
 
