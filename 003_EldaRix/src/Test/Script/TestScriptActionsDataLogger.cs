@@ -1,0 +1,300 @@
+using System;
+using System.Xml.Serialization;
+
+using EldaRix.IO;
+using EldaRix.IO.CAN;
+using EldaRix.Logging.Onboard;
+using EldaRix.Test.Equipment;
+
+namespace EldaRix.Test.Script
+{
+    [XmlType("attachECUDataLogger")]
+    public class AttachECUDataLoggerAction : TestScriptAction
+    {
+        [XmlAttribute("loggertype")]
+        public DataLoggerType LoggerType;
+
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            // Only Type-2 loggers can be attached. Type-1 and unknown values fail before any
+            // logger is assigned.
+            switch (this.LoggerType)
+            {
+                case DataLoggerType.Type1:
+                    throw new TestScriptActionException(this, item, "Type-1 Data Loggers are not currently supported by this software.");
+                case DataLoggerType.Type2:
+                    ecu.Logger = new Type2DataLogger();
+                    break;
+                default:
+                    throw new TestScriptActionException(this, item, "Cannot attach an unknown type of data-logger.");
+            }
+
+            if (!ecu.Logger.Create(ecu.System))
+            {
+                throw new TestScriptActionException(this, item, "Failed to create and initialize data-logger management object for attachment to this ECU.");
+            }
+        }
+    }
+
+    [XmlType("detachECUDataLogger")]
+    public class DetachECUDataLoggerAction : TestScriptAction
+    {
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            // Detaching when no logger is attached does nothing.
+            if (ecu.Logger != null)
+            {
+                ecu.Logger.Reset();
+                ecu.Logger = null;
+            }
+        }
+    }
+
+    [XmlType("startECUDataLogger")]
+    public class StartECUDataLoggerAction : TestScriptAction
+    {
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            SystemResult result = ecu.System.StartLogging();
+            if (result != SystemResult.NoError)
+            {
+                throw new TestScriptActionException(this, item, string.Format("Failed to start on-board logger with result {0}", result.ToString()));
+            }
+
+            // Registers a stop action so the logger is stopped during cleanup.
+            this.ManageCleanup(procedure, item);
+        }
+
+        [XmlIgnore]
+        public override bool ShouldCleanup
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override TestScriptAction GetCleanupAction(TestProcedure procedure, TestItem item)
+        {
+            return new StopECUDataLoggerAction { Device = this.Device };
+        }
+
+        /// <summary>
+        /// Each successful start adds its own cleanup stop.
+        /// </summary>
+        public override bool MatchesForCleanup(TestScriptAction other)
+        {
+            // If one start succeeded, it doesn't matter how many starts, they all need to stop later
+            return false;
+        }
+    }
+
+    [XmlType("stopECUDataLogger")]
+    public class StopECUDataLoggerAction : TestScriptAction
+    {
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            SystemResult result = ecu.System.StopLogging();
+            if (result != SystemResult.NoError)
+            {
+                throw new TestScriptActionException(this, item, string.Format("Failed to stop on-board logger with result {0}", result.ToString()));
+            }
+
+            this.ManageCleanup(procedure, item);
+        }
+
+        /// <summary>
+        /// Stops on the same device count as duplicates for cleanup.
+        /// </summary>
+        public override bool MatchesForCleanup(TestScriptAction other)
+        {
+            if (!(other is StopECUDataLoggerAction))
+            {
+                return false;
+            }
+
+            if (other.Device == this.Device)
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    [XmlType("startErasingECUDataLogger")]
+    public class StartErasingECUDataLoggerAction : TestScriptAction
+    {
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            // This only starts the erase. CompleteErasingECUDataLoggerAction waits for it to
+            // finish.
+            SystemResult result = ecu.System.ClearLogging();
+            if (result != SystemResult.NoError)
+            {
+                throw new TestScriptActionException(this, item, string.Format("Failed to start erasing on-board logger with result {0}", result.ToString()));
+            }
+        }
+    }
+
+    [XmlType("completeErasingECUDataLogger")]
+    public class CompleteErasingECUDataLoggerAction : TestScriptAction
+    {
+        [XmlAttribute("timeout")]
+        public int Timeout { get; set; }
+
+        /// <summary>
+        /// Waits for an erase started earlier to finish. It records Passed or Failed on the test
+        /// instead of throwing on timeout.
+        /// </summary>
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            SystemResult result;
+            byte loggerType, storageType, nSessionHdrBlocks, nFeatures, protectControl, overwriteMode;
+            uint memorySize;
+            ushort blockSize;
+            result = ecu.System.GetDataLoggerProperties(out loggerType, out memorySize, out storageType, out nSessionHdrBlocks, out nFeatures, out protectControl, out blockSize);
+            if (result != SystemResult.NoError)
+            {
+                throw new TestScriptActionException(this, item, string.Format("Failed to read data-logger properties for on-board logger with result {0}", result.ToString()));
+            }
+
+            // The status code below is decoded with the Type-2 rules, so any other logger type is
+            // rejected before polling.
+            if (loggerType != 153)
+            {
+                throw new TestScriptActionException(this, item, string.Format("Cannot check status of unknown on-board logger type {0}", loggerType));
+            }
+
+            DataLoggerStatus eraseStatus;
+            uint bytesRemaining, timeRemaining;
+            string status = "Completing ECU Data-Logger Erase...";
+            DateTime start = DateTime.Now;
+            TimeSpan elapsed;
+
+            procedure.SetProgress(status, 0, this.Timeout);
+
+            do
+            {
+                result = ecu.System.GetLoggingSystemStatus(out overwriteMode, out bytesRemaining, out timeRemaining);
+                if (result != SystemResult.NoError)
+                {
+                    throw new TestScriptActionException(this, item, string.Format("Failed to read data-logger status for on-board logger with result {0}", result.ToString()));
+                }
+
+                eraseStatus = Type2DataLogger.GetGeneralStatusFromType2Code(overwriteMode);
+                // Idle means the erase finished. Any status other than Erasing also ends the wait,
+                // but it is recorded as a failure below.
+                if (eraseStatus == DataLoggerStatus.Idle)
+                {
+                    procedure.SetProgress(status, this.Timeout, this.Timeout);
+                    break;
+                }
+                else if (eraseStatus != DataLoggerStatus.Erasing)
+                {
+                    break;
+                }
+
+                System.Threading.Thread.Sleep(500);
+                elapsed = DateTime.Now - start;
+                procedure.SetProgress(status, this.Timeout, (int)elapsed.TotalMilliseconds);
+            } while (eraseStatus == DataLoggerStatus.Erasing && elapsed.TotalMilliseconds <= this.Timeout);
+
+            // A timeout while still erasing leaves eraseStatus as Erasing, which marks the test
+            // Failed.
+            procedure.SetCurrentTestStatus(eraseStatus == DataLoggerStatus.Idle ? TestFunctionStatus.Passed : TestFunctionStatus.Failed);
+        }
+    }
+
+    [XmlType("loadECULoggerSessionHeaders")]
+    public class LoadECULoggerSessionHeadersAction : TestScriptAction
+    {
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            // Logged data needs an attached logger object, so attachECUDataLogger must run earlier
+            // in the script.
+            if (ecu.Logger == null)
+            {
+                throw new TestScriptActionException(this, item, "No logger attached, you must call attachECUDataLogger first.");
+            }
+
+            procedure.LoadLoggerMemoryUsage(ecu);
+        }
+    }
+
+    [XmlType("loadECULoggedDataFastCAN")]
+    public class LoadECULoggedDataFastCANAction : TestScriptAction
+    {
+        /// <summary>
+        /// The defaults apply when the script omits these attributes: all sessions, at 1000 kbps.
+        /// </summary>
+        public LoadECULoggedDataFastCANAction()
+        {
+            this.LastSessionOnly = false;
+            this.Speed = CANBaudRate.At1000kbps;
+        }
+
+        [XmlAttribute("lastsessiononly")]
+        public bool LastSessionOnly { get; set; }
+        [XmlAttribute("speed")]
+        public CANBaudRate Speed { get; set; }
+
+        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        {
+            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            if (ecu == null)
+            {
+                throw new TestAbortException("Device " + this.Device + " not found.");
+            }
+
+            if (ecu.Logger == null)
+            {
+                throw new TestScriptActionException(this, item, "No logger attached, you must call attachECUDataLogger first.");
+            }
+
+            procedure.LoadLoggedDataOverFastCAN(ecu, this.LastSessionOnly, this.Speed);
+        }
+    }
+}
