@@ -5,10 +5,6 @@ namespace EldaRix.Document.SourceText
     using System;
     using System.IO;
 
-
-    using EldaRix.Document;
-    using EldaRix.Document.SourceText;
-
     #endregion
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using DocumentFormat.OpenXml.Wordprocessing;
 using EldaRix.Document.SourceText;
 
 namespace EldaRix.Test.Legacy

@@ -1,4 +1,3 @@
-using EldaRix.Document.SourceText;
 using System.Xml.Serialization;
 
 namespace EldaRix.Test.Legacy

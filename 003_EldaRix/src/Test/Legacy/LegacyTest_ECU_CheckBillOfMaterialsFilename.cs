@@ -1,7 +1,6 @@
 namespace EldaRix.Test.Legacy {
 using System.Xml.Serialization;
 
-using EldaRix.Document;
 
 /// <summary>
 /// Takes no arguments of its own beyond the device key, so one parameter on the script line is

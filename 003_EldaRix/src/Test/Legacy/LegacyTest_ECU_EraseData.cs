@@ -1,6 +1,5 @@
 namespace EldaRix.Test.Legacy
 {
-    using EldaRix.Document.SourceText;
     using System;
     using System.Xml.Serialization;
 

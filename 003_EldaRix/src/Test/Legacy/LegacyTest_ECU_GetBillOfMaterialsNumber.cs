@@ -1,7 +1,6 @@
 namespace EldaRix.Test.Legacy {
 using System.Xml.Serialization;
 
-using EldaRix.Document;
 
 /// <summary>
 /// Measure only: reads a value from the device without comparing it, so no expected value follows.

@@ -1,7 +1,6 @@
 namespace EldaRix.Test.Legacy {
 using System.Xml.Serialization;
 
-using EldaRix.Document;
 
 /// <summary>
 /// Measure only, taking just the device key.

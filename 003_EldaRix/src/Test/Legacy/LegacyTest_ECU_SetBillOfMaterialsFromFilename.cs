@@ -1,4 +1,3 @@
-using EldaRix.Document.SourceText;
 using System;
 using System.Xml.Serialization;
 

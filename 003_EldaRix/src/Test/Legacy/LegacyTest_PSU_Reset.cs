@@ -1,7 +1,6 @@
 namespace EldaRix.Test.Legacy {
 using System.Xml.Serialization;
 
-using EldaRix.Document;
 
 /// <summary>
 /// Command is issued to tell the application to write ctrl-C and reset into the power supply.

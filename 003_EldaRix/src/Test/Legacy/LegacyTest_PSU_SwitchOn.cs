@@ -1,7 +1,6 @@
 namespace EldaRix.Test.Legacy {
 using System.Xml.Serialization;
 
-using EldaRix.Document;
 
 /// <summary>
 /// Takes only the device key.

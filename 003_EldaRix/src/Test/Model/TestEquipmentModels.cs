@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using EldaRix.Collections;
-using EldaRix.EC3.Data;
 
 namespace EldaRix.Test.Model
 {
