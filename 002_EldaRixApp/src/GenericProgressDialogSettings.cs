@@ -81,6 +81,15 @@ namespace EldaRix.App
         }
 
         /// <summary>
+        /// Defines a new instance of the <see cref="GenericProgressDialogSettings"/> with a header and an
+        /// initial message, which the user may not cancel.
+        /// </summary>
+        public GenericProgressDialogSettings(string header, string initialprogressmessage)
+            : this(header, initialprogressmessage, false)
+        {
+        }
+
+        /// <summary>
         /// Defines a new instance of the <see cref="GenericProgressDialogSettings"/> with parameterized data
         /// </summary>
         public GenericProgressDialogSettings(string header, string initialprogressmessage, bool canusercancel)

@@ -323,14 +323,14 @@ namespace EldaRix.App.Comms
             {
                 switch (node.Value.Type)
                 {
-                    case DeviceSearchEngine.EventType.NewDevice:
+                    case DeviceSearchEngine.EventType.NewDeviceFound:
                         {
                             System.Console.WriteLine("data_syncsearceevnt() - new device");
                             m_searchengine_NewDeviceFound(node.Value.Device);
                             break;
                         }
-                    case DeviceSearchEngine.EventType.NewBoot: m_searchengine_NewBootDeviceFound(node.Value.Device); break;
-                    case DeviceSearchEngine.EventType.Lost: this.m_searchengine_DeviceLost(node.Value.Device); break;
+                    case DeviceSearchEngine.EventType.NewBootDeviceFound: m_searchengine_NewBootDeviceFound(node.Value.Device); break;
+                    case DeviceSearchEngine.EventType.DeviceLost: this.m_searchengine_DeviceLost(node.Value.Device); break;
                     default: break;
                 }
 
@@ -362,13 +362,13 @@ namespace EldaRix.App.Comms
                 t.AddLast(dev);
                 if (align)
                 {
-                    Log.Add(CommonEventType.Communication, "ECU-TYPE DEVICE FOUND!");
+                    Log.Add(CommonEventType.DeviceSearchNote, "ECU-TYPE DEVICE FOUND!");
                     if (this.NewECUDeviceDetected != null)
                         this.NewECUDeviceDetected(dev);
                 }
                 else
                 {
-                    Log.Add(CommonEventType.Communication, "INTERFACE-TYPE DEVICE FOUND!");
+                    Log.Add(CommonEventType.DeviceSearchNote, "INTERFACE-TYPE DEVICE FOUND!");
                     if (this.NewInterfaceDeviceDetected != null)
                         this.NewInterfaceDeviceDetected(dev);
                 }
@@ -383,7 +383,7 @@ namespace EldaRix.App.Comms
             if (dev == null)
                 return false;
 
-            if ((dev.Function & DeviceFunction.Interface) == DeviceFunction.Interface
+            if ((dev.Function & DeviceFunction.CANInterface) == DeviceFunction.CANInterface
                 && this.Settings.ConnectInterfacesAsECUs == false)
                 return false;
 
@@ -399,7 +399,7 @@ namespace EldaRix.App.Comms
             if (this.ECUDevices.Contains(dev))
                 this.DeviceLost(dev);
 
-            Log.Add(CommonEventType.Communication, "DEVICE IN BOOT RECOVERY MODE FOUND!");
+            Log.Add(CommonEventType.DeviceSearchNote, "DEVICE IN BOOT RECOVERY MODE FOUND!");
             this.BootModeDevices.AddLast(dev);
 
             if (this.NewDeviceInBootModeDetected != null)
@@ -474,7 +474,7 @@ namespace EldaRix.App.Comms
             // Only search entries whose status is Active are returned. Without an engine the
             // result is an empty list.
             foreach (Device d in allchildren)
-                if (d.Status == DeviceStatus.Active)
+                if (d.Status == DeviceStatus.Acquired)
                     result.AddLast(d);
 
             return result;

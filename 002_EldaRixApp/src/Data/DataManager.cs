@@ -114,13 +114,13 @@ namespace EldaRix.App.Data
         {
             switch (type)
             {
-                case VirtualECUType.PROJECT:
+                case VirtualECUType.ECU:
                     return GarriNex.Core.Projects.GetCurrentProjectECUDevice(key);
                     
-                case VirtualECUType.FILE:
-                case VirtualECUType.FILETEMPLATE:
+                case VirtualECUType.BinaryFile:
+                case VirtualECUType.ProjectDataBoxFile:
                     // For file types, the first file-based unit whose path matches the key is
-                    // returned, or null if none matches. PROJECT keys are looked up in the current
+                    // returned, or null if none matches. ECU keys are looked up in the current
                     // project instead of this list.
                     IEnumerable<VirtualECUFileBase> matches = from e in m_virtualecus.OfType<VirtualECUFileBase>().Cast<VirtualECUFileBase>()
                             where e.MatchesPath(key)
@@ -477,7 +477,7 @@ namespace EldaRix.App.Data
                         }
                         // The flag is checked again here because RunRealtimeOnce can take a while
                         // and a stop may have been requested meanwhile.
-                        if (!m_cancelcomms && (cnode.Value.ECU.PendingRealtimeEvent == ECUSystem.RealtimeEvent.NEWDATA))
+                        if (!m_cancelcomms && (cnode.Value.ECU.PendingRealtimeEvent == ECUSystem.RealtimeEvent.NewData))
                         {
                             cnode.Value.ECU.NotifyNewPendingRealtimeData();
                         }

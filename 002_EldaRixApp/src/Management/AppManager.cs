@@ -586,7 +586,7 @@ namespace EldaRix.App.Management
             GarriNex.Core.Data.DisconnectVirtualECUs(vecus, true);
             if (dev != null)
             {
-                dev.Status = DeviceStatus.Disconnected;
+                dev.Status = DeviceStatus.Lost;
             }
 
             on_deviceremoved(dev);
@@ -669,7 +669,7 @@ namespace EldaRix.App.Management
             if (localtemplateid != null)
             {
                 DeviceFileMatchRating localrating = localtemplateid.GetMatchRating(id.GetTemplateMatchProperties(localtemplateid));
-                if ((localrating ==  DeviceFileMatchRating.ExactMatch) || (localrating == DeviceFileMatchRating.CloseMatch))
+                if ((localrating ==  DeviceFileMatchRating.Perfect) || (localrating == DeviceFileMatchRating.NotIdeal))
                 {
                     if (knowntemplateid == null)
                     {
@@ -681,7 +681,7 @@ namespace EldaRix.App.Management
                         // it is more recent than the known one. On any other outcome the known
                         // template is kept.
                         DeviceFileComparison comparison = id.GetClosestMatchingTemplateFile(knowntemplateid, localtemplateid);
-                        if (comparison == DeviceFileComparison.FirstIsMoreRecent)
+                        if (comparison == DeviceFileComparison.FileBIsBest)
                         {
                             knowntemplateid = localtemplateid;
                         }
@@ -1066,9 +1066,9 @@ namespace EldaRix.App.Management
 
             switch (vecu.Type)
             {
-                case VirtualECUType.PhysicalDevice:
+                case VirtualECUType.ECU:
                     VirtualECUDevice vecudevice = vecu as VirtualECUDevice;
-                    // This assumes that a PhysicalDevice type is always a VirtualECUDevice.
+                    // This assumes that an ECU type is always a VirtualECUDevice.
                     // Otherwise the as-cast yields null here.
                     return vecudevice.Identifier.HardwareId;
                 default:
@@ -1086,7 +1086,7 @@ namespace EldaRix.App.Management
 
             switch (vecu.Type)
             {
-                case VirtualECUType.PhysicalDevice:
+                case VirtualECUType.ECU:
                     // Without a project, or for a device that is not in the project, the label
                     // falls to the temporary-ECU text.
                     ProjectDeviceType type = ProjectDeviceType.Unrelated;
@@ -1125,7 +1125,7 @@ namespace EldaRix.App.Management
 
             switch (vecu.Type)
             {
-                case VirtualECUType.PhysicalDevice:
+                case VirtualECUType.ECU:
                     VirtualECUDevice vecudevice = vecu as VirtualECUDevice;
                     return vecudevice.Identifier.SoftwareId;
                 default:

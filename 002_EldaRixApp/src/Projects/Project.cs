@@ -17,7 +17,6 @@ using System.Security.Principal;
 
 namespace EldaRix.App.Projects
 {
-    [XmlRoot("Project")]
     public abstract partial class Project : IComparable<Project>
     {
         // Save and Load

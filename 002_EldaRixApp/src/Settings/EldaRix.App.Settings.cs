@@ -207,58 +207,58 @@ namespace EldaRix.App.Settings
         }
 
         /// <summary>
-        /// Only exact bit rates are recognised. Any other value, such as 83333, maps to CANDefault.
+        /// Only exact bit rates are recognised. Any other value, such as 83333, maps to Default.
         /// </summary>
         public static EldaRix.IO.CANBaudRate GetStandardCANBaudRateFromBitsPerSecond(int bits)
         {
             switch (bits)
             {
                 case 10000:
-                    return EldaRix.IO.CANBaudRate.Kbits10;
+                    return EldaRix.IO.CANBaudRate.At10kbps;
                 case 20000:
-                    return EldaRix.IO.CANBaudRate.Kbits20;
+                    return EldaRix.IO.CANBaudRate.At20kbps;
                 case 50000:
-                    return EldaRix.IO.CANBaudRate.Kbits50;
+                    return EldaRix.IO.CANBaudRate.At50kbps;
                 case 100000:
-                    return EldaRix.IO.CANBaudRate.Kbits100;
+                    return EldaRix.IO.CANBaudRate.At100kbps;
                 case 125000:
-                    return EldaRix.IO.CANBaudRate.Kbits125;
+                    return EldaRix.IO.CANBaudRate.At125kbps;
                 case 250000:
-                    return EldaRix.IO.CANBaudRate.Kbits250;
+                    return EldaRix.IO.CANBaudRate.At250kbps;
                 case 500000:
-                    return EldaRix.IO.CANBaudRate.Kbits500;
+                    return EldaRix.IO.CANBaudRate.At500kbps;
                 case 750000:
-                    return EldaRix.IO.CANBaudRate.Kbits750;
+                    return EldaRix.IO.CANBaudRate.At750kbps;
                 case 1000000:
-                    return EldaRix.IO.CANBaudRate.Kbits1000;
+                    return EldaRix.IO.CANBaudRate.At1000kbps;
                 default:
-                    return EldaRix.IO.CANBaudRate.CANDefault;
+                    return EldaRix.IO.CANBaudRate.Default;
             }
         }
         /// <summary>
-        /// Kbits500 has no case of its own and falls into the default, so it returns 500000 along
-        /// with CANDefault and any unlisted rate. A round trip from 500000 gives Kbits500 and then
+        /// At500kbps has no case of its own and falls into the default, so it returns 500000 along
+        /// with Default and any unlisted rate. A round trip from 500000 gives At500kbps and then
         /// 500000 again.
         /// </summary>
         public static int GetBitsPerSecondFromStandardCANBaudRate(EldaRix.IO.CANBaudRate rate)
         {
             switch (rate)
             {
-                case EldaRix.IO.CANBaudRate.Kbits10:
+                case EldaRix.IO.CANBaudRate.At10kbps:
                     return 10000;
-                case EldaRix.IO.CANBaudRate.Kbits20:
+                case EldaRix.IO.CANBaudRate.At20kbps:
                     return 20000;
-                case EldaRix.IO.CANBaudRate.Kbits50:
+                case EldaRix.IO.CANBaudRate.At50kbps:
                     return 50000;
-                case EldaRix.IO.CANBaudRate.Kbits100:
+                case EldaRix.IO.CANBaudRate.At100kbps:
                     return 100000;
-                case EldaRix.IO.CANBaudRate.Kbits125:
+                case EldaRix.IO.CANBaudRate.At125kbps:
                     return 125000;
-                case EldaRix.IO.CANBaudRate.Kbits250:
+                case EldaRix.IO.CANBaudRate.At250kbps:
                     return 250000;
-                case EldaRix.IO.CANBaudRate.Kbits750:
+                case EldaRix.IO.CANBaudRate.At750kbps:
                     return 750000;
-                case EldaRix.IO.CANBaudRate.Kbits1000:
+                case EldaRix.IO.CANBaudRate.At1000kbps:
                     return 1000000;
                 default:
                     return 500000;
@@ -270,24 +270,24 @@ namespace EldaRix.App.Settings
             switch (userrate)
             {
                 case UserCANBaudRate.Kbits250:
-                    return EldaRix.IO.CANBaudRate.Kbits250;
+                    return EldaRix.IO.CANBaudRate.At250kbps;
                 case UserCANBaudRate.Kbits500:
-                    return EldaRix.IO.CANBaudRate.Kbits500;
+                    return EldaRix.IO.CANBaudRate.At500kbps;
                 case UserCANBaudRate.Kbits1000:
-                    return EldaRix.IO.CANBaudRate.Kbits1000;
+                    return EldaRix.IO.CANBaudRate.At1000kbps;
                 default:
-                    return EldaRix.IO.CANBaudRate.Kbits500;
+                    return EldaRix.IO.CANBaudRate.At500kbps;
             }
         }
         public static UserCANBaudRate GetUserBaudRateFromStandardCANBaudRate(EldaRix.IO.CANBaudRate rate)
         {
             switch (rate)
             {
-                case EldaRix.IO.CANBaudRate.Kbits250:
+                case EldaRix.IO.CANBaudRate.At250kbps:
                     return UserCANBaudRate.Kbits250;
-                case EldaRix.IO.CANBaudRate.Kbits500:
+                case EldaRix.IO.CANBaudRate.At500kbps:
                     return UserCANBaudRate.Kbits500;
-                case EldaRix.IO.CANBaudRate.Kbits1000:
+                case EldaRix.IO.CANBaudRate.At1000kbps:
                     return UserCANBaudRate.Kbits1000;
                 default:
                     return UserCANBaudRate.Kbits500;

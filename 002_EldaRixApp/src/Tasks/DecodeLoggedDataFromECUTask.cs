@@ -42,7 +42,7 @@ namespace EldaRix.App.Tasks
 			RawPathname = rawfile;
 
 			CanCreateFolder = true;
-			SuspendResumeMode = DataLoggerReportSuspendResumeMode.Both;
+			SuspendResumeMode = DataLoggerReportSuspendResumeMode.NewFile;
 			TimebaseUnit = RecordedTimebaseUnit.Seconds;
 			ZeroTime = true;
 			OpenFolderOnCompletion = true;
@@ -158,7 +158,7 @@ namespace EldaRix.App.Tasks
 			{
 				case DecodeLoggedDataFromECUSettings.OutputFormat.CommaSeparatedValue65K:
 					m_logger.WriteCSVReportFiles(m_settings.OutputFolder, m_settings.FilenamePrefix, m_settings.FilenameExtension, true,
-						m_settings.SuspendResumeMode, m_settings.ZeroTime, m_settings.TimebaseUnit, DataLoggerTimebase.EachReading, out createdpathnames);
+						m_settings.SuspendResumeMode, m_settings.ZeroTime, m_settings.TimebaseUnit, DataLoggerTimebase.SessionTime, out createdpathnames);
 					break;
 			}
 

@@ -348,7 +348,7 @@ namespace EldaRix.App.Tasks
             get
             {
                 // m_virtualecu itself is assumed non-null, which both constructors enforce.
-                if (m_virtualecu.ECU == null) return SystemResult.BadContext;
+                if (m_virtualecu.ECU == null) return SystemResult.InvalidTransaction;
                 return m_virtualecu.ECU.LastTransactionResult;
             }
         }
@@ -447,43 +447,39 @@ namespace EldaRix.App.Tasks
         /// <returns>Task result to use as a result from the task.</returns>
         protected Status resultfromECUresult(SystemResult ecuresult)
         {
-            // Unexpected responses count as timeouts and missing responses count as invalid
-            // responses. Any unlisted result becomes BadContext.
+            // Bad and missing responses both count as invalid responses. Any unlisted result
+            // becomes BadContext.
             switch (ecuresult)
             {
-                case SystemResult.OK:
+                case SystemResult.Success:
                     return Status.Success;
-                case SystemResult.Busy:
-                case SystemResult.NoAccess_InvalidState:
+                case SystemResult.SystemBusy:
+                case SystemResult.DeviceBusy:
                     return Status.Busy;
-                case SystemResult.NoAccess_ProxyERROR:
-                case SystemResult.NoAccess_LocalOpenFailed:
-                case SystemResult.Error_ConnectionFailed:
+                case SystemResult.NoPort:
+                case SystemResult.NoDevice:
                     return Status.Disconnected;
-                case SystemResult.Error_Timeout:
-                case SystemResult.Error_UnexpectedResponse:
+                case SystemResult.TimeOut:
                     return Status.TimeOut;
-                case SystemResult.Error_SecurityBlocked:
+                case SystemResult.SecurityLocked:
                     return Status.SecurityLocked;
-                case SystemResult.Error_PINRequired:
+                case SystemResult.PINCoded:
                     return Status.PINCoded;
-                case SystemResult.Error_InvalidResponse:
-                case SystemResult.Error_NoResponse:
+                case SystemResult.BadResponse:
+                case SystemResult.NoResponse:
                     return Status.InvalidResponse;
-                case SystemResult.Error_ChecksumFailure:
+                case SystemResult.CheckSumFail:
                     return Status.CheckSumError;
-                case SystemResult.Error_InterfaceError:
+                case SystemResult.Layer1Error:
                     return Status.InterfaceError;
-                case SystemResult.Error_ECUError:
+                case SystemResult.NoProgramVoltage:
                     return Status.ECUError;
-                case SystemResult.Error_ModeFailure:
-                case SystemResult.Error_ResponseIncorrect:
-                case SystemResult.Error_AccessFailure:
-                case SystemResult.NoAccess_Guarddown:
+                case SystemResult.MemoryAccessFail:
+                case SystemResult.Layer2Error:
                     return Status.FailedAccess;
-                case SystemResult.Error_ReadOnly:
+                case SystemResult.WriteFail:
                     return Status.ReadOnly;
-                case SystemResult.Error_Cancelled:
+                case SystemResult.Cancelled:
                     return Status.Cancelled;
                 default:
                     return Status.BadContext;
@@ -638,7 +634,7 @@ namespace EldaRix.App.Tasks
             // Clears any previous load list before SetupLoad fills it for this binary file.
             m_virtualecu.ECU.ClearLoadDataList();
             Data.SetupLoad(m_virtualecu.ECU);
-            m_virtualecu.ECU.LoadData(TransactionRunMode.SinglePortTransferOnly);
+            m_virtualecu.ECU.LoadData(TransactionRunMode.NewThreadButDontStart);
             // A null current transaction means LoadData did not start a transaction, and no dialog
             // is shown.
             if (m_virtualecu.ECU.CurrentTransaction == null)

@@ -49,7 +49,7 @@ namespace EldaRix.App.Tasks
 			m_capacity = 0;
 			byte mode; uint cap; byte max; byte fitted; byte recording; byte pointer; ushort stime;
 			r = m_virtualecu.ECU.GetDataLoggerProperties(out mode, out cap, out max, out fitted, out recording, out pointer, out stime);
-			if (r == SystemResult.NoError)
+			if (r == SystemResult.Success)
 			{
 				// The logger reports capacity in kilobytes, so 64 becomes 65536 bytes.
 				m_capacity = cap * 1024;
@@ -58,7 +58,7 @@ namespace EldaRix.App.Tasks
 			// Only a failed clear request ends the task early; the erase itself finishes later and
 			// is polled for in dotask.
 			r = m_virtualecu.ECU.ClearLogging();
-			if (r != SystemResult.NoError)
+			if (r != SystemResult.Success)
 			{
 				Result = resultfromECUresult(r);
 				return;
@@ -80,7 +80,7 @@ namespace EldaRix.App.Tasks
 		protected void dotask()
 		{
 			byte mode = 0x00;
-			uint capacity = 0, used = 0;
+			uint used = 0, address = 0;
 
 			bool initialised = false;
 
@@ -90,13 +90,13 @@ namespace EldaRix.App.Tasks
 			// Wait until the data has been erased, or the timeout is reached
 			while (now - starttime <= MaximumTimeout)
 			{
-				SystemResult r = m_virtualecu.ECU.GetLoggingSystemStatus(ref mode, ref capacity, ref used);
-				if (r == SystemResult.NoError)
+				SystemResult r = m_virtualecu.ECU.GetLoggingSystemStatus(out mode, out used, out address);
+				if (r == SystemResult.Success)
 				{
 					if (!initialised)
 					{
 						GenericProgressDialogSettings settings = new GenericProgressDialogSettings(
-							TextDefaultInitialHeader, TextDefaultProgressMessage, m_capacity);
+							TextDefaultInitialHeader, TextDefaultProgressMessage, m_capacity, false);
 						// The first good status read sets the dialog range to the full capacity.
 						OnResetProgress(settings);
 						initialised = true;

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using EldaRix.IO;
 using EldaRix.VirtualECUManagement;
 
@@ -61,6 +62,14 @@ namespace EldaRix.App.Tasks
             m_set = true;
         }
 
+        protected override void loaddefaulttext()
+        {
+            base.loaddefaulttext();
+            this.TextDefaultInitialHeader = (string)GarriNex.GetText("Str_CommsTask_FastDiskLoggerCANLoad_Header");
+            this.TextDefaultInitialMessage = (string)GarriNex.GetText("Str_CommsTask_FastDiskLoggerCANLoad_Initial");
+            this.TextDefaultProgressMessage = (string)GarriNex.GetText("Str_CommsTask_FastDiskLoggerCANLoad_Progress");
+        }
+
         protected override void run()
         {
             // Without SetupLoad, run returns at once and leaves Result untouched.
@@ -68,6 +77,37 @@ namespace EldaRix.App.Tasks
             {
                 return;
             }
+
+            System.IO.Directory.CreateDirectory(this.OutputFolder);
+
+            // The files are loaded one after another on a background thread, while the progress
+            // box shows the bytes of all of them (each logger file is 64 KiB).
+            Thread workerthread = new Thread(dotask);
+            workerthread.IsBackground = true;
+            GenericProgressDialogSettings info = new GenericProgressDialogSettings(this.TextDefaultInitialHeader,
+                this.TextDefaultInitialMessage, (double)this.NumberFiles * 65536, false);
+            info.WorkerThread = workerthread;
+            this.ShowProgress(info);
+        }
+
+        /// <summary>
+        /// Loads each file of the range into OutputFolder as XXXXXXXX.raw (file number in hex).
+        /// The first failed file ends the load with its result.
+        /// </summary>
+        protected void dotask()
+        {
+            SystemResult r = SystemResult.Success;
+            for (uint nfile = 0; nfile < this.NumberFiles && r == SystemResult.Success; nfile++)
+            {
+                uint filenumber = this.StartFile + nfile;
+                string path = System.IO.Path.Combine(this.OutputFolder, string.Format("{0:X08}.raw", filenumber));
+                m_virtualecu.ECU.CurrentHighSpeedTransfer = new ECUSystem.DiskLoggerFileReadProperties(this.CANCaptureId, filenumber, path, false);
+                r = m_virtualecu.ECU.LoadDiskLoggerFile(TransactionRunMode.ThisThread);
+                m_currentload += 65536;
+            }
+
+            this.Result = base.resultfromECUresult(r);
+            this.CloseProgressBox();
         }
 
         protected override void ecu_transactioncomplete(ECUSystem ecu, TransactionType type)
@@ -79,7 +119,7 @@ namespace EldaRix.App.Tasks
         {
             switch (type)
             {
-                case TransactionType.LoadCANManual:
+                case TransactionType.LoadDataHighSpeed:
                     // Progress is shown as one running total: the offset of earlier loads plus the
                     // current transfer's count.
                     this.OnNewProgress(m_currentload + current, this.TextDefaultProgressMessage);

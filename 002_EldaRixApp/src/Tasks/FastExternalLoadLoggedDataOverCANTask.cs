@@ -38,10 +38,10 @@ namespace EldaRix.App.Tasks
         public static CANBaudRate DefautBaseSpeed
         {
             get { return m_defaultbasespeed; }
-            // CANAdaptorInvalid is rejected, because run depends on the defaults being real rates.
-            set { if (value == CANBaudRate.CANAdaptorInvalid) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultBaseSpeed - Must be a specific value."); else m_defaultbasespeed = value; }
+            // Default is rejected, because run depends on the defaults being real rates.
+            set { if (value == CANBaudRate.Default) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultBaseSpeed - Must be a specific value."); else m_defaultbasespeed = value; }
         }
-        protected static CANBaudRate m_defaultbasespeed = CANBaudRate.Speed500Kps;
+        protected static CANBaudRate m_defaultbasespeed = CANBaudRate.At500kbps;
 
         /// <summary>
         /// The default bit-rate to be used for all new instances of FastLoadLoggedDataOverCANTask
@@ -49,11 +49,11 @@ namespace EldaRix.App.Tasks
         public static CANBaudRate DefautLoadSpeed
         {
             get { return m_defaultloadspeed; }
-            // CANAdaptorInvalid is rejected, because run falls back to this default when LoadSpeed
+            // Default is rejected, because run falls back to this default when LoadSpeed
             // is invalid.
-            set { if (value == CANBaudRate.CANAdaptorInvalid) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultLoadSpeed - Must be a specific value."); else m_defaultloadspeed = value; }
+            set { if (value == CANBaudRate.Default) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultLoadSpeed - Must be a specific value."); else m_defaultloadspeed = value; }
         }
-        protected static CANBaudRate m_defaultloadspeed = CANBaudRate.Speed500Kps;
+        protected static CANBaudRate m_defaultloadspeed = CANBaudRate.At500kbps;
 
         /// <summary>
         /// The bit-rate to normal load to and from while the fast data transfer is being conducted - setup before calling Start
@@ -80,10 +80,10 @@ namespace EldaRix.App.Tasks
             {
                 // The three partial results all mean the raw logger data arrived, even though a
                 // later step failed.
-                if (Result == CANECUFastDataLoadProcessResult.Complete ||
-                    Result == CANECUFastDataLoadProcessResult.LoggerCompleteLoggerSendError ||
-                    Result == CANECUFastDataLoadProcessResult.LoggerCompleteLoggerSendAbort ||
-                    Result == CANECUFastDataLoadProcessResult.LoadingCompleteLoggerError)
+                if (Result == CANECUFastDataLoadProcessResult.Success ||
+                    Result == CANECUFastDataLoadProcessResult.FailedToDefaultECUSpeed ||
+                    Result == CANECUFastDataLoadProcessResult.FailedToDefaultInterfaceSpeed ||
+                    Result == CANECUFastDataLoadProcessResult.FailedToStopCapture)
                 {
                     return true;       //  We at least got the logger data back
                 }
@@ -126,7 +126,7 @@ namespace EldaRix.App.Tasks
             CANBaudRate loadspeed = this.LoadSpeed;
 
             // Only the load speed falls back to the default; BaseSpeed is passed on unchecked.
-            if (loadspeed == CANBaudRate.CANAdaptorInvalid)
+            if (loadspeed == CANBaudRate.Default)
             {
                 loadspeed = DefautLoadSpeed;
             }
@@ -150,7 +150,7 @@ namespace EldaRix.App.Tasks
             // This starts the asyn process. DO NOT nest this in a try..catch
             if (m_config.StartFastLoad() == false)
             {
-                this.Result = CANECUFastDataLoadProcessResult.BaseCANInterfaceFault;
+                this.Result = CANECUFastDataLoadProcessResult.NoUSBInterface;
                 return;
             }
 

@@ -26,9 +26,9 @@ namespace EldaRix.App.Tasks
         public static CANBaudRate DefautLoadSpeed
         {
             get { return m_defaultloadspeed; }
-            set { if (value == CANBaudRate.CANAdaptorInvalid) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultLoadSpeed - Must be a specific value."); else m_defaultloadspeed = value; }
+            set { if (value == CANBaudRate.Default) throw new Exception("FastExternalLoadLoggedDataOverCANTask.DefaultLoadSpeed - Must be a specific value."); else m_defaultloadspeed = value; }
         }
-        protected static CANBaudRate m_defaultloadspeed = CANBaudRate.Speed500Kps;
+        protected static CANBaudRate m_defaultloadspeed = CANBaudRate.At500kbps;
 
         /// <summary>
         /// The bit-rate used for the fast data transfer - setup before calling Run
@@ -109,7 +109,7 @@ namespace EldaRix.App.Tasks
             long byteswanted = (long)m_logger.Sectors.Count * 65536;
 
             // Do the load
-            m_virtualecu.ECU.LoadDataHighSpeed(TransactionRunMode.Asynchronous);
+            m_virtualecu.ECU.LoadDataHighSpeed(TransactionRunMode.NewThreadButDontStart);
 
             // This is usually just a transaction fail
             if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -156,7 +156,7 @@ namespace EldaRix.App.Tasks
         {
             switch (type)
             {
-                case TransactionType.LoadCANManual:
+                case TransactionType.LoadDataHighSpeed:
                     this.OnNewProgress(current, this.TextDefaultProgressMessage);
                     break;
             }

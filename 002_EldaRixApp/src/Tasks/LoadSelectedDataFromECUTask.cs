@@ -37,7 +37,7 @@ namespace EldaRix.App.Tasks
             }
 
             // Do the operation
-            m_virtualecu.ECU.LoadData(TransactionRunMode.Asynchronous);
+            m_virtualecu.ECU.LoadData(TransactionRunMode.NewThreadButDontStart);
             
             // This is usually just a transaction fail
             if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -87,8 +87,8 @@ namespace EldaRix.App.Tasks
         {
             switch (type)
             {
-                // Only Retrieve progress is shown here; other transaction types are ignored.
-                case TransactionType.Retrieve:
+                // Only LoadData progress is shown here; other transaction types are ignored.
+                case TransactionType.LoadData:
                     this.OnNewProgress(current, this.TextDefaultProgressMessage);
                     break;
             }

@@ -11,7 +11,7 @@ namespace EldaRix.App.Tasks
         /// <summary>
         /// Stays null until a SetData call succeeds; run refuses to start without it.
         /// </summary>
-        protected Data.BinaryFile m_data;
+        protected EldaRix.Data.BinaryFile m_data;
 
         public SendAllDataToECUTask(Device dev) : base(dev)
         {
@@ -33,7 +33,7 @@ namespace EldaRix.App.Tasks
         /// <summary>
         /// A null argument clears the data and resets Result to None, yet still returns true.
         /// </summary>
-        public bool SetData(Data.BinaryFile data)
+        public bool SetData(EldaRix.Data.BinaryFile data)
         {
             m_data = data;
             this.Result = m_data == null ? Status.None : Status.Ready;
@@ -47,7 +47,7 @@ namespace EldaRix.App.Tasks
         {
             try
             {
-                m_data = new Data.BinaryFile(pathname);
+                m_data = new EldaRix.Data.BinaryFile(pathname);
                 this.Result = Status.Ready;
                 return true;
             }
@@ -65,7 +65,7 @@ namespace EldaRix.App.Tasks
         {
             try
             {
-                m_data = new Data.BinaryFile(stream);
+                m_data = new EldaRix.Data.BinaryFile(stream);
                 this.Result = Status.Ready;
                 return true;
             }
@@ -94,7 +94,7 @@ namespace EldaRix.App.Tasks
             m_data.SetupSend(m_virtualecu.ECU);
 
             // Do the send operation. Containing task has taken care of suspending comms while we operate.
-            m_virtualecu.ECU.SendData(TransactionRunMode.Asynchronous);
+            m_virtualecu.ECU.SendData(TransactionRunMode.NewThreadButDontStart);
 
             // This is usually just a transaction fail
             if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -134,7 +134,7 @@ namespace EldaRix.App.Tasks
             switch (type)
             {
                 // Only Send progress is passed to the dialog.
-                case TransactionType.Send:
+                case TransactionType.SendData:
                     this.OnNewProgress(current, this.TextDefaultProgressMessage);
                     break;
             }

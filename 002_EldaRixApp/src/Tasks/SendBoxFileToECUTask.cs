@@ -215,7 +215,7 @@ namespace EldaRix.App.Tasks
                 // Test code transformation
                 try
                 {
-                    Data.BinaryFile boxdata = new Data.BinaryFile(this.m_boxfile.DataExtractedPath);
+                    EldaRix.Data.BinaryFile boxdata = new EldaRix.Data.BinaryFile(this.m_boxfile.DataExtractedPath);
                     // BaseOffset sets the address the data's index 0 is placed at when the file is
                     // added to the code document.
                     boxdata.BaseOffset = m_virtualecu.Template.Properties.DataOffsetAddress;

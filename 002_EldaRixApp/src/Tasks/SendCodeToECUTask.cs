@@ -51,7 +51,7 @@ namespace EldaRix.App.Tasks
         /// </summary>
         public bool AddCode(string pathname)
         {
-            if (m_codebuffer.Import(pathname, null, true, 0) != IntelHexReadResult.OK)
+            if (m_codebuffer.Import(pathname, null, true, 0) != IntelHexReadResult.Complete)
             {
                 this.Result = Status.None;
                 return false;
@@ -63,7 +63,7 @@ namespace EldaRix.App.Tasks
 
         public bool AddCode(System.IO.Stream instream)
         {
-            if (m_codebuffer.Import(instream, null, true, 0) != IntelHexReadResult.OK)
+            if (m_codebuffer.Import(instream, null, true, 0) != IntelHexReadResult.Complete)
             {
                 this.Result = Status.None;
                 return false;
@@ -75,7 +75,7 @@ namespace EldaRix.App.Tasks
 
         public bool AddCode(string pathname, AbsoluteAddressRange maskrange)
         {
-            if (m_codebuffer.Import(pathname, maskrange, true, 0) != IntelHexReadResult.OK)
+            if (m_codebuffer.Import(pathname, maskrange, true, 0) != IntelHexReadResult.Complete)
             {
                 this.Result = Status.None;
                 return false;
@@ -87,7 +87,7 @@ namespace EldaRix.App.Tasks
 
         public bool AddCode(System.IO.Stream instream, AbsoluteAddressRange maskrange)
         {
-            if (m_codebuffer.Import(instream, maskrange, true, 0) != IntelHexReadResult.OK)
+            if (m_codebuffer.Import(instream, maskrange, true, 0) != IntelHexReadResult.Complete)
             {
                 this.Result = Status.None;
                 return false;
@@ -138,7 +138,7 @@ namespace EldaRix.App.Tasks
 
             // Erase first - Must be run in asynchronous transaction mode
 
-            m_virtualecu.ECU.EraseCode(TransactionRunMode.Asynchronous);
+            m_virtualecu.ECU.EraseCode(TransactionRunMode.NewThreadButDontStart);
             
             // This is usually just a transaction fail
             if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -166,7 +166,7 @@ namespace EldaRix.App.Tasks
 
             if (this.Result == Status.Success)
             {
-                m_virtualecu.ECU.SendCode(TransactionRunMode.Asynchronous);
+                m_virtualecu.ECU.SendCode(TransactionRunMode.NewThreadButDontStart);
 
                 // This is usually just a transaction fail
                 if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -205,7 +205,7 @@ namespace EldaRix.App.Tasks
         {
             switch (type)
             {
-                case TransactionType.Erase:
+                case TransactionType.EraseCode:
 
                     // If we were setup for indeterminate progress, but now we have a total, switch.
 

@@ -35,7 +35,7 @@ namespace EldaRix.App.Tasks
             }
 
             // Do the operation
-            m_virtualecu.ECU.SendData(TransactionRunMode.Asynchronous);
+            m_virtualecu.ECU.SendData(TransactionRunMode.NewThreadButDontStart);
 
             // This is usually just a transaction fail
             if (m_virtualecu.ECU.CurrentTransaction == null)
@@ -72,9 +72,9 @@ namespace EldaRix.App.Tasks
         {
             switch (type)
             {
-                // Only Retrieve-type progress updates reach the dialog here, so progress from the
+                // Only LoadData-type progress updates reach the dialog here, so progress from the
                 // send transaction itself is not shown.
-                case TransactionType.Retrieve:
+                case TransactionType.LoadData:
                     this.OnNewProgress(current, this.TextDefaultProgressMessage);
                     break;
             }

@@ -125,16 +125,16 @@ namespace EldaRix.App.Templates {
             LoadedTemplate t = getloadedtemplatewithfileid(templateid); if (t != null) { return t; } // Template already loaded.
             Ec3Document c = null; DocumentErrorLevel err = default(DocumentErrorLevel); 
             switch (templateid.Type) {
-                case DeviceTemplateType.EC3Exclusive:
+                case DeviceTemplateType.EC3:
                     c = Ec3Document.Read(templateid.Path);
                     break;
-                case DeviceTemplateType.EC2CompatibleSimple:
+                case DeviceTemplateType.EC2:
                     Ec2ToEc3Converter ec2convert = new Ec2ToEc3Converter();
-                    c = ec2convert.Convert(templateid.Path, DocumentErrorLevel.Severe, ref err);
-                    // The conversion is run at Severe level. The caller gets witherrors = true for
-                    // Error, Severe or Unrecoverable results, while the converted document is
+                    c = ec2convert.Convert(templateid.Path, DocumentErrorLevel.StructuralError, ref err);
+                    // The conversion is run at StructuralError level. The caller gets witherrors = true
+                    // for relational, structural or syntax errors, while the converted document is
                     // still kept and returned if one was produced.
-                    if (err == DocumentErrorLevel.Error || err == DocumentErrorLevel.Severe || err == DocumentErrorLevel.Unrecoverable) { witherrors = true; }
+                    if (err == DocumentErrorLevel.RelationalError || err == DocumentErrorLevel.StructuralError || err == DocumentErrorLevel.SyntaxError) { witherrors = true; }
                     break;
             }
             // A null result happens when the reader or converter yields nothing, or when the
