@@ -122,7 +122,7 @@ namespace EldaRix.UX
         public static UserMessageResponse ShowSystemMessageBoxNoStringTable(string header, string information, string message, UserMessageType type)
         {
             MessageBoxImage image = MessageBoxImage.None;
-            if ((type & UserMessageType.Question) == UserMessageType.Question)
+            if ((type & UserMessageType.Query) == UserMessageType.Query)
             {
                 image = MessageBoxImage.Question;
             }
@@ -134,15 +134,15 @@ namespace EldaRix.UX
             {
                 image = MessageBoxImage.Exclamation;
             }
-            if ((type & UserMessageType.StopError) == UserMessageType.StopError)
+            if ((type & UserMessageType.CriticalWarning) == UserMessageType.CriticalWarning)
             {
                 image = MessageBoxImage.Hand;
             }
 
             MessageBoxButton button = MessageBoxButton.OK;
-            if ((type & UserMessageType.ButtonChoice_YesNo) == UserMessageType.ButtonChoice_YesNo)
+            if ((type & UserMessageType.YesNo) == UserMessageType.YesNo)
             {
-                if ((type & UserMessageType.ButtonChoice_HasCancel) == UserMessageType.ButtonChoice_HasCancel)
+                if ((type & UserMessageType.Cancel) == UserMessageType.Cancel)
                 {
                     button = MessageBoxButton.YesNoCancel;
                 }
@@ -151,7 +151,7 @@ namespace EldaRix.UX
                     button = MessageBoxButton.YesNo;
                 }
             }
-            else if ((type & UserMessageType.ButtonChoice_HasCancel) == UserMessageType.ButtonChoice_HasCancel)
+            else if ((type & UserMessageType.Cancel) == UserMessageType.Cancel)
             {
                 button = MessageBoxButton.OKCancel;
             }
@@ -178,7 +178,7 @@ namespace EldaRix.UX
             {
                 case MessageBoxResult.OK:
                 case MessageBoxResult.Yes:
-                    return UserMessageResponse.Yes;
+                    return UserMessageResponse.OK;
 
                 case MessageBoxResult.No:
                     return UserMessageResponse.No;
@@ -197,22 +197,22 @@ namespace EldaRix.UX
         {
             switch (message)
             {
-                case StandardUserMessage.RegistrySettingsLoadFailed:
+                case StandardUserMessage.StartApp_FailedToLoadRegistrySettings:
                     return GarriNex.ShowUserMessage("Str_Message_FailedToLoadRegistrySettings_Header",
-                        information, "Str_Message_FailedToLoadRegistrySettings_Content", UserMessageType.StopError);
+                        information, "Str_Message_FailedToLoadRegistrySettings_Content", UserMessageType.CriticalWarning);
 
-                case StandardUserMessage.ProjectLoadFailed:
+                case StandardUserMessage.ProjectControl_FailedToOpenProjectFile:
                     return GarriNex.ShowUserMessage("Str_Message_FailedToLoadProject_Header",
-                        information, "Str_Message_FailedToLoadProject_Content", UserMessageType.StopError);
+                        information, "Str_Message_FailedToLoadProject_Content", UserMessageType.CriticalWarning);
 
-                case StandardUserMessage.ProjectTemplatesLoadFailed:
+                case StandardUserMessage.ProjectControl_FailedToLoadProjectTemplates:
                     return GarriNex.ShowUserMessage("Str_Message_FailedToLoadProjectTemplates_Header",
-                            information, "Str_Message_FailedToLoadProjectTemplates_Content", UserMessageType.StopError);
+                            information, "Str_Message_FailedToLoadProjectTemplates_Content", UserMessageType.CriticalWarning);
 
                 case StandardUserMessage.GenericProgress_CancelTask:
                     return GarriNex.ShowUserMessage("Str_Message_GenericProgress_CancelTask_Header",
-                        information, "Str_Message_GenericProgress_CancelTask_Content", UserMessageType.ButtonChoice_YesNo
-                        | UserMessageType.ButtonChoice_HasCancel | UserMessageType.Question);
+                        information, "Str_Message_GenericProgress_CancelTask_Content", UserMessageType.YesNo
+                        | UserMessageType.Cancel | UserMessageType.Query);
 
             }
             return UserMessageResponse.Cancel;

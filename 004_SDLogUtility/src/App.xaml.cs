@@ -52,7 +52,7 @@ namespace SDLogUtility
                     // every value is compared in upper case.
                     string ArgumentLine = args[a].Trim(new char[] { ' ', '/', '-', '\t', '\n', '\r' }).ToUpperInvariant();
                     string key = null, value = null;
-                    EldaRix.StringUtility.SingleSplit(ArgumentLine, ":", ref key, ref value); 
+                    EldaRix.StringUtility.SingleSplit(ArgumentLine, ":", out key, out value); 
                     // Arguments missing either a key or a value are ignored.
                     if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
                     {
@@ -118,8 +118,8 @@ namespace SDLogUtility
                 return;
             }
             // The question is asked only when no mode was given and PATH points at nothing.
-            // Answering No keeps the mode Unknown so the file picker below runs.
-            if (App.Mode == ToolMode.Unknown && (!Directory.Exists(App.Path)) && (!File.Exists(App.Path)))
+            // Answering No keeps the mode Prompt so the file picker below runs.
+            if (App.Mode == ToolMode.Prompt && (!Directory.Exists(App.Path)) && (!File.Exists(App.Path)))
             {
                 MessageBoxResult result = MessageBox.Show("Load data from a Connected ECU?\n\nClick No to load from a file or SD-Card connected to the PC.", "Online Mode?", MessageBoxButton.YesNoCancel);
                 if (result == MessageBoxResult.Cancel)
@@ -127,16 +127,16 @@ namespace SDLogUtility
                     this.Shutdown();
                     return;
                 }
-                else App.Mode = ((result == MessageBoxResult.Yes) ? ToolMode.ECU : ToolMode.Unknown);
+                else App.Mode = ((result == MessageBoxResult.Yes) ? ToolMode.ECU : ToolMode.Prompt);
             }
             // An existing file means a .zraw capture, and an existing directory means an SD card
             // folder.
-            if (App.Mode == ToolMode.Unknown && File.Exists(App.Path)) App.Mode = ToolMode.ZRaw; 
-            if (App.Mode == ToolMode.Unknown && Directory.Exists(App.Path))
+            if (App.Mode == ToolMode.Prompt && File.Exists(App.Path)) App.Mode = ToolMode.ZRaw; 
+            if (App.Mode == ToolMode.Prompt && Directory.Exists(App.Path))
             {
                 App.Mode = ToolMode.SDCard;
             }
-            if (App.Mode == ToolMode.Unknown)
+            if (App.Mode == ToolMode.Prompt)
             {
                 OpenFileDialog dlg = new OpenFileDialog();
                 dlg.Filter = "SD Logger Data Files (*.raw; *.zraw)|*.raw;*.zraw";
@@ -160,13 +160,13 @@ namespace SDLogUtility
 
                     // A .raw file must lie inside an SDLOG folder. App.Path becomes that SDLOG
                     // folder, so a file under E:\SDLOG\0001 gives E:\SDLOG.
-                    if (!EldaRix.StringUtility.SingleSplit(dir, @"\SDLOG\", ref root, ref foldername))
+                    if (!EldaRix.StringUtility.SingleSplit(dir, @"\SDLOG\", out root, out foldername))
                     {
                         MessageBox.Show("The selected file is not contained within the correct folder structure for an SD Card.\n\nCannot continue."); 
                         this.Shutdown();
                         return;
                     }
-                    App.Path = System.IO.Path.Combine(root, "SDLOG"); 
+                    App.Path = System.IO.Path.Combine(root + System.IO.Path.DirectorySeparatorChar, "SDLOG"); 
                 }
             }
             if (string.IsNullOrEmpty(App.TemplatePath))
@@ -193,11 +193,11 @@ namespace SDLogUtility
             if (App.Mode == ToolMode.ECU && App.CANSpeed == (CANBaudRate)(-1))
             {
                 MessageBoxResult result = MessageBox.Show("Yes for 250 kbits/s?\n\nNo for 500 or 1000 kbits/s.", "CAN Speed", MessageBoxButton.YesNo);
-                if (result == MessageBoxResult.Yes) App.CANSpeed = CANBaudRate.CAN_250; else
+                if (result == MessageBoxResult.Yes) App.CANSpeed = CANBaudRate.At250kbps; else
                 {
                     result = MessageBox.Show("Yes for 500 kbits/s?\n\nNo for 1000 kbits/s.", "CAN Speed", MessageBoxButton.YesNo);
-                    if (result == MessageBoxResult.Yes) App.CANSpeed = CANBaudRate.CAN_500; else
-                        App.CANSpeed = CANBaudRate.CAN_1000;
+                    if (result == MessageBoxResult.Yes) App.CANSpeed = CANBaudRate.At500kbps; else
+                        App.CANSpeed = CANBaudRate.At1000kbps;
                 }
             }
             SplashScreen ss = new SplashScreen("splash.png");

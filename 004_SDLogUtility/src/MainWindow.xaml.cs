@@ -229,6 +229,12 @@ namespace SDLogUtility
                 return " ";
             };
 
+            // The progress dialog asks through this hook before it cancels a running task.
+            EldaRix.App.GarriNex.ShowStandardUserMessage = (message, information) =>
+            {
+                return (MessageBox.Show("Cancel the running task?", "SD-Log Manager", MessageBoxButton.YesNo) == MessageBoxResult.Yes) ? UserMessageResponse.OK : UserMessageResponse.No;
+            };
+
             // In offset mode the absolute date columns and pickers are replaced with time-offset
             // boxes measured from the session start.
             if(App.IsOffsetDateTime)
@@ -274,6 +280,12 @@ namespace SDLogUtility
                 case ToolMode.ZRaw:
                     log(string.Format("Started from ZRAW file. InPath={0}, OutPath={1}, Template={2}", App.Path, App.OutputPath, App.TemplatePath));
                     startupZraw();
+                    break;
+
+                case ToolMode.SDCard:
+                    log(string.Format("Started from SD card folder. InPath={0}, OutPath={1}, Template={2}", App.Path, App.OutputPath, App.TemplatePath));
+                    this.DataSourceText = App.Path;
+                    startupoffline(App.Path, true);
                     break;
             }
 
@@ -349,9 +361,7 @@ namespace SDLogUtility
                     return;
                 }
 
-                // The best-match lookup result is not used for loading. The file at
-                // App.TemplatePath is loaded again.
-                m_template = Ec3Document.FromEC2(App.TemplatePath);
+                m_template = Ec3Document.FromEC2(refs.Path);
                 if (m_template == null)
                 {
                     MessageBox.Show("Failed to load the best matching template file.");
@@ -410,7 +420,15 @@ namespace SDLogUtility
                 return;
             }
 
-            m_spanloader = new Type3DiskLoggerSpanLoaderTask(m_zrawfile.WorkingFolder, false);
+            startupoffline(m_zrawfile.WorkingFolder, false);
+        }
+
+        /// <summary>
+        /// Lists the sessions of the .raw files in a folder (with its subfolders when asked).
+        /// </summary>
+        protected void startupoffline(string folder, bool incsubfolders)
+        {
+            m_spanloader = new Type3DiskLoggerSpanLoaderTask(folder, incsubfolders);
             m_earliestdatetime = DateTime.MaxValue;
             m_latestdatetime = DateTime.MinValue;
             m_spanloader.NewMessage += new Type3DiskLoggerTaskBase.LogDelegate(m_spanloader_NewMessage);
@@ -439,7 +457,7 @@ namespace SDLogUtility
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                if (m_spanloader.CurrentResult == Type3DiskLoggerSpanLoaderTask.Result.Pass)
+                if (m_spanloader.CurrentResult == Type3DiskLoggerSpanLoaderTask.Result.Success)
                 {
                     ProgressValue = 0;
                     ProgressMax = 1;
@@ -451,9 +469,9 @@ namespace SDLogUtility
                 {
                     // retry...
                     log(string.Format("Span loader task failed with result {0}", m_spanloader.CurrentResult.ToString()));
-                    // An Empty result means no sessions, so there is no retry. Any other failure
-                    // rescans after 1.5 s.
-                    if (m_spanloader.CurrentResult != Type3DiskLoggerSpanLoaderTask.Result.Empty)
+                    // A Cancelled scan was stopped on purpose (a save restarts it), so there is no
+                    // retry. Any other failure rescans after 1.5 s.
+                    if (m_spanloader.CurrentResult != Type3DiskLoggerSpanLoaderTask.Result.Cancelled)
                     {
                         startreloadspantimer();
                     }
@@ -592,7 +610,7 @@ namespace SDLogUtility
             m_reportsettings.IsDebugMode = App.IsDebug;
             if (App.IsOffsetDateTime)
             {
-                m_reportsettings.DateTimeType = Type3LoggerDateTimeReportType.FromSessionStart;
+                m_reportsettings.DateTimeType = Type3LoggerDateTimeReportType.SecondOffset;
             }
 
             // Each export goes into a new folder named after the local time to the second. Two
@@ -613,10 +631,10 @@ namespace SDLogUtility
             }
 
             // A span scan that has not passed is cancelled, so the data loader can use the ECU
-            // link. loader_LoadComplete restarts it if its result is UserAbort.
+            // link. loader_LoadComplete restarts it if its result is Cancelled.
             if (m_spanloader != null)
             {
-                if (m_spanloader.CurrentResult != Type3DiskLoggerSpanLoaderTask.Result.Pass)
+                if (m_spanloader.CurrentResult != Type3DiskLoggerSpanLoaderTask.Result.Success)
                 {
                     m_spanloader.Cancel();
                 }
@@ -647,7 +665,7 @@ namespace SDLogUtility
             }
 
             m_overallloadresult = Type3DiskLoggerDataLoaderTask.Result.None;
-            m_overallsystemresult = EldaRix.IO.SystemResult.Empty;
+            m_overallsystemresult = EldaRix.IO.SystemResult.Success;
             m_overalldecoderesult = Type3LoggerData.DecodeResult.None;
 
             // Setting this is what marks the load as running. It must stay non-null until
@@ -686,6 +704,10 @@ namespace SDLogUtility
                     m_loadertask = new Type3DiskLoggerDataLoaderTask(m_zrawfile.WorkingFolder, m_currentspanstart, m_currentspansize, m_reportsettings, m_template, App.Profile, m_generator, false, m_outputZRaw);
                     break;
 
+                case ToolMode.SDCard:
+                    m_loadertask = new Type3DiskLoggerDataLoaderTask(App.Path, m_currentspanstart, m_currentspansize, m_reportsettings, m_template, App.Profile, m_generator, true, m_outputZRaw);
+                    break;
+
                 default:
                     // shouldn't occur!
                     m_loadertask = new Type3DiskLoggerDataLoaderTask(m_rawpath, m_currentspanstart, m_currentspansize, m_reportsettings, m_template, App.Profile, m_generator, false, m_outputZRaw);
@@ -707,25 +729,25 @@ namespace SDLogUtility
             m_filesloaded += m_currentspansize;
 
             // save result or first error result for warning message...
-            if ((m_overallloadresult == Type3DiskLoggerDataLoaderTask.Result.None) || (m_loadertask.CurrentResult != Type3DiskLoggerDataLoaderTask.Result.Pass))
+            if ((m_overallloadresult == Type3DiskLoggerDataLoaderTask.Result.None) || (m_loadertask.CurrentResult != Type3DiskLoggerDataLoaderTask.Result.Success))
             {
                 m_overallloadresult = m_loadertask.CurrentResult;
             }
             // Same rule as above for the ECU result: the first value is kept, and after that only
-            // results other than Ok replace it.
-            if ((m_overallsystemresult == EldaRix.IO.SystemResult.Empty) || (m_loadertask.LastECUResult != EldaRix.IO.SystemResult.Ok))
+            // results other than Success replace it.
+            if ((m_overallsystemresult == EldaRix.IO.SystemResult.Success) || (m_loadertask.LastECUResult != EldaRix.IO.SystemResult.Success))
             {
                 m_overallsystemresult = m_loadertask.LastECUResult;
             }
             // Same rule for the decode result: the first value is kept, and after that only
             // results other than Success replace it.
-            if ((m_overalldecoderesult == Type3LoggerData.DecodeResult.None) || (m_loadertask.LastDecodeResult != Type3LoggerData.DecodeResult.Success))
+            if ((m_overalldecoderesult == Type3LoggerData.DecodeResult.None) || (m_loadertask.LastDecodeResult != Type3LoggerData.DecodeResult.Done))
             {
                 m_overalldecoderesult = m_loadertask.LastDecodeResult;
             }
 
             // load next span?
-            if ((m_currentloadspanpos != null) && (m_overallloadresult != Type3DiskLoggerDataLoaderTask.Result.Fail))
+            if ((m_currentloadspanpos != null) && (m_overallloadresult != Type3DiskLoggerDataLoaderTask.Result.ECUDataFailedToLoad))
             {
                 // The list can hold spans outside the chosen range, for example from a session
                 // selection. Those are skipped, and only spans that touch the range start a new
@@ -788,16 +810,16 @@ namespace SDLogUtility
             bool passgeneratorpathtoexplorer = false;
             switch (m_overallloadresult)
             {
-                case Type3DiskLoggerDataLoaderTask.Result.Pass:
+                case Type3DiskLoggerDataLoaderTask.Result.Success:
                     MessageBox.Show("Save Complete.");
                     passgeneratorpathtoexplorer = true;
                     break;
 
-                case Type3DiskLoggerDataLoaderTask.Result.Fail:
+                case Type3DiskLoggerDataLoaderTask.Result.ECUDataFailedToLoad:
                     MessageBox.Show(string.Format("ECU Failed to Load File with message {0}.", m_overallsystemresult.ToString()));
                     break;
                 
-                case Type3DiskLoggerDataLoaderTask.Result.Warning:
+                case Type3DiskLoggerDataLoaderTask.Result.FailedToDecodeData:
                     if (App.IsDebug)
                     {
                         MessageBox.Show(string.Format("One or more files failed to decode properly with message {0}. They may be data missing in the output.", m_overalldecoderesult.ToString()));
@@ -809,7 +831,7 @@ namespace SDLogUtility
                     passgeneratorpathtoexplorer = true;
                     break;
 
-                case Type3DiskLoggerDataLoaderTask.Result.Warning2:
+                case Type3DiskLoggerDataLoaderTask.Result.FailedToDecodeHeader:
                     if (App.IsDebug)
                     {
                         MessageBox.Show("One or more file headers failed to decode properly. They will be data missing in the output.");
@@ -825,7 +847,7 @@ namespace SDLogUtility
                     MessageBox.Show("User Cancelled.");
                     break;
             }
-            // The output folder is opened only for Pass and the two warning results, and only once
+            // The output folder is opened only for Success and the two decode results, and only once
             // a generator exists.
             if (passgeneratorpathtoexplorer)
             {
@@ -839,7 +861,7 @@ namespace SDLogUtility
             {
                 // If the span scan was cancelled to free the link for this export, it is restarted
                 // here on the same task object.
-                if (m_spanloader.CurrentResult == Type3DiskLoggerSpanLoaderTask.Result.UserAbort)
+                if (m_spanloader.CurrentResult == Type3DiskLoggerSpanLoaderTask.Result.Cancelled)
                 {
                     m_spanloader.Start();
                 }
@@ -870,15 +892,15 @@ namespace SDLogUtility
            }));
             
             // save result or first error result for warning message...
-            if ((m_overallloadresult == Type3DiskLoggerDataLoaderTask.Result.None) || (m_loadertask.CurrentResult != Type3DiskLoggerDataLoaderTask.Result.Pass))
+            if ((m_overallloadresult == Type3DiskLoggerDataLoaderTask.Result.None) || (m_loadertask.CurrentResult != Type3DiskLoggerDataLoaderTask.Result.Success))
             {
                 m_overallloadresult = m_loadertask.CurrentResult;
             }
-            if ((m_overallsystemresult == EldaRix.IO.SystemResult.Empty) || (m_loadertask.LastECUResult != EldaRix.IO.SystemResult.Ok))
+            if ((m_overallsystemresult == EldaRix.IO.SystemResult.Success) || (m_loadertask.LastECUResult != EldaRix.IO.SystemResult.Success))
             {
                 m_overallsystemresult = m_loadertask.LastECUResult;
             }
-            if ((m_overalldecoderesult == Type3LoggerData.DecodeResult.None) || (m_loadertask.LastDecodeResult != Type3LoggerData.DecodeResult.Success))
+            if ((m_overalldecoderesult == Type3LoggerData.DecodeResult.None) || (m_loadertask.LastDecodeResult != Type3LoggerData.DecodeResult.Done))
             {
                 m_overalldecoderesult = m_loadertask.LastDecodeResult;
             }
@@ -955,15 +977,15 @@ namespace SDLogUtility
                 // speeds use the 250 Kbit rate.
                 switch (App.CANSpeed)
                 {
-                    case CANBaudRate.CAN1Mb:
+                    case CANBaudRate.At1000kbps:
                         load.Append("@ 1 Mbits = ");
                         msec = 2 * 1000 * nfiles;   // 2 secs per 64kb file
                         break;
-                    case CANBaudRate.CAN500Kb:
+                    case CANBaudRate.At500kbps:
                         load.Append("@ 500 Kbits = ");
                         msec = 3 * 1000 * nfiles;   // 3 secs per 64kb file
                         break;
-                    case CANBaudRate.CAN250Kb:
+                    case CANBaudRate.At250kbps:
                     default:
                         load.Append("@ 250 Kbits = ");
                         msec = 5 * 1000 * nfiles;   // 5 secs per 64kb file

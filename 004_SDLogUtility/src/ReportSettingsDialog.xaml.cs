@@ -140,22 +140,22 @@ namespace SDLogUtility
             double estimatedminimumms = 0;
             switch (App.CANSpeed)
             {
-                case EldaRix.IO.CANBaudRate.B20:
-                    // Fixed milliseconds per file for each bus speed: B20 is 2000, B50 is 3000,
-                    // and B80 or any other value is 5000. At B80, 10 files give 50000 ms.
+                case EldaRix.IO.CANBaudRate.At1000kbps:
+                    // Fixed milliseconds per file for each bus speed: 1000 kbit/s is 2000, 500 kbit/s is 3000,
+                    // and 250 kbit/s or any other value is 5000. At 250 kbit/s, 10 files give 50000 ms.
                     estimatedminimumms = 50 * 40 * numfiles;
                     break;
 
-                case EldaRix.IO.CANBaudRate.B50:
+                case EldaRix.IO.CANBaudRate.At500kbps:
                     estimatedminimumms = 50 * 60 * numfiles;
                     break;
 
-                case EldaRix.IO.CANBaudRate.B80:
+                case EldaRix.IO.CANBaudRate.At250kbps:
                 default:
                     estimatedminimumms = 50 * 100 * numfiles;
                     break;
             }
-            // Hours and minutes are both truncated and seconds are dropped. At B80, 1000 files
+            // Hours and minutes are both truncated and seconds are dropped. At 250 kbit/s, 1000 files
             // give 5000000 ms, which shows as 1 hour : 23 minutes.
             int hours = (int)((estimatedminimumms / 1000) / 60 / 60);
             estimatedminimumms -= (hours * 60d * 60d * 1000d);
@@ -167,7 +167,7 @@ namespace SDLogUtility
             sb.Append(summary);
             sb.Append(" in ");
             // Anything under a full minute shows as "< 1 minute". This includes zero files, for
-            // example 10 files at B80 (50000 ms).
+            // example 10 files at 250 kbit/s (50000 ms).
             if (hours > 0 || minutes > 0)
             {
                 sb.Append(timestring);
@@ -196,11 +196,10 @@ namespace SDLogUtility
         private void p_okbutton_Click(object sender, RoutedEventArgs e)
         {
             this.Settings = new Type3LoggerReportSettings();
-            // The ComboBox indices are cast straight to enums, so the item order in the XAML must
-            // match the enum order.
-            this.Settings.DateTimeType = (Type3LoggerDateTimeReportType)this.DateTimeIndex;
-            this.Settings.AddressType = (Type3LoggerAddressReportType)this.AddressIndex;
-            this.Settings.RowLimit = (Type3LoggerReportRowLimit)this.RowLimitIndex;
+            // Each ComboBox index picks the enum value that its item's caption names.
+            this.Settings.DateTimeType = new Type3LoggerDateTimeReportType[] { Type3LoggerDateTimeReportType.ISODateTimeString, Type3LoggerDateTimeReportType.ISODateTimeFormat }[this.DateTimeIndex];
+            this.Settings.AddressType = new Type3LoggerAddressReportType[] { Type3LoggerAddressReportType.FileAndOffset, Type3LoggerAddressReportType.OffsetOnly }[this.AddressIndex];
+            this.Settings.RowLimit = new Type3LoggerReportRowLimit[] { Type3LoggerReportRowLimit.NoLimit, Type3LoggerReportRowLimit.Million }[this.RowLimitIndex];
             this.Settings.FillIntermediate = this.FillIntermediateValues;
             this.Settings.ShowAsRaw = this.ShowRawData;
             this.Settings.StartDateTime = this.StartDateTime;

@@ -397,9 +397,10 @@ namespace EldaRix.UX.Chart2d
 
 			double vst,vsb;
 			long layer;
+			byte maxdp;
 			double viewdistance=vsd-ved;
 
-			Maths.SelectAxisInterval((long)numdivs,vsd,ved,out vst,out vsb,out m_interval,out layer,out selecteddivisions);
+			Maths.SelectAxisInterval((long)numdivs,vsd,ved,out vst,out vsb,out m_interval,out layer,out maxdp);
 
 			// With a zero interval the tick loops would never advance, so the interval falls back
 			// to the view distance.

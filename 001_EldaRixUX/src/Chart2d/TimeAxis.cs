@@ -40,7 +40,7 @@ namespace EldaRix.UX.Chart2d
 				typeof(TimeAxis),
 				new FrameworkPropertyMetadata
 					(
-						Maths.TimeAxisUnit.Second,
+						Maths.TimeAxisUnit.Seconds,
 						FrameworkPropertyMetadataOptions.AffectsMeasure | 
 						FrameworkPropertyMetadataOptions.AffectsParentMeasure |
 						FrameworkPropertyMetadataOptions.AffectsRender
@@ -67,7 +67,7 @@ namespace EldaRix.UX.Chart2d
 				typeof(TimeAxis),
 				new FrameworkPropertyMetadata
 					(
-						Maths.TimeAxisUnit.Second,
+						Maths.TimeAxisUnit.Seconds,
 						FrameworkPropertyMetadataOptions.AffectsMeasure | 
 						FrameworkPropertyMetadataOptions.AffectsParentMeasure |
 						FrameworkPropertyMetadataOptions.AffectsRender

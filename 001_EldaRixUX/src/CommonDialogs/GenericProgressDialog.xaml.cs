@@ -222,7 +222,7 @@ namespace EldaRix.UX.CommonDialogs
         private void BeginCancel()
         {
             UserMessageResponse response = GarriNex.ShowStandardUserMessage(StandardUserMessage.GenericProgress_CancelTask, null);
-            if (response != UserMessageResponse.Yes) return;
+            if (response != UserMessageResponse.OK) return;
             
             m_cancelbuttonclicked = true;
 

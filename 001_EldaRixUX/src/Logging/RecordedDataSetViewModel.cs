@@ -289,8 +289,8 @@ namespace EldaRix.UX.Logging
       DisplayTitle = AddProperty<string>( () => DisplayTitle, () => m_displaytitle, ( string n ) => { m_displaytitle = n; } );
       LineTemplate = AddProperty<Chart2d.LineProperties>( () => LineTemplate, () => m_style.LineTemplate, ( Chart2d.LineProperties n ) => { m_style.LineTemplate = n; } );
       // The axis range is read-only and comes from the channel's static display limits.
-      AxisStart = AddProperty<double>( () => AxisStart, () => m_model.Channel.StaticDisplayMinimum );
-      AxisEnd = AddProperty<double>( () => AxisEnd, () => m_model.Channel.StaticDisplayMaximum );
+      AxisStart = AddProperty<double>( () => AxisStart, () => m_model.Channel.StaticDisplayMinimum, null );
+      AxisEnd = AddProperty<double>( () => AxisEnd, () => m_model.Channel.StaticDisplayMaximum, null );
     }
   }
 

@@ -24,7 +24,7 @@ namespace EldaRix.UX.Test
             Model = testgroup;
 
             Title = AddProperty(() => Title,
-                () => { return Model.HeaderText; });
+                () => { return Model.HeaderText; }, null);
 
             SelectedIndex = AddProperty(() => SelectedIndex);
 
@@ -90,11 +90,11 @@ namespace EldaRix.UX.Test
         {
             get
             {
-                // Order matters: Warning and Inactive win over the counts, then any failure wins
+                // Order matters: Aborted and Skipped win over the counts, then any failure wins
                 // over any pass, so an item with 2 passes and 1 fail is red.
-                if (Model.Status == TestFunctionStatus.Warning) return System.Windows.Media.Brushes.Blue;
+                if (Model.Status == TestFunctionStatus.Aborted) return System.Windows.Media.Brushes.Blue;
 
-                if (Model.Status == TestFunctionStatus.Inactive) return System.Windows.Media.Brushes.Yellow;
+                if (Model.Status == TestFunctionStatus.Skipped) return System.Windows.Media.Brushes.Yellow;
                 if (Model.FailCount > 0) return System.Windows.Media.Brushes.Red;
                 if (Model.PassCount > 0) return System.Windows.Media.Brushes.Green;
                 // Returning null leaves the brush unset when nothing has run yet.
@@ -106,8 +106,8 @@ namespace EldaRix.UX.Test
         {
             get
             {
-                // Only the Ready status is faded to 0.7; every other status is drawn fully opaque.
-                if (Model.Status != TestFunctionStatus.Ready) return 1.0; return .7;
+                // Only the Pending status is faded to 0.7; every other status is drawn fully opaque.
+                if (Model.Status != TestFunctionStatus.Pending) return 1.0; return .7;
             }
         }
 
@@ -121,22 +121,22 @@ namespace EldaRix.UX.Test
             Model.PropertyChanged += new PropertyChangedEventHandler(Model_PropertyChanged);
 
             Title = AddProperty(() => Title,
-                () => { return Model.HeaderText; });
+                () => { return Model.HeaderText; }, null);
 
             ExpectedResult = AddProperty(() => ExpectedResult,
-                () => { return Model.ExpectedResultText; });
+                () => { return Model.ExpectedResultText; }, null);
 
             ActualResult = AddProperty(() => ActualResult,
-                () => { return Model.ActualResultText; });
+                () => { return Model.ActualResultText; }, null);
 
             Status = AddProperty(() => Status,
-                () => { return m_status; });
+                () => { return m_status; }, null);
 
             Brush = AddProperty(() => Brush,
-                () => { return m_brush; });
+                () => { return m_brush; }, null);
 
             Opacity = AddProperty(() => Opacity,
-                () => { return m_opacity; });
+                () => { return m_opacity; }, null);
         }
 
         private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
