@@ -58,7 +58,9 @@ namespace System.Management
         {
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             List<string> packages = new List<string>();
-            Dictionary<string, string> block = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            // Case matters: older ARM kernels name the processor under "Processor", while
+            // "processor" is every block's index.
+            Dictionary<string, string> block = new Dictionary<string, string>(StringComparer.Ordinal);
             List<string> lines = new List<string>(File.ReadAllLines("/proc/cpuinfo"));
             lines.Add("");
             foreach (string line in lines)
@@ -78,6 +80,12 @@ namespace System.Management
                 {
                     if (block.TryGetValue(key, out name)) break;
                 }
+                if ((name == null) && block.ContainsKey("CPU part"))
+                {
+                    // 64-bit ARM kernels give only the fields of the main ID register.
+                    name = String.Format("ARMv{0} (implementer {1}, part {2}, r{3}p{4})", field(block, "CPU architecture"),
+                        field(block, "CPU implementer"), field(block, "CPU part"), Convert.ToInt32(field(block, "CPU variant"), 16), field(block, "CPU revision"));
+                }
                 if ((packages.Contains(package) == false) && (name != null))
                 {
                     packages.Add(package);
@@ -89,6 +97,13 @@ namespace System.Management
                 block.Clear();
             }
             return rows;
+        }
+
+        private static string field(Dictionary<string, string> block, string key)
+        {
+            string value;
+            if (block.TryGetValue(key, out value)) return value;
+            return "0";
         }
 
         /// <summary>

@@ -71,6 +71,32 @@ namespace EldaRix.Tests.Pack
             }
         }
 
+        /// <summary>
+        /// Extracts a cabinet the way PackedFile does: a CabIO handle per file, closed again in
+        /// the close notification. Returns the names in the order they were closed.
+        /// </summary>
+        private static List<string> extract(string cab, string folder)
+        {
+            Directory.CreateDirectory(folder);
+            List<string> closed = new List<string>();
+            CabDecompressor decompressor = new CabDecompressor();
+            decompressor.NotifyCopyFile += (sender, e) =>
+            {
+                int err = 0;
+                e.Result = (int)CabIO.FileOpen(Path.Combine(folder, e.args.str1), FileAccess.Write, FileShare.ReadWrite, FileMode.Create, ref err);
+            };
+            decompressor.NotifyCloseFile += (sender, e) =>
+            {
+                int err = 0;
+                CabIO.FileClose(e.args.FileHandle, ref err, null);
+                closed.Add(e.args.str1);
+                e.Result = 1;
+            };
+            Assert.True(decompressor.IsCabinetFile(cab, new FdiCabinetInfo()));
+            Assert.True(decompressor.ExtractFiles(cab));
+            return closed;
+        }
+
         [Fact]
         public void CabinetWrittenByTheCodeIsListedAndExtractedByGcab()
         {
@@ -105,29 +131,32 @@ namespace EldaRix.Tests.Pack
             gcab(create + " " + cab + " directory.xml 0000002A.raw", source);
 
             string extracted = Path.Combine(m_folder, "x");
-            Directory.CreateDirectory(extracted);
-            List<string> closed = new List<string>();
-            CabDecompressor decompressor = new CabDecompressor();
-            decompressor.NotifyCopyFile += (sender, e) =>
-            {
-                int err = 0;
-                e.Result = (int)CabIO.FileOpen(Path.Combine(extracted, e.args.str1), FileAccess.Write, FileShare.ReadWrite, FileMode.Create, ref err);
-            };
-            decompressor.NotifyCloseFile += (sender, e) =>
-            {
-                int err = 0;
-                CabIO.FileClose(e.args.FileHandle, ref err, null);
-                closed.Add(e.args.str1);
-                e.Result = 1;
-            };
-            Assert.True(decompressor.IsCabinetFile(cab, new FdiCabinetInfo()));
-            Assert.True(decompressor.ExtractFiles(cab));
+            List<string> closed = extract(cab, extracted);
 
             Assert.Equal(new[] { "directory.xml", "0000002A.raw" }, closed);
             foreach (KeyValuePair<string, byte[]> file in files)
             {
                 Assert.Equal(file.Value, File.ReadAllBytes(Path.Combine(extracted, file.Key)));
             }
+        }
+
+        /// <summary>
+        /// MSZIP blocks may refer back into the block before them, as those of the Windows cabinet
+        /// API do; gcab writes independent blocks. Data/Pack/window.cab holds window.txt in two
+        /// blocks, the second compressed with the first as its preset dictionary (zlib).
+        /// </summary>
+        [Fact]
+        public void MsZipBlocksThatReferToTheBlockBeforeAreExtracted()
+        {
+            string cab = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Pack", "window.cab");
+            System.Text.StringBuilder expected = new System.Text.StringBuilder();
+            for (int i = 0; i < 1200; i++)
+            {
+                expected.AppendFormat("{0:D5} logger session channel frame resume\n", i);
+            }
+
+            extract(cab, m_folder);
+            Assert.Equal(expected.ToString(), File.ReadAllText(Path.Combine(m_folder, "window.txt")));
         }
 
         [Fact]
