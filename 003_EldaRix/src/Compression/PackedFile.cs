@@ -101,7 +101,7 @@ namespace EldaRix.Compression
     {
         protected string m_workingfolder;
         public string WorkingFolder { get { return m_workingfolder; } }
-        public string DirectoryFile { get { return Path.Combine(m_workingfolder, "directory.xml"); } }
+        public string DirectoryFile { get { return m_workingfolder + Path.DirectorySeparatorChar + "directory.xml"; } }
 
         /// <summary>
         /// Creates an empty, uniquely named folder under the temp path. It throws after the sixth
