@@ -406,4 +406,7 @@ namespace EldaRix.Collections
             return true;
         }
     }
+
+    // Thrown by SerialNumberList when a serial number expression cannot be read.
+    public class SerialNumberException : Exception { }
 }
