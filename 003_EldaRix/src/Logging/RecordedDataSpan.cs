@@ -153,8 +153,8 @@ namespace EldaRix.Logging
 			}
 		}
         /// <summary>
-        /// Frames are cleared before the checks, so a failed load leaves the span empty. The file
-        /// is read from offset to the end.
+        /// Frames are cleared before the checks, so a failed load leaves the span empty. Only the
+        /// span's own stored length is read from offset; the next span's frames follow it.
         /// </summary>
         public bool Load(string pathname, Int64 offset)
         {
@@ -171,7 +171,7 @@ namespace EldaRix.Logging
             {
                 Stream spanfile = File.OpenRead(pathname);
                 spanfile.Seek(offset, SeekOrigin.Begin);
-                bool r = deserializeframes(spanfile);
+                bool r = deserializeframes(new MemoryStream(new BinaryReader(spanfile).ReadBytes((int)TotalStoredSize)));
 				spanfile.Close();
 				for (int f = 0; f < Frames.Count; f++)
 				{

@@ -14,27 +14,30 @@ namespace EldaRix.Tests.Log
 
         internal static readonly byte[][] Channels = new byte[][]
         {
-            // 16-bit instant at 0:0x1234 every 100 ms, 8-bit mean at 1:0x0042 every 200 ms.
-            LoggerFiles.Channel(0x40, 0x00, 0, 0x1234, 8),
-            LoggerFiles.Channel(0x00, 0x04, 1, 0x0042, 9),
+            // The sample template's RPM (16-bit, every 100 ms), TPS (8-bit mean, every 200 ms)
+            // and STATUS (8-bit, every 200 ms), all in RAM segment 0.
+            LoggerFiles.Channel(0x40, 0x00, 0, 0x1000, 8),
+            LoggerFiles.Channel(0x00, 0x04, 0, 0x1002, 9),
+            LoggerFiles.Channel(0x00, 0x00, 0, 0x100C, 9),
         };
+
+        internal static readonly byte[] Even1 = new byte[] { 0x5A, 0xE8, 0x03, 0x50, 0x02, 0x66 };  // 1000, 80, 2
+        internal static readonly byte[] Odd1 = new byte[] { 0xA5, 0xD0, 0x07, 0x66 };              // 2000
+        internal static readonly byte[] Even2 = new byte[] { 0x5A, 0xB8, 0x0B, 0x5A, 0x01, 0x66 };  // 3000, 90, 1
 
         /// <summary>
         /// Session 7 in files 0x10-0x12 (ten minutes apart), session 8 in file 0x13 an hour on.
-        /// Frames alternate: even ones carry both channels, odd ones the 100 ms channel and a pad.
-        /// File 0x11 begins with an event frame, which the report shows as a suspend/resume row.
+        /// Frames alternate: even ones carry all three channels (and a pad), odd ones RPM and a
+        /// pad. File 0x11 begins with an event frame, which the report shows as a suspend/resume
+        /// row.
         /// </summary>
         internal static void WriteTwoSessions(string folder)
         {
-            byte[] even1 = new byte[] { 0x5A, 0xE8, 0x03, 0x50 };   // 1000, 80
-            byte[] odd1 = new byte[] { 0xA5, 0xD0, 0x07, 0x66 };    // 2000
-            byte[] even2 = new byte[] { 0x5A, 0xB8, 0x0B, 0x5A };   // 3000, 90
-
-            LoggerFiles.Write(folder, 0x10, 7, 0, SessionStart, 1, Channels, even1, odd1, even2);
+            LoggerFiles.Write(folder, 0x10, 7, 0, SessionStart, 1, Channels, Even1, Odd1, Even2);
             LoggerFiles.Write(folder, 0x11, 7, 1, SessionStart.AddMinutes(10), 5, Channels,
-                LoggerFiles.EventFrame(SessionStart.AddMinutes(10).AddSeconds(30)), even1, odd1);
-            LoggerFiles.Write(folder, 0x12, 7, 2, SessionStart.AddMinutes(20), 5, Channels, even2, odd1, even1);
-            LoggerFiles.Write(folder, 0x13, 8, 0, SessionStart.AddHours(1), 1, Channels, even1);
+                LoggerFiles.EventFrame(SessionStart.AddMinutes(10).AddSeconds(30)), Even1, Odd1);
+            LoggerFiles.Write(folder, 0x12, 7, 2, SessionStart.AddMinutes(20), 5, Channels, Even2, Odd1, Even1);
+            LoggerFiles.Write(folder, 0x13, 8, 0, SessionStart.AddHours(1), 1, Channels, Even1);
         }
 
         internal static void RunToEnd(Type3DiskLoggerTaskBase task)
@@ -81,7 +84,7 @@ namespace EldaRix.Tests.Log
         public void AFileThatIsNotALoggerFileIsSkipped()
         {
             string folder = LoggerFiles.NewFolder();
-            LoggerFiles.Write(folder, 0x13, 8, 0, SessionStart, 1, Channels, new byte[] { 0x5A, 0x01, 0x00, 0x02 });
+            LoggerFiles.Write(folder, 0x13, 8, 0, SessionStart, 1, Channels, Even1);
             File.WriteAllText(Path.Combine(folder, "00000014.raw"), "not a logger file");
             File.WriteAllText(Path.Combine(folder, "notes.raw"), "not a logger file either");
 

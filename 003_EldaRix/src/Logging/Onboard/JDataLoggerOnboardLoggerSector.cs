@@ -528,7 +528,7 @@ namespace EldaRix.Logging.Onboard
             n = records.Count;
             if (n == 0) return false;
 
-            System.Reflection.AssemblyName appdesc = System.Reflection.Assembly.GetEntryAssembly().GetName();
+            System.Reflection.AssemblyName appdesc = System.Reflection.Assembly.GetEntryAssembly()?.GetName();
             string appversion = string.Empty;
             if (appdesc != null)
             {
