@@ -7,6 +7,7 @@ using EldaRix.Compression;
 using EldaRix.EC3;
 using EldaRix.Logging;
 using EldaRix.Logging.Onboard;
+using EldaRix.VirtualECUManagement;
 using Xunit;
 
 namespace EldaRix.Tests.Log
@@ -80,7 +81,7 @@ namespace EldaRix.Tests.Log
         }
 
         [Fact]
-        public void ARecordedDataSetOfARawImageSavesAndLoadsBack()
+        public void ARecordedDataSetOfARawImageSavesLoadsAndReplays()
         {
             string folder = LoggerFiles.NewFolder();
             string path = WriteImage(folder);
@@ -98,6 +99,29 @@ namespace EldaRix.Tests.Log
             Assert.True(timeline.LoadAll());
 
             Assert.Equal(describe(written.AllTimelines.First.Value), describe(timeline));
+
+            VirtualECUPlayer player = new VirtualECUPlayer(timeline);
+            string debugpath = Path.Combine(folder, "replay.csv");
+            StreamWriter debug = player.OpenDebugFile(debugpath);
+            do
+            {
+                do
+                {
+                    player.WriteDebugData(debug);
+                }
+                while (player.NextFrame());
+            }
+            while (player.NextSpan());
+            player.CloseDebugFile(debug);
+
+            // Replayed times are ms from power-on: each frame's time counts from its span's start.
+            Assert.Equal(new string[]
+            {
+                "1000,1000,31.4,Running",
+                "1100,2000,31.4,Running",
+                "1200,3000,35.3,Cranking",
+                "10000,3000,35.3,Cranking",
+            }, File.ReadAllLines(debugpath).Skip(2).ToArray());
         }
     }
 }

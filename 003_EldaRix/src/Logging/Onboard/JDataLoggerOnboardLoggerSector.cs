@@ -1003,7 +1003,7 @@ namespace EldaRix.Logging.Onboard
             if (timeline.CurrentSpan == null) newspan = true;
             else if (timeline.CurrentSpan.CurrentFrame != null)
             {
-                if (nextoffset < timeline.CurrentSpan.CurrentFrame.Time)
+                if (nextoffset < timeline.CurrentSpan.StartTimeTickOffset + timeline.CurrentSpan.CurrentFrame.Time)
                 {
                     newspan = true;
                 }
@@ -1049,9 +1049,9 @@ namespace EldaRix.Logging.Onboard
                         if (timelineframe == null)
                         {
                             // A timeline frame is created only once some channel's value has
-                            // changed, so frames with no changes add nothing. The address is cut
-                            // to 16 bits here.
-                            timelineframe = timeline.CurrentSpan.NewFrame(nextoffset, (ushort)frame.Address);
+                            // changed, so frames with no changes add nothing. Its time is counted
+                            // from the span's start, and the address is cut to 16 bits here.
+                            timelineframe = timeline.CurrentSpan.NewFrame((uint)(nextoffset - timeline.CurrentSpan.StartTimeTickOffset), (ushort)frame.Address);
                         }
                         timelineframe.NewSimpleChannelData(evt.ChannelRecord.Key, evt.Data);
                     }
