@@ -406,4 +406,15 @@ namespace EldaRix.Collections
             return true;
         }
     }
+
+    /// <summary>
+    /// Thrown by SerialNumberList when a serial number expression cannot be parsed.
+    /// </summary>
+    public class SerialNumberException : Exception
+    {
+        public SerialNumberException()
+            : base("Invalid serial number expression.")
+        {
+        }
+    }
 }

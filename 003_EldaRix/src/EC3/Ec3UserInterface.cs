@@ -154,14 +154,14 @@ namespace EldaRix.EC3
 
         public Ec3UserItem GetFirstRealRamItemWithAddress(UInt32 absaddress)
         {
-            Ec3DataItem item = Root.DataStructure.GetFirstDataItemAtAddress(DataClass.Ram, absaddress);
+            Ec3DataItem item = Root.DataStructure.GetFirstDataItemAtAddress(DataClass.RAM, absaddress);
             if (item == null) return null;
             return GetFirstUserItemWithMainDataItem(item);
         }
 
         public Ec3UserItem GetFirstRealRamItemWithAddress(UInt16 segment, UInt16 address)
         {
-            Ec3DataItem item = Root.DataStructure.GetFirstDataItemAtAddress(DataClass.Ram, segment, address);
+            Ec3DataItem item = Root.DataStructure.GetFirstDataItemAtAddress(DataClass.RAM, segment, address);
             if (item == null) return null;
             return GetFirstUserItemWithMainDataItem(item);
         }

@@ -350,6 +350,7 @@ namespace EldaRix.EC3
 		{
 			if (custom)
 			{	
+				UnitType=Ec3ScalingUnitType.Custom;
 				CustomUnitDescription=new Ec3Identity(root);
 				CustomUnitDescription.AbbreviatedTitle=unit;
 			} // custom?

@@ -295,7 +295,7 @@ namespace EldaRix.EC3.DataModel
             if (input.Format == ECURawDataCell.DataFormat.String)
                 return null;
 
-            if (input.Format == ECURawDataCell.DataFormat.Error)
+            if (input.Format == ECURawDataCell.DataFormat.None)
                 return new ECURawDataCell();
  
             value = 0;
@@ -351,7 +351,7 @@ namespace EldaRix.EC3.DataModel
 
             // Error cells pass through as a cell with value 0 and no text, so the error state is
             // kept rather than dropped.
-            if (input.Format == ECURawDataCell.DataFormat.Error)
+            if (input.Format == ECURawDataCell.DataFormat.None)
                 return new ECUDataCell(this, input, 0.0, null);
             
             switch (formatter.Format)
@@ -503,20 +503,20 @@ namespace EldaRix.EC3.DataModel
 
             // Conversion runs only for non-custom units when a different, non-None target unit is
             // asked for. A custom unit is always shown in its own unit.
-            if (Definition.Scaling.Unit.UnitType == Ec3Unit.CustomUnitClassType.Undefined &&
+            if (Definition.Scaling.Unit.UnitType == Ec3ScalingUnitType.Standard &&
                 Definition.Scaling.Unit.StandardType != unit &&
-                unit != Data.UnitDictionary.StandardUnits.None)
+                unit != EldaRix.Data.UnitDictionary.StandardUnits.None)
             {
-                if (Data.UnitDictionary.AreUnitsCompatible(Definition.Scaling.Unit.StandardType, unit))
+                if (EldaRix.Data.UnitDictionary.AreUnitsCompatible(Definition.Scaling.Unit.StandardType, unit))
                 {
                     double converted;
 
-                    Data.UnitDictionary.Convert(Definition.Scaling.Unit.StandardType, value, unit, out converted);
+                    EldaRix.Data.UnitDictionary.Convert(Definition.Scaling.Unit.StandardType, value, unit, out converted);
                     value = converted;
 
                     // Decimal places are adjusted to the new unit before any explicit override
                     // below, so a caller's decimalplaces always wins.
-                    dp = Data.UnitDictionary.AdjustDecimalPlaces(Definition.Scaling.Unit.StandardType, unit, (byte)dp);
+                    dp = EldaRix.Data.UnitDictionary.AdjustDecimalPlaces(Definition.Scaling.Unit.StandardType, unit, (byte)dp);
                 }
                 else
                     throw new Exception("UnitItemAxisBase.scaledata() - Attempt to scale data with incompatiable units.");
@@ -539,7 +539,7 @@ namespace EldaRix.EC3.DataModel
                 return false;
             }
 
-            text = EldaRix.Data.StringUtility.FormatDouble(value, dp);
+            text = EldaRix.StringUtility.FormatDouble(value, dp);
 
             return true;
         }
@@ -1100,7 +1100,7 @@ namespace EldaRix.EC3.DataModel
             if (x < 0 || y < 0 || z < 0 || x >= Width || y >= Height || z >= Depth)
                 return null;
 
-            if (Definition.DataType == Ec3BindingDataType.Undefined)
+            if (Definition.DataType == Ec3BindingDataType.None)
                 return null;
 
             int               index;
@@ -1127,8 +1127,8 @@ namespace EldaRix.EC3.DataModel
                     cell = new ECURawDataCell(Definition.DoubleData[index]);
                     break;
 
-                // Text and any unknown data type both read from StringData.
-                case Ec3BindingDataType.Text:
+                // State keys and any unknown data type both read from StringData.
+                case Ec3BindingDataType.StateKey:
                 default:
 
                     cell = new ECURawDataCell(Definition.StringData[index]);

@@ -8,6 +8,8 @@ using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace EldaRix.Office.Word
 {
+	using Document = DocumentFormat.OpenXml.Wordprocessing.Document;
+
 	public class WordDocument : IDisposable
 	{
 		public String Pathname { get { return m_path; } }

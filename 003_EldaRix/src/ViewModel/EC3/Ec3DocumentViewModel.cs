@@ -277,7 +277,7 @@ namespace EldaRix.ViewModel.EC3
                     // Each child is filtered before the decision, so a hidden node and its whole
                     // subtree are never added to Children.
                     nodevm.filter();
-                    if (nodevm.DisplayMode.Value != DisplayModeOption.Hidden)
+                    if (nodevm.DisplayMode.Value != ItemViewModel.FilterAction.Hide)
                     {
                         this.Children.Add(nodevm);
                     }
