@@ -407,14 +407,6 @@ namespace EldaRix.Collections
         }
     }
 
-    /// <summary>
-    /// Thrown by SerialNumberList when a serial number expression cannot be parsed.
-    /// </summary>
-    public class SerialNumberException : Exception
-    {
-        public SerialNumberException()
-            : base("Invalid serial number expression.")
-        {
-        }
-    }
+    // Thrown by SerialNumberList when a serial number expression cannot be read.
+    public class SerialNumberException : Exception { }
 }
