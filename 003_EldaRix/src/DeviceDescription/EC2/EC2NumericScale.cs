@@ -146,9 +146,9 @@ namespace EldaRix.DeviceDescription.EC2
       writedouble(scale, "Display Minimum", DisplayMinimum);
       writedouble(scale, "Display Maximum", DisplayMaximum);
       writedouble(scale, "Display Interval", DisplayInterval);
-      writeint(scale, "Scale Points", ScalePoints);
-      writedouble(scale, "Scale Interval", ScaleInterval);
-      writeint(scale, "Display Points", DisplayPoints);
+      if (ScalePoints != 0) writeint(scale, "Scale Points", ScalePoints);
+      if (ScaleInterval != 0) writedouble(scale, "Scale Interval", ScaleInterval);
+      if (DisplayPoints != 0) writeint(scale, "Display Points", DisplayPoints);
       scale.AddBlankLine();
       scales.Add(scale);
       return true;
