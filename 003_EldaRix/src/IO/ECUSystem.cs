@@ -438,7 +438,7 @@ namespace EldaRix.IO
 
 
             IntelHexReadResult result = CodeBuffer.Import(filename, null, true, 0);
-            if (result != IntelHexReadResult.None)
+            if (result != IntelHexReadResult.Complete)
             {
                 return false;
             }
@@ -457,7 +457,7 @@ namespace EldaRix.IO
                 ClearCodeBuffer();
 
             IntelHexReadResult result = CodeBuffer.Import(file, null, true, 0);
-            if (result != IntelHexReadResult.None)
+            if (result != IntelHexReadResult.Complete)
             {
                 return false;
             }
@@ -483,7 +483,7 @@ namespace EldaRix.IO
         {
             if (address == null)
                 return false;
-            if (!LoadDataList.Add(address,AddressRangeFlags.Read|AddressRangeFlags.Write|AddressRangeFlags.Erase))
+            if (!LoadDataList.Add(address,AddressRangeFlags.AllocateData|AddressRangeFlags.Optimise|AddressRangeFlags.Sort))
                 return false;
             return true;
         }
@@ -491,7 +491,7 @@ namespace EldaRix.IO
         {
             if (addresses == null)
                 return false;
-            if (!LoadDataList.Add(addresses,AddressRangeFlags.Read|AddressRangeFlags.Write|AddressRangeFlags.Erase))
+            if (!LoadDataList.Add(addresses,AddressRangeFlags.AllocateData|AddressRangeFlags.Optimise|AddressRangeFlags.Sort))
                 return false;
             return true;
         }
@@ -525,7 +525,7 @@ namespace EldaRix.IO
         {
             if (address == null)
                 return false;
-            if (!SendDataList.Add(address,AddressRangeFlags.Read|AddressRangeFlags.Write|AddressRangeFlags.Erase))
+            if (!SendDataList.Add(address,AddressRangeFlags.AllocateData|AddressRangeFlags.Optimise|AddressRangeFlags.Sort))
                 return false;
             if (data != null)
             {
@@ -538,7 +538,7 @@ namespace EldaRix.IO
         {
             if (addresses == null)
                 return false;
-            if (!SendDataList.Add(addresses,AddressRangeFlags.Read|AddressRangeFlags.Write|AddressRangeFlags.Erase))
+            if (!SendDataList.Add(addresses,AddressRangeFlags.AllocateData|AddressRangeFlags.Optimise|AddressRangeFlags.Sort))
                 return false;
             if (data != null)
             {
@@ -1547,7 +1547,7 @@ namespace EldaRix.IO
         }
         protected void logsystemresult(SystemResult res)
         {
-            CoreEvents.Log.Add(res == SystemResult.Success ? CoreEvents.CommonEventType.CommonInfo : CoreEvents.CommonEventType.CommonError, string.Format("Exit with result {0}", res.ToString()), 1);
+            CoreEvents.Log.Add(res == SystemResult.Success ? CoreEvents.CommonEventType.ECUCommsNote : CoreEvents.CommonEventType.ECUCommsError, string.Format("Exit with result {0}", res.ToString()), 1);
         }
 
         /// <summary>
@@ -1558,7 +1558,7 @@ namespace EldaRix.IO
         /// <param name="dev">The device to close. NULL to ignore this action.</param>
         /// <param name="text">Text to precede the 'result' dump.</param>
         /// <returns></returns>
-        protected SystemResult commonerror(SystemResult result, out SystemResult store, Device dev, string text)
+        protected SystemResult commonerror(SystemResult result, out SystemResult store, Device dev = null, string text = null)
         {
             //What this really does: Abort the current function cleanly with a dump on the log of what went wrong. Used to change the UI too many times in the past.
             store = result;
@@ -1566,7 +1566,7 @@ namespace EldaRix.IO
             {
                 dev.Close();
             }
-            CoreEvents.Log.Add(result == SystemResult.Success ? CoreEvents.CommonEventType.CommonInfo : CoreEvents.CommonEventType.CommonError, string.Format("{0} {1}", text, result.ToString()), 1);
+            CoreEvents.Log.Add(result == SystemResult.Success ? CoreEvents.CommonEventType.ECUCommsNote : CoreEvents.CommonEventType.ECUCommsError, string.Format("{0} {1}", text, result.ToString()), 1);
             return result;
         }
 

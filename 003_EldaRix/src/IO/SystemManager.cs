@@ -129,7 +129,7 @@ namespace EldaRix.IO
             {
                 return false;
             }
-            if (system.Status == SystemStatus.Uninitialized)
+            if (system.Status == SystemStatus.None)
             {
                 return false;
             }
@@ -204,7 +204,7 @@ namespace EldaRix.IO
             {
                 if (node.Value.Status == SystemStatus.Realtime)
                 {
-                    if (node.Value.StopCurrentTransaction(true) != Transaction.TransactionResult.Success)
+                    if (node.Value.StopCurrentTransaction(true) != SystemResult.Success)
                     {
                         orc = false;
                     }

@@ -98,7 +98,7 @@ namespace EldaRix.IO.CAN
 		{
 			get
 			{
-				if (this.LastResult == CANECUFastDataLoadProcessResult.None ||
+				if (this.LastResult == CANECUFastDataLoadProcessResult.Success ||
 					this.LastResult == CANECUFastDataLoadProcessResult.FailedToDefaultECUSpeed ||
 					this.LastResult == CANECUFastDataLoadProcessResult.FailedToDefaultInterfaceSpeed ||
 					this.LastResult == CANECUFastDataLoadProcessResult.FailedToStopCapture)
@@ -134,7 +134,7 @@ namespace EldaRix.IO.CAN
 		public void AddDataLoggerSectorsForAll(DataLogger logger)
 		{
 			this.SegmentRanges = new SerializableLinkedList<SegmentRange>();
-			this.SegmentRanges.AddLast(new SegmentRange(DataClass.ApplicationCode, 0, (ushort)logger.TotalSectors));
+			this.SegmentRanges.AddLast(new SegmentRange(DataClass.Logger, 0, (ushort)logger.TotalSectors));
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace EldaRix.IO.CAN
 			{
 				if (range == null)
 				{
-					range = new SegmentRange(DataClass.ApplicationCode, node.Value.SectorAddress, 1);
+					range = new SegmentRange(DataClass.Logger, node.Value.SectorAddress, 1);
 					this.SegmentRanges.AddLast(range);
 				}
 				else
@@ -162,7 +162,7 @@ namespace EldaRix.IO.CAN
 						range.NumberSegments++;
 					else
 					{
-						range = new SegmentRange(DataClass.ApplicationCode, node.Value.SectorAddress, 1);
+						range = new SegmentRange(DataClass.Logger, node.Value.SectorAddress, 1);
 						this.SegmentRanges.AddLast(range);
 					}
 				}
@@ -175,7 +175,7 @@ namespace EldaRix.IO.CAN
 			if (nsegments < 1)
 				return;
 			
-			SegmentRange range = new SegmentRange(DataClass.ApplicationCode, start, nsegments);
+			SegmentRange range = new SegmentRange(DataClass.Logger, start, nsegments);
 			this.SegmentRanges.AddLast(range);
 		}
 

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 
 using EldaRix.IO.USB;
+using Core = EldaRix.IO;
 
 namespace EldaRix.IO.CAN
 {

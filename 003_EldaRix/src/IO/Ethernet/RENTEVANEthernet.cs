@@ -3,7 +3,7 @@ namespace EldaRix.IO.Ethernet
     /// <summary>
     /// The functions of an Ethernet device.
     /// </summary>
-    public enum RENTEVANEthernetFunction
+    public enum RENTEVANEthernetDirectives
     {
         /// <summary>
         /// LogIn is fixed at zero and the later functions follow in declared order.
@@ -11,7 +11,8 @@ namespace EldaRix.IO.Ethernet
         LogIn = 0,
         LogOut,
         GetHostName,
-        GetIdentifier
+        GetIdentifier,
+        StartTestTransmit
     }
 
     /// <summary>

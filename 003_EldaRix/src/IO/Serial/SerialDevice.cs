@@ -4,6 +4,7 @@ using System.Threading;
 
 using EldaRix.Win32;
 using EldaRix.TextFile;
+using IntelHex = EldaRix.TextFile.IntelHex;
 
 namespace EldaRix.IO.Serial
 {

@@ -540,12 +540,12 @@ namespace EldaRix.IO.Serial
 
                 preturn = dev.ReadIntelHexLine(out type, out lengthread, out address, data, 50, out last, 750,500);
 
-                if (preturn == IntelHexReadResult.Success)
+                if (preturn == IntelHexReadResult.Complete)
                 {
                     // if type == terminator then we are done.
                     // if type == normal then just use the data.
 
-                    if ((type == IntelHexLineType.Data16Bit)&&(lengthread >= 1))
+                    if ((type == IntelHexLineType.Data)&&(lengthread >= 1))
                     {
                         block.SetDataAtAddress(address, lengthread, data);
 

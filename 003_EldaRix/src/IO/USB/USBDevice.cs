@@ -615,7 +615,7 @@ namespace EldaRix.IO.USB
 		temp |= (serialnum >> 16) & 0xff;
 		temp = temp << 8;
 		temp |= (serialnum >> 24) & 0xff;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SerialNumberConfiguration, MBEUSBRequestFunction.SetSerialNumber, out outbytes, temp );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.ExtendedDeviceDescription, MBEUSBRequestFunction.SetSerialNumber, out outbytes, temp );
         Interlock.WaitOne();
         DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -628,7 +628,7 @@ namespace EldaRix.IO.USB
 		{
 		uint inbytes, outbytes;
 		byte[] inblock;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SerialNumberConfiguration, MBEUSBRequestFunction.SetBillOfMaterialsNumber, out outbytes, bom );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.ExtendedDeviceDescription, MBEUSBRequestFunction.SetBillOfMaterialsNumber, out outbytes, bom );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -689,7 +689,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( port, baud );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BasicCAN, MBEUSBRequestFunction.SetCANBaud, out outbytes, port, (byte)baud );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BasicCAN, MBEUSBRequestFunction.SetCANBaudRate, out outbytes, port, (byte)baud );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -717,7 +717,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( port, messagenum, messageid, flags, transmitinterval );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BasicCAN, MBEUSBRequestFunction.SetupCANMessages, out outbytes, port, messagenum, messageid, (byte)flags, transmitinterval );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BasicCAN, MBEUSBRequestFunction.SetCANMessage, out outbytes, port, messagenum, messageid, (byte)flags, transmitinterval );
         Interlock.WaitOne();
         DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -822,7 +822,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( pointer );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferIndirectDataTransfer, MBEUSBRequestFunction.SetBufferPointer, out outbytes, pointer );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferAccessAndControl, MBEUSBRequestFunction.SetBufferPointer, out outbytes, pointer );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -859,7 +859,7 @@ namespace EldaRix.IO.USB
 		byte[] inblock;
 		byte index;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferIndirectDataTransfer, MBEUSBRequestFunction.ReadDataFromBuffer, out outbytes, bytestoread );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferAccessAndControl, MBEUSBRequestFunction.ReadDataFromBuffer, out outbytes, bytestoread );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, (uint)(bytestoread + 1), out inbytes );
         Interlock.ReleaseMutex();
@@ -886,7 +886,7 @@ namespace EldaRix.IO.USB
 		byte[] inblock;
 		uint inbytes, outbytes;
 		byte index;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferIndirectDataTransfer, MBEUSBRequestFunction.WriteDataToBuffer, out outbytes, bytestowrite );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.BufferAccessAndControl, MBEUSBRequestFunction.WriteDataToBuffer, out outbytes, bytestowrite );
 		// The payload is copied in after the class, function and count bytes, which start it at
 		// block offset 3. outbytes is then increased to cover the payload.
 		for (index = 0; index < bytestowrite; index++)
@@ -1121,7 +1121,7 @@ namespace EldaRix.IO.USB
 		byte[] inblock;
 		uint inbytes, outbytes;
 		byte index;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.MBECANSingleFrameTransactions, MBEUSBRequestFunction.ReadSingleFrameTransactionResult, out outbytes, nbytestoread );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.MBECANSingleFrameTransactions, MBEUSBRequestFunction.ReadSingleFrameTransaction, out outbytes, nbytestoread );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, (uint)(nbytestoread + 2), out inbytes );
         Interlock.ReleaseMutex();
@@ -1431,7 +1431,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( cls );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.EraseData, out outbytes, cls );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.USBEraseData, out outbytes, cls );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1467,7 +1467,7 @@ namespace EldaRix.IO.USB
 			return DeviceResult.ParametersInvalid;
 		byte[] inblock = null;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.StartReadDataChunk, out outbytes, (byte)dataclass, segment, address, nchunks );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.USBStartReadDataChunk, out outbytes, (byte)dataclass, segment, address, nchunks );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1518,7 +1518,7 @@ namespace EldaRix.IO.USB
 		logstartmethod();
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolCodeTransfer, MBEUSBRequestFunction.StartCodeErase, out outbytes, (byte)0 );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolCodeTransfer, MBEUSBRequestFunction.USBEraseCode, out outbytes, (byte)0 );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 2, out inbytes );
         Interlock.ReleaseMutex();
@@ -1552,7 +1552,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( segment, address, nbytes );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolCodeTransfer, MBEUSBRequestFunction.WriteCodeChunk, out outbytes, (byte)0, segment, address, nbytes, code );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolCodeTransfer, MBEUSBRequestFunction.USBWriteCode, out outbytes, (byte)0, segment, address, nbytes, code );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1580,7 +1580,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( code, holdtime, str );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.LegacyDeviceFunctions, MBEUSBRequestFunction.SendLegacyCommand, out outbytes, code, holdtime, str );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBDeviceControl, MBEUSBRequestFunction.USBSendLegacyCommand, out outbytes, code, holdtime, str );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1595,7 +1595,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( code, holdtime, str );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.LegacyDeviceFunctions, MBEUSBRequestFunction.GetCommandStatus, out outbytes, code, holdtime, str );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBDeviceControl, MBEUSBRequestFunction.USBGetCommandStatus, out outbytes, code, holdtime, str );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
@@ -1611,7 +1611,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( position );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.LegacyDeviceFunctions, MBEUSBRequestFunction.SendVirtualMappingKnob, out outbytes, position );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBDeviceControl, MBEUSBRequestFunction.USBSendVirtualMappingKnob, out outbytes, position );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1625,7 +1625,7 @@ namespace EldaRix.IO.USB
 		logstartmethod();
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.PureBootMode, MBEUSBRequestFunction.SwitchToRENTEVANProtocol, out outbytes, (byte)'*', (byte)'M', (byte)'!' );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.ProtocolControl, MBEUSBRequestFunction.SwitchToRENTEVANProtocol, out outbytes, (byte)'*', (byte)'M', (byte)'!' );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1639,7 +1639,7 @@ namespace EldaRix.IO.USB
 		logstartmethod();
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.PureBootMode, MBEUSBRequestFunction.SwitchToDefaultProtocol, out outbytes, (byte)'*', (byte)'M', (byte)'!' );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.ProtocolControl, MBEUSBRequestFunction.SwitchToDefaultProtocol, out outbytes, (byte)'*', (byte)'M', (byte)'!' );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1693,7 +1693,7 @@ namespace EldaRix.IO.USB
 		logstartmethod();
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SecurityControl, MBEUSBRequestFunction.SetGroupCode, out outbytes, (byte)code.Length, code );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SecurityControl, MBEUSBRequestFunction.SetGroupSecurityCode, out outbytes, (byte)code.Length, code );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -1709,7 +1709,7 @@ namespace EldaRix.IO.USB
 		logstartmethod();
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SecurityControl, MBEUSBRequestFunction.EnterGroupCode, out outbytes, (byte)code.Length, code );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.SecurityControl, MBEUSBRequestFunction.UnlockGroupSecurity, out outbytes, (byte)code.Length, code );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
@@ -2273,7 +2273,7 @@ namespace EldaRix.IO.USB
 						//-------------------------
 						//  Set status by boot mode
 						if (!databack)
-							can.SetNewSearchStatus( can.Reacquire ? DeviceStatus.ApplicationMode : DeviceStatus.Acquired );
+							can.SetNewSearchStatus( can.Reacquire ? DeviceStatus.Reacquiring : DeviceStatus.Acquired );
 						else
 							can.SetNewSearchStatus( DeviceStatus.BootMode );
 						//-------------------------
