@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Linq;
+
+using EldaRix.Devices.Stub;
+using EldaRix.EC3;
+using EldaRix.IO;
+using EldaRix.IO.CAN;
+using EldaRix.Logging.Onboard;
+using EldaRix.Tests.Log;
+using EldaRix.VirtualECUManagement;
+using Xunit;
+
+namespace EldaRix.Tests.IO
+{
+    /// <summary>
+    /// The online logger jobs against the stand-in USB-CAN interface and its logging ECU on CAN
+    /// channel 1 (the channel SD-Log Manager searches).
+    /// </summary>
+    public class OnlineLoggerTests
+    {
+        const string ECUIdentifier = "#940BC050";
+        const uint ECUSerial = 12345;
+
+        /// <summary>
+        /// The logger disk numbers its files from 0: session 7 in files 0-2, session 8 in file 3.
+        /// </summary>
+        internal static string WriteDisk()
+        {
+            string folder = LoggerFiles.NewFolder();
+            DateTime start = SpanIndexingTests.SessionStart;
+            byte[][] channels = SpanIndexingTests.Channels;
+            byte[] even = new byte[] { 0x5A, 0xE8, 0x03, 0x50 };
+            byte[] odd = new byte[] { 0xA5, 0xD0, 0x07, 0x66 };
+            LoggerFiles.Write(folder, 0, 7, 0, start, 1, channels, even, odd, even);
+            LoggerFiles.Write(folder, 1, 7, 1, start.AddMinutes(10), 5, channels, even, odd);
+            LoggerFiles.Write(folder, 2, 7, 2, start.AddMinutes(20), 5, channels, even);
+            LoggerFiles.Write(folder, 3, 8, 0, start.AddHours(1), 1, channels, even, odd);
+            return folder;
+        }
+
+        /// <summary>
+        /// Takes the interface through what the USB bus does with a newly found unit, lets the
+        /// interface run the CAN search that DeviceSearchEngine.AddAutoUSBCANSearch(1, 500k)
+        /// requests, and connects the ECU it finds as SD-Log Manager does.
+        /// </summary>
+        internal static VirtualECUDevice Connect(LoggingECUStandIn ecu, Ec3Document template)
+        {
+            USBCANInterfaceStandIn usb = new USBCANInterfaceStandIn(null, "#985A0110", "00004321", ecu);
+            Assert.True(usb.Open());
+            string text;
+            ulong c0, c1, c2, c3;
+            ushort buffersize;
+            Assert.Equal(DeviceResult.Success, usb.GetIdentifier(out text));
+            usb.GetSerialNumber(out text);
+            usb.GetSupportedClasses(out c0, out c1, out c2, out c3);
+            usb.GetBufferSize(out buffersize);
+            usb.GetDeviceType(out usb.Function);
+            usb.AssignUSBDeviceFunction();
+            usb.SetNewSearchStatus(DeviceStatus.Acquired);
+            usb.Close();
+
+            Assert.True(usb.AllocateSearchForCANDevice(CANIdRecord.GetRecordForMBECAN(1, CANBaudRate.At500kbps)));
+            usb.DeviceSearchProcedure();
+            MBECANDevice can = (MBECANDevice)usb.SubDevices.First.Value;
+            Assert.Equal(DeviceStatus.Acquired, can.Status);
+
+            VirtualECUDevice vecu = new VirtualECUDevice(template);
+            Assert.True(vecu.Connect(can, TimeSpan.Zero));
+            Assert.Same(usb, vecu.Interface);
+            return vecu;
+        }
+
+        internal static LoggingECUStandIn NewECU(string folder)
+        {
+            return new LoggingECUStandIn(ECUIdentifier, ECUSerial, 1, CANBaudRate.At500kbps, folder);
+        }
+
+        [Fact]
+        public void ConnectGivesTheECUIdentifierAndSerial()
+        {
+            VirtualECUDevice vecu = Connect(NewECU(WriteDisk()), new Ec3Document());
+
+            Assert.IsType<CANECUSystem>(vecu.ECU);
+            Assert.Equal(VirtualECUDeviceCommsType.CAN, vecu.CommsType);
+            Assert.Equal(1, vecu.CommsChannel);
+            Assert.Equal("940", vecu.Identifier.Model);
+            Assert.Equal('B', vecu.Identifier.Variant);
+            Assert.Equal(50u, vecu.Identifier.FirmwareMinor);
+            Assert.Equal(12345, vecu.SerialNumber);
+            Assert.Equal("00012345", vecu.SerialNumberText);
+        }
+
+        [Fact]
+        public void SpanLoaderListsTheSessionsOnTheECU()
+        {
+            LoggingECUStandIn ecu = NewECU(WriteDisk());
+            VirtualECUDevice vecu = Connect(ecu, new Ec3Document());
+
+            Type3DiskLoggerSpanLoaderTask task = new Type3DiskLoggerSpanLoaderTask(vecu);
+            SpanIndexingTests.RunToEnd(task);
+
+            // Logging is stopped first; the walk starts at the newest file and goes back.
+            Assert.False(ecu.IsLogging);
+            Assert.Equal(Type3DiskLoggerSpanLoaderTask.Result.Success, task.CurrentResult);
+            Assert.Equal(4u, task.NumberLoggedFiles);
+            Type3LoggerSpan[] spans = task.Spans.ToArray();
+            Assert.Equal(2, spans.Length);
+            Assert.Equal(8u, spans[0].Session);
+            Assert.Equal(3u, spans[0].StartFile);
+            Assert.Equal(1u, spans[0].NumberFiles);
+            Assert.Equal(7u, spans[1].Session);
+            Assert.Equal(0u, spans[1].StartFile);
+            Assert.Equal(2u, spans[1].EndFile);
+            Assert.Equal(3u, spans[1].NumberFiles);
+            Assert.Equal(SpanIndexingTests.SessionStart, spans[1].StartDateTime);
+        }
+
+        [Fact]
+        public void DebugTaskWritesOneRowPerFileHeader()
+        {
+            string folder = WriteDisk();
+            VirtualECUDevice vecu = Connect(NewECU(folder), new Ec3Document());
+            string csv = Path.Combine(folder, "headers.csv");
+
+            SpanIndexingTests.RunToEnd(new Type3DiskLoggerSpanDebugTask(vecu, csv));
+
+            string[] lines = File.ReadAllLines(csv);
+            Assert.Equal(5, lines.Length);
+            Assert.Equal("File#,Session,Index,Date/Time,Start-Event,Revision", lines[0]);
+            Assert.StartsWith("0x00000002,7,2,2019-12-05_10:20:00.000,", lines[3]);
+            Assert.StartsWith("0x00000003,8,0,2019-12-05_11:00:00.000,", lines[4]);
+            // The 17 header bytes follow: the marker first.
+            Assert.Contains(",0xDA,0x53,", lines[4]);
+        }
+    }
+}

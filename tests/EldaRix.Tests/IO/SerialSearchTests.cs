@@ -1,0 +1,34 @@
+using EldaRix.IO;
+using EldaRix.IO.Serial;
+using Xunit;
+
+namespace EldaRix.Tests.IO
+{
+    public class SerialSearchTests
+    {
+        [Fact]
+        public void SearchOnAPortThatDoesNotExistFindsNoDevice()
+        {
+            DeviceSearchEngine engine = new DeviceSearchEngine();
+            SerialECUDevice dev = engine.AddSerialECUSearch("COM97", false, false);
+            Assert.Equal(@"\\.\COM97", dev.PortName);
+            Assert.Equal(DeviceStatus.Searching, dev.Status);
+
+            int changes = 0, found = 0;
+            engine.SearchStatusChanged += delegate (Device d) { changes++; };
+            engine.NewDeviceFound += delegate (Device d) { found++; };
+
+            // The port does not open: the entry becomes NoPort, the pass reports one change and
+            // no device.
+            engine.SearchOnce();
+            Assert.Equal(DeviceStatus.NoPort, dev.Status);
+            Assert.Equal(1, changes);
+            Assert.Equal(0, found);
+            Assert.Null(engine.GetAcquiredSerialECUDevice(97, true));
+
+            // A second pass finds the same state, so nothing is reported.
+            engine.SearchOnce();
+            Assert.Equal(1, changes);
+        }
+    }
+}
