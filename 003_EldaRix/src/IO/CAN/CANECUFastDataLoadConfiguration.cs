@@ -201,9 +201,7 @@ namespace EldaRix.IO.CAN
 			try
 			{
 				Process p = new Process();
-				// The path is joined with a backslash rather than Path.Combine, so the folder is
-				// expected without a trailing separator.
-				p.StartInfo.FileName = string.Format(@"{0}\{1}", fastloadprocessfolder, fastloadprocessfilename);
+				p.StartInfo.FileName = Path.Combine(fastloadprocessfolder, fastloadprocessfilename);
 				p.StartInfo.WorkingDirectory = fastloadprocessfolder;
 				p.StartInfo.Arguments = string.Format("\"{0}\"", this.ConfigFile);
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
