@@ -23,13 +23,23 @@ namespace EldaRix.Tests.IO
         const uint ECUSerial = 12345;
 
         /// <summary>
+        /// Engine speed (16-bit) every 100 ms and throttle position (8-bit mean) every 200 ms, at
+        /// their addresses in the test template 940BC05A.ec2.
+        /// </summary>
+        static readonly byte[][] Channels = new byte[][]
+        {
+            LoggerFiles.Channel(0x40, 0x00, 0, 0x1000, 8),
+            LoggerFiles.Channel(0x00, 0x04, 0, 0x1002, 9),
+        };
+
+        /// <summary>
         /// The logger disk numbers its files from 0: session 7 in files 0-2, session 8 in file 3.
         /// </summary>
         internal static string WriteDisk()
         {
             string folder = LoggerFiles.NewFolder();
             DateTime start = SpanIndexingTests.SessionStart;
-            byte[][] channels = SpanIndexingTests.Channels;
+            byte[][] channels = Channels;
             byte[] even = new byte[] { 0x5A, 0xE8, 0x03, 0x50 };
             byte[] odd = new byte[] { 0xA5, 0xD0, 0x07, 0x66 };
             LoggerFiles.Write(folder, 0, 7, 0, start, 1, channels, even, odd, even);
@@ -114,6 +124,37 @@ namespace EldaRix.Tests.IO
             Assert.Equal(2u, spans[1].EndFile);
             Assert.Equal(3u, spans[1].NumberFiles);
             Assert.Equal(SpanIndexingTests.SessionStart, spans[1].StartDateTime);
+        }
+
+        [Fact]
+        public void DataLoaderDownloadsASessionAndDecodesItToCSV()
+        {
+            string disk = WriteDisk();
+            Ec3Document template = Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2"));
+            VirtualECUDevice vecu = Connect(NewECU(disk), template);
+            string rawfolder = LoggerFiles.NewFolder();
+            string output = LoggerFiles.NewFolder();
+
+            Type3LoggerReportSettings settings = new Type3LoggerReportSettings();
+            Type3CSVReportGenerator generator = new Type3CSVReportGenerator(settings, null, Path.Combine(output, "S7.csv"));
+            Type3DiskLoggerDataLoaderTask task = new Type3DiskLoggerDataLoaderTask(vecu, 0, 3, settings, template, null, generator,
+                CANBaudRate.At500kbps, rawfolder, null);
+            SpanIndexingTests.RunToEnd(task);
+
+            Assert.Equal(Type3DiskLoggerDataLoaderTask.Result.Success, task.CurrentResult);
+            // Each file comes over the CAN capture whole, as the disk holds it.
+            for (int n = 0; n < 3; n++)
+            {
+                string name = string.Format("{0:X8}.raw", n);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(disk, name)), File.ReadAllBytes(Path.Combine(rawfolder, name)));
+            }
+            string[] lines = File.ReadAllLines(Path.Combine(output, "S7.csv"));
+            Assert.Contains("Session,7,,", lines[0]);
+            Assert.Equal("Date-Time,Address,Engine Speed,Throttle Position (AVG)", lines[2]);
+            // Six rows: three from file 0, two from file 1, one from file 2 at its own start time.
+            Assert.Equal(6, lines.Skip(4).Count(l => l.Length > 0));
+            Assert.StartsWith("2019-12-05 10:00:00.100,0x000000000204,2000,", lines[5]);
+            Assert.StartsWith("2019-12-05 10:20:00.000,0x000000020200,1000,", lines[9]);
         }
 
         [Fact]
