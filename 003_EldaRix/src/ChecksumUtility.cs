@@ -36,7 +36,7 @@ namespace EldaRix
         /// <returns>ushort with the new crc</returns>
         public static ushort UpdateCRC16(byte data, ushort crcin)
         {
-            return (ushort)((crcin >> 8) ^ (byte)(CRC16Table[data ^ (byte)crcin]));
+            return (ushort)((crcin >> 8) ^ CRC16Table[data ^ (byte)crcin]);
         }
 
         /// <summary>

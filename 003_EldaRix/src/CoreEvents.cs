@@ -481,10 +481,10 @@ using System.Threading;
         }
 
         /// <summary>
-        /// Passes 3 because this wrapper adds one more frame between the caller and add.
+        /// Passes 1 because this wrapper adds one more frame between the caller and add.
         /// </summary>
         public void Add(CommonEventType type, string message) {
-            Add(type, message, 3);
+            Add(type, message, 1);
         }
 
         public void Add(string message, int stackoffset) {

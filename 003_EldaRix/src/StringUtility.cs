@@ -189,10 +189,9 @@ namespace EldaRix
             path = "";
             filename = "";
 
-            // Only backslash separates folders; forward slashes stay inside the filename.
-            // "C:\dir\a.hex" gives path "C:\dir" and filename "a.hex". "\a" gives an empty path,
-            // and "dir\" gives an empty filename.
-            int idx = fullpath.LastIndexOf('\\');
+            // Backslash or slash separates folders. "C:\dir\a.hex" gives path "C:\dir" and
+            // filename "a.hex". "\a" gives an empty path, and "dir\" gives an empty filename.
+            int idx = fullpath.LastIndexOfAny(new char[] { '\\', '/' });
             if (idx < 0)
             {
                 filename = fullpath;

@@ -27,5 +27,16 @@ namespace EldaRix.Tests.Root
             Assert.Equal("123A", software);
             Assert.Equal("r", revision);
         }
+
+        [Fact]
+        public void DecodeConfigPathnameTakesModelFirmwareAndRevisionFromTheFileName()
+        {
+            string model = null, software = null, revision = null;
+            string path = System.IO.Path.Combine(System.IO.Path.Combine("templates", "IF70"), "if70123m.ec2");
+            StringUtility.DecodeConfigPathname(path, ref model, ref software, ref revision);
+            Assert.Equal("IF70", model);
+            Assert.Equal("123x", software);
+            Assert.Equal("M", revision);
+        }
     }
 }
