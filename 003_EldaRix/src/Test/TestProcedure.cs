@@ -1476,7 +1476,7 @@ namespace EldaRix.Test
                 AddressRange lar = new AddressRange();
                 // Each sector is requested as the full range 0 to 0xFFFF, which is 65536 bytes. A
                 // sector index is cast to ushort.
-                lar.FromStartAndEnd(DataClass.LoggerSector, (ushort)sectorcount, 0, 0xFFFF, false);
+                lar.FromStartAndEnd(DataClass.Logger, (ushort)sectorcount, 0, 0xFFFF, false);
                 ecu.System.LoadAddressRange(lar);
             }
 
@@ -1504,7 +1504,7 @@ namespace EldaRix.Test
             {
 
                 AddressRange lar = new AddressRange();
-                lar.FromStartAndEnd(DataClass.LoggerSector, (ushort)sector, 0, 0xFFFF, false);
+                lar.FromStartAndEnd(DataClass.Logger, (ushort)sector, 0, 0xFFFF, false);
 
                 Blob writeblob = new Blob();
                 writeblob.Create(1, 65536, false);
@@ -1665,7 +1665,7 @@ namespace EldaRix.Test
             // without adding anything.
             if (GetTestEquipment<TestECUSystem>(key) != null) return null;
 
-            if (commstype == ConnectToECUCommsType.NONE) return null;
+            if (commstype == ConnectToECUCommsType.None) return null;
             // A USB-to-CAN connection needs a CAN speed. Without one the call returns null.
             if (commstype == ConnectToECUCommsType.USBToCAN && canspeed == null) return null;
 
@@ -2453,7 +2453,7 @@ namespace EldaRix.Test
             // itself at the speeds set below.
             com.Close();
 
-            ECUSystem sys = new EldaRix.IO.Serial.SerialECUSystem();
+            EldaRix.IO.Serial.SerialECUSystem sys = new EldaRix.IO.Serial.SerialECUSystem();
 
             sys.AttachDevice(com);
             sys.Status = SystemStatus.Ready;
@@ -2508,7 +2508,7 @@ namespace EldaRix.Test
             MCDIResult ret = ttest.Open(library, server, ndev);
 
             // A failed open returns its error without adding the target to Equipment.
-            if (ret != MCDIResult.NoError) return ret;
+            if (ret != MCDIResult.Success) return ret;
 
             Equipment.Add(ttest);
 

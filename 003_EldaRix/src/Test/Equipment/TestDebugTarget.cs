@@ -175,7 +175,7 @@ namespace EldaRix.Test.Equipment
         public bool WriteXC2000CodeFromHexFile(string pathname, bool erase, bool verify)
         {
             IntelHexDocument hex = new IntelHexDocument();
-            if (hex.Import(pathname, (AbsoluteAddressRange)null, false, 0) != IntelHexDocument.RetCode.OK)
+            if (hex.Import(pathname, (AbsoluteAddressRange)null, false, 0) != IntelHexReadResult.Complete)
             {
                 return false;
             }

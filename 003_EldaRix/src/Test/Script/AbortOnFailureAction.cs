@@ -9,12 +9,14 @@ namespace EldaRix.Test.Script
         [XmlAttribute("message")]
         public string Message { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // Only an explicit Fail status stops the script; any other status lets it carry on.
-            if (item.Status == TestFunctionStatus.Fail)
+            if (Context.Item.Status == TestFunctionStatus.Fail)
             {
-                throw new EldaRix.Test.TestScriptActionException(this, item, Message);
+                throw new TestScriptActionException(this, Context, Message);
             }
         }
     }

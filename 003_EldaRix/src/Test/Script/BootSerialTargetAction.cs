@@ -55,7 +55,7 @@ namespace EldaRix.Test.Script
             r = Context.Procedure.BootSerialTarget(Port, InitialBaudRate, BootBlockBaudRate, loaderpath, bootpath, BootStrap);
 
             // Any result other than Success aborts the script with the result name in the message.
-            if (r != TestProcedure.RebootOverSerialResult.Success)
+            if (r != TestProcedure.RebootOverSerialResult.Done)
             {
                 throw new TestScriptActionException(this, Context, string.Format("Failed Boot over Serial procedure with result {0}", r.ToString()));
             }

@@ -123,7 +123,7 @@ namespace EldaRix.Test.Script
             UInt32 crc;
             switch (Method)
             {
-                case CRCCalcuationMethod.DRAVENO_CRC32:
+                case CRCCalcuationMethod.MBEXC2000_CRC32:
                     crc = computeDRAVENO_CRC32(Context.Procedure.HexBuffer, min, max);
                     break;
                 default:
@@ -229,7 +229,7 @@ namespace EldaRix.Test.Script
             int fieldSize = 0;
             switch (Method)
             {
-                case CRCCalcuationMethod.DRAVENO_CRC32:
+                case CRCCalcuationMethod.MBEXC2000_CRC32:
                     fieldSize = 8;
                     break;
                 default:
@@ -245,7 +245,7 @@ namespace EldaRix.Test.Script
             
             switch (Method)
             {
-                case CRCCalcuationMethod.DRAVENO_CRC32:
+                case CRCCalcuationMethod.MBEXC2000_CRC32:
                     // The field holds four little-endian words: the high half, the low half, and
                     // then the bitwise complement of each.
                     ushort i1 = res[1];
@@ -279,7 +279,7 @@ namespace EldaRix.Test.Script
 
             switch (Method)
             {
-                case CRCCalcuationMethod.DRAVENO_CRC32:
+                case CRCCalcuationMethod.MBEXC2000_CRC32:
                     crc_fields = new byte[8];
 
                     ushort _1 = (ushort)(crc >> 16);

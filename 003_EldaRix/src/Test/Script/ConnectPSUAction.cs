@@ -11,16 +11,18 @@ namespace EldaRix.Test.Script
         [XmlAttribute("type")]
         public PSUType Type;
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            var psu = procedure.ConnectToPSU(this.Device, this.Port, this.Type, context == TestScriptActionContext.Init);
+            base.Execute(context);
+
+            var psu = Context.Procedure.ConnectToPSU(this.Device, this.Port, this.Type, null, Context.Phase == TestProcedurePhase.Init);
             // item may be null here, so the result is recorded only when an item is supplied.
-            if (item != null)
+            if (Context.Item != null)
             {
-                item.OnInitialization = context == TestScriptActionContext.Init;
+                Context.Item.OnInitialization = Context.Phase == TestProcedurePhase.Init;
                 if (null != psu)
-                    item.ActualResultText = psu.CurrentIdentifier;
-                item.Status = (null != psu) ? TestFunctionStatus.Pass : TestFunctionStatus.Fail;
+                    Context.Item.ActualResultText = psu.CurrentIdentifier;
+                Context.Item.Status = (null != psu) ? TestFunctionStatus.Pass : TestFunctionStatus.Fail;
             }
         }
     }
@@ -31,11 +33,13 @@ namespace EldaRix.Test.Script
         [XmlAttribute("on")]
         public bool On;
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // Looks up an already connected PSU by device key; connectPSU must have run earlier in
             // the script.
-            var psu = procedure.GetTestEquipment<Test.Equipment.TestPowerSupplyUnit>(this.Device);
+            var psu = Context.Procedure.GetTestEquipment<Test.Equipment.TestPowerSupplyUnit>(this.Device);
             if (null == psu)
                 throw new TestAbortException(string.Format("PSU {0} not defined.", this.Device));
 

@@ -27,7 +27,7 @@ namespace EldaRix.Test.Script
             // The final flag is true only during the Init phase of the procedure.
             r = Context.Procedure.ConnectToDebugTarget(Device, Library, Server, DeviceIndex, (Context.Phase == TestProcedurePhase.Init) ? true : false);
             // The result code name becomes the status text, with Pass only for NoError.
-            SetResult((r == EldaRix.IO.Debug.MCDI.Result.NoError) ? TestFunctionStatus.Pass : TestFunctionStatus.Fail, r.ToString());
+            SetResult((r == EldaRix.IO.Debug.MCDI.Result.Success) ? TestFunctionStatus.Pass : TestFunctionStatus.Fail, r.ToString());
         }
     }
 }

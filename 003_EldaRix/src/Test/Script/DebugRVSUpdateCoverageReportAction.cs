@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using EldaRix.IO.Debug;
 using EldaRix.Test.Equipment;
 
-namespace EldaRix.Test
+namespace EldaRix.Test.Script
 {
     /// <summary>
     /// Script element that runs a batch file which passes a coverage map to a bash script to update
@@ -43,8 +43,10 @@ namespace EldaRix.Test
         [XmlAttribute("deleteinput")]
         public bool DeleteInputReport { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             string batchpath, bashpath, mappath, inputreportpath, outputreportpath;
             // When the base folder exists every path is combined with it; otherwise each path is
             // used as given.

@@ -17,8 +17,10 @@ namespace EldaRix.Test.Script
 
         #region INFORMATION_INTERFACE_COM
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // A missing file aborts the whole test rather than failing just this item.
             if (!File.Exists(Path))
             {
@@ -41,10 +43,10 @@ namespace EldaRix.Test.Script
                     // The item is flagged as set during initialisation only when this action runs
                     // in the Init context, so the same action in Default or Cleanup records a
                     // normal result.
-                    item.OnInitialization = (context == TestScriptActionContext.Init);
+                    Context.Item.OnInitialization = (Context.Phase == TestProcedurePhase.Init);
                     // The exit code becomes the measured value only after waiting; with wait off
                     // the item is left untouched and the process keeps running independently.
-                    item.ActualDecimalValue = process.ExitCode;
+                    Context.Item.ActualDecimalValue = process.ExitCode;
                 }
             }
             else

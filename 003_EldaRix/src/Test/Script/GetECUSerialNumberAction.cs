@@ -37,7 +37,7 @@ namespace EldaRix.Test.Script
 				Context.Item.ActualValue = Context.Item.ActualDecimalValue;
                 // In text format the displayed result is the raw serial, while the pass/fail check
                 // still uses the numeric value.
-                if (Format == PropertyDescriptorFormat.Text)
+                if (Format == TestResultFormat.Text)
                 {
                     SetResult(serial);
                 }

@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 using EldaRix.Test.Equipment;
 
-namespace EldaRix.Test
+namespace EldaRix.Test.Script
 {
     /// <summary>
     /// Script branch that runs the True block when at least MinTargets targets are present,
@@ -20,18 +20,30 @@ namespace EldaRix.Test
         [XmlElement("False")]
         public TestScriptActionCollection FalseBlock { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // The comparison is inclusive: with min 2, exactly 2 targets takes the True branch.
-            if (procedure.NumberOfTargets >= MinTargets)
+            if (Context.Procedure.NumberOfTargets >= MinTargets)
             {
                 // A missing block is skipped, so an absent branch does nothing.
-                if (TrueBlock != null) TrueBlock.Execute(procedure, item, context);
+                if (TrueBlock != null) TrueBlock.Execute(context);
             }
             else
             {
-                if (FalseBlock != null) FalseBlock.Execute(procedure, item, context);
+                if (FalseBlock != null) FalseBlock.Execute(context);
             }
+        }
+
+        /// <summary>
+        /// Nested blocks need PostRead too, or their actions are never prepared for the script.
+        /// </summary>
+        public override void PostRead(TestScript script)
+        {
+            base.PostRead(script);
+            if (TrueBlock != null) TrueBlock.PostRead(script);
+            if (FalseBlock != null) FalseBlock.PostRead(script);
         }
     }
 }

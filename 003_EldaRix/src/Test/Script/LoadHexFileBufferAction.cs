@@ -52,7 +52,7 @@ namespace EldaRix.Test.Script
             // Offset is passed to the import. The file's data is placed at its addresses shifted
             // by that amount.
             var result = Context.Procedure.HexBuffer.Import( fullpath, null, false, this.Offset );
-            if ( result != IntelHexReadResult.Success )
+            if ( result != IntelHexReadResult.Complete )
             {
                 // After a failed import the buffer is cleared, so no later step sees a partly
                 // loaded image. A later merge then starts from an empty buffer.

@@ -197,7 +197,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Analysing logged data channels...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Analysing logged data channels...", this.LineCount, 0);
 
         string dataline;
         int currentLine = 0;
@@ -273,7 +273,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Summing logged data channels...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Summing logged data channels...", this.LineCount, 0);
 
         string dataline;
         int currentLine = 0;
@@ -380,7 +380,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount, 0);
 
         string dataline;
         int currentLine = 0;
@@ -464,7 +464,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount, 0);
 
         string dataline;
         int currentLine = 0;
@@ -588,7 +588,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount, 0);
 
         string dataline;
         bool subscribed = false;
@@ -705,7 +705,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Counting logged data rows...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Counting logged data rows...", this.LineCount, 0);
 
         string dataline;
         bool subscribed = false;
@@ -784,7 +784,7 @@ namespace EldaRix.Test.Script
       using (StreamReader reader = this.openFile())
       {
         if (context != null)
-          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount);
+          context.Procedure.NotifyTestProgress("Verifying logged timeline...", this.LineCount, 0);
 
         string dataline;
         bool subscribed = false;

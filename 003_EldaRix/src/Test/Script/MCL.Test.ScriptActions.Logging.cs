@@ -290,14 +290,14 @@ namespace EldaRix.Test.Script
             var iblob1 = new Blob();
             // The channel table image is 0x100 bytes and the condition table image below is 0x60
             // bytes. Each blob and its matching address range must keep the same size.
-            iblob1.Create((byte)DataClass.ECUData, 0x100, false);
+            iblob1.Create((byte)DataClass.Chipfile, 0x100, false);
             var irange1 = new IO.AddressRange();
-            irange1.FromStartAndSize(DataClass.ECUData, 0, ichannelableMap.Definition.DataItem.Address, 0x100, false);
+            irange1.FromStartAndSize(DataClass.Chipfile, 0, ichannelableMap.Definition.DataItem.Address, 0x100, false);
 
             var iblob2 = new Blob();
-            iblob2.Create((byte)DataClass.ECUData, 0x60, false);
+            iblob2.Create((byte)DataClass.Chipfile, 0x60, false);
             var irange2 = new IO.AddressRange();
-            irange2.FromStartAndSize(DataClass.ECUData, 0, iconditionableMap.Definition.DataItem.Address, 0x60, false);
+            irange2.FromStartAndSize(DataClass.Chipfile, 0, iconditionableMap.Definition.DataItem.Address, 0x60, false);
 
             // Both blobs are filled from the data file at the ECU addresses of the two tables, so
             // the file must be laid out with ECU addresses.

@@ -9,9 +9,11 @@ namespace EldaRix.Test.Script
         [XmlAttribute("key")]
         public string Key { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            procedure.SelectTest(this.Key);
+            base.Execute(context);
+
+            Context.Procedure.SelectTest(this.Key);
         }
     }
 }

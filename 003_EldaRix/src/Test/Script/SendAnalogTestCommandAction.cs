@@ -173,7 +173,7 @@ namespace EldaRix.Test.Script
             {
                 SystemResult res = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, sss, 0, 0);
 
-                if ((res != SystemResult.OK) && (!this.NoAbort))
+                if ((res != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
                         (ushort)SystemCode.ResourceControl, sss, res.ToString()));

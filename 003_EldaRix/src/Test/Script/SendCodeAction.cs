@@ -88,7 +88,7 @@ namespace EldaRix.Test.Script
             try
             {
                 cf = new EldaRix.TextFile.IntelHex.IntelHexDocument();
-                if (cf.Import(filename, null, true, 0) != IO.SystemResult.OK)
+                if (cf.Import(filename, null, true, 0) != EldaRix.TextFile.IntelHex.IntelHexReadResult.Complete)
                     throw new Exception();
             }
             catch

@@ -136,7 +136,7 @@ namespace EldaRix.Test.Script
                 f = new EldaRix.Data.BinaryFile(b.DataExtractedPath);
 
                 c = new EldaRix.TextFile.IntelHex.IntelHexDocument();
-                if (c.Import(b.CodeExtractedPath, null, true, 0) != IO.SystemResult.OK)
+                if (c.Import(b.CodeExtractedPath, null, true, 0) != EldaRix.TextFile.IntelHex.IntelHexReadResult.Complete)
                     throw new Exception();
             }
             catch

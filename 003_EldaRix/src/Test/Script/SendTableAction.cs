@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml.Serialization;
+using EldaRix.Data;
 using EldaRix.EC3.Data;
 using EldaRix.Test.Equipment;
 using EldaRix.IO;

@@ -6,6 +6,7 @@ using EldaRix.Collections;
 using EldaRix.EC3.Data;
 using EldaRix.Data;
 using EldaRix.IO;
+using EldaRix.Test.Equipment;
 
 namespace EldaRix.Test.Script
 {

@@ -112,7 +112,7 @@ namespace EldaRix.Test.Script
             {
                 SystemResult r = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, sss, 0, 0);
                 // With noabort set, a non-OK result is ignored and cleanup still runs.
-                if ((r != SystemResult.OK) && (!this.NoAbort))
+                if ((r != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
                         (ushort)SystemCode.ResourceControl, sss, r.ToString()));

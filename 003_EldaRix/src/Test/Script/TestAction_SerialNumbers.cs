@@ -113,7 +113,7 @@ namespace EldaRix.Test.Script
 
             // The chosen count is stored into NumberOfTargets, which is used later when the
             // per-unit dialogs run.
-            int result = Context.Procedure.GetIntegerFromUser(Message, Minimum, Maximum);
+            int result = Context.Procedure.GetIntegerFromUser(Message, Minimum, Maximum, null);
             if (result < Minimum)
             {
                 throw new TestScriptActionException(this, this.Context,
@@ -239,7 +239,7 @@ namespace EldaRix.Test.Script
             for (int i = 0; i < Context.Procedure.NumberOfTargets; i++)
             {
                 string prompt = String.Format("For Unit {0} of {1}: {2}", i + 1, Context.Procedure.NumberOfTargets, Message);
-                int result = Context.Procedure.GetIntegerFromUser(prompt, Minimum, Maximum);
+                int result = Context.Procedure.GetIntegerFromUser(prompt, Minimum, Maximum, null);
                 if (result < Minimum)
                 {
                     throw new TestScriptActionException(this, this.Context,

@@ -59,7 +59,7 @@ namespace EldaRix.Test.Script
             // A valid serial number lies from 1 to 99999999, which fits in eight decimal digits.
             // Any read error, unparsable text (which gives zero) or a larger value counts as
             // unallocated.
-            if (result != SystemResult.NoError || serial == 0 || serial > 99999999)
+            if (result != SystemResult.Success || serial == 0 || serial > 99999999)
             {
                 Process getserial = new Process();
                 getserial.StartInfo.FileName = @"\\serials.example\Test-Server\Serial Numbers\Database\SerialNumberServer.exe";
@@ -109,7 +109,7 @@ namespace EldaRix.Test.Script
                     // DEALLOCATE so the server does not lose it. Only a failure to launch the
                     // server is treated as an error here; the DEALLOCATE exit code is not checked.
                     result = setserialnumber(targetECU, serial);
-                    if (result != SystemResult.NoError)
+                    if (result != SystemResult.Success)
                     {
                         // Failed to set serial number? Better give the number back!
                         getserial.StartInfo.Arguments = String.Format("DEALLOCATE {0}", Key);
@@ -152,7 +152,7 @@ namespace EldaRix.Test.Script
                 if (!bWasPreAllocated)
                 {
                     SetResult(serial);
-                    if (Format == ParameterFormat.Padded8Digit)
+                    if (Format == TestResultFormat.Padded8Digit)
                     {
                         // Padded8Digit replaces the numeric result with text, for example 1234
                         // becomes "00001234".
@@ -303,7 +303,7 @@ namespace EldaRix.Test.Script
                 uint present;
 
                 result = targetECU.System.GetSerialNumber(out serialNumberString);
-                if (result == SystemResult.NoError && UInt32.TryParse(serialNumberString, out present)
+                if (result == SystemResult.Success && UInt32.TryParse(serialNumberString, out present)
                     && present >= 1 && present <= 99999999)
                 {
                     SetAsDone();
@@ -323,7 +323,7 @@ namespace EldaRix.Test.Script
 
             SystemResult res;
             res = setserialnumber(targetECU, serialnumber);
-            if (res == SystemResult.NoError)
+            if (res == SystemResult.Success)
             {
                 SetAsDone();
                 Context.Procedure.AddTargetSerialNumber((int)serialnumber, Device);
@@ -403,7 +403,7 @@ namespace EldaRix.Test.Script
 
             result = targetECU.System.GetSerialNumber(out serialNumberString);
             serial = StringUtility.ToUInt32OrZero(serialNumberString);
-            if (result != SystemResult.NoError || serial == 0 || serial > 99999999)
+            if (result != SystemResult.Success || serial == 0 || serial > 99999999)
             {
                 // GetTempFileName creates an empty file, and the server is given that path to
                 // write the list into.
@@ -477,7 +477,7 @@ namespace EldaRix.Test.Script
                     // The chosen index indexes the same list that was shown to the operator.
                     serial = StringUtility.ToUInt32OrZero(choices.ElementAt(choice));
                     result = setserialnumber(targetECU, serial);
-                    if (result != SystemResult.NoError)
+                    if (result != SystemResult.Success)
                     {
                         throw new TestScriptActionException(this, this.Context,
                             "Failed to program serial number.");
@@ -514,7 +514,7 @@ namespace EldaRix.Test.Script
             // If allocated serial number already present on box or newly allocated serial number correctly allocated
             // in the database (and the ECU now has a valid serial number) then indicate pass.
             SetResult(serial);
-            if (Format == ParameterFormat.Padded8Digit)
+            if (Format == TestResultFormat.Padded8Digit)
             {
                 SetResult(String.Format("{0:D08}", serial));
             }

@@ -15,6 +15,10 @@ namespace EldaRix.Test.Script
 		Text = 5,
 		Boolean = 6,
 		Unsigned = 7,
+		/// <summary>
+		/// A serial number shown as eight digits with leading zeros, e.g. 1234 as "00001234".
+		/// </summary>
+		Padded8Digit = 8,
 		Hex = Hexadecimal,
 		Dec = Decimal,
 		Bin = Binary,

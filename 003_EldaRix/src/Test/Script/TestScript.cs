@@ -412,7 +412,7 @@ namespace EldaRix.Test.Script {
         /// Filters is left null by this constructor, unlike the serializer path.
         /// </summary>
         public TestScriptVariant(string key) {
-            if (!key.HasContent()) { throw new ArgumentNullException("Must supply key."); }
+            if (!StringUtility.HasContent(key)) { throw new ArgumentNullException("Must supply key."); }
             this.Key = key;
             this.Variables = new SerializableLinkedList<TestScriptParameter>();
         }
@@ -487,7 +487,7 @@ namespace EldaRix.Test.Script {
         /// TestScriptSettings.Merge.
         /// </summary>
         private void construct(string key, string value) {
-            if (!key.HasContent()) { throw new ArgumentNullException("Must supply key."); }
+            if (!StringUtility.HasContent(key)) { throw new ArgumentNullException("Must supply key."); }
             this.Key = key;
             this.Value = value;
         }
@@ -508,7 +508,7 @@ namespace EldaRix.Test.Script {
         public string Title { get; set; }
 
         [XmlIgnore]
-        public string DisplayTitle { get { return (this.Title.HasContent()) ? this.Title : this.Key; } }
+        public string DisplayTitle { get { return (StringUtility.HasContent(this.Title)) ? this.Title : this.Key; } }
 
         protected TestScriptSetting() : base() { }
 
@@ -539,7 +539,7 @@ namespace EldaRix.Test.Script {
         /// XML.
         /// </summary>
         public TestScriptFunctionDef(string key) : this() {
-            if (!key.HasContent()) { throw new ArgumentNullException("Must supply key."); }
+            if (!StringUtility.HasContent(key)) { throw new ArgumentNullException("Must supply key."); }
             this.Key = key;
             this.Parameters = new SerializableLinkedList<TestScriptParameter>();
         }

@@ -343,6 +343,15 @@ namespace EldaRix.Test.Script
             }
         }
 
+        // A table cell read from the ECU, already formatted as its text.
+        public void SetResult(EldaRix.Data.DataCell cell)
+        {
+            if (Context.Item == null) return;
+            Context.Item.OnInitialization = (Context.Phase == TestProcedurePhase.Init);
+            double value = cell.Scaled ?? (double)(cell.Decimal ?? 0);
+            Context.Item.SetActualResultAllFormats(value, cell.Decimal ?? (long)value, cell.Text);
+        }
+
         public void SetExpectedText(string text)
         {
             if (Context.Item == null) return;

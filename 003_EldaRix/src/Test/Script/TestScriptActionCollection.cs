@@ -238,6 +238,7 @@ namespace EldaRix.Test.Script
         [XmlArrayItem(Type = typeof(ScopeSaveToCSVAction))]
         [XmlArrayItem(Type = typeof(GetScopeMinVoltageAction))]
         [XmlArrayItem(Type = typeof(GetScopeMaxVoltageAction))]
+        [XmlArrayItem(Type = typeof(GetScopeMeanVoltageAction))]
         [XmlArrayItem(Type = typeof(GetScopeSerialNumberAction))]
         [XmlArrayItem(Type = typeof(ConnectScopeArrayAction))]
         [XmlArrayItem(Type = typeof(TestRangeMultiAction))]

@@ -68,7 +68,7 @@ namespace EldaRix.Test.Script
             }
 
             IntelHexReadResult result = Context.Procedure.HexBuffer.Import(path, range, true, Offset);
-            if (result != IntelHexReadResult.NoError)
+            if (result != IntelHexReadResult.Complete)
             {
                 // A failed import leaves the buffer partly changed. It is cleared here, so later
                 // hex actions fail until the buffer is loaded again.

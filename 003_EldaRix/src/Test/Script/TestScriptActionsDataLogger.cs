@@ -14,9 +14,11 @@ namespace EldaRix.Test.Script
         [XmlAttribute("loggertype")]
         public DataLoggerType LoggerType;
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -27,17 +29,17 @@ namespace EldaRix.Test.Script
             switch (this.LoggerType)
             {
                 case DataLoggerType.Type1:
-                    throw new TestScriptActionException(this, item, "Type-1 Data Loggers are not currently supported by this software.");
+                    throw new TestScriptActionException(this, Context, "Type-1 Data Loggers are not currently supported by this software.");
                 case DataLoggerType.Type2:
                     ecu.Logger = new Type2DataLogger();
                     break;
                 default:
-                    throw new TestScriptActionException(this, item, "Cannot attach an unknown type of data-logger.");
+                    throw new TestScriptActionException(this, Context, "Cannot attach an unknown type of data-logger.");
             }
 
             if (!ecu.Logger.Create(ecu.System))
             {
-                throw new TestScriptActionException(this, item, "Failed to create and initialize data-logger management object for attachment to this ECU.");
+                throw new TestScriptActionException(this, Context, "Failed to create and initialize data-logger management object for attachment to this ECU.");
             }
         }
     }
@@ -45,9 +47,11 @@ namespace EldaRix.Test.Script
     [XmlType("detachECUDataLogger")]
     public class DetachECUDataLoggerAction : TestScriptAction
     {
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -65,22 +69,24 @@ namespace EldaRix.Test.Script
     [XmlType("startECUDataLogger")]
     public class StartECUDataLoggerAction : TestScriptAction
     {
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
             }
 
             SystemResult result = ecu.System.StartLogging();
-            if (result != SystemResult.NoError)
+            if (result != SystemResult.Success)
             {
-                throw new TestScriptActionException(this, item, string.Format("Failed to start on-board logger with result {0}", result.ToString()));
+                throw new TestScriptActionException(this, Context, string.Format("Failed to start on-board logger with result {0}", result.ToString()));
             }
 
             // Registers a stop action so the logger is stopped during cleanup.
-            this.ManageCleanup(procedure, item);
+            this.ManageCleanup();
         }
 
         [XmlIgnore]
@@ -92,9 +98,9 @@ namespace EldaRix.Test.Script
             }
         }
 
-        public override TestScriptAction GetCleanupAction(TestProcedure procedure, TestItem item)
+        protected override TestScriptAction getCleanupAction()
         {
-            return new StopECUDataLoggerAction { Device = this.Device };
+            return new StopECUDataLoggerAction { varDevice = this.Device };
         }
 
         /// <summary>
@@ -110,21 +116,23 @@ namespace EldaRix.Test.Script
     [XmlType("stopECUDataLogger")]
     public class StopECUDataLoggerAction : TestScriptAction
     {
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
             }
 
             SystemResult result = ecu.System.StopLogging();
-            if (result != SystemResult.NoError)
+            if (result != SystemResult.Success)
             {
-                throw new TestScriptActionException(this, item, string.Format("Failed to stop on-board logger with result {0}", result.ToString()));
+                throw new TestScriptActionException(this, Context, string.Format("Failed to stop on-board logger with result {0}", result.ToString()));
             }
 
-            this.ManageCleanup(procedure, item);
+            this.ManageCleanup();
         }
 
         /// <summary>
@@ -149,9 +157,11 @@ namespace EldaRix.Test.Script
     [XmlType("startErasingECUDataLogger")]
     public class StartErasingECUDataLoggerAction : TestScriptAction
     {
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -160,9 +170,9 @@ namespace EldaRix.Test.Script
             // This only starts the erase. CompleteErasingECUDataLoggerAction waits for it to
             // finish.
             SystemResult result = ecu.System.ClearLogging();
-            if (result != SystemResult.NoError)
+            if (result != SystemResult.Success)
             {
-                throw new TestScriptActionException(this, item, string.Format("Failed to start erasing on-board logger with result {0}", result.ToString()));
+                throw new TestScriptActionException(this, Context, string.Format("Failed to start erasing on-board logger with result {0}", result.ToString()));
             }
         }
     }
@@ -177,9 +187,11 @@ namespace EldaRix.Test.Script
         /// Waits for an erase started earlier to finish. It records Passed or Failed on the test
         /// instead of throwing on timeout.
         /// </summary>
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -190,16 +202,16 @@ namespace EldaRix.Test.Script
             uint memorySize;
             ushort blockSize;
             result = ecu.System.GetDataLoggerProperties(out loggerType, out memorySize, out storageType, out nSessionHdrBlocks, out nFeatures, out protectControl, out blockSize);
-            if (result != SystemResult.NoError)
+            if (result != SystemResult.Success)
             {
-                throw new TestScriptActionException(this, item, string.Format("Failed to read data-logger properties for on-board logger with result {0}", result.ToString()));
+                throw new TestScriptActionException(this, Context, string.Format("Failed to read data-logger properties for on-board logger with result {0}", result.ToString()));
             }
 
             // The status code below is decoded with the Type-2 rules, so any other logger type is
             // rejected before polling.
             if (loggerType != 153)
             {
-                throw new TestScriptActionException(this, item, string.Format("Cannot check status of unknown on-board logger type {0}", loggerType));
+                throw new TestScriptActionException(this, Context, string.Format("Cannot check status of unknown on-board logger type {0}", loggerType));
             }
 
             DataLoggerStatus eraseStatus;
@@ -208,14 +220,14 @@ namespace EldaRix.Test.Script
             DateTime start = DateTime.Now;
             TimeSpan elapsed;
 
-            procedure.SetProgress(status, 0, this.Timeout);
+            Context.Procedure.SetProgress(status, 0, this.Timeout);
 
             do
             {
                 result = ecu.System.GetLoggingSystemStatus(out overwriteMode, out bytesRemaining, out timeRemaining);
-                if (result != SystemResult.NoError)
+                if (result != SystemResult.Success)
                 {
-                    throw new TestScriptActionException(this, item, string.Format("Failed to read data-logger status for on-board logger with result {0}", result.ToString()));
+                    throw new TestScriptActionException(this, Context, string.Format("Failed to read data-logger status for on-board logger with result {0}", result.ToString()));
                 }
 
                 eraseStatus = Type2DataLogger.GetGeneralStatusFromType2Code(overwriteMode);
@@ -223,7 +235,7 @@ namespace EldaRix.Test.Script
                 // but it is recorded as a failure below.
                 if (eraseStatus == DataLoggerStatus.Idle)
                 {
-                    procedure.SetProgress(status, this.Timeout, this.Timeout);
+                    Context.Procedure.SetProgress(status, this.Timeout, this.Timeout);
                     break;
                 }
                 else if (eraseStatus != DataLoggerStatus.Erasing)
@@ -233,21 +245,23 @@ namespace EldaRix.Test.Script
 
                 System.Threading.Thread.Sleep(500);
                 elapsed = DateTime.Now - start;
-                procedure.SetProgress(status, this.Timeout, (int)elapsed.TotalMilliseconds);
+                Context.Procedure.SetProgress(status, this.Timeout, (int)elapsed.TotalMilliseconds);
             } while (eraseStatus == DataLoggerStatus.Erasing && elapsed.TotalMilliseconds <= this.Timeout);
 
             // A timeout while still erasing leaves eraseStatus as Erasing, which marks the test
             // Failed.
-            procedure.SetCurrentTestStatus(eraseStatus == DataLoggerStatus.Idle ? TestFunctionStatus.Passed : TestFunctionStatus.Failed);
+            Context.Procedure.SetCurrentTestStatus(eraseStatus == DataLoggerStatus.Idle ? TestFunctionStatus.Pass : TestFunctionStatus.Fail);
         }
     }
 
     [XmlType("loadECULoggerSessionHeaders")]
     public class LoadECULoggerSessionHeadersAction : TestScriptAction
     {
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -257,10 +271,10 @@ namespace EldaRix.Test.Script
             // in the script.
             if (ecu.Logger == null)
             {
-                throw new TestScriptActionException(this, item, "No logger attached, you must call attachECUDataLogger first.");
+                throw new TestScriptActionException(this, Context, "No logger attached, you must call attachECUDataLogger first.");
             }
 
-            procedure.LoadLoggerMemoryUsage(ecu);
+            Context.Procedure.LoadLoggerMemoryUsage(ecu);
         }
     }
 
@@ -281,9 +295,11 @@ namespace EldaRix.Test.Script
         [XmlAttribute("speed")]
         public CANBaudRate Speed { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
-            TestECUSystem ecu = this.getdevicekeyasECU(procedure, item);
+            base.Execute(context);
+
+            TestECUSystem ecu = this.getdevicekeyasECU();
             if (ecu == null)
             {
                 throw new TestAbortException("Device " + this.Device + " not found.");
@@ -291,10 +307,12 @@ namespace EldaRix.Test.Script
 
             if (ecu.Logger == null)
             {
-                throw new TestScriptActionException(this, item, "No logger attached, you must call attachECUDataLogger first.");
+                throw new TestScriptActionException(this, Context, "No logger attached, you must call attachECUDataLogger first.");
             }
 
-            procedure.LoadLoggedDataOverFastCAN(ecu, this.LastSessionOnly, this.Speed);
+            // The data stays in the attached logger: no raw or CSV files are written. The read
+            // timings are the defaults of the session-data actions.
+            Context.Procedure.LoadLoggedDataOverFastCAN(ecu, this.LastSessionOnly, this.Speed, null, null, null, 0, 2500, null);
         }
     }
 }

@@ -261,7 +261,7 @@ namespace EldaRix.Test.Script
 				SystemResult result = system.System.SendCommandDirect(commandfunction.CommandCode, 0, commandfunction.CommandString, 0, 0);
 			 	// With noabort set, a failed command is logged and the script goes on. Cleanup is
 			 	// still registered.
-			 	if (result != SystemResult.NoError && NoAbort==false)
+			 	if (result != SystemResult.Success && NoAbort==false)
 				{
 					throw new TestScriptActionException(this, Context, string.Format("{0} -> {1}", commandfunction.Key, result.ToString()));
 				}
@@ -377,7 +377,7 @@ namespace EldaRix.Test.Script
 			if (system.System != null)
 			{
 			   SystemResult result = system.System.SendCommandDirect(Code, 0, Command, 0, 0);
-			   if (result != SystemResult.NoError && NoAbort==false)
+			   if (result != SystemResult.Success && NoAbort==false)
 			   {
                     throw new TestScriptActionException(this, Context, string.Format("0x{0:X04}:{1} -> {2}", Code, Command, result.ToString()));
 				}

@@ -12,8 +12,10 @@ namespace EldaRix.Test.Script
         [XmlAttribute("message")]
         public string Message { get; set; }
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // The display refresh period grows with the wait length: under 5000 ms it is 250 ms,
             // from 5000 ms it is 500 ms, and from 10000 ms it is 1000 ms.
             int refreshperiod = 250;
@@ -28,7 +30,7 @@ namespace EldaRix.Test.Script
                 }
             }            
 
-            procedure.WaitForTime(this.Message, this.Time, refreshperiod);
+            Context.Procedure.WaitForTime(this.Message, this.Time, refreshperiod);
         }
     }
 }

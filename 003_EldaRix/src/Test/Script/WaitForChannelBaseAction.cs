@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Xml.Serialization;
 using EldaRix.EC3.Data;
+using EldaRix.IO;
 using EldaRix.Test.Equipment;
 using System.Threading;
 
@@ -202,7 +203,7 @@ namespace EldaRix.Test.Script
                     {
                         SystemResult r = s.System.SendCommandDirect(cmd.CommandCode, 0, cmd.CommandString, 0, 0);
 
-                        if (r != SystemResult.OK)
+                        if (r != SystemResult.Success)
                             throw new TestScriptActionException(this, Context, r.ToString());
 
                         controlCommandSent = true;
@@ -224,7 +225,7 @@ namespace EldaRix.Test.Script
             {
                 SystemResult r = s.System.SendCommandDirect(cmd.CommandCode, 0, cmd.CommandString, 0, 0);
 
-                if (r != SystemResult.OK)
+                if (r != SystemResult.Success)
                     throw new TestScriptActionException(this, Context, r.ToString());
 
             }
