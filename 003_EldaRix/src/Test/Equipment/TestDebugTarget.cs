@@ -56,7 +56,7 @@ namespace EldaRix.Test.Equipment
         public IEEE695ObjectFile LoadObjectFile(string pathname, string overridekey)
         {
             IEEE695ObjectFile obj = new IEEE695ObjectFile();
-            if (obj.Read(pathname) == IEEE695ObjectFile.RetCode.OK)
+            if (obj.Read(pathname) == IEEE695ObjectFile.ReadResult.Success)
             {
                 
                 // A file whose key is already loaded returns the existing entry and ignores
