@@ -148,8 +148,8 @@ namespace EldaRix.App.Files
 
             string newpath = inputpathname.Remove(0, FolderUri.Length);
             // The separator left over after the prefix is stripped off, so "C:\Data\a\b.box" under
-            // "C:\Data" gives "a\b.box".
-            newpath = newpath.TrimStart(new char[] { '\\' });
+            // "C:\Data" gives "a\b.box" (and "/data/a/b.box" under "/data" gives "a/b.box").
+            newpath = newpath.TrimStart(new char[] { '\\', Path.DirectorySeparatorChar });
             return newpath;
         }
 
