@@ -11,7 +11,7 @@ namespace EldaRix.Tests.Log
         public void TheBestTemplateForADeviceIdIsTheLatestRevisionOfItsFirmware()
         {
             string folder = LoggerFiles.NewFolder();
-            foreach (string name in new string[] { "940BC05A.ec2", "940BC05C.ec2", "940BC04D.ec2", "950AC050.ec2", "readme.txt" })
+            foreach (string name in new string[] { "940BC05A.ec2", "940BC05C.ec2", "940BC04D.ec2", "950AC05A.ec2", "readme.txt" })
             {
                 File.WriteAllText(Path.Combine(folder, name), "");
             }
