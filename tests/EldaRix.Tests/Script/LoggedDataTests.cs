@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+
+using EldaRix.EC3;
+using EldaRix.Logging.Onboard;
+using EldaRix.Test;
+using Xunit;
+
+namespace EldaRix.Tests.Script
+{
+    public class LoggedDataTests
+    {
+        private const string AnalysisScript = @"<?xml version=""1.0""?>
+<testScript key=""RIG8"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""FIRST"" />
+        <item key=""DURATION"" />
+        <item key=""ROWS"" />
+        <item key=""GAPS"" />
+        <item key=""LONGEST"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <openLoggedDataSet loggertype=""Type3"" timebase=""RTC"">
+      <CSVFiles>
+        <File>$CSV$</File>
+      </CSVFiles>
+    </openLoggedDataSet>
+    <selectLoggedDataSessionOffset offset=""0"" />
+    <selectTest key=""FIRST"" />
+    <getLoggerRTCFirstDateTime />
+    <testTextValue value=""2020-03-04 10:00:00.000"" />
+    <selectTest key=""DURATION"" />
+    <getLoggerTimelineDurationSeconds />
+    <testRange min=""5.2"" max=""5.3"" />
+    <selectTest key=""ROWS"" />
+    <getLoggerTimelineDataRowCount />
+    <testDecimalValue value=""4"" />
+    <selectTest key=""GAPS"" />
+    <getLoggerTimelineNumberSuspendResumeEvents />
+    <testDecimalValue value=""1"" />
+    <selectTest key=""LONGEST"" />
+    <getLoggerTimelineMaxIntervalMilliseconds />
+    <testDecimalMargin ideal=""5000"" margin=""0"" />
+  </actions>
+</testScript>";
+
+        /// <summary>
+        /// The CSV report of one SD-logger session, written by the logger's own report generator
+        /// with its default settings, as the SD-card upload of a test rig writes it.
+        /// </summary>
+        private static void WriteSessionCsv(string path)
+        {
+            Type3CSVReportGenerator generator = new Type3CSVReportGenerator(new Type3LoggerReportSettings(), null, path);
+            Assert.True(generator.BeginWrite(new Type3LoggerFileHeader(1), new Ec3Document()));
+
+            DateTime start = new DateTime(2020, 3, 4, 10, 0, 0);
+            generator.WriteRow(start, 0x100000200);
+            generator.WriteRow(start.AddMilliseconds(125), 0x100000210);
+            generator.WriteRow(start.AddMilliseconds(250), 0x100000220);
+            generator.WriteEvent("SUSPEND", false);
+            generator.WriteRow(start.AddMilliseconds(5250), 0x100000230);
+            generator.EndWriting();
+        }
+
+        [Fact]
+        public void TheAnalysisActionsReadTheLoggersCsvReport()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(AnalysisScript, out path);
+            string csv = Path.Combine(folder, "session.csv");
+            WriteSessionCsv(csv);
+            File.WriteAllText(path, AnalysisScript.Replace("$CSV$", csv));
+
+            HostProcedure procedure = new HostProcedure(path, folder);
+            procedure.Run();
+
+            Assert.Equal("2020-03-04 10:00:00.000", procedure.GetTest("FIRST").ActualResultText);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("FIRST").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("DURATION").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("ROWS").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("GAPS").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("LONGEST").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.Status);
+        }
+
+        [Fact]
+        public void WithoutASelectedSessionTheAnalysisAborts()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(AnalysisScript.Replace(@"<selectLoggedDataSessionOffset offset=""0"" />", ""), out path);
+
+            HostProcedure procedure = new HostProcedure(path, folder);
+            procedure.Run();
+
+            Assert.Equal(TestFunctionStatus.Aborted, procedure.Status);
+            Assert.Equal(TestFunctionStatus.Pending, procedure.GetTest("FIRST").Status);
+        }
+    }
+}
