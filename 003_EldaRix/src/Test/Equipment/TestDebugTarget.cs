@@ -56,7 +56,7 @@ namespace EldaRix.Test.Equipment
         public IEEE695ObjectFile LoadObjectFile(string pathname, string overridekey)
         {
             IEEE695ObjectFile obj = new IEEE695ObjectFile();
-            if (obj.Read(pathname) == IEEE695ObjectFile.RetCode.OK)
+            if (obj.Read(pathname) == IEEE695ObjectFile.ReadResult.Success)
             {
                 
                 // A file whose key is already loaded returns the existing entry and ignores
@@ -175,7 +175,7 @@ namespace EldaRix.Test.Equipment
         public bool WriteXC2000CodeFromHexFile(string pathname, bool erase, bool verify)
         {
             IntelHexDocument hex = new IntelHexDocument();
-            if (hex.Import(pathname, (AbsoluteAddressRange)null, false, 0) != IntelHexDocument.RetCode.OK)
+            if (hex.Import(pathname, (AbsoluteAddressRange)null, false, 0) != IntelHexReadResult.Complete)
             {
                 return false;
             }

@@ -2,9 +2,8 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using System.IO;
 using System.Windows.Forms;
-using EldaRix.Test.Equipment;
 
-namespace EldaRix.Test
+namespace EldaRix.Test.Script
 {
     [XmlType("doExternalProcess")]
     public class DoExternalProcessAction : TestScriptAction
@@ -18,8 +17,10 @@ namespace EldaRix.Test
 
         #region INFORMATION_INTERFACE_COM
 
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
+        public override void Execute(TestContext context)
         {
+            base.Execute(context);
+
             // A missing file aborts the whole test rather than failing just this item.
             if (!File.Exists(Path))
             {
@@ -42,10 +43,10 @@ namespace EldaRix.Test
                     // The item is flagged as set during initialisation only when this action runs
                     // in the Init context, so the same action in Default or Cleanup records a
                     // normal result.
-                    item.OnInitialization = (context == TestScriptActionContext.Init);
+                    Context.Item.OnInitialization = (Context.Phase == TestProcedurePhase.Init);
                     // The exit code becomes the measured value only after waiting; with wait off
                     // the item is left untouched and the process keeps running independently.
-                    item.ActualDecimalValue = process.ExitCode;
+                    Context.Item.ActualDecimalValue = process.ExitCode;
                 }
             }
             else
@@ -55,23 +56,5 @@ namespace EldaRix.Test
         }
 
         #endregion
-    }
-
-    [XmlType("setUseCommsSecurityCode")]
-    public class SetUseCommsSecurityCodeAction : TestScriptAction
-    {
-        [XmlAttribute("use")]
-        public bool UseCode { get; set; }
-        [XmlAttribute("code")]
-        public string SecurityCode { get; set; }
-
-        public override void Execute(TestProcedure procedure, TestItem item, TestScriptActionContext context)
-        {
-            // The security setting is applied only when the device resolves to an ECU with a
-            // system attached; otherwise the action does nothing.
-            TestECUSystem ecu = getdevicekeyasECU(procedure, item);
-            if (ecu.System != null)
-                ecu.System.SetGroupSecurityProperites(UseCode, SecurityCode);
-        }
     }
 }
