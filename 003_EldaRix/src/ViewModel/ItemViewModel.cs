@@ -118,6 +118,7 @@ namespace EldaRix.ViewModel
 			this.AbbreviatedTitle = base.AddProperty<string>(() => this.AbbreviatedTitle, null);
 			this.Description = base.AddProperty<string>(() => this.Description, null);
 			this.GroupName = base.AddProperty<string>(() => this.GroupName, null);
+			this.Data = base.AddProperty<object>(() => this.Data, null);
 			// The getter-only property gets a null setter, so assigning it changes nothing, and
 			// its value always comes from m_hasgroupname.
 			this.HasGroupName = base.AddProperty<bool>(() => this.HasGroupName, () => this.m_hasgroupname, null);
