@@ -1,0 +1,160 @@
+// Converter tests on the sample template described in Ec2DocumentTests.cs (Data/EC/940BC05A.ec2).
+// Kept as .pending: EC3 enters the build only once Data/BinaryFile and IO/ECUSystem compile.
+using System;
+using System.IO;
+using System.Linq;
+using EldaRix.DeviceDescription.EC2;
+using EldaRix.EC3;
+using EldaRix.IO;
+using EldaRix.TextFile;
+using Xunit;
+
+namespace EldaRix.Tests.EC
+{
+    public class Ec2ToEc3ConverterTests : IDisposable
+    {
+        readonly string m_folder = Path.Combine(Path.GetTempPath(), "eldarix-ec-" + Guid.NewGuid().ToString("N"));
+
+        public Ec2ToEc3ConverterTests()
+        {
+            Directory.CreateDirectory(m_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(m_folder, true);
+        }
+
+        string TempFile(string name)
+        {
+            return Path.Combine(m_folder, name);
+        }
+
+        [Fact]
+        public void FromEC2GivesTheTemplatesChannelsSettingTableAndScales()
+        {
+            Ec3Document doc = Ec3Document.FromEC2(Ec2DocumentTests.SamplePath);
+
+            Assert.NotNull(doc);
+            Assert.Equal(Ec2DocumentTests.SamplePath, doc.Pathname);
+            Assert.Equal(Ec3DocumentSourceType.Ec2File, doc.SourceType);
+            Assert.Equal(0x1000u, doc.Properties.DataSize);
+            Assert.Equal(0xF00, doc.Properties.CommentField.Data.Address);
+            Assert.Equal(0x40, doc.Properties.CommentField.Data.NumberBytes);
+
+            Ec3UserInterface ui = doc.UserInterface;
+            Ec3UserItem rpm = ui.GetUserItem("RPM");
+            Assert.Equal(Ec3UserItemType.Channel, rpm.UserItemType);
+            Assert.Equal("Engine Speed", rpm.Identity.Title);
+            Assert.Equal(DataClass.RAM, rpm.DataItem.AddressSpace.Class);
+            Assert.Equal(0x1000, rpm.DataItem.Address);
+            Assert.Equal(Ec3DataItemDataType.Unsign_16, rpm.DataType);
+            Assert.Equal(3000.0, rpm.OutputAxis.Scaling.ScaleValue(3000), 6);
+            Assert.Equal("rpm", rpm.DefaultUnitSymbol);
+
+            Ec3UserItem tps = ui.GetUserItem("TPS");
+            Assert.Equal(Ec3DataItemDataType.Unsign_8, tps.DataType);
+            Assert.Equal(100.0, tps.OutputAxis.Scaling.ScaleValue(255), 6);
+            Assert.Equal(1, tps.OutputAxis.Scaling.DecimalPlaces);
+
+            Ec3UserItem clt = ui.GetUserItem("CLT");
+            Assert.Equal(Ec3DataItemDataType.Sign_8, clt.DataType);
+            Assert.Equal(-40.0, clt.OutputAxis.Scaling.ScaleValue(-40), 6);
+            Assert.True(clt.OutputAxis.Scaling.Unit.IsStandard);
+            Assert.Equal("°C", clt.DefaultUnitSymbol);
+            Assert.Single(clt.Conditions);
+            Assert.True(clt.Conditions.First.Value.OutputAxis.StateMap.Match(1L).IsAlarm);
+
+            Ec3UserItem ign = ui.GetUserItem("IGN");
+            Assert.Equal(Ec3DataItemDataType.Sign_16, ign.DataType);
+            Assert.Equal(-10.0, ign.OutputAxis.Scaling.ScaleValue(-100), 6);
+            Assert.True(ign.OutputAxis.Scaling.Unit.IsCustom);
+            Assert.Equal("deg BTDC", ign.DefaultUnitSymbol);
+
+            Ec3UserItem runtime = ui.GetUserItem("RUNTIME");
+            Assert.Equal(Ec3DataItemDataType.Unsign_32, runtime.DataType);
+            Assert.Equal(0x1008, runtime.DataItem.Address);
+            Assert.Same(ign, ui.GetFirstRealRamItemWithAddress(0, 0x1004));
+
+            Ec3UserItem status = ui.GetUserItem("STATUS");
+            Assert.True(status.IsTextBased);
+            Assert.Equal("Cranking", status.OutputAxis.StateMap.Match(0x21L).Identity.Title);
+
+            Ec3UserItem idle = ui.GetUserItem("IDLE");
+            Assert.Equal(Ec3UserItemType.Setting, idle.UserItemType);
+            Assert.Equal(DataClass.Chipfile, idle.DataItem.AddressSpace.Class);
+            Assert.Equal(0x100, idle.DataItem.Address);
+
+            Ec3UserItem fuel = ui.GetUserItem("FUEL");
+            Assert.Equal(Ec3UserItemType.Table2d, fuel.UserItemType);
+            Assert.Equal(8, fuel.DataItem.ArrayWidth);
+            Assert.Equal(8, fuel.NumberBytes);
+            Assert.Equal(8000.0, fuel.FirstInputAxis.Scaling.ScaleValue(7), 6);
+            Assert.Same(rpm, fuel.FirstInputAxis.SourceAxisIndexVariable.SourceUserItem);
+
+            Ec3TreeNode sensors = ui.UserItemTree.GetFolder("Engine|Sensors", '|', false);
+            Assert.Equal(new[] { "CLT", "RUNTIME" }, sensors.Nodes.Select(e => e.ItemRef).ToArray());
+            Assert.Equal(new[] { "RPM", "TPS", "CLT" }, ui.UserItemLists["DASH"].UserItems.ToArray());
+            Ec3CommandFunction reset = doc.CommandInterface.Functions.Single();
+            Assert.Equal(0x10, reset.CommandCode);
+            Assert.Equal("Reset Adaptions", reset.Identity.Title);
+        }
+
+        [Fact]
+        public void MissingPropertiesStopsTheConversion()
+        {
+            string text = File.ReadAllText(Ec2DocumentTests.SamplePath);
+            int start = text.IndexOf("[PROPERTIES]");
+            int end = text.IndexOf("[end PROPERTIES]") + "[end PROPERTIES]".Length;
+            string path = TempFile("940BC05A.ec2");
+            File.WriteAllText(path, text.Remove(start, end - start));
+
+            DocumentErrorLevel level = DocumentErrorLevel.None;
+            Assert.Null(new Ec2ToEc3Converter().Convert(path, DocumentErrorLevel.RelationalError, ref level));
+            Assert.Equal(DocumentErrorLevel.StructuralError, level);
+            Assert.Null(Ec3Document.FromEC2(path));
+        }
+
+        [Fact]
+        public void UnresolvedReferencesAreRelationalErrorsThatTheConversionAccepts()
+        {
+            string text = File.ReadAllText(Ec2DocumentTests.SamplePath)
+                .Replace("1 = SC_RPMAXIS", "1 = SC_NONE")
+                .Replace("IDLE, Idle Speed", "NOIDLE, Idle Speed");
+            EC2Document ec2 = Ec2DocumentTests.ReadText(text);
+
+            Ec3Document doc = new Ec2ToEc3Converter().Convert(ec2, DocumentErrorLevel.RelationalError);
+            Assert.NotNull(doc);
+            Ec3UserItem fuel = doc.UserInterface.GetUserItem("FUEL");
+            Assert.Equal(1, fuel.DataItem.ArrayWidth);
+            Assert.Null(fuel.FirstInputAxis.Scaling);
+            // A parameter that no enabled prototype shows is kept but not browsable.
+            Assert.False(doc.UserInterface.GetUserItem("IDLE").Browsable);
+        }
+
+        [Fact]
+        public void Ec3DocumentWrittenAndReadAgainKeepsTheConvertedTemplate()
+        {
+            Ec3Document doc = new Ec2ToEc3Converter().Convert(Ec2DocumentTests.SamplePath, DocumentErrorLevel.RelationalError);
+            string path = TempFile("940BC05A.ec3");
+            Assert.True(Ec3Document.Write(path, doc));
+
+            Ec3Document read = Ec3Document.Read(path);
+
+            Assert.NotNull(read);
+            Assert.Equal(Ec3DocumentSourceType.Ec3File, read.SourceType);
+            Assert.Equal(doc.UserInterface.UserItems.Count, read.UserInterface.UserItems.Count);
+            Ec3UserItem ign = read.UserInterface.GetFirstRealRamItemWithAddress(0, 0x1004);
+            Assert.Equal("IGN", ign.Key);
+            Assert.Equal(Ec3DataItemDataType.Sign_16, ign.DataType);
+            Assert.Equal(-10.0, ign.OutputAxis.Scaling.ScaleValue(-100), 6);
+            Assert.Equal("Running", read.UserInterface.GetUserItem("STATUS").OutputAxis.StateMap.Match(2L).Identity.Title);
+            Ec3UserItem fuel = read.UserInterface.GetUserItem("FUEL");
+            Assert.Equal(8, fuel.DataItem.ArrayWidth);
+            Assert.Same(read.UserInterface.GetUserItem("RPM"), fuel.FirstInputAxis.SourceAxisIndexVariable.SourceUserItem);
+            Assert.Equal(0xF00, read.Properties.CommentField.Data.Address);
+            Assert.Equal(new[] { "CLT", "RUNTIME" },
+                read.UserInterface.UserItemTree.GetFolder("Engine|Sensors", '|', false).Nodes.Select(e => e.TargetUserItem.Key).ToArray());
+        }
+    }
+}
