@@ -81,6 +81,27 @@ namespace EldaRix.Tests.Log
         }
 
         [Fact]
+        public void AnSdCardFolderIsDecodedFromItsSubfolders()
+        {
+            string sdlog = LoggerFiles.NewFolder();
+            string output = LoggerFiles.NewFolder();
+            SpanIndexingTests.WriteTwoSessions(Directory.CreateDirectory(Path.Combine(sdlog, "LOG0001")).FullName);
+            Type3DiskLoggerSpanLoaderTask indexer = new Type3DiskLoggerSpanLoaderTask(sdlog, true);
+            SpanIndexingTests.RunToEnd(indexer);
+            Type3LoggerSpan span = indexer.Spans.Last.Value;
+
+            Type3LoggerReportSettings settings = new Type3LoggerReportSettings();
+            Type3CSVReportGenerator generator = new Type3CSVReportGenerator(settings, null, Path.Combine(output, span.BaseFilename));
+            Type3DiskLoggerDataLoaderTask loader = new Type3DiskLoggerDataLoaderTask(sdlog, span.StartFile, span.NumberFiles,
+                settings, Ec3Document.FromEC2(datafile("EC", "940BC05A.ec2")), null, generator, true, null);
+            SpanIndexingTests.RunToEnd(loader);
+
+            Assert.Equal(Type3DiskLoggerDataLoaderTask.Result.Success, loader.CurrentResult);
+            Assert.Equal("2019-12-05 11:00:00.000,0x000000130200,1000,31.4,Running",
+                File.ReadAllLines(Path.Combine(output, "20191205-110000-S8-Software Reset.csv"))[4]);
+        }
+
+        [Fact]
         public void AUserProfileThatDeniesAChannelRemovesItsColumn()
         {
             string folder = LoggerFiles.NewFolder();

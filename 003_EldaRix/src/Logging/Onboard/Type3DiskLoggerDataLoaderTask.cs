@@ -360,6 +360,13 @@ namespace EldaRix.Logging.Onboard
 				// Load the file from disk.
 				notifynewmessage(String.Format("Loading file {0:X}...", m_currentfile));
 				String path = Path.Combine(m_inputfolder, String.Format("{0:X08}.raw", m_currentfile));
+				// An SD card keeps its files in subfolders of the input folder.
+				if (m_incsubfolders)
+				{
+					String[] found = Directory.GetFiles(m_inputfolder, Path.GetFileName(path), SearchOption.AllDirectories);
+					if (found.Length > 0)
+						path = found[0];
+				}
 				if(OutputZRawFile != null)
 				{
 					OutputZRawFile.ImportFile(path);
