@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using EldaRix.Compression;
 using EldaRix.EC3;
 using EldaRix.Logging.Onboard;
 using EldaRix.Profiles;
@@ -42,8 +43,10 @@ namespace EldaRix.Tests.Log
 
             Type3LoggerReportSettings settings = new Type3LoggerReportSettings();
             Type3CSVReportGenerator generator = new SmallPartGenerator(settings, Path.Combine(output, span.BaseFilename), 10);
+            ZRAWFile rawfiles = new ZRAWFile();
+            Assert.True(rawfiles.New());
             Type3DiskLoggerDataLoaderTask loader = new Type3DiskLoggerDataLoaderTask(folder, span.StartFile, span.NumberFiles,
-                settings, template, null, generator, false, null);
+                settings, template, null, generator, false, rawfiles);
             SpanIndexingTests.RunToEnd(loader);
 
             Assert.Equal(Type3DiskLoggerDataLoaderTask.Result.Success, loader.CurrentResult);
@@ -78,6 +81,13 @@ namespace EldaRix.Tests.Log
                 "",
                 "",
             }, part2.Skip(4).ToArray());
+
+            // The session's raw files go into a .zraw package beside the reports.
+            string package = Path.Combine(output, "raw.zraw");
+            Assert.True(PackedFile.SaveAll(rawfiles, package, "SDLogUtility", "R07"));
+            ZRAWFile reopened = PackedFile.Open<ZRAWFile>(package, true);
+            Assert.Equal(new string[] { "00000010.raw", "00000011.raw", "00000012.raw" },
+                Directory.GetFiles(reopened.WorkingFolder, "*.raw").Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray());
         }
 
         [Fact]
