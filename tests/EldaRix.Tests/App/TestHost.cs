@@ -53,6 +53,8 @@ namespace EldaRix.Tests.App
             GarriNex.BeginInvoke = (function, parameters) => function.DynamicInvoke(parameters);
             GarriNex.ShowStandardUserMessage = (message, information) => { Messages.Add(message); return UserMessageResponse.OK; };
             GarriNex.ShowInternalError = message => { };
+            GarriNex.EnableUserInput = () => { };
+            GarriNex.DisableUserInput = () => { };
             GarriNex.EndProgressUpdate = () => { };
             GarriNex.BeginProgressUpdate = (source, settings) =>
             {
@@ -77,6 +79,8 @@ namespace EldaRix.Tests.App
         protected override void on_startapp_createdefaultsettings()
         {
             m_settings.BaseUserFolder = UserFolder;
+            m_settings.WarnOnTemplateConversionErrors = false;
+            m_comms.IsCommsEnabled = false;
         }
 
         protected override bool on_startapp_loadinstallsettings() { return true; }
