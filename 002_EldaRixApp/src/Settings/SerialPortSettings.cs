@@ -56,7 +56,7 @@ namespace EldaRix.App.Settings
 		/// This may only be stop/start enforced
 		/// </summary>
 		[XmlElement("DefaultRealtimeBaudRate")]
-		protected Nullable<int> Setting_DefaultRealtimeBaudRate { get; set; }
+		public Nullable<int> Setting_DefaultRealtimeBaudRate { get; set; }
 		[XmlIgnore]
 		public int DefaultRealtimeBaudRate
 		{
