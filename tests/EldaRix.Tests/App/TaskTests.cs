@@ -1,8 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using EldaRix.App.Tasks;
 using EldaRix.Compression;
+using EldaRix.Devices.Stub;
+using EldaRix.EC3;
 using EldaRix.Logging.Onboard;
+using EldaRix.Tests.IO;
+using EldaRix.VirtualECUManagement;
 using Xunit;
 
 namespace EldaRix.Tests.App
@@ -70,6 +75,34 @@ namespace EldaRix.Tests.App
             Assert.Equal("Compressing raw file data...", task.Message);
             Assert.Single(host.Dialogs);
             Assert.False(File.Exists(path));
+        }
+
+        /// <summary>
+        /// The fast disk-logger load brings the chosen range of logger files from the ECU over
+        /// the CAN capture into the output folder, one XXXXXXXX.raw per file.
+        /// </summary>
+        [Fact]
+        public void FastDiskLoggerLoadDownloadsTheFileRange()
+        {
+            var host = new TestHost(m_root);
+            string disk = OnlineLoggerTests.WriteDisk();
+            LoggingECUStandIn ecu = OnlineLoggerTests.NewECU(disk);
+            VirtualECUDevice vecu = OnlineLoggerTests.Connect(ecu, new Ec3Document());
+            string output = Path.Combine(m_root, "raw");
+
+            var task = new FastDiskLoggerLoadDataOverCANTask(vecu);
+            task.CANCaptureId = ecu.StreamId;
+            task.SetupLoad(1, 2, output);
+            task.Run();
+
+            Assert.Equal(ECUCommunicationsTask.Status.Success, task.Result);
+            Assert.Equal(2 * 65536.0, host.Dialogs[0].MaximumProgressValue);
+            Assert.Equal(new[] { "00000001.raw", "00000002.raw" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            for (int n = 1; n <= 2; n++)
+            {
+                string name = string.Format("{0:X8}.raw", n);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(disk, name)), File.ReadAllBytes(Path.Combine(output, name)));
+            }
         }
     }
 }
