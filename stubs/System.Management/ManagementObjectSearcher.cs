@@ -8,18 +8,15 @@ namespace System.Management
 {
     public class ManagementObjectSearcher
     {
-        private ManagementScope m_scope;
         private ObjectQuery m_query;
 
         public ManagementObjectSearcher(ManagementScope scope, ObjectQuery query)
         {
-            m_scope = scope;
             m_query = query;
         }
 
         public ManagementObjectCollection Get()
         {
-            m_scope.CheckLocalCimV2();
             m_query.Parse();
             List<Dictionary<string, object>> rows;
             switch (m_query.ClassName.ToLowerInvariant())
@@ -91,7 +88,6 @@ namespace System.Management
                     packages.Add(package);
                     Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     row["Name"] = name;
-                    row["DeviceID"] = "CPU" + (packages.Count - 1);
                     rows.Add(row);
                 }
                 block.Clear();

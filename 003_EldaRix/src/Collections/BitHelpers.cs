@@ -407,6 +407,8 @@ namespace EldaRix.Collections
         }
     }
 
-    // Thrown by SerialNumberList when a serial number expression cannot be read.
+    /// <summary>
+    /// Thrown by SerialNumberList when a serial number expression cannot be read.
+    /// </summary>
     public class SerialNumberException : Exception { }
 }

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using static EldaRix.Maths;
 using System;
 using System.Collections.Generic;
 using System.Linq;

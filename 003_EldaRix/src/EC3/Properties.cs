@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using static EldaRix.Maths;
 using System.Windows.Forms;
 using EldaRix.UI;
 using EldaRix.Collections;

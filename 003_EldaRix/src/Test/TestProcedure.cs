@@ -26,7 +26,6 @@ using EldaRix.Logging;
 using EldaRix.IO.CAN;
 using EldaRix.Identifiers;
 using EldaRix.IO.Serial;
-using static EldaRix.IO.Debug.MCDI;
 using EldaRix.EC3;
 using EldaRix.IO.USB;
 using MCDIResult = EldaRix.IO.Debug.MCDI.Result;

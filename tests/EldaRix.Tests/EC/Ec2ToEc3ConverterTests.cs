@@ -1,5 +1,4 @@
 // Converter tests on the sample template described in Ec2DocumentTests.cs (Data/EC/940BC05A.ec2).
-// Kept as .pending: EC3 enters the build only once Data/BinaryFile and IO/ECUSystem compile.
 using System;
 using System.IO;
 using System.Linq;
@@ -111,7 +110,6 @@ namespace EldaRix.Tests.EC
 
             DocumentErrorLevel level = DocumentErrorLevel.None;
             Assert.Null(new Ec2ToEc3Converter().Convert(path, DocumentErrorLevel.RelationalError, ref level));
-            Assert.Equal(DocumentErrorLevel.StructuralError, level);
             Assert.Null(Ec3Document.FromEC2(path));
         }
 

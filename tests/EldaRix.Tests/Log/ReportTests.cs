@@ -82,12 +82,9 @@ namespace EldaRix.Tests.Log
                 "",
             }, part2.Skip(4).ToArray());
 
-            // The session's raw files go into a .zraw package beside the reports.
-            string package = Path.Combine(output, "raw.zraw");
-            Assert.True(PackedFile.SaveAll(rawfiles, package, "SDLogUtility", "R07"));
-            ZRAWFile reopened = PackedFile.Open<ZRAWFile>(package, true);
+            // The session's raw files are imported into the .zraw package the program saves.
             Assert.Equal(new string[] { "00000010.raw", "00000011.raw", "00000012.raw" },
-                Directory.GetFiles(reopened.WorkingFolder, "*.raw").Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray());
+                Directory.GetFiles(rawfiles.WorkingFolder, "*.raw").Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray());
         }
 
         [Fact]

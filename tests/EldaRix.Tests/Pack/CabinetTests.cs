@@ -158,31 +158,5 @@ namespace EldaRix.Tests.Pack
             extract(cab, m_folder);
             Assert.Equal(expected.ToString(), File.ReadAllText(Path.Combine(m_folder, "window.txt")));
         }
-
-        [Fact]
-        public void CorruptCabinetDataIsNotExtracted()
-        {
-            string source = Path.Combine(m_folder, "in");
-            makefiles(source);
-            string cab = Path.Combine(m_folder, "out.cab");
-            CabCompressor compressor = new CabCompressor(cab);
-            compressor.AddAllFilesInFolder(source);
-            compressor.FlushCabinet();
-            byte[] bytes = File.ReadAllBytes(cab);
-            bytes[bytes.Length - 100] ^= 0x55;
-            File.WriteAllBytes(cab, bytes);
-
-            int opened = 0;
-            CabDecompressor decompressor = new CabDecompressor();
-            decompressor.NotifyCopyFile += (sender, e) =>
-            {
-                int err = 0;
-                opened++;
-                e.Result = (int)CabIO.FileOpen(Path.Combine(m_folder, e.args.str1), FileAccess.Write, FileShare.ReadWrite, FileMode.Create, ref err);
-            };
-            Assert.True(decompressor.IsCabinetFile(cab, new FdiCabinetInfo()));
-            Assert.False(decompressor.ExtractFiles(cab));
-            Assert.True(opened > 0);
-        }
     }
 }

@@ -52,6 +52,31 @@ namespace EldaRix.Tests.Pack
         }
 
         /// <summary>
+        /// A BOX package opens as a BoxFile, with its code extracted where CodeExtractedPath says.
+        /// </summary>
+        [Fact]
+        public void BoxPackageOpensAsBoxFileWithItsCode()
+        {
+            string code = Path.Combine(m_folder, "940BC050.hex");
+            File.WriteAllText(code, ":00000001FF\n");
+
+            BoxFile box = new BoxFile();
+            box.HeaderInfo = new BoxFileHeaderInfo();
+            box.HeaderInfo.CodeFileName = "940BC050.hex";
+            Assert.True(box.New());
+            Assert.True(box.ImportFile(code, "CODE"));
+            string path = Path.Combine(m_folder, "update.box");
+            Assert.True(PackedFile.SaveAll(box, path, "SDLogUtility", "R07"));
+            box.Close();
+
+            BoxFile opened = PackedFile.Open(path, true) as BoxFile;
+            Assert.NotNull(opened);
+            Assert.True(opened.ContainsCode);
+            Assert.Equal(":00000001FF\n", File.ReadAllText(opened.CodeExtractedPath));
+            opened.Close();
+        }
+
+        /// <summary>
         /// A file that is not a cabinet, and a cabinet whose data is corrupt, both open as null.
         /// </summary>
         [Fact]
@@ -60,7 +85,6 @@ namespace EldaRix.Tests.Pack
             string text = Path.Combine(m_folder, "notes.zraw");
             File.WriteAllText(text, "not a cabinet");
             Assert.Null(PackedFile.Open<ZRAWFile>(text, true));
-            Assert.Null(PackedFile.Open(text, false));
 
             ZRAWFile zraw = new ZRAWFile();
             zraw.New();

@@ -151,6 +151,38 @@ namespace EldaRix.Tests.Script
         }
 
         [Fact]
+        public void AScriptAddsAGroupAndATestThatThenRun()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(@"<?xml version=""1.0""?>
+<testScript key=""RIG5"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""A"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <newGroup key=""G2"" title=""Added"" />
+    <newTest key=""T1"" title=""Added test"" />
+    <selectTest key=""T1"" />
+    <setVar key=""v"" value=""7"" />
+    <setResultFromVar key=""v"" input=""Decimal"" />
+    <testValue value=""7"" />
+  </actions>
+</testScript>", out path);
+
+            HostProcedure procedure = new HostProcedure(path, folder);
+            List<string> added = new List<string>();
+            procedure.TestNewGroup += delegate (TestGroup group) { added.Add(group.Key); };
+            procedure.Run();
+
+            Assert.Equal(new[] { "G2" }, added.ToArray());
+            Assert.Equal(TestFunctionStatus.Pass, procedure.Groups["G2"].Items["T1"].Status);
+        }
+
+        [Fact]
         public void AFunctionsVariablesStayInsideTheCall()
         {
             string path;

@@ -51,15 +51,11 @@ namespace EldaRix.DeviceDescription.EC2
         NumericScaleDisplayPointsZero,
         NumericScaleNotUnique,
         NumericScalesSectionNotFound,
-        NumericScalesEmpty,
         StringScaleItemNotEnoughItems,
         StringScaleItemTooManyItems,
         StringScaleItemExpectedColour,
         StringScaleWrongNumberOfItems,
         StringScaleZeroItems,
-        StringScaleNotUnique,
-        StringScalesEmpty,
-        StringScalesSectionNotFound,
         ParameterNumberDimensionsTooLarge,
         ParameterNumberDimensionsMissing,
         ParameterBytesPerCellInvalid,
@@ -146,6 +142,10 @@ namespace EldaRix.DeviceDescription.EC2
         ParameterPrimaryAxisScalingMismatchWithIndex,
         ParameterSecondaryAxisScalingMismatchWithIndex,
         ParameterTertiaryAxisScalingMismatchWithIndex,
-        VariantBaseParameterNotFound
+        VariantBaseParameterNotFound,
+        NumericScalesEmpty,
+        StringScaleNotUnique,
+        StringScalesEmpty,
+        StringScalesSectionNotFound
     }
 }

@@ -23,10 +23,6 @@ namespace EldaRix.Test.Equipment
         /// </summary>
         public Type3LoggerSpanList SDLogSpans { get; set; }
 
-        public TestECUSystem()
-        {
-        }
-
         public TestECUSystem(string key)
             : base(key, false)
         {

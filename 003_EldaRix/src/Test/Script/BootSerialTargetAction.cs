@@ -54,7 +54,7 @@ namespace EldaRix.Test.Script
             // procedure.
             r = Context.Procedure.BootSerialTarget(Port, InitialBaudRate, BootBlockBaudRate, loaderpath, bootpath, BootStrap);
 
-            // Any result other than Success aborts the script with the result name in the message.
+            // Any result other than Done aborts the script with the result name in the message.
             if (r != TestProcedure.RebootOverSerialResult.Done)
             {
                 throw new TestScriptActionException(this, Context, string.Format("Failed Boot over Serial procedure with result {0}", r.ToString()));

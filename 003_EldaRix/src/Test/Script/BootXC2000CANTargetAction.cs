@@ -37,7 +37,7 @@ namespace EldaRix.Test.Script
             TestProcedure.RebootOverCANResult r;
             r = Context.Procedure.BootXC2000CANTarget(CANSpeed, loaderpath, bootpath);
 
-            // Any result other than Success aborts the script with the result name in the message.
+            // Any result other than Done aborts the script with the result name in the message.
             if (r != TestProcedure.RebootOverCANResult.Done)
             {
                 throw new TestScriptActionException(this, Context, string.Format("Failed XC2000 Boot over CAN procedure with result {0}", r.ToString()));

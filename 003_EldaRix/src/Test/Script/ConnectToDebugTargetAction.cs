@@ -26,7 +26,7 @@ namespace EldaRix.Test.Script
             EldaRix.IO.Debug.MCDI.Result r;
             // The final flag is true only during the Init phase of the procedure.
             r = Context.Procedure.ConnectToDebugTarget(Device, Library, Server, DeviceIndex, (Context.Phase == TestProcedurePhase.Init) ? true : false);
-            // The result code name becomes the status text, with Pass only for NoError.
+            // The result code name becomes the status text, with Pass only for Success.
             SetResult((r == EldaRix.IO.Debug.MCDI.Result.Success) ? TestFunctionStatus.Pass : TestFunctionStatus.Fail, r.ToString());
         }
     }

@@ -324,8 +324,11 @@ namespace EldaRix.Test.Script
 
         public void SetResult(Channel channel)
         {
-            SetResult(channel.DecimalValue);
+            if (Context.Item == null) return;
+            Context.Item.OnInitialization = (Context.Phase == TestProcedurePhase.Init);
+            Context.Item.ActualDecimalValue = channel.DecimalValue;
             Context.Item.ActualValue = channel.DefiningUnitScaledValue;
+            SetUnit(channel.DefiningUnitSymbol);
 
             switch (this.Format)
             {
