@@ -10,9 +10,15 @@
 //   Setting (chip file): IDLE 0100, 2 bytes, Idle Speed (SC_RPM).
 //   2-D table (chip file): FUEL 0200, 8 x 1 byte, Fuel Map (SC_FUEL 0..25.5 ms), axis SC_RPMAXIS
 //     1000..8000 rpm in 8 points, read by RPM.
-//   Folders: Engine (RPM, TPS, IGN, STATUS), Engine|Sensors (CLT, RUNTIME), Calibration (IDLE, FUEL).
+//   Variant (block IDLE_HOT, tag IDLEHOT, English "Idle Speed Hot") of IDLE: setting 0102, 2 bytes,
+//     SC_RPM, titled "Hot Idle Speed" by its prototype line in Calibration.
+//   Folders: Engine (RPM, TPS, IGN, STATUS), Engine|Sensors (CLT, RUNTIME), Calibration (IDLE, FUEL,
+//   IDLEHOT).
 //   Collection DASH (RPM, TPS, CLT); an alarm on CLT (byte 1020, mask 1, target 1); one special
 //   function Tools|Reset Adaptions (code 10, command RESET).
+//   Mapping vector MAPSEL "Map Selection" (chip file 0300, 1 byte, default 0; mode byte 0301, default
+//   1; modes 0 Economy, 1 Sport) and mapping control MAPCTL "Map Switch" (0310, 1 byte, default
+//   vector MAPSEL).
 using System;
 using System.IO;
 using System.Linq;
@@ -79,6 +85,12 @@ namespace EldaRix.Tests.EC
             Assert.Equal(3, second.StringScales["SS_STATUS"].Items.Count);
             Assert.Equal("Engine|Sensors", second.ParameterFolders["SENSORS"].FolderPath);
             Assert.Equal(0xF00u, second.ChipCommentStart);
+            EC2Variant variant = second.VariantsByOwnKey["IDLEHOT"];
+            Assert.Same(variant, second.Variants["IDLE_HOT"]);
+            Assert.Same(second.Parameters["IDLE"], variant.BaseParameterLink);
+            Assert.Equal("Hot Idle Speed", variant.Prototypes.Single().Title);
+            Assert.Equal(new[] { "Economy", "Sport" }, second.MappingVectors["MAPSEL"].Modes.Select(e => e.Title).ToArray());
+            Assert.Equal("MAPSEL", second.MappingControls["MAPCTL"].DefaultVector);
         }
 
         [Fact]

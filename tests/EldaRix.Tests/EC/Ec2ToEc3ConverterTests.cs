@@ -91,12 +91,35 @@ namespace EldaRix.Tests.EC
             Assert.Equal(8000.0, fuel.FirstInputAxis.Scaling.ScaleValue(7), 6);
             Assert.Same(rpm, fuel.FirstInputAxis.SourceAxisIndexVariable.SourceUserItem);
 
+            // The variant is keyed by its tag and titled by the prototype line that names the tag.
+            Ec3UserItem idlehot = ui.GetUserItem("IDLEHOT");
+            Assert.Equal(Ec3UserItemType.Setting, idlehot.UserItemType);
+            Assert.Equal(0x102, idlehot.DataItem.Address);
+            Assert.Equal("Hot Idle Speed", idlehot.Identity.Title);
+            Assert.True(idlehot.Browsable);
+            Assert.Equal(800.0, idlehot.OutputAxis.Scaling.ScaleValue(800), 6);
+            Assert.Equal(new[] { "IDLE", "FUEL", "IDLEHOT" },
+                ui.UserItemTree.GetFolder("Calibration", '|', false).Nodes.Select(e => e.ItemRef).ToArray());
+
             Ec3TreeNode sensors = ui.UserItemTree.GetFolder("Engine|Sensors", '|', false);
             Assert.Equal(new[] { "CLT", "RUNTIME" }, sensors.Nodes.Select(e => e.ItemRef).ToArray());
             Assert.Equal(new[] { "RPM", "TPS", "CLT" }, ui.UserItemLists["DASH"].UserItems.ToArray());
             Ec3CommandFunction reset = doc.CommandInterface.Functions.Single();
             Assert.Equal(0x10, reset.CommandCode);
             Assert.Equal("Reset Adaptions", reset.Identity.Title);
+
+            Ec3AddressSpace chipfile = doc.DataStructure.GetAddressSpace(DataClass.Chipfile, 0, false);
+            Ec3MappingVector vector = doc.CalibrationInterface.Vectors.Single();
+            Assert.Equal("Map Selection", vector.Identity.Title);
+            Assert.Equal(0x300, chipfile.GetDataItem(vector.DataRef).Address);
+            Assert.Equal(0x301, chipfile.GetDataItem(vector.ModeRef).Address);
+            Assert.Equal(1UL, vector.DefaultModeValue);
+            Assert.Equal(new[] { "Economy", "Sport" }, vector.Modes.Select(e => e.Identity.Title).ToArray());
+            Assert.Equal(1UL, vector.Modes.Last.Value.Value);
+            Ec3MappingControl control = doc.CalibrationInterface.Controls.Single();
+            Assert.Equal("Map Switch", control.Identity.Title);
+            Assert.Equal("MAPSEL", control.DefaultVectorRef);
+            Assert.Equal(0x310, chipfile.GetDataItem(control.DataRef).Address);
         }
 
         [Fact]

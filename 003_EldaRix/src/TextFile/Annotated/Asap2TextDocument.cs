@@ -154,8 +154,9 @@ namespace EldaRix.TextFile.Annotated
 		}
 
 		/// <summary>
-		/// Classifies one token through Validator. Null gives None. /begin, /end and /include match
-		/// case-insensitively; any other non-numeric, non-literal text is String.
+		/// Classifies one token through Validator. Null gives None; quoted text, whose quotes the
+		/// base reader has removed, is StringLiteral. /begin, /end and /include match
+		/// case-insensitively; any other non-numeric text is String.
 		/// </summary>
 		protected Asap2TextTokenType validatetokentype(AnnotatedDocumentToken texttoken, out string stringdata, out long intdata, out double doubledata)
 		{
@@ -163,6 +164,11 @@ namespace EldaRix.TextFile.Annotated
 			intdata = 0;
 			doubledata = 0;
 			if (texttoken == null) return Asap2TextTokenType.None;
+			if (texttoken.IsLiteral)
+			{
+				stringdata = texttoken.Content;
+				return Asap2TextTokenType.StringLiteral;
+			}
 
 			ValidationValueType valueType;
 			Asap2TextTokenType tokenType;
