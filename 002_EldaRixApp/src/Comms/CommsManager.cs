@@ -471,10 +471,10 @@ namespace EldaRix.App.Comms
             LinkedList<Device> allchildren = new LinkedList<Device>();
             m_searchengine.GetAllDevices(allchildren);
 
-            // Only search entries whose status is Active are returned. Without an engine the
+            // Only search entries whose status is Searching are returned. Without an engine the
             // result is an empty list.
             foreach (Device d in allchildren)
-                if (d.Status == DeviceStatus.Acquired)
+                if (d.Status == DeviceStatus.Searching)
                     result.AddLast(d);
 
             return result;

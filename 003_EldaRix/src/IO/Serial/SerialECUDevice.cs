@@ -10,7 +10,9 @@ namespace EldaRix.IO.Serial
     /// 'P' PIN required. Identifiers are 9 characters, '#9...' when running and '#8...' in boot
     /// mode. Erases, uploads and downloads only start here: SerialECUSystem then waits for the
     /// erase characters ('E' or '0' for code, 'S' for data) and reads or writes the Intel-hex
-    /// lines with the methods of SerialDevice.
+    /// lines with the methods of SerialDevice. No description of this protocol is at hand:
+    /// the command characters are worked out from the callers (SerialECUSystem,
+    /// DeviceSearchEngine, TestProcedure).
     /// </summary>
     public class SerialECUDevice : SerialDevice
     {
