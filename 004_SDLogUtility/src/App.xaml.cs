@@ -167,6 +167,7 @@ namespace SDLogUtility
                         return;
                     }
                     App.Path = System.IO.Path.Combine(root + System.IO.Path.DirectorySeparatorChar, "SDLOG"); 
+                    App.Mode = ToolMode.SDCard;
                 }
             }
             if (string.IsNullOrEmpty(App.TemplatePath))

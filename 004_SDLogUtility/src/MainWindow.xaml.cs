@@ -470,7 +470,7 @@ namespace SDLogUtility
                     // retry...
                     log(string.Format("Span loader task failed with result {0}", m_spanloader.CurrentResult.ToString()));
                     // A Cancelled scan was stopped on purpose (a save restarts it), so there is no
-                    // retry. Any other failure rescans after 1.5 s.
+                    // retry. Any other result, an empty logger's included, rescans after 1.5 s.
                     if (m_spanloader.CurrentResult != Type3DiskLoggerSpanLoaderTask.Result.Cancelled)
                     {
                         startreloadspantimer();
@@ -484,12 +484,13 @@ namespace SDLogUtility
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
            {
-               // The rescan always reads from the ECU and does not attach NewSpan, so spans from a
-               // retry are not added to the list.
+               // The rescan always reads from the ECU and starts over, so the list is filled again.
+               this.Spans.Clear();
                m_spanloader = new Type3DiskLoggerSpanLoaderTask(m_vecu);
                m_spanloader.NewMessage += new Type3DiskLoggerTaskBase.LogDelegate(m_spanloader_NewMessage);
                m_spanloader.Progress += new Type3DiskLoggerTaskBase.ProgressDelegate(spanloader_Progress);
                m_spanloader.LoadComplete += new Action(m_spanloader_LoadComplete);
+               m_spanloader.NewSpan += new Type3DiskLoggerSpanLoaderTask.NewSpanDelegate(m_spanloader_NewSpan);
                m_spanloader.Start();
            }));
         }
@@ -747,7 +748,7 @@ namespace SDLogUtility
             }
 
             // load next span?
-            if ((m_currentloadspanpos != null) && (m_overallloadresult != Type3DiskLoggerDataLoaderTask.Result.ECUDataFailedToLoad))
+            if ((m_currentloadspanpos != null) && (m_overallloadresult != Type3DiskLoggerDataLoaderTask.Result.ECUDataFailedToLoad) && (m_overallloadresult != Type3DiskLoggerDataLoaderTask.Result.Cancelled))
             {
                 // The list can hold spans outside the chosen range, for example from a session
                 // selection. Those are skipped, and only spans that touch the range start a new

@@ -1,6 +1,7 @@
 // Stand-in for the Xceed WPF toolkit: the base of its spinner controls, a text box with up and
 // down buttons holding a nullable value between a minimum and a maximum.
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -130,10 +131,8 @@ namespace Xceed.Wpf.Toolkit
             if (m_textbox == null) { return; }
             if (Value == null && DisplayDefaultValueOnEmptyText && DefaultValue != null)
             {
-                T current = Value;
-                SetCurrentValue(ValueProperty, DefaultValue);
-                m_textbox.Text = ConvertValueToText();
-                SetCurrentValue(ValueProperty, current);
+                // The default is only shown: Value stays empty.
+                m_textbox.Text = Convert.ToString(DefaultValue, CultureInfo.CurrentCulture);
             }
             else
             {
