@@ -23,7 +23,7 @@ namespace EldaRix
             ushort word_16;
             for (ushort i = 0; i < 256; ++i)
             {
-                word_16 = (ushort)(i ^ (i << 4));
+                word_16 = (ushort)((i ^ (i << 4)) & 0xFF);
                 CRC16Table[i] = (ushort)((word_16 << 8) ^ (word_16 << 3) ^ (word_16 >> 4));
             }
         }

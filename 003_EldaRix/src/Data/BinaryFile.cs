@@ -314,7 +314,8 @@ namespace EldaRix.Data
             // segment 0.
             if (!getoffsetsfromsize(start, blob.NumberBytes, out startoffset, out endoffset)) return (false);
 
-            return (blob.CopyByteData(Data, startoffset, 0, blob.NumberBytes));
+            bool cfok;
+            return (blob.SetCellData(Data, 0, startoffset / blob.BytesPerCell, blob.NumberCells, false, out cfok));
         }
 
         public bool SendBlob(Blob blob, ushort start)

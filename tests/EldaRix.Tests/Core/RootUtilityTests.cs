@@ -90,7 +90,7 @@ namespace EldaRix.Tests.Core
         {
             byte[] data = System.Text.Encoding.ASCII.GetBytes("123456789");
 
-            Assert.Equal(0x57FF, ChecksumUtility.ComputeCRC16(data, data.Length, 0));
+            Assert.Equal(0x2189, ChecksumUtility.ComputeCRC16(data, data.Length, 0));
             // A CRC carried from one block into the next gives the CRC of the whole.
             ushort first = ChecksumUtility.ComputeCRC16(data, 4, 0xFFFF);
             Assert.Equal(ChecksumUtility.ComputeCRC16(data, 9, 0xFFFF),

@@ -47,7 +47,7 @@ namespace EldaRix.Tests.Script
             procedure.GetStringFromUser = delegate (string message, string inittext, int minchar, int maxchar, string regex)
             {
                 asked.Add(string.Format("{0} {1}-{2}", message, minchar, maxchar));
-                return "Ann";
+                return "004711";
             };
             procedure.GetSelectionFromUser = delegate (string message, LinkedList<string> options, int initial)
             {
@@ -66,9 +66,9 @@ namespace EldaRix.Tests.Script
 
             Assert.Equal(new[] { "How many units? 1-4", "Operator? 2-10", "Fixture? Left/Right 1" }, asked.ToArray());
             Assert.Equal(3, procedure.NumberOfTargets);
-            Assert.Equal("Ann tests Right", shown);
+            Assert.Equal("004711 tests Right", shown);
             Assert.True(large);
-            Assert.Equal("Ann", procedure.GetTest("OPERATOR").ActualResultText);
+            Assert.Equal("004711", procedure.GetTest("OPERATOR").ActualResultText);
         }
 
         [Fact]

@@ -97,15 +97,16 @@ namespace EldaRix.Test.Script
 
 				default:
 					// Other formats keep the raw text as the result, and also fill the numeric
-					// values when it parses as a double.
-					SetResult(value);
-
+					// values when it parses as a double. The text is set last, as the ActualValue
+					// setter replaces it with the number.
 					if (double.TryParse(value, out dblResult))
 					{
 						Context.Item.ActualValue = dblResult;
 						// The cast truncates toward zero, so 3.9 becomes 3 and -3.9 becomes -3.
 						Context.Item.ActualDecimalValue = (long)dblResult;
 					}
+
+					SetResult(value);
 
 					break;
 			}

@@ -1,0 +1,27 @@
+using EldaRix.Data;
+using Xunit;
+
+namespace EldaRix.Tests.Core
+{
+    public class BinaryFileTests
+    {
+        [Fact]
+        public void ABlobSentToAnImageLoadsBackWithTheSameCells()
+        {
+            BinaryFile image = new BinaryFile(0x40);
+            Blob sent = new Blob();
+            Assert.True(sent.Create(2, 2, false));
+            bool altered;
+            sent.SetCellData(0, 0x1234, out altered);
+            sent.SetCellData(1, 0xBEEF, out altered);
+            Assert.True(image.SendBlob(sent, 0x20));
+
+            Blob loaded = new Blob();
+            Assert.True(loaded.Create(2, 2, false));
+            Assert.True(image.LoadBlob(loaded, 0x20));
+
+            Assert.Equal(0x1234, loaded.GetCellData(0));
+            Assert.Equal(0xBEEF, loaded.GetCellData(1));
+        }
+    }
+}
