@@ -79,6 +79,7 @@ namespace EldaRix.EC3
             m_root = root;
             // Rebuilds the key lookup of the list after deserialization.
             AddressSpaces.Synchronize();
+            foreach (Ec3AddressSpace s in AddressSpaces) s.PostRead(root);
         }
 
         /// <summary>
@@ -359,6 +360,7 @@ namespace EldaRix.EC3
         {
             this.m_root = root;
             DataItems.Synchronize();
+            foreach (Ec3DataItem di in DataItems) di.AddressSpace = this;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace EldaRix.EC3
     public class Ec3DataItem : Ec3DocumentKeyedElement, IEc3BindingSource, IComparable<Ec3DataItem>
     {
         [XmlIgnore]
-        public Ec3AddressSpace AddressSpace { get; protected set; }
+        public Ec3AddressSpace AddressSpace { get; internal set; }
         /// <summary>
         /// The address is written as four uppercase hex digits and read back as base-16, so 0x1A
         /// serializes as "001A"; a value above FFFF makes Convert.ToUInt16 throw.
@@ -139,8 +139,8 @@ namespace EldaRix.EC3
         public int Depth { get => ArrayDepth; }
 
         /// <summary>
-        /// Parameterless constructor needed by XmlSerializer; AddressSpace stays null until set
-        /// elsewhere, and members that read it will throw until then.
+        /// Parameterless constructor needed by XmlSerializer; AddressSpace stays null until the
+        /// owning Ec3AddressSpace.PostRead sets it, and members that read it will throw until then.
         /// </summary>
         public Ec3DataItem()
         {

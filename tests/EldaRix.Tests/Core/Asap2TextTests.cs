@@ -45,6 +45,16 @@ namespace EldaRix.Tests.Core
             AnnotatedDocumentError comment = doc.DocumentErrors.Single();
             Assert.Equal(AnnotatedDocumentErrorType.CommentNotClosed, comment.Type);
             Assert.Equal(7, comment.LineNumber);
+
+            // Read by file name, the same text gives the same tokens and errors, once each.
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, Input);
+            Asap2TextDocument byname = new Asap2TextDocument();
+            Assert.True(byname.Read(path));
+            File.Delete(path);
+            Assert.Equal(doc.Asap2Tokens.Select(e => e.ToString()), byname.Asap2Tokens.Select(e => e.ToString()));
+            Assert.Single(byname.Asap2DocumentErrors);
+            Assert.Single(byname.DocumentErrors);
         }
     }
 }

@@ -168,6 +168,7 @@ namespace EldaRix.Tests.EC
             Ec3UserItem ign = read.UserInterface.GetFirstRealRamItemWithAddress(0, 0x1004);
             Assert.Equal("IGN", ign.Key);
             Assert.Equal(Ec3DataItemDataType.Sign_16, ign.DataType);
+            Assert.Equal(0x1004u, ign.DataItem.AbsoluteAddress);
             Assert.Equal(-10.0, ign.OutputAxis.Scaling.ScaleValue(-100), 6);
             Assert.Equal("Running", read.UserInterface.GetUserItem("STATUS").OutputAxis.StateMap.Match(2L).Identity.Title);
             Ec3UserItem fuel = read.UserInterface.GetUserItem("FUEL");

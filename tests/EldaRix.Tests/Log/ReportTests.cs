@@ -124,6 +124,24 @@ namespace EldaRix.Tests.Log
             Assert.Equal("Date-Time,Address,Engine Speed,Throttle Position (AVG),Engine Status", columnline(null, header, template, folder));
         }
 
+        [Fact]
+        public void WithoutADateColumnEachRowStartsWithItsAddressLikeTheTitle()
+        {
+            string folder = LoggerFiles.NewFolder();
+            Type3LoggerFileHeader header = Type3LoggerFileHeader.FromBytes(
+                LoggerFiles.Write(folder, 0x13, 8, 0, SpanIndexingTests.SessionStart, 1, SpanIndexingTests.Channels, SpanIndexingTests.Even1), 0x13);
+            string path = Path.Combine(folder, "report.csv");
+            Type3CSVReportGenerator generator = new Type3CSVReportGenerator(
+                new Type3LoggerReportSettings { DateTimeType = Type3LoggerDateTimeReportType.None }, null, path);
+            Assert.True(generator.BeginWrite(header, Ec3Document.FromEC2(datafile("EC", "940BC05A.ec2"))));
+            generator.WriteRow(SpanIndexingTests.SessionStart, 0x130206);
+            generator.EndWriting();
+
+            string[] lines = File.ReadAllLines(path);
+            Assert.Equal("Address,Engine Speed,Throttle Position (AVG),Engine Status", lines[2]);
+            Assert.Equal("0x000000130206,,,", lines[4]);
+        }
+
         private static string columnline(UserProfile profile, Type3LoggerFileHeader header, Ec3Document template, string folder)
         {
             string path = Path.Combine(folder, "report.csv");

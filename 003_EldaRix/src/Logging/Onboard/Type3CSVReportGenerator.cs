@@ -466,7 +466,8 @@ namespace EldaRix.Logging.Onboard
 
 			if ( Settings.AddressType != Type3LoggerAddressReportType.None )
 			{
-				m_writer.Write( ',' );
+				if ( Settings.DateTimeType != Type3LoggerDateTimeReportType.None )
+					m_writer.Write( ',' );
 
 				switch ( Settings.AddressType )
 				{

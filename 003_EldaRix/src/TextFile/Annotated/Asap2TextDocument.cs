@@ -43,13 +43,6 @@ namespace EldaRix.TextFile.Annotated
 			return readasap2tokens();
 		}
 
-		public override bool Read(string filename)
-		{
-			if (!base.Read(filename)) return false;
-
-			return readasap2tokens();
-		}
-
 		/// <summary>
 		/// Walks DocumentTokens with one token of lookahead. Keywords that take a name consume two
 		/// tokens and emit at most one; when the name is invalid the following token is still
