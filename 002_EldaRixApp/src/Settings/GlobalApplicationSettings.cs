@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using EldaRix.Settings;
@@ -62,17 +63,17 @@ namespace EldaRix.App.Settings
 		/// discard it if it is older than this.
 		/// </summary>
 		[XmlElement("ChecksumlessDataExpiryTime")]
-		public Nullable<TimeSpan> Setting_ChecksumlessDataExpiryTime { get; set; }
+		public string Setting_ChecksumlessDataExpiryTime { get; set; }
 		/// <summary>
-		/// This typed view is not serialized; only the nullable Setting_ property goes to XML, so
+		/// This typed view is not serialized; only the Setting_ duration string goes to XML, so
 		/// an absent element means "not set at this level".
 		/// </summary>
 		[XmlIgnore]
 		public TimeSpan ChecksumlessDataExpiryTime
 		{
 			// This throws if no settings level supplied an expiry time.
-			get { return Setting_ChecksumlessDataExpiryTime.Value; }
-			set { Setting_ChecksumlessDataExpiryTime = value; }
+			get { return XmlConvert.ToTimeSpan(Setting_ChecksumlessDataExpiryTime); }
+			set { Setting_ChecksumlessDataExpiryTime = XmlConvert.ToString(value); }
 		}
 
 		/// <summary>
@@ -81,13 +82,13 @@ namespace EldaRix.App.Settings
 		/// more than an age constraint
 		/// </summary>
 		[XmlElement("ChecksummedDataExpiryTime")]
-		public Nullable<TimeSpan> Setting_ChecksummedDataExpiryTime { get; set; }
+		public string Setting_ChecksummedDataExpiryTime { get; set; }
 		[XmlIgnore]
 		public TimeSpan ChecksummedDataExpiryTime
 		{
 			// This throws if no settings level supplied an expiry time.
-			get { return Setting_ChecksummedDataExpiryTime.Value; }
-			set { Setting_ChecksummedDataExpiryTime = value; }
+			get { return XmlConvert.ToTimeSpan(Setting_ChecksummedDataExpiryTime); }
+			set { Setting_ChecksummedDataExpiryTime = XmlConvert.ToString(value); }
 		}
 
 		/// <summary>
@@ -108,10 +109,10 @@ namespace EldaRix.App.Settings
 
 			// Only values present in the higher-level file overwrite this level, so an omitted
 			// element keeps the lower-level value.
-			if (other.Setting_ChecksumlessDataExpiryTime.HasValue)
+			if (other.Setting_ChecksumlessDataExpiryTime != null)
 				Setting_ChecksumlessDataExpiryTime = other.Setting_ChecksumlessDataExpiryTime;
 
-			if (other.Setting_ChecksummedDataExpiryTime.HasValue)
+			if (other.Setting_ChecksummedDataExpiryTime != null)
 				Setting_ChecksummedDataExpiryTime = other.Setting_ChecksummedDataExpiryTime;
 
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using EldaRix;
 using EldaRix.App.Settings;
 using Xunit;
@@ -22,16 +21,22 @@ namespace EldaRix.Tests.App
             lower.ChecksumlessDataExpiryTime = TimeSpan.FromDays(7);
             lower.ChecksummedDataExpiryTime = TimeSpan.FromDays(30);
 
-            // A higher-level settings file that sets one value only.
+            // A higher-level settings file, saved and read back, that sets two values only.
+            var written = new GlobalApplicationSettings();
+            written.WarnOnTemplateConversionErrors = true;
+            written.ChecksumlessDataExpiryTime = TimeSpan.FromDays(3);
             GlobalApplicationSettings higher;
-            string xml = "<GlobalApplicationSettings><WarnOnTemplateConversionErrors>true</WarnOnTemplateConversionErrors></GlobalApplicationSettings>";
-            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+            using (var stream = new MemoryStream())
+            {
+                Assert.True(XmlFiler<GlobalApplicationSettings>.Write(stream, written));
+                stream.Position = 0;
                 higher = XmlFiler<GlobalApplicationSettings>.Read(stream);
+            }
             Assert.NotNull(higher);
 
             lower.Merge(higher);
             Assert.True(lower.WarnOnTemplateConversionErrors);
-            Assert.Equal(TimeSpan.FromDays(7), lower.ChecksumlessDataExpiryTime);
+            Assert.Equal(TimeSpan.FromDays(3), lower.ChecksumlessDataExpiryTime);
             Assert.Equal(TimeSpan.FromDays(30), lower.ChecksummedDataExpiryTime);
 
             lower.Merge(null);

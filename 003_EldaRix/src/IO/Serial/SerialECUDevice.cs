@@ -66,7 +66,7 @@ namespace EldaRix.IO.Serial
 
         /// <summary>
         /// Sends a request and reads nreply bytes of reply. Bytes already streaming in before the
-        /// request give PortStreaming; a reply that repeats the request gives Echo.
+        /// request give PortStreaming; a reply that is the request and nothing more gives Echo.
         /// </summary>
         protected DeviceResult transact(byte[] request, byte[] reply, int nreply, int timeout)
         {
@@ -87,7 +87,7 @@ namespace EldaRix.IO.Serial
             if (nread == 0)
                 return DeviceResult.NoResponse;
 
-            bool echo = true;
+            bool echo = nread == request.Length;
             for (int i = 0; i < nread && i < request.Length; i++)
             {
                 if (reply[i] != request[i])
