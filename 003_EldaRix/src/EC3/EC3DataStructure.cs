@@ -360,7 +360,11 @@ namespace EldaRix.EC3
         {
             this.m_root = root;
             DataItems.Synchronize();
-            foreach (Ec3DataItem di in DataItems) di.AddressSpace = this;
+            foreach (Ec3DataItem di in DataItems)
+            {
+                di.AddressSpace = this;
+                di.PostRead(root);
+            }
         }
 
         /// <summary>
