@@ -1,7 +1,10 @@
-// STAND-IN DEVICE (tests only): an ECU with a Type3 disk logger on a CAN bus. It is no rebuilt
-// ECU: it answers the CAN requests that MBECANDevice makes for the online logger jobs (identify,
-// serial number, logger properties and status, start/stop logging, file header, file read) and
-// takes its logger files from a folder of "%08X.raw" files. Everything else goes unanswered.
+// STAND-IN DEVICE (tests only): an ECU with a Type3 disk logger, a data memory and a code area on
+// a CAN bus. It is no rebuilt ECU: it answers the CAN requests that MBECANDevice makes for the
+// online logger jobs (identify, serial number, logger properties and status, start/stop/clear
+// logging, file header, file read, high-speed logger upload) and for the data and code jobs
+// (code erase, end of code download, end of data download), and takes the buffered data and code
+// transfers the USB-CAN interface runs. Its logger files are a folder of "%08X.raw" files; a clear
+// deletes them. Everything else goes unanswered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +38,19 @@ namespace EldaRix.Devices.Stub
         public CANBaudRate Speed { get; private set; }
         public string LoggerFolder { get; private set; }
         public bool IsLogging { get; private set; }
+        /// <summary>
+        /// Chipfile data, segment 0.
+        /// </summary>
+        public byte[] Data { get; private set; }
+        /// <summary>
+        /// Code, segments 0-3 from address 0; an erase sets it to 0xFF.
+        /// </summary>
+        public byte[] Code { get; private set; }
+
+        /// <summary>
+        /// Data blocks downloaded (address, bytes); they are programmed when the download ends.
+        /// </summary>
+        readonly List<KeyValuePair<ushort, byte[]>> m_download = new List<KeyValuePair<ushort, byte[]>>();
 
         public LoggingECUStandIn(string identifier, uint serialnumber, byte channel, CANBaudRate speed, string loggerfolder)
         {
@@ -49,15 +65,39 @@ namespace EldaRix.Devices.Stub
             Speed = speed;
             LoggerFolder = loggerfolder;
             IsLogging = true;
+            Data = new byte[0x10000];
+            Code = new byte[0x40000];
         }
 
         /// <summary>
-        /// Handles one request frame. Returns the reply (null when the ECU does not answer); a
-        /// file read also returns the bytes it streams on StreamId.
+        /// Handles one request frame. Returns the reply (null when the ECU does not answer); a file
+        /// or logger upload also returns the bytes it streams on StreamId, and a long job (code
+        /// erase, end of data download) the frame it sends when the job is done.
         /// </summary>
-        public byte[] Receive(byte[] request, out byte[] stream)
+        public byte[] Receive(byte[] request, out byte[] stream, out byte[] finished)
         {
             stream = null;
+            finished = null;
+            if (request.Length >= 6 && request[0] == 3 && request[1] == 1 && request[3] == 'E' && request[4] == 'r' && request[5] == 'a')
+            {
+                if (request[2] != 0)
+                {
+                    for (int i = 0; i < Code.Length; i++)
+                        Code[i] = 0xFF;
+                }
+                finished = new byte[] { 1, 227 };
+                return longjob(request[0]);
+            }
+            if (request.Length >= 2 && request[0] == 3 && request[1] == 3)
+                return new byte[] { 227 };
+            if (request.Length >= 2 && request[0] == 2 && request[1] == 3)
+            {
+                foreach (KeyValuePair<ushort, byte[]> block in m_download)
+                    block.Value.CopyTo(Data, block.Key);
+                m_download.Clear();
+                finished = new byte[] { 1, 226 };
+                return longjob(request[0]);
+            }
             if (request.Length >= 3 && request[0] == 4 && request[1] == 0)
             {
                 switch (request[2])
@@ -76,8 +116,29 @@ namespace EldaRix.Devices.Stub
                     case 115:
                         IsLogging = false;
                         return reply4(request[2], new byte[0]);
+                    case 116:
+                        foreach (string path in Directory.GetFiles(LoggerFolder, "*.raw"))
+                            File.Delete(path);
+                        return reply4(request[2], new byte[0]);
                 }
                 return null;
+            }
+            if (request.Length >= 7 && request[0] == 5 && request[1] == 0 && request[2] == (byte)DataClass.Logger)
+            {
+                // Logger segments are the disk's files: segment n is file n. The acknowledge
+                // echoes the function byte.
+                uint first = (uint)((request[3] << 8) | request[4]);
+                uint count = (uint)((request[5] << 8) | request[6]);
+                List<byte> segments = new List<byte>();
+                for (uint n = first; n < first + count; n++)
+                {
+                    byte[] file = readfile(n);
+                    if (file == null)
+                        return null;
+                    segments.AddRange(file);
+                }
+                stream = segments.ToArray();
+                return new byte[] { 0xC5, request[1], 0x03, 0xE8 };
             }
             if (request.Length >= 7 && request[0] == 5 && request[1] == 4)
             {
@@ -99,6 +160,51 @@ namespace EldaRix.Devices.Stub
             if (request.Length >= 2 && request[0] == 5 && request[1] == 6)
                 return new byte[] { 0xE5, 6 };
             return null;
+        }
+
+        /// <summary>
+        /// A buffered upload the interface runs: nbytes of chipfile data from the address; null for
+        /// other memory.
+        /// </summary>
+        public byte[] Upload(DataClass dataclass, byte segment, ushort address, int nbytes)
+        {
+            if (dataclass != DataClass.Chipfile || segment != 0 || address + nbytes > Data.Length)
+                return null;
+            byte[] data = new byte[nbytes];
+            Array.Copy(Data, address, data, 0, nbytes);
+            return data;
+        }
+
+        /// <summary>
+        /// A buffered data download the interface runs; false for other memory.
+        /// </summary>
+        public bool Download(DataClass dataclass, byte segment, ushort address, byte[] data)
+        {
+            if (dataclass != DataClass.Chipfile || segment != 0 || address + data.Length > Data.Length)
+                return false;
+            m_download.Add(new KeyValuePair<ushort, byte[]>(address, data));
+            return true;
+        }
+
+        /// <summary>
+        /// A buffered code download the interface runs; false past the code area.
+        /// </summary>
+        public bool DownloadCode(byte segment, ushort address, byte[] code)
+        {
+            int start = (segment << 16) + address;
+            if (start + code.Length > Code.Length)
+                return false;
+            code.CopyTo(Code, start);
+            return true;
+        }
+
+        /// <summary>
+        /// The acknowledge of a long job: the command with its top two bits set and the time the
+        /// job may take (1000 ms).
+        /// </summary>
+        static byte[] longjob(byte command)
+        {
+            return new byte[] { (byte)(0xC0 | command), 0x03, 0xE8 };
         }
 
         static byte[] reply4(byte function, byte[] data)
@@ -166,7 +272,8 @@ namespace EldaRix.Devices.Stub
 
         /// <summary>
         /// Type, capacity in sectors (every file slot of the disk), channels, conditions, two
-        /// parameters and the header size.
+        /// parameters (0 and 1, which a Type2DataLogger reads as a timebase of 1) and the header
+        /// size.
         /// </summary>
         byte[] loggerproperties()
         {
@@ -176,6 +283,7 @@ namespace EldaRix.Devices.Stub
             data[0] = LoggerType;
             putbigendian(data, 1, nfiles * SectorsPerFile);
             data[5] = 64;
+            data[8] = 1;
             data[9] = 0x02;
             data[10] = 0x00;
             return data;

@@ -1,8 +1,10 @@
 // STAND-IN DEVICE (tests only): a RENTEVAN USB-CAN interface with one LoggingECUStandIn on its CAN
 // port. It is no rebuilt interface: in place of the USB pipes, Transaction answers the request
-// blocks that USBDevice sends for the online logger jobs (identity, supported classes, buffer
-// size, CAN speed and message slots, single-frame CAN transactions, CAN capture into the circular
-// buffer). Frames reach the ECU only on the slot ids and bus speed it uses, as on a real bus.
+// blocks that USBDevice sends for the online logger, data and code jobs (identity, supported
+// classes, buffer size and access, CAN speed, message slots and received messages, single-frame
+// CAN transactions, buffered data upload/download and code download, CAN capture into the
+// circular buffer). Frames reach the ECU only on the slot ids and bus speed it uses, as on a real
+// bus.
 using System;
 using System.Collections.Generic;
 
@@ -28,6 +30,11 @@ namespace EldaRix.Devices.Stub
         CANBaudRate m_busspeed = CANBaudRate.Default;
         readonly Dictionary<byte, uint> m_messageids = new Dictionary<byte, uint>();
         byte[] m_frameresult;
+        readonly Dictionary<byte, byte[]> m_received = new Dictionary<byte, byte[]>();
+        readonly byte[] m_buffer = new byte[InternalBufferSize];
+        int m_pointer;
+        USBCANResult m_transferresult;
+        int m_transferdone;
         bool m_capturing;
         uint m_captureid;
         readonly Queue<byte> m_circularbuffer = new Queue<byte>();
@@ -106,6 +113,16 @@ namespace EldaRix.Devices.Stub
                         m_busspeed = (CANBaudRate)args[1];
                     else if (fn == (byte)MBEUSBRequestFunction.SetCANMessage)
                         m_messageids[args[1]] = bigendian(args, 2);
+                    else if (fn == (byte)MBEUSBRequestFunction.RecieveCANMessage)
+                    {
+                        byte[] frame;
+                        if (!m_received.TryGetValue(args[1], out frame))
+                            return USBResponse.NullData;
+                        m_received.Remove(args[1]);
+                        payload = new byte[9];
+                        payload[0] = (byte)frame.Length;
+                        frame.CopyTo(payload, 1);
+                    }
                     else
                         return USBResponse.UnsupportedFunction;
                     return USBResponse.Success;
@@ -114,7 +131,19 @@ namespace EldaRix.Devices.Stub
                     if (fn == (byte)MBEUSBRequestFunction.GetBufferSize)
                         payload = new byte[] { (byte)(InternalBufferSize >> 8), (byte)(InternalBufferSize & 0xFF) };
                     else if (fn == (byte)MBEUSBRequestFunction.SetBufferPointer)
+                        m_pointer = (args[0] << 8) | args[1];
+                    else if (fn == (byte)MBEUSBRequestFunction.ReadDataFromBuffer)
                     {
+                        payload = new byte[1 + args[0]];
+                        payload[0] = args[0];
+                        Array.Copy(m_buffer, m_pointer, payload, 1, args[0]);
+                        m_pointer += args[0];
+                    }
+                    else if (fn == (byte)MBEUSBRequestFunction.WriteDataToBuffer)
+                    {
+                        Array.Copy(args, 1, m_buffer, m_pointer, args[0]);
+                        m_pointer += args[0];
+                        payload = new byte[] { args[0] };
                     }
                     else if (fn == (byte)MBEUSBRequestFunction.ReadDataFromCircularBuffer)
                     {
@@ -144,6 +173,24 @@ namespace EldaRix.Devices.Stub
                     }
                     return USBResponse.UnsupportedFunction;
 
+                case MBEUSBRequestClass.MBECANProtocolBufferedCodeDownload:
+                    if (fn == (byte)MBEUSBRequestFunction.StartBufferedCodeDownload)
+                        buffered(cls, fn, args);
+                    else if (fn == (byte)MBEUSBRequestFunction.GetCodeDownloadProgress)
+                        payload = transferprogress();
+                    else
+                        return USBResponse.UnsupportedFunction;
+                    return USBResponse.Success;
+
+                case MBEUSBRequestClass.MBECANProtocolBufferedDataTransfer:
+                    if (fn == (byte)MBEUSBRequestFunction.StartBufferedDataUpload || fn == (byte)MBEUSBRequestFunction.StartBufferedDataDownload)
+                        buffered(cls, fn, args);
+                    else if (fn == (byte)MBEUSBRequestFunction.GetDataTransferProgress)
+                        payload = transferprogress();
+                    else
+                        return USBResponse.UnsupportedFunction;
+                    return USBResponse.Success;
+
                 case MBEUSBRequestClass.CANMessageCapture:
                     if (fn == (byte)MBEUSBRequestFunction.StartCANMessageCapture)
                     {
@@ -162,7 +209,7 @@ namespace EldaRix.Devices.Stub
         /// <summary>
         /// Sends the request on the transmit slot's id and collects up to the requested number of
         /// reply bytes on the receive slot's id: [txport, txmsg, nwrite, gap, rxport, rxmsg,
-        /// nread, timeout(2), data].
+        /// nread, timeout(2), data]. A frame the ECU sends later waits in the receive slot.
         /// </summary>
         void singleframe(byte[] args)
         {
@@ -171,19 +218,20 @@ namespace EldaRix.Devices.Stub
             byte[] frame = new byte[nwrite];
             Array.Copy(args, 9, frame, 0, nwrite);
 
-            uint txid, rxid;
-            byte[] reply = null, stream = null;
-            if (m_messageids.TryGetValue(args[1], out txid) && txid == ECU.RequestId && samespeed())
+            byte[] reply = null, stream = null, finished = null;
+            if (reaches(args[1], ECU.RequestId) && samespeed())
             {
-                reply = ECU.Receive(frame, out stream);
-                if (!m_messageids.TryGetValue(args[5], out rxid) || rxid != ECU.ReplyId)
-                    reply = null;
+                reply = ECU.Receive(frame, out stream, out finished);
+                if (!reaches(args[5], ECU.ReplyId))
+                    reply = finished = null;
             }
             if (stream != null && m_capturing && m_captureid == ECU.StreamId)
             {
                 foreach (byte b in stream)
                     m_circularbuffer.Enqueue(b);
             }
+            if (finished != null)
+                m_received[args[5]] = finished;
 
             int n = reply == null ? 0 : Math.Min(reply.Length, nread);
             m_frameresult = new byte[2 + n];
@@ -191,6 +239,51 @@ namespace EldaRix.Devices.Stub
             m_frameresult[1] = (byte)n;
             if (n > 0)
                 Array.Copy(reply, 0, m_frameresult, 2, n);
+        }
+
+        /// <summary>
+        /// Runs a buffered transfer with the ECU between the internal buffer (from offset 0) and
+        /// the ECU's memory: [txport, txmsg, rxport, rxmsg, sector or gap, timeout(2), nbytes(2),
+        /// address(2), segment, class or cpu mask, gap].
+        /// </summary>
+        void buffered(MBEUSBRequestClass cls, byte fn, byte[] args)
+        {
+            int n = (args[7] << 8) | args[8];
+            ushort address = (ushort)((args[9] << 8) | args[10]);
+            byte[] block = new byte[n];
+            Array.Copy(m_buffer, block, n);
+            bool done = false;
+            m_transferresult = USBCANResult.LastReadTimedOut;
+            if (reaches(args[1], ECU.RequestId) && reaches(args[3], ECU.ReplyId) && samespeed())
+            {
+                if (cls == MBEUSBRequestClass.MBECANProtocolBufferedCodeDownload)
+                    done = ECU.DownloadCode(args[11], address, block);
+                else if (fn == (byte)MBEUSBRequestFunction.StartBufferedDataDownload)
+                    done = ECU.Download((DataClass)args[12], args[11], address, block);
+                else
+                {
+                    block = ECU.Upload((DataClass)args[12], args[11], address, n);
+                    done = block != null;
+                    if (done)
+                        block.CopyTo(m_buffer, 0);
+                }
+                m_transferresult = done ? USBCANResult.Success : USBCANResult.InvalidHighLevel;
+            }
+            m_transferdone = done ? n : 0;
+        }
+
+        /// <summary>
+        /// The last buffered transfer: its CAN result and the bytes it moved.
+        /// </summary>
+        byte[] transferprogress()
+        {
+            return new byte[] { (byte)m_transferresult, (byte)(m_transferdone >> 8), (byte)m_transferdone };
+        }
+
+        bool reaches(byte message, uint id)
+        {
+            uint slotid;
+            return m_messageids.TryGetValue(message, out slotid) && slotid == id;
         }
 
         bool samespeed()

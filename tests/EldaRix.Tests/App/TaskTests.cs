@@ -1,14 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using EldaRix.App;
 using EldaRix.App.Tasks;
 using EldaRix.Compression;
+using EldaRix.Data;
 using EldaRix.Devices.Stub;
 using EldaRix.EC3;
+using EldaRix.EC3.DataModel;
+using EldaRix.IO;
 using EldaRix.Logging.Onboard;
 using EldaRix.Tests.IO;
+using EldaRix.TextFile.IntelHex;
 using EldaRix.VirtualECUManagement;
 using Xunit;
+using Status = EldaRix.App.Tasks.ECUCommunicationsTask.Status;
 
 namespace EldaRix.Tests.App
 {
@@ -102,6 +109,197 @@ namespace EldaRix.Tests.App
             {
                 string name = string.Format("{0:X8}.raw", n);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(disk, name)), File.ReadAllBytes(Path.Combine(output, name)));
+            }
+        }
+
+        /// <summary>
+        /// The host, and the stand-in ECU connected with the sample template as the online logger
+        /// tests connect it.
+        /// </summary>
+        private VirtualECUDevice connectsample(out LoggingECUStandIn ecu)
+        {
+            new TestHost(m_root);
+            ecu = OnlineLoggerTests.NewECU(OnlineLoggerTests.WriteDisk());
+            return OnlineLoggerTests.Connect(ecu, Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2")));
+        }
+
+        private static byte[] randombytes(int n, int seed)
+        {
+            byte[] data = new byte[n];
+            new Random(seed).NextBytes(data);
+            return data;
+        }
+
+        /// <summary>
+        /// The erase clears the logger and starts logging again: the ECU then reports logging
+        /// with nothing used.
+        /// </summary>
+        [Fact]
+        public void EraseECULoggedDataLeavesTheLoggerEmptyAndLogging()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+
+            new EraseECULoggedDataTask(vecu, true).Run();
+
+            byte status;
+            uint used, address;
+            Assert.Equal(SystemResult.Success, vecu.ECU.GetLoggingSystemStatus(out status, out used, out address));
+            Assert.Equal(1, status);
+            Assert.Equal(0u, used);
+        }
+
+        /// <summary>
+        /// The code send erases the code area and writes the image, here one block running from
+        /// segment 1 into segment 2.
+        /// </summary>
+        [Fact]
+        public void SendCodeToECUErasesAndWritesTheCodeImage()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            byte[] code = randombytes(6000, 5);
+            IntelHexDocument hex = new IntelHexDocument();
+            hex.AddData(code, 1, 0xF000);
+
+            SendCodeToECUTask task = new SendCodeToECUTask(vecu);
+            Assert.True(task.AddCode(hex));
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            byte[] image = Enumerable.Repeat((byte)0xFF, ecu.Code.Length).ToArray();
+            code.CopyTo(image, 0x1F000);
+            Assert.Equal(image, ecu.Code);
+        }
+
+        /// <summary>
+        /// A box file with code and data sends the code, then the data.
+        /// </summary>
+        [Fact]
+        public void SendBoxFileToECUSendsItsCodeAndData()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            byte[] code = randombytes(3000, 5), data = randombytes(0x1000, 6);
+            IntelHexDocument hex = new IntelHexDocument();
+            hex.AddData(code, 0, 0x4000);
+            Assert.True(hex.Write(Path.Combine(m_root, "940BC050.hex"), 32, false, false, false, true));
+            File.WriteAllBytes(Path.Combine(m_root, "940BC050.bin"), data);
+            BoxFile box = new BoxFile();
+            box.HeaderInfo = new BoxFileHeaderInfo();
+            box.HeaderInfo.CodeFileName = "940BC050.hex";
+            box.HeaderInfo.DataFileName = "940BC050.bin";
+            Assert.True(box.New());
+            Assert.True(box.ImportFile(Path.Combine(m_root, "940BC050.hex"), "CODE"));
+            Assert.True(box.ImportFile(Path.Combine(m_root, "940BC050.bin"), "DATA"));
+            string path = Path.Combine(m_root, "update.box");
+            Assert.True(PackedFile.SaveAll(box, path, "EldaRix.Tests", "1"));
+            box.Close();
+            // SaveAll stamps no variant, so the host permits the empty stamp.
+            GarriNex.Core.BoxFileSettings.AddBoxFileStamp(null, true);
+
+            SendBoxFileToECUTask task = new SendBoxFileToECUTask(vecu);
+            Assert.True(task.SetBoxFile(path, false));
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Assert.Equal(code, ecu.Code.Skip(0x4000).Take(code.Length));
+            Assert.Equal(data, ecu.Data.Take(data.Length));
+        }
+
+        [Fact]
+        public void LoadAllDataFromECUReadsTheTemplatesDataImage()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            new Random(3).NextBytes(ecu.Data);
+
+            LoadAllDataFromECUTask task = new LoadAllDataFromECUTask(vecu, false);
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Assert.Equal(ecu.Data.Take(0x1000), task.Data.Data);
+        }
+
+        [Fact]
+        public void SendAllDataToECUWritesTheDataImage()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            BinaryFile data = vecu.Template.GetTemplateDataFile();
+            new Random(4).NextBytes(data.Data);
+
+            SendAllDataToECUTask task = new SendAllDataToECUTask(vecu);
+            task.SetData(data);
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Assert.Equal(data.Data, ecu.Data.Take(0x1000));
+        }
+
+        /// <summary>
+        /// The host asks for the IDLE setting; the task loads its two bytes into the ECU system's
+        /// loaded data.
+        /// </summary>
+        [Fact]
+        public void LoadSelectedDataFromECUReadsTheRequestedSetting()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            new Random(3).NextBytes(ecu.Data);
+            vecu.AddSettingOrTable("IDLE", false);
+
+            LoadSelectedDataFromECUTask task = new LoadSelectedDataFromECUTask(vecu, false);
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Ec3DataItem idle = vecu.Template.UserInterface.GetUserItem("IDLE").DataItem;
+            Blob loaded = idle.GetBlob();
+            Assert.True(vecu.ECU.GetLoadedData(loaded, idle.GetAddressRange(false), 0));
+            Assert.Equal(BitConverter.ToUInt16(ecu.Data, 0x100), loaded.GetCellData());
+        }
+
+        [Fact]
+        public void SendSelectedDataToECUWritesTheChangedSetting()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            DataItem idle = vecu.AddDataItem(vecu.Template.UserInterface.GetUserItem("IDLE").DataItem, 0, false);
+            Assert.Equal(DataSetResult.Success, idle.SetValue(850L, false));
+            vecu.BeginSaveRequests();
+            Assert.True(vecu.RequestToSave(idle));
+
+            SendSelectedDataToECUTask task = new SendSelectedDataToECUTask(vecu);
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Assert.Equal(850, BitConverter.ToUInt16(ecu.Data, 0x100));
+        }
+
+        /// <summary>
+        /// The fast internal load brings the logger's sectors 1 and 2 over the high-speed upload
+        /// into the raw image, at their sector offsets.
+        /// </summary>
+        [Fact]
+        public void FastInternalLoadBringsTheSectorsIntoTheRawImage()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(vecu.ECU));
+            logger.SetupLoadSectorHeaders(new LinkedList<ushort>(new ushort[] { 1, 2 }));
+
+            FastInternalLoadLoggedDataOverCANTask task = new FastInternalLoadLoggedDataOverCANTask(vecu, logger);
+            task.CANCaptureId = ecu.StreamId;
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            byte[] raw = File.ReadAllBytes(task.RawPathname);
+            File.Delete(task.RawPathname);
+            for (int n = 1; n <= 2; n++)
+            {
+                string name = string.Format("{0:X8}.raw", n);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(ecu.LoggerFolder, name)), raw.Skip(n * 0x10000).Take(0x10000));
             }
         }
     }
