@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using EldaRix.IO;
 using EldaRix.IO.CAN;
@@ -7,6 +8,7 @@ using EldaRix.IO.Serial;
 using EldaRix.Identifiers;
 
 using EldaRix.EC3;
+using EldaRix.EC3.DataModel;
 
 namespace EldaRix.VirtualECUManagement
 {
@@ -469,6 +471,21 @@ namespace EldaRix.VirtualECUManagement
                 return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// Copies what the load brought from the unit into the data items that asked for it; all
+        /// of them get the same update time.
+        /// </summary>
+        public override void CompleteLoadData()
+        {
+            DateTime now = DateTime.Now;
+            for (LinkedListNode<DataItem> enode = m_dataitems.First; enode != null; enode = enode.Next)
+            {
+                DataItem item = enode.Value;
+                if (item.LoadPending && !item.UseAsChannel && ECU.GetLoadedData(item.RawData, item.Definition.GetAddressRange(false), 0))
+                    item.OnUpdate(now);
+            }
         }
 
         public override void BeginSaveRequests()

@@ -238,8 +238,8 @@ namespace EldaRix.Tests.App
         }
 
         /// <summary>
-        /// The host asks for the IDLE setting; the task loads its two bytes into the ECU system's
-        /// loaded data.
+        /// The host asks for the IDLE setting; the task loads its two bytes into the setting's
+        /// data item.
         /// </summary>
         [Fact]
         public void LoadSelectedDataFromECUReadsTheRequestedSetting()
@@ -253,10 +253,9 @@ namespace EldaRix.Tests.App
             task.Run();
 
             Assert.Equal(Status.Success, task.Result);
-            Ec3DataItem idle = vecu.Template.UserInterface.GetUserItem("IDLE").DataItem;
-            Blob loaded = idle.GetBlob();
-            Assert.True(vecu.ECU.GetLoadedData(loaded, idle.GetAddressRange(false), 0));
-            Assert.Equal(BitConverter.ToUInt16(ecu.Data, 0x100), loaded.GetCellData());
+            DataItem idle = vecu.GetDataItem(vecu.Template.UserInterface.GetUserItem("IDLE").DataItem, 0);
+            Assert.False(idle.LoadPending);
+            Assert.Equal(BitConverter.ToUInt16(ecu.Data, 0x100), idle.RawData.GetCellData());
         }
 
         [Fact]
