@@ -10,6 +10,7 @@ using EldaRix.Devices.Stub;
 using EldaRix.EC3;
 using EldaRix.EC3.DataModel;
 using EldaRix.IO;
+using EldaRix.IO.CAN;
 using EldaRix.Logging.Onboard;
 using EldaRix.Tests.IO;
 using EldaRix.TextFile.IntelHex;
@@ -293,6 +294,33 @@ namespace EldaRix.Tests.App
             task.Run();
 
             Assert.Equal(Status.Success, task.Result);
+            byte[] raw = File.ReadAllBytes(task.RawPathname);
+            File.Delete(task.RawPathname);
+            for (int n = 1; n <= 2; n++)
+            {
+                string name = string.Format("{0:X8}.raw", n);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(ecu.LoggerFolder, name)), raw.Skip(n * 0x10000).Take(0x10000));
+            }
+        }
+
+        /// <summary>
+        /// The external load writes its config, starts the download program beside EldaRix.dll
+        /// (here its stand-in, reading the ECU's disk), waits for its exit and reads its log.
+        /// </summary>
+        [Fact]
+        public void FastExternalLoadBringsTheSectorsIntoTheRawImage()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(vecu.ECU));
+            logger.SetupLoadSectorHeaders(new LinkedList<ushort>(new ushort[] { 1, 2 }));
+            Environment.SetEnvironmentVariable("ELDARIX_LOGGER_FOLDER", ecu.LoggerFolder);
+
+            FastExternalLoadLoggedDataOverCANTask task = new FastExternalLoadLoggedDataOverCANTask(logger);
+            task.Run();
+
+            Assert.Equal(CANECUFastDataLoadProcessResult.Success, task.Result);
             byte[] raw = File.ReadAllBytes(task.RawPathname);
             File.Delete(task.RawPathname);
             for (int n = 1; n <= 2; n++)

@@ -55,6 +55,8 @@ namespace EldaRix.Tests.App
             GarriNex.ShowInternalError = message => { };
             GarriNex.EnableUserInput = () => { };
             GarriNex.DisableUserInput = () => { };
+            GarriNex.MinimizeMainWindow = () => { };
+            GarriNex.RestoreMainWindow = () => { };
             GarriNex.EndProgressUpdate = () => { };
             GarriNex.BeginProgressUpdate = (source, settings) =>
             {
