@@ -35,7 +35,7 @@ namespace MclFastDownload
                 log.TotalBytes += (uint)range.NumberSegments * SegmentSize;
                 for (int n = range.StartSegment; n < range.StartSegment + range.NumberSegments; n++)
                 {
-                    string path = Path.Combine(folder ?? "", string.Format("{0:X8}.raw", n));
+                    string path = Path.Combine(folder, string.Format("{0:X8}.raw", n));
                     if (!File.Exists(path))
                     {
                         log.Result = CANECUFastDataLoadProcessResult.ReadDataFail;

@@ -285,22 +285,13 @@ namespace EldaRix.Tests.App
         {
             LoggingECUStandIn ecu;
             VirtualECUDevice vecu = connectsample(out ecu);
-            Type2DataLogger logger = new Type2DataLogger();
-            Assert.True(logger.Create(vecu.ECU));
-            logger.SetupLoadSectorHeaders(new LinkedList<ushort>(new ushort[] { 1, 2 }));
 
-            FastInternalLoadLoggedDataOverCANTask task = new FastInternalLoadLoggedDataOverCANTask(vecu, logger);
+            FastInternalLoadLoggedDataOverCANTask task = new FastInternalLoadLoggedDataOverCANTask(vecu, loggerforsectors12(vecu));
             task.CANCaptureId = ecu.StreamId;
             task.Run();
 
             Assert.Equal(Status.Success, task.Result);
-            byte[] raw = File.ReadAllBytes(task.RawPathname);
-            File.Delete(task.RawPathname);
-            for (int n = 1; n <= 2; n++)
-            {
-                string name = string.Format("{0:X8}.raw", n);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(ecu.LoggerFolder, name)), raw.Skip(n * 0x10000).Take(0x10000));
-            }
+            assertrawholdsfiles12(ecu, task.RawPathname);
         }
 
         /// <summary>
@@ -312,17 +303,33 @@ namespace EldaRix.Tests.App
         {
             LoggingECUStandIn ecu;
             VirtualECUDevice vecu = connectsample(out ecu);
-            Type2DataLogger logger = new Type2DataLogger();
-            Assert.True(logger.Create(vecu.ECU));
-            logger.SetupLoadSectorHeaders(new LinkedList<ushort>(new ushort[] { 1, 2 }));
             Environment.SetEnvironmentVariable("ELDARIX_LOGGER_FOLDER", ecu.LoggerFolder);
 
-            FastExternalLoadLoggedDataOverCANTask task = new FastExternalLoadLoggedDataOverCANTask(logger);
+            FastExternalLoadLoggedDataOverCANTask task = new FastExternalLoadLoggedDataOverCANTask(loggerforsectors12(vecu));
             task.Run();
 
             Assert.Equal(CANECUFastDataLoadProcessResult.Success, task.Result);
-            byte[] raw = File.ReadAllBytes(task.RawPathname);
-            File.Delete(task.RawPathname);
+            assertrawholdsfiles12(ecu, task.RawPathname);
+        }
+
+        /// <summary>
+        /// A logger on the ECU with sectors 1 and 2 set up for loading.
+        /// </summary>
+        private static Type2DataLogger loggerforsectors12(VirtualECUDevice vecu)
+        {
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(vecu.ECU));
+            logger.SetupLoadSectorHeaders(new LinkedList<ushort>(new ushort[] { 1, 2 }));
+            return logger;
+        }
+
+        /// <summary>
+        /// The raw image holds the disk's files 1 and 2 at their sector offsets; it is deleted.
+        /// </summary>
+        private static void assertrawholdsfiles12(LoggingECUStandIn ecu, string rawpathname)
+        {
+            byte[] raw = File.ReadAllBytes(rawpathname);
+            File.Delete(rawpathname);
             for (int n = 1; n <= 2; n++)
             {
                 string name = string.Format("{0:X8}.raw", n);
