@@ -22,7 +22,7 @@ namespace EldaRix.Tests.App
     /// <summary>
     /// What a host program adds to the framework, with no UI: it derives AppManager, registers its
     /// folders, and sets the GarriNex hooks. A progress "dialog" starts the task's worker thread
-    /// and returns when the task raises FinishProgress, as the modal dialog does.
+    /// and returns when the task has raised FinishProgress and the worker has ended.
     /// </summary>
     public class TestHost : AppManager
     {
@@ -66,6 +66,9 @@ namespace EldaRix.Tests.App
                 source.FinishProgress += onfinish;
                 if (settings.WorkerThread != null) settings.WorkerThread.Start();
                 Assert.True(finished.WaitOne(TimeSpan.FromSeconds(60)), "the task never finished its progress");
+                // Invoke runs the completion on the worker, not on a UI thread, so the dialog
+                // returns only when the worker has run all of it, as the modal dialog does.
+                if (settings.WorkerThread != null) Assert.True(settings.WorkerThread.Join(TimeSpan.FromSeconds(60)));
                 source.FinishProgress -= onfinish;
             };
 

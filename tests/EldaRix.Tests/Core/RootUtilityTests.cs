@@ -9,9 +9,19 @@ using Xunit;
 namespace EldaRix.Tests.Core
 {
     /// <summary>
+    /// The log test turns the process-wide TSV file on and off, which would fail the writes of
+    /// tests running beside it, so this class runs alone.
+    /// </summary>
+    [CollectionDefinition("CoreEvents log", DisableParallelization = true)]
+    public class CoreEventsLogCollection
+    {
+    }
+
+    /// <summary>
     /// The utilities directly in 003_EldaRix/src: XML filing, the log, the text dictionary,
     /// CRC16, registry settings and the application lock.
     /// </summary>
+    [Collection("CoreEvents log")]
     public class RootUtilityTests
     {
         static string NewFolder()
