@@ -109,7 +109,7 @@ namespace EldaRix.UX.Chart2d
 		{
 			int npts=TickPointCount;
 
-			if (npts==0 || n>=npts)
+			if (npts<=1 || n>=npts)
 				return 0;
 
 			// Spreads ticks evenly from 0 to 1. 5 ticks land at 0, 0.25, 0.5, 0.75 and 1.
