@@ -398,7 +398,7 @@ namespace EldaRix.UX.Chart2d
 			double vst,vsb;
 			long layer;
 			byte maxdp;
-			double viewdistance=vsd-ved;
+			double viewdistance=ved-vsd;
 
 			Maths.SelectAxisInterval((long)numdivs,vsd,ved,out vst,out vsb,out m_interval,out layer,out maxdp);
 
@@ -412,7 +412,7 @@ namespace EldaRix.UX.Chart2d
 			// The first pass only counts ticks so the arrays can be sized. The second pass must
 			// use the same loop and the same bounds test, or the indexes run past the arrays.
 			m_numberticks=0;
-			for (pos=vst;pos<=vsb;pos+=m_interval)
+			for (pos=vst;m_interval>0 && pos<=vsb;pos+=m_interval)
 			{
 				if (pos<vsd || pos>ved)
 					continue;
@@ -425,21 +425,23 @@ namespace EldaRix.UX.Chart2d
 			m_tickvalues=new double[m_numberticks];
 
 			selecteddivisions=0;
-			for (pos=vst;pos<=vsb;pos+=m_interval)
+			for (pos=vst;m_interval>0 && pos<=vsb;pos+=m_interval)
 			{
 				if (pos<vsd || pos>ved)
 					continue;
 
-				m_tickvalues[selecteddivisions]=pos;
+				double tickvalue=(Math.Abs(pos)<m_interval/2)?0:pos;
+
+				m_tickvalues[selecteddivisions]=tickvalue;
 
 				// With a zero-width range, tick positions are left at their default of 0.
 				if (m_orderedend!=m_orderedstart)
 				{
 					m_tickaxispositions[selecteddivisions]=
-						(pos-m_orderedstart)/(m_orderedend-m_orderedstart);
+						(tickvalue-m_orderedstart)/(m_orderedend-m_orderedstart);
 				}
 	
-				m_ticklabels[selecteddivisions]=string.Format("{0}",pos);
+				m_ticklabels[selecteddivisions]=string.Format("{0}",tickvalue);
 			
 				selecteddivisions++;
 			}
