@@ -326,7 +326,7 @@ namespace EldaRix.UX.Chart2d
 				Point p1,p2,pc;
 				ChartAxisClipStatus clipping;
 				bool validpt;
-				Brush bg;
+				Brush bg=null;
 				string label;
 
 
@@ -452,10 +452,10 @@ namespace EldaRix.UX.Chart2d
 					}
 				}
 
-				if (validpt)
+				if (validpt && bg!=null)
 				{
 					// Pops the band clip pushed above. A null background pushes no clip, so this
-					// Pop assumes GetLabelBackground returned a brush.
+					// Pop only runs when GetLabelBackground returned a brush.
 					drawingContext.Pop();
 				}
 
