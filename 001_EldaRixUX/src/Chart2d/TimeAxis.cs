@@ -162,7 +162,7 @@ namespace EldaRix.UX.Chart2d
 			if (numdivs>MaxDivisions)
 				numdivs=MaxDivisions;
 
-			double viewdistance=vsd-ved;
+			double viewdistance=ved-vsd;
 			double vst,vsb;
 			long layer;
 
