@@ -408,7 +408,8 @@ namespace EldaRix.UX.DashboardView
         {
             m_dragpoint = null;
             m_dragitem = null;
-            ViewModel.EndAction();
+            if (ViewModel != null)
+                ViewModel.EndAction();
         }
 
         public void BeginResize(DashboardItemEditAction resizeedge)
@@ -460,7 +461,8 @@ namespace EldaRix.UX.DashboardView
             // already selected.
             if (leaditem.ViewModel.IsSelected.Value == false)
             {
-                ViewModel.PreItemSelect(leaditem.ViewModel, true);
+                if (ViewModel.PreItemSelect(leaditem.ViewModel, true))
+                    leaditem.ViewModel.SelectItem();
             }
 
             ViewModel.BeginEditAction(DashboardItemEditAction.Close);
