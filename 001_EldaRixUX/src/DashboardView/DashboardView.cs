@@ -24,6 +24,10 @@ namespace EldaRix.UX.DashboardView
             protected set
             {
                 this.m_viewmodel = value;
+                if (this.m_dashboard != null)
+                {
+                    this.m_dashboard.ViewModel = value;
+                }
                 this.NotifyPropertyChanged("ViewModel");
             }
         }
@@ -56,8 +60,8 @@ namespace EldaRix.UX.DashboardView
             base.OnApplyTemplate();
 
             // The part is looked up by name; if the template lacks PART_view or it is not a
-            // Dashboard, nothing is handed over. This is the only place the view model reaches the
-            // dashboard, so it gets whatever was loaded when the template was applied.
+            // Dashboard, nothing is handed over. The dashboard gets whatever was loaded when the
+            // template was applied, and the ViewModel setter hands over any later view model.
             this.m_dashboard = this.GetTemplateChild("PART_view") as Dashboard;
 
             if (this.m_dashboard != null)
