@@ -132,7 +132,7 @@ namespace EldaRix.UX.DashboardView
 
         /// <summary>
         /// Outside edit mode nothing can be selected. A single select clears the previous selection
-        /// first; a multi select appends, and selecting the same item again adds it a second time.
+        /// first; a multi select appends, and an item already selected is not added again.
         /// </summary>
         public bool PreItemSelect(DashboardItemViewModel item, bool multiselect)
         {
@@ -141,7 +141,7 @@ namespace EldaRix.UX.DashboardView
             if (multiselect == false)
                 ClearAllItemStates();
 
-            if (item != null)
+            if (item != null && m_selecteditems.Contains(item) == false)
                 m_selecteditems.AddLast(item);
 
             return true;
@@ -355,13 +355,15 @@ namespace EldaRix.UX.DashboardView
 
             ActionBase action = null;
 
-            switch (m_currentaction)
+            var currentaction = m_currentaction;
+            m_currentaction = DashboardItemEditAction.None;
+
+            switch (currentaction)
             {
                 case DashboardItemEditAction.Move:
                     deltax = m_selecteditems.First.Value.X1.Value - m_startactionposition.X;
                     deltay = m_selecteditems.First.Value.Y1.Value - m_startactionposition.Y;
-                    // A drag that ends where it started records nothing and leaves m_currentaction
-                    // as it is.
+                    // A drag that ends where it started records nothing.
                     if (deltax == 0 && deltay == 0) return;
                     action = new MoveAction(this, m_selecteditems, deltax, deltay);
                     break;
@@ -421,7 +423,7 @@ namespace EldaRix.UX.DashboardView
 
             if (action == null) return;
 
-            // m_currentaction is reset only after an action is recorded, so the next
+            // m_currentaction is reset before the switch, so the next
             // BeginEditAction with the same kind is not skipped as a repeat.
             UndoHistory.NewAction(action);
             m_currentaction = DashboardItemEditAction.None;
