@@ -82,8 +82,8 @@ namespace EldaRix.UX.Diagrams
             // first.
             firstlayoutpins(node, LayouterNodeEdge.Left, tlx, tly);
             firstlayoutpins(node, LayouterNodeEdge.Top, tlx, tly);
-            firstlayoutpins(node, LayouterNodeEdge.Right, tlx, tly);
-            firstlayoutpins(node, LayouterNodeEdge.Bottom, tlx, tly);
+            firstlayoutpins(node, LayouterNodeEdge.Right, tlx + node.Size.Value.Width, tly);
+            firstlayoutpins(node, LayouterNodeEdge.Bottom, tlx, tly + node.Size.Value.Height);
 
             this.firstlayoutlinkandlinkednodes(node, LayouterNodeEdge.Left);
             this.firstlayoutlinkandlinkednodes(node, LayouterNodeEdge.Top);
@@ -180,11 +180,11 @@ namespace EldaRix.UX.Diagrams
 
                 if ((edge == LayouterNodeEdge.Top) || (edge == LayouterNodeEdge.Bottom))
                 {
-                    p = new Point(next, y);
+                    p = new Point(x + next, y);
                 }
                 else
                 {
-                    p = new Point(x, next);
+                    p = new Point(x, y + next);
                 }
 
                 walk.Value.SetLocation(LayouterElementHandlePosition.Centre, p);
