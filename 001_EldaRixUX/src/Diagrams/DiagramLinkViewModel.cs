@@ -15,10 +15,16 @@ namespace EldaRix.UX.Diagrams
         /// Looked up on the parent node on every read, so it is left out of XML.
         /// </summary>
         [XmlIgnore]
-        public DiagramPinViewModel PinA => NodeParent.Pins.Get(LinkModel.PinA.ParentKey);
+        public DiagramPinViewModel PinA => NodeParent.Pins.Get(pinkey(LinkModel.PinA));
 
         [XmlIgnore]
-        public DiagramPinViewModel PinB => NodeParent.Pins.Get(LinkModel.PinB.ParentKey);
+        public DiagramPinViewModel PinB => NodeParent.Pins.Get(pinkey(LinkModel.PinB));
+
+        /// <summary>
+        /// The parent node lists its own pins under their key and the pins of its child nodes
+        /// under the dotted "nodekey.pinkey" (see DiagramNodeViewModel).
+        /// </summary>
+        private string pinkey(DiagramPin pin) => pin.Parent == LinkModel.Parent ? pin.Key : pin.ParentKey;
         #endregion
 
         #region Constructors
