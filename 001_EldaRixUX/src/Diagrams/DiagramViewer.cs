@@ -39,9 +39,9 @@ namespace EldaRix.UX.Diagrams
             set
             {
                 m_rootdiagram = value;
-                // Every assignment, even of the same node, builds a new view model with a null
-                // second argument, so bindings always see a ViewModel change.
-                this.ViewModel = new DiagramNodeViewModel(m_rootdiagram, null);
+                // Every assignment of a node, even the same one, builds a new view model with a null
+                // second argument, and a null node clears it, so bindings always see a ViewModel change.
+                this.ViewModel = m_rootdiagram != null ? new DiagramNodeViewModel(m_rootdiagram, null) : null;
 
             }
         }
