@@ -142,14 +142,19 @@ namespace EldaRix.UX.Diagrams
         #region - overrides -
         /// <summary>
         /// The lists must be rebuilt before measuring, because ArrangeOverride reads them through
-        /// initialpinlayout. The full constraint is returned, so an infinite constraint would be
-        /// reported as the desired size.
+        /// initialpinlayout. The constraint is returned as the desired size, with any infinite
+        /// dimension reported as zero, as Canvas does.
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
             createkeyedlists();
             measurealldiagramitems(constraint);
-            return constraint;
+            Size desired = constraint;
+            if (double.IsInfinity(desired.Width))
+                desired.Width = 0.0;
+            if (double.IsInfinity(desired.Height))
+                desired.Height = 0.0;
+            return desired;
         }
 
         protected override Size ArrangeOverride(Size arrangeSize)
