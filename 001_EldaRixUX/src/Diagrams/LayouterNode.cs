@@ -224,14 +224,14 @@ namespace EldaRix.UX.Diagrams
 
             // A node left without links is tied to the node at the other end, on the edge that
             // carried the other pin, so the first layout still places it.
-            if (link.NodeA.LinkAttachedCount == 0)
+            if (link.NodeA != link.NodeB && link.NodeA.LinkAttachedCount == 0)
             {
                 link.NodeA.PositionRelativeTo = link.NodeB;
                 link.NodeA.PositionRelativeToEdge = link.PinB.Edge;
                 link.NodeB.PositionSpacedNodes.AddLast(link.NodeA);
             }
 
-            if (link.NodeB.LinkAttachedCount == 0)
+            if (link.NodeA != link.NodeB && link.NodeB.LinkAttachedCount == 0)
             {
                 link.NodeB.PositionRelativeTo = link.NodeA;
                 link.NodeB.PositionRelativeToEdge = link.PinA.Edge;
@@ -260,7 +260,7 @@ namespace EldaRix.UX.Diagrams
                 // and a removed entry has no Next.
                 var next = link.Next;
 
-                this.DeleteLink(link.Value);
+                if (!this.DeleteLink(link.Value)) { pin.Parent.DeleteLink(link.Value); }
                 link = next;
             }
 
@@ -346,12 +346,17 @@ namespace EldaRix.UX.Diagrams
 
                     while (positioned != null)
                     {
-                        positioned.Value.PositionRelativeTo = node.PositionRelativeTo;
-                        node.PositionRelativeTo.PositionSpacedNodes.AddLast(positioned.Value);
+                        positioned.Value.PositionRelativeTo = positioned.Value == node.PositionRelativeTo ? null : node.PositionRelativeTo;
+                        if (positioned.Value.PositionRelativeTo != null) { node.PositionRelativeTo.PositionSpacedNodes.AddLast(positioned.Value); }
 
                         positioned = positioned.Next;
                     }
                 }
+            }
+
+            if (node.PositionRelativeTo != null)
+            {
+                node.PositionRelativeTo.PositionSpacedNodes.Remove(node);
             }
 
 
