@@ -68,7 +68,7 @@ namespace EldaRix.UX.FormLayout
                 // run.
                 if (node.Value.LabelPosition == LabelPosition.Left) // label position left
                 {
-                    if (node == lli.First)
+                    if (startnode == null)
                     {
                         group = node.Value.LayoutGroup;
                         col = node.Value.LayoutColumn;
