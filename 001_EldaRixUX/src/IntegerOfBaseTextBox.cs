@@ -31,7 +31,7 @@ namespace EldaRix.UX
         /// <summary>Dependency property for the base of the input value.</summary>
         public static readonly DependencyProperty BaseProperty =
             DependencyProperty.Register("Base", typeof(int), typeof(IntegerOfBaseTextBox),
-                new PropertyMetadata(10, new PropertyChangedCallback(ValidatorTextBox.onbindingpropertieschanged)));
+                new PropertyMetadata(10, new PropertyChangedCallback(onbasechanged)));
 
         /// <summary>If true, leading zeros should be padded to the maximum length in characters.</summary>
         public static readonly DependencyProperty PadToMaximumProperty =
@@ -82,8 +82,8 @@ namespace EldaRix.UX
         [Description("The number base of the input."), Category("Content")]
         public int Base
         {
-            // Changing Base rebuilds the binding but does not reformat the current text; the text
-            // is only reconverted when Value or PadToMaximum changes.
+            // Changing Base rebuilds the binding and reformats the current text from Value in the
+            // new base.
             get { return (int)GetValue(BaseProperty); }
             set { SetValue(BaseProperty, value); }
         }
@@ -124,6 +124,13 @@ namespace EldaRix.UX
         /// <c>Value</c> and <c>PadToMaximum</c> dependency registrations.</summary>
         protected static void onvaluechanged(DependencyObject dob, DependencyPropertyChangedEventArgs e)
         {
+            (dob as IntegerOfBaseTextBox).valuechanged();
+        }
+
+        /// <summary>Rebuilds the binding and reformats the text when <c>Base</c> changes.</summary>
+        private static void onbasechanged(DependencyObject dob, DependencyPropertyChangedEventArgs e)
+        {
+            ValidatorTextBox.onbindingpropertieschanged(dob, e);
             (dob as IntegerOfBaseTextBox).valuechanged();
         }
 
