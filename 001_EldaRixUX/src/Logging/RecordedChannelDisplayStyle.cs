@@ -29,7 +29,7 @@ namespace EldaRix.UX.Logging
         [XmlAttributeAttribute("displaymode")]
         public RecordedChannelDisplayMode DisplayMode { get; set; }
 
-        [XmlAttributeAttribute("colour")]
+        [XmlElement("colour")]
         public System.Windows.Media.Color Colour { get; set; }
         [XmlAttributeAttribute("linewidth")]
         public double LineWidth { get; set; }
