@@ -24,10 +24,9 @@ namespace EldaRix.UX.Logging
     [XmlArrayItem( "Colour" )]
     public SerializableLinkedList<Color> DarkBackgroundPalette { get; set; }
     /// <summary>
-    /// The light palette is serialised with XmlElement, unlike the XmlArray used for the dark
-    /// palette.
+    /// The light palette is serialised with XmlArray, like the dark palette.
     /// </summary>
-    [XmlElement( "LightPalette" )]
+    [XmlArray( "LightPalette" )]
     [XmlArrayItem( "Colour" )]
     public SerializableLinkedList<Color> LightBackgroundPalette { get; set; }
 
