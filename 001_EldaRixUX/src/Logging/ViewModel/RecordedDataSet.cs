@@ -78,7 +78,7 @@ namespace EldaRix.UX.Logging.ViewModel
                 Clear();
                 return false;
             }
-            return false;
+            return true;
         }
 
         public void Clear()
@@ -154,21 +154,25 @@ namespace EldaRix.UX.Logging.ViewModel
             LinkedListNode<RecordedDataSetSpanViewModel> insertnode = null;
             for (; node != null; node = node.Next)
             {
-                // A span that starts before this node and ends no later than it goes in just
-                // before the node as its own entry, and the scan stops.
-                if (spanviewmodel.StartTime < node.Value.StartTime && spanviewmodel.EndTime <= node.Value.EndTime)
+                // A span that ends before this node starts goes in just before the node as its
+                // own entry, and the scan stops.
+                if (spanviewmodel.EndTime < node.Value.StartTime)
                 {
                     insertnode = node;
                     break;
                 }
-                // This point is reached only when the new span does not start before the node, so
-                // a merge here means the span lies inside the node. For example, node 5-10 absorbs
-                // 6-9 and stays 5-10.
-                if ((spanviewmodel.StartTime >= node.Value.StartTime && spanviewmodel.EndTime <= node.Value.EndTime)
-                    || (spanviewmodel.EndTime >= node.Value.StartTime && spanviewmodel.EndTime <= node.Value.EndTime))
+                // A merge here covers any overlap: the span lies inside the node, sticks out at
+                // either end, or covers it whole. For example, node 5-10
+                // absorbs 6-9 and stays 5-10. Later nodes the widened node now reaches are folded in.
+                if (spanviewmodel.StartTime <= node.Value.EndTime && spanviewmodel.EndTime >= node.Value.StartTime)
                 {
                     node.Value.StartTime = Math.Min(node.Value.StartTime, spanviewmodel.StartTime);
                     node.Value.EndTime = Math.Max(node.Value.EndTime, spanviewmodel.EndTime);
+                    while (node.Next != null && node.Next.Value.StartTime <= node.Value.EndTime)
+                    {
+                        node.Value.EndTime = Math.Max(node.Value.EndTime, node.Next.Value.EndTime);
+                        Spans.Remove(node.Next);
+                    }
                     return true;
                 }
             }
