@@ -72,7 +72,7 @@ namespace EldaRix.UX.Logging.ViewModel
         [XmlArray("DarkPalette"), XmlArrayItem("Colour")]
         public SerializableLinkedList<uint> DarkBackgroundPalette { get; set; }
 
-        [XmlElement("LightPalette"), XmlArrayItem("Colour")]
+        [XmlArray("LightPalette"), XmlArrayItem("Colour")]
         public SerializableLinkedList<uint> LightBackgroundPalette { get; set; }
 
         /// <summary>
