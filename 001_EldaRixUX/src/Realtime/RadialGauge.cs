@@ -66,7 +66,12 @@ namespace EldaRix.UX.Realtime
 
 
             m_face.Arrange(facerect);
-            // The base arrange handles the other children.
+            // The other children are arranged over the whole gauge.
+            foreach (UIElement child in InternalChildren)
+            {
+                if (child != null && child != m_face)
+                    child.Arrange(new Rect(finalSize));
+            }
             return base.ArrangeOverride(finalSize);
         }
     }
