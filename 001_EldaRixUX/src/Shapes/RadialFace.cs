@@ -53,10 +53,12 @@ namespace EldaRix.UX.Shapes
 
                  PolarPoint.NormalizeDegreeRange(Clockwise, ArcStart, ArcEnd, out startdegree, out enddegree);
 
+                 bool isfull = false;
                  if (startdegree == enddegree)
                  {
                      // Equal angles mean a full face.
-                     enddegree = 360;
+                     enddegree = startdegree + 360;
+                     isfull = true;
                  }
 
                 bool islargearc = Math.Abs(enddegree - startdegree) > 180.0;
@@ -74,6 +76,12 @@ namespace EldaRix.UX.Shapes
 
 
                 pf.StartPoint = p[0];
+
+                if (isfull)
+                {
+                    Point mid = PolarPoint.FromDegrees(RadiusX, RadiusY, startdegree + 180).ToCartesian(PivotPoint.X, PivotPoint.Y);
+                    pf.Segments.Add(new ArcSegment(mid, new Size(RadiusX, RadiusY), 0.0, false, Clockwise ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, true));
+                }
 
                 pf.Segments.Add(new ArcSegment(p[4], new Size(RadiusX, RadiusY ), 0.0, islargearc, Clockwise ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, true));
                 // Sweeps up to 180 degrees become a pie slice through the pivot. Larger sweeps
