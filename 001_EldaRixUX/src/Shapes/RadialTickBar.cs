@@ -207,7 +207,7 @@ namespace EldaRix.UX.Shapes
                 // Equal normalized angles mean a full circle.
                 if (start == end)
                 {
-                    end = 360.0;
+                    end = start + 360.0;
                 }
 
                 double span = end - start;
