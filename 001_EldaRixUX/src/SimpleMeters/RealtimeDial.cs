@@ -279,6 +279,20 @@ namespace EldaRix.UX.SimpleMeters
                 tMarker = tMarker.Next;
             }
 
+            int iLabel = 0;
+            LinkedListNode<FittedText> tLabel = MajorLabels.First;
+            while (tLabel != null)
+            {
+                double tX;
+                double tY;
+                double tNormalValue = NumberDivisions > 1 ? (double)iLabel / (double)(NumberDivisions - 1) : 0;
+                dialpoint(tPX, tPY + Face.StrokeThickness, tNormalValue, tRadius - (tRadius * MajorMarkLength * 1.1f), out tX, out tY, false);
+                Size tSize = tLabel.Value.TrimmedSize;
+                tLabel.Value.Arrange(new Rect(tX - tSize.Width / 2, tY - tSize.Height / 2, tSize.Width, tSize.Height));
+                tLabel = tLabel.Next;
+                iLabel++;
+            }
+
             return finalSize;
         }
 
@@ -511,8 +525,8 @@ namespace EldaRix.UX.SimpleMeters
                 case RealtimeDialFaceShape.SemiCircular:
                     // The semicircle face is extended down to the leader strip at both ends so it
                     // forms a closed block with room below the arc.
-                    Face.Points.Insert(0, new Point(Face.Points[0].X, py + maxradius + leader));
-                    Face.Points.Add(new Point(Face.Points[tFaceElements - 1].X, py + maxradius + leader));
+                    Face.Points.Insert(0, new Point(Face.Points[0].X, py + leader));
+                    Face.Points.Add(new Point(Face.Points[tFaceElements - 1].X, py + leader));
                     break;
             }
 
@@ -783,9 +797,9 @@ namespace EldaRix.UX.SimpleMeters
             }
             else
             {
-                // Anticlockwise subtracts so the needle sweeps the opposite way from the same
-                // start.
-                tRotation = tStart - ((tEnd - tStart) * tRange);
+                // Anticlockwise starts from the other end so the needle sweeps the same arc the
+                // opposite way.
+                tRotation = tEnd - ((tEnd - tStart) * tRange);
             }
 
             Needle.RenderTransform = new RotateTransform(tRotation, px, py);
