@@ -19,8 +19,8 @@ namespace EldaRix.UX.Spreadsheets
         public UniformGridDataPresenter()
         {
             m_uilist = new LinkedList<ContentPresenter>();
-            // Size.Empty marks the extent as not yet calculated. MeasureOverride checks for it to
-            // decide whether to call calculateextent.
+            // Size.Empty marks the extent as not yet calculated. MeasureOverride recalculates it on
+            // every measure.
             m_extent = Size.Empty;
         }
 
@@ -329,7 +329,7 @@ namespace EldaRix.UX.Spreadsheets
             m_cornercellsize = MinimumCellSize;
 
             // calculate extent
-            if (m_extent == Size.Empty) calculateextent();
+            calculateextent();
 
             // update the grid of visible cells, depending on the size of the viewport
             updatevisualgrid(constraint);
@@ -362,8 +362,8 @@ namespace EldaRix.UX.Spreadsheets
             {
                 // Ceiling counts a partly visible cell as a whole one. For example, 250 wide with
                 // 100-wide cells gives 3 columns, plus 1 for a row header.
-                newuicolumns += (int)Math.Ceiling(viewport.Width / m_cellsize.Width);
-                newuirows += (int)Math.Ceiling(viewport.Height / m_cellsize.Height);
+                newuicolumns += double.IsInfinity(viewport.Width) ? Columns : (int)Math.Ceiling(viewport.Width / m_cellsize.Width);
+                newuirows += double.IsInfinity(viewport.Height) ? Rows : (int)Math.Ceiling(viewport.Height / m_cellsize.Height);
             }
 
             // Only reached with no headers and no positive viewport. The grid is then dropped
