@@ -129,9 +129,11 @@ namespace EldaRix.App.Files
             {
                 return false;
             }
-            // This is a case-insensitive prefix test on the raw strings, with no normalisation or
-            // separator check.
-            if (string.Compare(pathname.Substring(0, FolderUri.Length), FolderUri, true) == 0)
+            // This is a case-insensitive prefix test on the raw strings, with no normalisation; the
+            // prefix must end at a separator.
+            if (string.Compare(pathname.Substring(0, FolderUri.Length), FolderUri, true) == 0
+                && (FolderUri.EndsWith("\\") || FolderUri.EndsWith("/")
+                    || pathname[FolderUri.Length] == '\\' || pathname[FolderUri.Length] == '/'))
             {
                 return true;
             }
@@ -170,9 +172,9 @@ namespace EldaRix.App.Files
 
                 if (filetype != ApplicationFileType.None)
                 {
-                    // A file is kept only when its single type bit lies inside the requested mask,
-                    // so a mask combining several types selects all of those types.
-                    if ((filetype | type) == type)
+                    // A file is kept when its single type bit lies inside the requested mask, or when
+                    // the mask includes Any, so a mask combining several types selects all of those types.
+                    if ((type & ApplicationFileType.Any) == ApplicationFileType.Any || (filetype | type) == type)
                     {
                         collectedPaths.AddLast(paths[i]);
                     }
