@@ -964,7 +964,7 @@ namespace EldaRix.App.Management
 
             Project newproj = null;
             // If we have exactly one project, we confirm that it is different to the current one.
-            if (bestprojects.Count == 1)
+            if (bestprojects != null && bestprojects.Count == 1)
             {
                 // When there is no current project, CurrentProject is passed as the argument to
                 // IsSameProjectFile.
@@ -1010,8 +1010,17 @@ namespace EldaRix.App.Management
                 return;
             }
 
-            // The project is opened without closing the current one first.
-            OpenProject(newproj.LastPath);
+            // The current project is closed before the new one is opened.
+            string newpath = newproj.LastPath;
+            if (GarriNex.Core.Projects.HasCurrentProject)
+            {
+                CloseCurrentProject();
+                if (GarriNex.Core.Projects.HasCurrentProject)
+                {
+                    return;
+                }
+            }
+            OpenProject(newpath);
         }
 
         /// <summary>
@@ -1191,13 +1200,13 @@ namespace EldaRix.App.Management
             System.IO.Directory.CreateDirectory(path);
             try
             {
-                // Overwrite is false, so an existing file is never replaced here. Copy errors are
-                // swallowed, and the existence check below decides the result. This means a file
-                // that was already present also counts as success.
-                System.IO.File.Copy(networkfile.Path, unc, false);
+                // Overwrite is true, so an existing file is replaced here. A copy error returns
+                // null rather than leaving an older file to count as success.
+                System.IO.File.Copy(networkfile.Path, unc, true);
             }
             catch
             {
+                return null;
             }
 
             // Confirm it exists
