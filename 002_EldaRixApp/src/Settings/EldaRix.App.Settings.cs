@@ -102,7 +102,7 @@ namespace EldaRix.App.Settings
         [XmlIgnore]
         public bool IsVariableSpeed
         {
-            // An absent VariableSpeed element reads as false. Merge never copies this field.
+            // An absent VariableSpeed element reads as false.
             get
             {
                 if (Setting_VariableSpeed == null) return false;
@@ -310,7 +310,7 @@ namespace EldaRix.App.Settings
         }
         /// <summary>
         /// Copies only the fields that are set in other, so a partial XML overlay keeps the local
-        /// values for everything it leaves out. VariableSpeed is not merged.
+        /// values for everything it leaves out.
         /// </summary>
         public void Merge(CANChannelSettings other)
         {
@@ -320,6 +320,7 @@ namespace EldaRix.App.Settings
             if (other.Setting_IsExtendedId != null) Setting_IsExtendedId = other.Setting_IsExtendedId;
             if (other.Setting_RecieveId != null) Setting_RecieveId = other.Setting_RecieveId;
             if (other.Setting_Speed != null) Setting_Speed = other.Setting_Speed;
+            if (other.Setting_VariableSpeed != null) Setting_VariableSpeed = other.Setting_VariableSpeed;
             // Reads through the non-null wrapper, which is safe here because the null check comes
             // first.
             if (other.Setting_TransmitId != null) Setting_TransmitId = other.TransmitId;
