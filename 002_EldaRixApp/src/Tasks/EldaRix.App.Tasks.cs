@@ -185,9 +185,9 @@ namespace EldaRix.App.Tasks
         /// </summary>
         public virtual void RunThreaded()
         {
-            // A foreground thread, so a running task keeps the process alive until run returns. No
-            // progress events are hooked here, unlike ECUCommunicationsTask.Run.
-            Thread work = new Thread(new ThreadStart(run));
+            // A foreground thread, so a running task keeps the process alive until Run returns.
+            // Run is used so that a derived class's handling, such as ECUCommunicationsTask.Run, applies.
+            Thread work = new Thread(new ThreadStart(Run));
             work.Start();
         }
         #endregion
