@@ -144,6 +144,10 @@ namespace EldaRix.App.Tasks
             if (m_virtualecu.ECU.CurrentTransaction == null)
             {
                 this.Result = Status.BadContext;
+                if (this.RestartCommsOnExit == true)
+                {
+                    GarriNex.Core.Comms.Resume();
+                }
                 return;
             }
 
@@ -172,6 +176,10 @@ namespace EldaRix.App.Tasks
                 if (m_virtualecu.ECU.CurrentTransaction == null)
                 {
                     this.Result = Status.BadContext;
+                    if (this.RestartCommsOnExit == true)
+                    {
+                        GarriNex.Core.Comms.Resume();
+                    }
                     return;
                 }
 
