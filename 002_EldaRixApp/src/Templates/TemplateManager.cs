@@ -523,15 +523,15 @@ namespace EldaRix.App.Templates {
                 // are.
                 int testid = (int)(id.FirmwareLevel - p.Value.FirmwareLevel);
                 int bestid2 = (int)(id.FirmwareLevel - bestid.FirmwareLevel);
-                // A candidate replaces the current best only when its distance is smaller and both
-                // distances share a sign. Device 12 with best at 10 (distance 2) and candidate 11
-                // (distance 1) switches to 11. With best at 10 (distance 2) and candidate 14
-                // (distance -2) there is no switch, so which side of the device level ends up
-                // chosen depends on list order.
-                if (testid < bestid2) {
-                    // If one is negative and the other not : take the greater.
-                    // If all have same sign : take the greater.
-                    if ((testid >= 0 && bestid2 >= 0) || (testid < 0 && bestid2 < 0)) { bestid = p.Value; continue; }
+                // A template for older or equal firmware is always preferred over a newer one, and
+                // among templates on the same side the one closest to the device level wins.
+                // Device 12 with best at 10 (distance 2) and candidate 11 (distance 1) switches to
+                // 11. With best at 10 (distance 2) and candidate 14 (distance -2) there is no
+                // switch, whatever the list order.
+                if (testid != bestid2) {
+                    // If one is negative and the other not : take the non-negative one.
+                    // If all have same sign : take the one closer to the device level.
+                    if ((testid >= 0 && bestid2 >= 0) ? testid < bestid2 : ((testid < 0 && bestid2 < 0) ? testid > bestid2 : testid >= 0)) { bestid = p.Value; continue; }
                 } 
                 // Equal distances mean equal firmware levels. Ties go first to the higher
                 // revision, then to the later date. When all three match, the template found
