@@ -60,12 +60,12 @@ namespace EldaRix.App.Views
 			bool bret = true;
 			
 			string path;
-			// i counts every view reference, including ones that fail to open, so vindex matches
-			// the project's list only while every view opens.
+			// i counts only the views that were attached, so vindex matches the position among
+			// the attached children.
 			int i = 0;
 			int vindex = -1;
 
-			for( LinkedListNode<ProjectViewFileReference> llnp = GarriNex.Core.Projects.CurrentProject.Views.First; llnp != null; llnp=llnp.Next, i++ )
+			for( LinkedListNode<ProjectViewFileReference> llnp = GarriNex.Core.Projects.CurrentProject.Views.First; llnp != null; llnp=llnp.Next )
 				{
 				#region Initialize current file reference
 				path = llnp.Value.FullPathname;
@@ -97,6 +97,7 @@ namespace EldaRix.App.Views
 						{
 						if(llnp.Value.IsSameView(GarriNex.Core.Projects.CurrentProject.CurrentView)) vindex = i;
 						}
+					i++;
 					}
 				#endregion
 
