@@ -81,7 +81,7 @@ namespace EldaRix.CodeAnalysis.C16x
             m_regex[(int)C16xExpressionTokenType.OpenIndirect] = new Regex(@"\[");
             m_regex[(int)C16xExpressionTokenType.CloseIndirect] = new Regex(@"\]");
             // Literals
-            m_regex[(int)C16xExpressionTokenType.Decimal] = new Regex(@"(?<!\w)([+-]?[0-9]+)");
+            m_regex[(int)C16xExpressionTokenType.Decimal] = new Regex(@"(?<!\w)((?:(?<![\w\)\]]\s*)[+-])?[0-9]+)");
             // Only the trailing H marks this as hex. "1FH" is one Hex token with value "1F", while
             // "10" alone is Decimal.
             m_regex[(int)C16xExpressionTokenType.Hex] = new Regex(@"([0-9A-Fa-f]+)(?>[Hh])");
@@ -143,9 +143,8 @@ namespace EldaRix.CodeAnalysis.C16x
             {
                 tokentype = C16xExpressionTokenType.Add; // Initialise to anything to avoid compiler warning
                 Match earliestfirstmatch = null;
-                // Skips slot 0 (Immediate), because the loop starts at Add. A "#" is matched only
-                // if some later pattern happens to include it.
-                for (major = C16xExpressionTokenType.Add; major < C16xExpressionTokenType.MemoryAddress + 1; major++) // Go through the patterns and match against the first C16x_GROUP and C16x_LITERAL in targetstring
+                // Starts at slot 0 (Immediate), so every pattern in m_regex is tried.
+                for (major = C16xExpressionTokenType.Immediate; major < C16xExpressionTokenType.MemoryAddress + 1; major++) // Go through the patterns and match against the first C16x_GROUP and C16x_LITERAL in targetstring
                 {
                     outmatch = m_regex[(int)major].Match(delspaces, i);
                     if (outmatch.Success == false) continue; // Finish on zero characters is allowed but we don't want that to count as a match here succeed

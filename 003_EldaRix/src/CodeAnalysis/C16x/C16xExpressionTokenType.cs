@@ -2,7 +2,7 @@ namespace EldaRix.CodeAnalysis.C16x
 {
     /// <summary>
     /// The kinds of token in a C16x assembler operand expression. C16xExpression.m_regex is
-    /// indexed by this enum and scanned from Add to MemoryAddress, so the order of the members
+    /// indexed by this enum and scanned from Immediate to MemoryAddress, so the order of the members
     /// is the order in which patterns are tried (on a tie the earlier member wins). The
     /// operators run from Add to ByteOffsetOf.
     /// </summary>
