@@ -60,14 +60,16 @@ namespace EldaRix.Collections
 
         /// <summary>
         /// True when either end of the given range falls inside this span. A given range that
-        /// wholly encloses this span, e.g. 1-20 against 5-9, has neither end inside and gives
-        /// false.
+        /// wholly encloses this span, e.g. 1-20 against 5-9, has neither end inside but also gives
+        /// true.
         /// </summary>
         public bool HasOverlap(uint start, uint end)
         {
             if ((start >= StartValue) && (start <= EndValue))
                 return true;
             if ((end >= StartValue) && (end <= EndValue))
+                return true;
+            if ((start <= StartValue) && (end >= EndValue))
                 return true;
             return false;
         }
@@ -161,6 +163,11 @@ namespace EldaRix.Collections
                 // Otherwise adjust start or end
                 node.Value.StartValue = Math.Min(node.Value.StartValue, span.StartValue);
                 node.Value.EndValue = Math.Max(node.Value.EndValue, span.EndValue);
+                while ((node.Next != null) && ((node.Next.Value.StartValue <= node.Value.EndValue) || (node.Next.Value.StartValue - node.Value.EndValue == 1)))
+                {
+                    node.Value.EndValue = Math.Max(node.Value.EndValue, node.Next.Value.EndValue);
+                    Remove(node.Next);
+                }
                 return;
             }
             // Reaching the end without an insert point means the span lies beyond every node, or
