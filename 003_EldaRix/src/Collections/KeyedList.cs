@@ -479,10 +479,11 @@ namespace EldaRix.Collections
 			string newikey = newname.ToUpper();
 			// Only the map entry moves; the item's own Key property is not updated.
 			if (!Map.ContainsKey(oldikey)) return false;
+			if (newikey != oldikey && Map.ContainsKey(newikey)) return false;
 			LinkedListNode<T> node = Map[oldikey];
 			Map.Remove(oldikey);
-			// Add throws if the new key is already mapped, after the old entry has been removed,
-			// so a clash loses the old mapping.
+			// A new key already mapped to another item was refused above, so the old mapping is
+			// kept on a clash.
 			Map.Add(newikey, node);
 			return true;
 		}
@@ -895,10 +896,11 @@ namespace EldaRix.Collections
 				throw new System.ArgumentNullException("A Key cannot be null.");
 
 			if (!m_map.ContainsKey(oldvalue)) return false;
+			if (!m_map.Comparer.Equals(oldvalue, newvalue) && m_map.ContainsKey(newvalue)) return false;
 			LinkedListNode<T> node = m_map[oldvalue];
 			m_map.Remove(oldvalue);
-			// Add throws if newvalue is already mapped, after oldvalue has been removed, so a
-			// clash loses the old mapping.
+			// A newvalue already mapped to another item was refused above, so the old mapping is
+			// kept on a clash.
 			m_map.Add(newvalue, node);
 			return true;
 		}
