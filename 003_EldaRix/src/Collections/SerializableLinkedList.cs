@@ -83,7 +83,7 @@ namespace EldaRix.Collections
             {
                 // comparison by equals method gives a generic comparison
                 // that works for native types and custom types.
-                if (t.Value.Equals(item)) return index;
+                if (EqualityComparer<T>.Default.Equals(t.Value, item)) return index;
                 index++;
             }
             return -1;
