@@ -524,11 +524,12 @@ namespace EldaRix.Compression
             if (XmlFiler<T>.Write(directorypath, package) != true) return false;
             CabCompressor compressor;
             compressor = new CabCompressor(pathname);
-            // Encrypts the working folder in place. The package's open files therefore stay
-            // encrypted after saving.
+            // Encrypts the working folder in place for packing, then decrypts it again so that
+            // the package's open files stay readable after saving.
             ValmeVex.EncryptFilesInFolder(package.WorkingFolder);
             compressor.AddAllFilesInFolder(package.WorkingFolder);
             compressor.FlushCabinet();
+            foreach (string file in Directory.GetFiles(package.WorkingFolder)) ValmeVex.DecryptFile(file);
             return File.Exists(pathname);
         }
     }
