@@ -73,9 +73,9 @@ namespace EldaRix.Data
         /// null value to break the link and stop using scaling/listing</param>
         public void SetScaling(Ec3Scale scaling)
         {
-            // Replaces any previous scale with a new Scale built from the definition. ClearScaling
-            // is the only member shown that sets Scaling to null.
-            m_data.Scaling = new Scale(scaling);
+            // Replaces any previous scale with a new Scale built from the definition, or clears it
+            // when the definition is null.
+            m_data.Scaling = (scaling == null) ? null : new Scale(scaling);
         }
         /// <summary>
         /// Clears all scaling or listing information, effectively
