@@ -1204,7 +1204,7 @@ namespace EldaRix.Data
                             baseunit = invalue * 1852 * 1852;
                             break;
                         case StandardUnits.SquareInch:
-                            baseunit = invalue / 1500;
+                            baseunit = invalue / (39.37009f * 39.37009f);
                             break;
                         case StandardUnits.SquareFoot:
                             baseunit = invalue / 10.76f;
@@ -1237,7 +1237,7 @@ namespace EldaRix.Data
                             outvalue = baseunit / (1852.0f * 1852.0f);
                             break;
                         case StandardUnits.SquareInch:
-                            outvalue = baseunit * 1500;
+                            outvalue = baseunit * (39.37009f * 39.37009f);
                             break;
                         case StandardUnits.SquareFoot:
                             outvalue = baseunit * 10.76f;
@@ -1766,7 +1766,7 @@ namespace EldaRix.Data
                             baseunit = invalue * 1E7;
                             break;
                         case StandardUnits.Kilobar:
-                            baseunit = invalue * 1E10;
+                            baseunit = invalue * 1E8;
                             break;
                         case StandardUnits.PoundForcePerSquareInch:
                             baseunit = invalue * 6894.759f;
@@ -1843,7 +1843,7 @@ namespace EldaRix.Data
                             baseunit = (invalue * 1E7) + AmbientAirPressureInPascals;
                             break;
                         case StandardUnits.KilobarGauge:
-                            baseunit = (invalue * 1E10) + AmbientAirPressureInPascals;
+                            baseunit = (invalue * 1E8) + AmbientAirPressureInPascals;
                             break;
                         case StandardUnits.PoundForcePerSquareInchGauge:
                             baseunit = (invalue * 6894.759f) + AmbientAirPressureInPascals;
@@ -1924,7 +1924,7 @@ namespace EldaRix.Data
                             outvalue = baseunit / 1E7;
                             break;
                         case StandardUnits.Kilobar:
-                            outvalue = baseunit / 1E10;
+                            outvalue = baseunit / 1E8;
                             break;
                         case StandardUnits.PoundForcePerSquareInch:
                             outvalue = baseunit / 6894.759f;
@@ -2003,7 +2003,7 @@ namespace EldaRix.Data
                             outvalue = (baseunit - AmbientAirPressureInPascals) / 1E7;
                             break;
                         case StandardUnits.KilobarGauge:
-                            outvalue = (baseunit - AmbientAirPressureInPascals) / 1E10;
+                            outvalue = (baseunit - AmbientAirPressureInPascals) / 1E8;
                             break;
                         case StandardUnits.PoundForcePerSquareInchGauge:
                             outvalue = (baseunit - AmbientAirPressureInPascals) / 6894.759f;
