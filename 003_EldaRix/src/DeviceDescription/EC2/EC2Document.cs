@@ -603,8 +603,8 @@ namespace EldaRix.DeviceDescription.EC2
 
             temp = properties.GetFirstAttributeWithLabel("Datasum Method");
             // Stored upper-cased so later comparisons do not depend on case; an empty value leaves
-            // the method null. The Datasum attributes are read here but writeproperties does not
-            // emit them, so they are lost on save.
+            // the method null. The Datasum attributes are read here and writeproperties emits them
+            // again when any of them is set.
             if (temp != null && String.IsNullOrEmpty(temp.GetValue()) == false)
                 DataChecksumMethod = temp.GetValue().ToUpper();
             temp = properties.GetFirstAttributeWithLabel("Datasum Region Size");
@@ -905,6 +905,25 @@ namespace EldaRix.DeviceDescription.EC2
                 properties.Add(temp);
                 temp = new StructuredTextAttribute("Production Key Value");
                 temp.SetHexValue(ProductionKeyValue);
+                properties.Add(temp);
+            }
+
+            if (DataChecksumMethod != null || DataChecksumRegionSize != 0 || DataChecksumStoreSegment != 0 || DataChecksumStoreAddress != 0)
+            {
+                if (DataChecksumMethod != null)
+                {
+                    temp = new StructuredTextAttribute("Datasum Method");
+                    temp.SetValue(DataChecksumMethod);
+                    properties.Add(temp);
+                }
+                temp = new StructuredTextAttribute("Datasum Region Size");
+                temp.SetHexValue(DataChecksumRegionSize);
+                properties.Add(temp);
+                temp = new StructuredTextAttribute("Datasum Store Segment");
+                temp.SetHexValue(DataChecksumStoreSegment);
+                properties.Add(temp);
+                temp = new StructuredTextAttribute("Datasum Store Address");
+                temp.SetHexValue(DataChecksumStoreAddress);
                 properties.Add(temp);
             }
 
