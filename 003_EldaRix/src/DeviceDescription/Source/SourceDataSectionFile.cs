@@ -42,6 +42,8 @@ namespace EldaRix.DeviceDescription.Source
                 }
 
             StreamReader reader = new StreamReader(sr);
+            try
+                {
             string line;
             string[] tokens, args;
             int i, j;
@@ -134,8 +136,14 @@ namespace EldaRix.DeviceDescription.Source
                                     tokens = args[2].Split('.');
                                     if (tokens.Length == 2)
                                         {
-                                        sym.Bit = Convert.ToByte(tokens[1].Trim());
-                                        sym.Parent = tokens[0].Trim();
+                                        byte bit;
+                                        if (byte.TryParse(tokens[1].Trim(), out bit))
+                                            {
+                                            sym.Bit = bit;
+                                            sym.Parent = tokens[0].Trim();
+                                            }
+                                        else
+                                            sym = null;
                                         }
                                     else
                                         sym = null;
@@ -147,6 +155,11 @@ namespace EldaRix.DeviceDescription.Source
                             }
                         }
                     }
+                }
+                }
+            finally
+                {
+                reader.Close();
                 }
             return true;
             }
