@@ -66,7 +66,7 @@ namespace EldaRix.DeviceDescription.Source
                 {
                     // Everything before the "Symbol table" heading is skipped, and the heading
                     // line itself is not parsed.
-                    if (line.Length > 12)
+                    if (line.Length >= 12)
                         if (line.Substring(0, 12) == "Symbol table")
                             intable = true;
                     continue;
