@@ -25,8 +25,8 @@ namespace EldaRix.Document
         public FolderSnapshot Parent { get; protected set; }
 
         /// <summary>
-        /// Prefixes the Path of each ancestor, separated by '/'. Each folder's Path already holds
-        /// its full path as given to the constructor, so nested levels repeat segments. This is
+        /// Prefixes the Path of the parent folder, separated by '/'. Each folder's Path already holds
+        /// its full path as given to the constructor, so no further ancestors are added. This is
         /// only meaningful after PostRead has set Parent.
         /// </summary>
         [XmlIgnore]
@@ -36,7 +36,7 @@ namespace EldaRix.Document
             {
                 StringBuilder path = new StringBuilder(Filename);
                 FolderSnapshot parent = Parent;
-                while (parent != null)
+                if (parent != null)
                 {
                     path.Insert(0, '/');
                     path.Insert(0, parent.Path);
