@@ -100,7 +100,11 @@ namespace EldaRix.Document.SourceText.C16x
 		public SerializableLinkedList<C16xProcedure> Procedures { get; protected set; }
 
 
-		protected C16xLocalSection() { }
+		protected C16xLocalSection()
+		{
+			this.VariableDefinitions = new SerializableLinkedList<C16xVariableDefinition>();
+			this.Procedures = new SerializableLinkedList<C16xProcedure>();
+		}
 
 		public C16xLocalSection(C16xSourceFile parent, string name) : base(name)
 		{
