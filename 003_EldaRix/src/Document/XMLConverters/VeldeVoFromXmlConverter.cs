@@ -24,7 +24,7 @@ namespace EldaRix.Document.XMLConverters
             : base(xml)
         {
             SchemaText = schemacontent;
-            TargetUri = new Uri(outputfilename);
+            TargetUri = new Uri(Path.GetFullPath(outputfilename));
         }
 
         protected override XmlConverterSourceNodeType getserializationtype(XElement element, TokenizationSchemaElement schema)
