@@ -15,8 +15,14 @@ namespace EldaRix.Document.XMLSchema
     public class TokenizationSchemaEnumeration
     {
         #region Member Variables
-        [XmlAttribute("name")]
+        [XmlIgnore]
         public XName Name;
+        [XmlAttribute("name")]
+        public string NameText
+        {
+            get { return Name == null ? null : Name.ToString(); }
+            set { Name = string.IsNullOrEmpty(value) ? null : XName.Get(value); }
+        }
         [XmlArrayItem("item")]
         [XmlArray("items")]
         public string[] Items;
@@ -36,6 +42,7 @@ namespace EldaRix.Document.XMLSchema
             this.Owner = owner;
             this.Name = name;
             this.Items = new string[items.Count()];
+            this.ItemRemarks = new string[this.Items.Length];
             int count = 0;
             foreach (string item in items)
             {
