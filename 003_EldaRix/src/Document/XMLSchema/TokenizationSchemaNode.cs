@@ -23,8 +23,15 @@ namespace EldaRix.Document.XMLSchema
         [XmlAttribute("name")]
         public string Name;                     // The original name of the parameter
 
-        [XmlElement("dataType")]
+        [XmlIgnore]
         public XName DataType;                  // The datatype of the parameter
+
+        [XmlElement("dataType")]
+        public string DataTypeName
+        {
+            get { return DataType == null ? null : DataType.ToString(); }
+            set { DataType = string.IsNullOrEmpty(value) ? null : XName.Get(value); }
+        }
 
         [XmlElement("remarks")]
         public string Remarks;
