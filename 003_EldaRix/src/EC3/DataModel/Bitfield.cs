@@ -175,7 +175,7 @@ namespace EldaRix.EC3.DataModel
 
 			if (!testonly)
 			{
-				result = Parent.RawData.SetRawCellData(rawnewval, out changed);
+				result = Parent.RawData.SetRawCellData((uint)x, (uint)y, (uint)z, rawnewval, out changed);
 
 				if (!result)
 				{
@@ -233,7 +233,7 @@ namespace EldaRix.EC3.DataModel
 
 			if (!testonly)
 			{
-				result = Parent.RawData.SetRawCellData(rawnewval, out changed);
+				result = Parent.RawData.SetRawCellData((uint)x, (uint)y, (uint)z, rawnewval, out changed);
 
 				if (!result)
 				{
