@@ -364,9 +364,9 @@ namespace EldaRix.EC3.DataModel
                     if (input.IsIntegerType == false)
                         return null;
 
-                    // BitWidth * 8 is passed as the byte count. getdatavalueasascii caps it at 8,
-                    // so at most the eight bytes of the long are shown.
-                    output = new ECUDataCell(this, input, input.AsDouble, getdatavalueasascii(input.AsInteger, input.BitWidth * 8, formatter.Format == Ec3DataFormat.ReverseAscii));
+                    // BitWidth / 8 is passed as the byte count. getdatavalueasascii caps it at 8,
+                    // so only the cell's own bytes are shown.
+                    output = new ECUDataCell(this, input, input.AsDouble, getdatavalueasascii(input.AsInteger, input.BitWidth / 8, formatter.Format == Ec3DataFormat.ReverseAscii));
                    
                     break;
 
@@ -405,8 +405,8 @@ namespace EldaRix.EC3.DataModel
                     }
 
                     // Pads to the input's byte width, so a 4-byte cell in hex becomes 8 digits.
-                    // The divide by 8 treats BitWidth as a bit count, unlike the ASCII branch
-                    // above, which multiplies it.
+                    // The divide by 8 treats BitWidth as a bit count, as the ASCII branch
+                    // above does.
                     output = new ECUDataCell(this, input, input.AsDouble, getdatavalueasbase(input.AsInteger, input.BitWidth / 8, frombase, true));                
                     break;
 
@@ -565,13 +565,15 @@ namespace EldaRix.EC3.DataModel
 
             StringBuilder sb = new StringBuilder();
 
+            int start = reverse ? 0 : 8 - nbytes;
+
             for (int i = 0; i < nbytes; i++)
             {
                 // Control characters below 32 are shown as '.' so the text stays printable.
-                if (array[i] < 32)
+                if (array[start + i] < 32)
                     sb.Append('.');
                 else
-                    sb.Append((char)array[i]);
+                    sb.Append((char)array[start + i]);
             }
 
             return sb.ToString();
@@ -606,7 +608,10 @@ namespace EldaRix.EC3.DataModel
                         default: throw new Exception();
                     }
 
-                    output = output.PadLeft(npad, '0');
+                    if (tobase == 10 && data < 0)
+                        output = "-" + output.Substring(1).PadLeft(npad, '0');
+                    else
+                        output = output.PadLeft(npad, '0');
                 }
 
                 output = output.ToUpper();
@@ -711,9 +716,9 @@ namespace EldaRix.EC3.DataModel
             {
                 // Virtual items have no data range, so only the unit symbol is set here. Minimum
                 // and maximum keep their default values.
-                scaling.UnitSymbol = Definition.Scaling.Unit.Symbol;
+                scaling.UnitSymbol = Definition.IsScalingDefined ? Definition.Scaling.Unit.Symbol : null;
 
-                if (Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
+                if (Definition.IsScalingDefined && Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
                 {
                     scaling.UnitSymbol = UnitDictionary.UnitSymbols[(int)formatter.StandardUnit];
                 }
@@ -738,7 +743,7 @@ namespace EldaRix.EC3.DataModel
                     {
                         scaling.GraphMinimum = limit.Value;
 
-                        if (Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
+                        if (Definition.IsScalingDefined && Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
                         {
                             // The scaled graph limits are defined for the standard unit of the variable.
 
@@ -756,7 +761,7 @@ namespace EldaRix.EC3.DataModel
                     {
                         scaling.GraphMaximum = limit.Value;
 
-                        if (Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
+                        if (Definition.IsScalingDefined && Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
                         {
                             // The scaled graph limits are defined for the standard unit of the variable.
 
@@ -775,7 +780,7 @@ namespace EldaRix.EC3.DataModel
             {
                 scaling.GraphMinimum = formatter.CustomDefiningUnitGraphMinimum.Value;
 
-                if (Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
+                if (Definition.IsScalingDefined && Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
                 {
                     // The scaled graph limits are defined for the standard unit of the variable.
 
@@ -792,7 +797,7 @@ namespace EldaRix.EC3.DataModel
 
                 // The scaled graph limits are defined for the standard unit of the variable.
 
-                if (Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
+                if (Definition.IsScalingDefined && Definition.Scaling.Unit.IsStandard && formatter.StandardUnit != Definition.Scaling.Unit.StandardType)
                 {
                     UnitDictionary.Convert(Definition.Scaling.Unit.StandardType, formatter.CustomDefiningUnitGraphMaximum.Value, formatter.StandardUnit, out max);
                     scaling.GraphMaximum = max;
@@ -991,8 +996,7 @@ namespace EldaRix.EC3.DataModel
         }
 
         /// <summary>
-        /// Sources is created empty here and build is not called, so bindings exist only after
-        /// build() runs.
+        /// Sources is created empty here and then filled by build().
         /// </summary>
         public CalculatedItem(VirtualECU owner, Ec3VirtualItem definition, int copyindex)
             : base(owner, copyindex)
@@ -1003,6 +1007,8 @@ namespace EldaRix.EC3.DataModel
             Definition = definition;
             
             Sources = new LinkedList<ECUDataBinding>();
+
+            build();
         }
 
         protected void build()
