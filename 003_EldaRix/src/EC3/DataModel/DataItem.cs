@@ -221,11 +221,11 @@ namespace EldaRix.EC3.DataModel
 			{
 				if (!Definition.IsFloatingPoint)
 				{
-					result = m_data.SetCellData(val, out changed);
+					result = m_data.SetCellData((uint)x, (uint)y, (uint)z, val, out changed);
 				}
 				else
 				{
-					result = m_data.SetValue(val, out changed);
+					result = m_data.SetValue((uint)x, (uint)y, (uint)z, val, out changed);
 				}
 
 				if (!result)
