@@ -46,9 +46,9 @@ namespace EldaRix.EC3.DataModel
 		{
 			get
 			{
-				// Depends on Source being set. A definition type that build() does not handle
-				// leaves it null.
-				return Source.IsInitialized;
+				// A definition type that build() does not handle leaves Source null; its value
+				// then comes from the definition and is always available.
+				return Source != null ? Source.IsInitialized : true;
 			}
 		}
 
@@ -306,7 +306,10 @@ namespace EldaRix.EC3.DataModel
 
 		public override void ClearData()
 		{
-			Source.ClearData();
+			if (Source != null)
+			{
+				Source.ClearData();
+			}
 		}
 
 		#endregion Methods
