@@ -322,7 +322,7 @@ namespace EldaRix.EC3.DataModel
 							return null;
 						}
 
-						ilongresult[sx, dy] = cell.Integer;
+						ilongresult[sx - sxstart, dy - systart] = cell.Integer;
 					}
 					else if (typeof(T) == typeof(double))
 					{
@@ -331,7 +331,7 @@ namespace EldaRix.EC3.DataModel
 							return null;
 						}
 
-						idoubleresult[sx, dy] = cell.Real;
+						idoubleresult[sx - sxstart, dy - systart] = cell.Real;
 					}
 					else if (typeof(T) == typeof(bool))
 					{
@@ -340,7 +340,7 @@ namespace EldaRix.EC3.DataModel
 							return null;
 						}
 
-						iboolresult[sx, dy] = cell.Boolean;
+						iboolresult[sx - sxstart, dy - systart] = cell.Boolean;
 					}
 					else
 					{
@@ -409,7 +409,7 @@ namespace EldaRix.EC3.DataModel
 			{
 				for (int sx = dxstart; sx <= dxextent; sx++)
 				{
-					DataSetResult setResult = SetValue<T>(isxyplane ? sx : x, dy, isxyplane ? z : sx, matrix[sx, dy], testonly);
+					DataSetResult setResult = SetValue<T>(isxyplane ? sx : x, dy, isxyplane ? z : sx, matrix[sx - dxstart, dy - systart], testonly);
 
 					switch (setResult)
 					{
