@@ -113,7 +113,7 @@ namespace EldaRix.EC3.DataModel
 		{
 			get
 			{
-				return m_currentoutputaxis.DefaultFormatter;
+				return m_currentoutputaxis != null ? m_currentoutputaxis.DefaultFormatter : null;
 			}
 		}
 		#endregion Properties
@@ -356,7 +356,12 @@ namespace EldaRix.EC3.DataModel
 			// Reads from the currently selected source; safe-data values are not used here.
 			ECURawDataCell result = m_currentsource.GetCell(x, y, z);
 
-			// Requires an output axis. Definitions without one leave m_currentoutputaxis null.
+			// Definitions without an output axis leave m_currentoutputaxis null; the source cell is returned as is.
+			if (m_currentoutputaxis == null)
+			{
+				return result;
+			}
+
 			return m_currentoutputaxis.PreFormatCell(result);
 		}
 
@@ -374,6 +379,11 @@ namespace EldaRix.EC3.DataModel
 		public ECUDataCell GetFormattedCell(int x, int y, int z, ECUDataFormatter formatter)
 		{
 			if (x < 0 || y < 0 || z < 0 || x >= Width || y >= Height || z >= Depth)
+			{
+				return null;
+			}
+
+			if (m_currentoutputaxis == null)
 			{
 				return null;
 			}
