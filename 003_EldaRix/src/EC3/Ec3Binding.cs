@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace EldaRix.EC3
 {
@@ -323,17 +324,23 @@ namespace EldaRix.EC3
         public double DoubleConstant
         {
             // The getters parse the source key back from text. Calling one on a binding of another
-            // kind, or with a non-numeric key, throws.
-            get { return Convert.ToDouble(m_sourcekey); }
+            // kind, or with a non-numeric key, throws. Text written earlier with the current
+            // culture (e.g. "1,5") still reads as it did.
+            get
+            {
+                double value;
+                if (double.TryParse(m_sourcekey, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                    return value;
+                return Convert.ToDouble(m_sourcekey);
+            }
             set
             {
                 init();
                 m_sourcetype = Ec3BindingType.InlineConstant;
                 m_datatype = Ec3BindingDataType.Real;
 
-                // Stored with the current culture's ToString, so with a comma decimal separator
-                // 1.5 is written as "1,5" and may not parse under another culture.
-                m_sourcekey = value.ToString();
+                // Stored with the invariant culture, so the text parses the same under any culture.
+                m_sourcekey = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 
