@@ -16,8 +16,7 @@ namespace EldaRix.EC3
         [XmlAttribute("end")]
         public int EndBit;
         /// <summary>
-        /// The mask is rebuilt only in PostRead; items built by the constructor keep an all-ones
-        /// mask until then.
+        /// The mask is built by the constructor and rebuilt in PostRead.
         /// </summary>
         protected ulong m_calculatedmask;
         protected long m_decimalmax;
@@ -58,7 +57,7 @@ namespace EldaRix.EC3
             DataItem = dataitem;
             StartBit = startbit;
             EndBit = endbit;
-            m_calculatedmask = UInt64.MaxValue;
+            m_calculatedmask = calculatemask();
         }
 
         public override void PostRead(Ec3Document root)
