@@ -146,9 +146,10 @@ namespace EldaRix.EC3
          if (DefaultRange != null)
             DefaultRange.PostRead(root);
 
-         // Ranges is walked without a null check, so a document whose Ranges element was dropped
-         // must still deserialize to an empty list. A null here throws before any range gets its
-         // root.
+         // A document whose Ranges element was dropped deserializes to a null list, so it is
+         // replaced by an empty one before the walk.
+         if( Ranges == null)
+            Ranges = new SerializableLinkedList< Ec3AxisRange>();
          for (LinkedListNode<Ec3AxisRange> listnode = Ranges.First;
             listnode != null; listnode = listnode.Next)
          {
