@@ -289,7 +289,7 @@ namespace EldaRix.EC3
             ThirdInputAxis.PostRead( root);
 
          // Conditions is null-checked here because deserialization may leave it null.
-         // GetDescendantDataItemsForPresentation iterates it without that check.
+         // GetDescendantDataItemsForPresentation applies the same check.
          if( Conditions != null)
             for( LinkedListNode<Ec3UserItemCondition> ic = Conditions.First; ic != null; ic = ic.Next)
             ic.Value.PostRead( root);
@@ -572,8 +572,9 @@ namespace EldaRix.EC3
       public override void GetDescendantDataItemsForPresentation(LinkedList<Ec3DataItem> list)
       {
          // Conditions are added to the list before the axes.
-         for (LinkedListNode<Ec3UserItemCondition> ic = Conditions.First; ic != null; ic = ic.Next)
-            ic.Value.GetDescendantDataItemsForPresentation(list);
+         if (Conditions != null)
+            for (LinkedListNode<Ec3UserItemCondition> ic = Conditions.First; ic != null; ic = ic.Next)
+               ic.Value.GetDescendantDataItemsForPresentation(list);
 
          if (OutputAxis != null)
             OutputAxis.GetDescendantDataItemsForPresentation(list);
