@@ -150,7 +150,10 @@ namespace EldaRix.EC3
         public override void PostRead(Ec3Document root)
         {
             this.m_root = root;
-            CommentFieldReference.PostRead(root);
+            if (CommentFieldReference != null)
+            {
+                CommentFieldReference.PostRead(root);
+            }
         }
     }
 
@@ -292,6 +295,10 @@ namespace EldaRix.EC3
         {
             this.m_root = root;
             StaticReference.PostRead(root);
+            if (SystemCalculatedReference != null) SystemCalculatedReference.PostRead(root);
+            if (UserCalculatedReference != null) UserCalculatedReference.PostRead(root);
+            if (SystemStaticReportReference != null) SystemStaticReportReference.PostRead(root);
+            if (UserStaticReportReference != null) UserStaticReportReference.PostRead(root);
         }
     }
 
