@@ -293,6 +293,8 @@ namespace EldaRix.EC3
 
 			if ((decimalvalue-(long)decimalvalue)>=0.5)
 			{decimalvalue+=1.0;}
+			else if ((decimalvalue-(long)decimalvalue)<=-0.5)
+			{decimalvalue-=1.0;}
 
 			// check range.
 
