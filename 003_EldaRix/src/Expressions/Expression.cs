@@ -199,9 +199,9 @@ namespace EldaRix.Expressions
                 if (first == null) throw new ExpressionSyntaxException(input, i);
 
                 tokens.AddLast(new ExpressionToken(matchtype, first));
-                // Records whether the token just added is grammar, which decides whether the next
-                // "+" or "-" may start a signed number.
-                flag = tokens.Last.Value.IsGrammar;
+                // Records whether the token just added is grammar other than a closing bracket,
+                // which decides whether the next "+" or "-" may start a signed number.
+                flag = tokens.Last.Value.IsGrammar && matchtype != ExpressionTokenType.CloseBracket;
 
                 // Scanning resumes just after the chosen match, not after i, so each token starts
                 // where its regex matched.
@@ -720,6 +720,8 @@ namespace EldaRix.Expressions
         protected object resolvevariable(string name, int x, int y, int width, int height)
         {
             LinkedListNode<ExpressionVariable> var;
+
+            if (name[0] == '@' || name[0] == '$') name = name.Substring(1);
             
             for (var = Variables.First; var != null; var = var.Next)
             {
