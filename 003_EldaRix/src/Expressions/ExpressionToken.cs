@@ -318,7 +318,7 @@ namespace EldaRix.Expressions
             {
                 // Numeric value
                 case (ExpressionTokenType.Numeric):
-                    m_real = Convert.ToDouble(input.Value);
+                    m_real = Convert.ToDouble(input.Value, System.Globalization.CultureInfo.InvariantCulture);
                     // The cast truncates toward zero, so 2.9 stores 2 and -2.9 stores -2.
                     m_integer = (Int64)m_real;
                     break;
@@ -444,8 +444,8 @@ namespace EldaRix.Expressions
                 case (ExpressionTokenType.LogicalLessEqual): return "<=";
                 case (ExpressionTokenType.LogicalMore): return ">";
                 case (ExpressionTokenType.LogicalMoreEqual): return ">=";
-                // Both go through the current culture, so this output reparses in FromMatch only
-                // on a machine with the same regional settings.
+                // These format with the current culture while FromMatch parses with the invariant
+                // culture, so this output reparses only where the current culture uses '.'.
                 case (ExpressionTokenType.Numeric): return Convert.ToString(m_real);
                 case (ExpressionTokenType.Variable): return m_text;
                 case (ExpressionTokenType.Decimal): return System.Convert.ToString(m_integer);
