@@ -103,7 +103,7 @@ namespace EldaRix.Expressions
                     break;
                 case ValidationValueType.Real:
                     stringdata = longest.Groups[0].Value;
-                    doubledata = Convert.ToDouble(stringdata);
+                    doubledata = Convert.ToDouble(stringdata, System.Globalization.CultureInfo.InvariantCulture);
                     // The cast truncates toward zero, so 2.9 gives 2 and -2.9 gives -2.
                     intdata    = (long)doubledata;
                     break;
@@ -196,7 +196,7 @@ namespace EldaRix.Expressions
             if (!realmatch.Success)
                 return false;
 
-            value = Convert.ToDouble(realmatch.Groups[0].Value);
+            value = Convert.ToDouble(realmatch.Groups[0].Value, System.Globalization.CultureInfo.InvariantCulture);
             // As with integers, max smaller than min turns off the range check.
             if (max >= min)
             {
