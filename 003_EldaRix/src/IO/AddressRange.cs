@@ -510,6 +510,7 @@ namespace EldaRix.IO
                 case ComparedRange.Contains:
                     merged.FromStartAndEnd( Device, Class, Segment, other.Start, other.End, hasData );
                     break;
+                case ComparedRange.IsSame:
                 case ComparedRange.IsContained:
                     merged.FromStartAndEnd( Device, Class, Segment, Start, End, hasData );
                     break;
@@ -597,7 +598,7 @@ namespace EldaRix.IO
                     return false;
                 }
 
-            ushort remaining = (ushort)Length;
+            int remaining = Length;
             ushort rangelength;
             ushort rangestart = Start;
             ushort currentpageend;
@@ -606,7 +607,7 @@ namespace EldaRix.IO
 
             while (remaining > 0)
                 {
-                rangelength = remaining;
+                rangelength = (ushort)Math.Min( remaining, (int)ushort.MaxValue );
                 if (maxsize > 0 && rangelength > maxsize)
                     rangelength = maxsize;
                 if (splitpages)
@@ -618,9 +619,8 @@ namespace EldaRix.IO
                         rangelength = (ushort)(currentpageend-rangestart+1);
                     }
                 AddressRange ar = new AddressRange();
-                // Fragments use the start-only overload, so they get device 0, RAM class and
-                // segment 0 rather than this range's values.
-                ar.FromStartAndSize( rangestart, rangelength, HasData );
+                // Fragments keep this range's device, class and segment.
+                ar.FromStartAndSize( Device, Class, Segment, rangestart, rangelength, HasData );
                 ar.Tag = Tag;                               // propagate tag and serial segment
                 ar.SerialSegment = SerialSegment;
                 fragments.AddLast(ar);
@@ -653,6 +653,7 @@ namespace EldaRix.IO
             // adds nothing.
             switch (source.Compare(exclude))
                 {
+                case ComparedRange.IsSame:
                 case ComparedRange.HasStartOverlap:
                 case ComparedRange.HasEndOverlap:
                 case ComparedRange.Contains:
