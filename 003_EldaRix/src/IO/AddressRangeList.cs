@@ -1159,6 +1159,7 @@ namespace EldaRix.IO
             LinkedListNode<RealtimeRequest> client;
             RealtimeRequest request;
             uint reqlen;
+            uint tgtbase;
 
             for (client = Clients.First; client != null; client = client.Next)
             {
@@ -1166,6 +1167,7 @@ namespace EldaRix.IO
                 reqlen = request.Target.NumberBytes;
                 for (thisrange = Data.First; thisrange != null; thisrange = thisrange.Next)
                 {
+                    tgtbase = 0;
                     for (targetrange = request.Addresses.First; targetrange != null; targetrange = targetrange.Next)
                     {
                         if (thisrange.Value.GetOverlappingOffsets(targetrange.Value,
@@ -1180,8 +1182,9 @@ namespace EldaRix.IO
                             // one of this block's ranges, placed at the client's own offset, so
                             // bytes in gaps that were only polled to bridge ranges never reach the
                             // client.
-                            request.Target.SetByteData(cpy, 0, tgts_addr, (uint)thise_addr - (uint)thiss_addr + 1, true);
+                            request.Target.SetByteData(cpy, 0, tgtbase + tgts_addr, (uint)thise_addr - (uint)thiss_addr + 1, true);
                         }
+                        tgtbase += (uint)targetrange.Value.Length;
                     }
                 }
                 // The timestamp, LastWrite and Virgin are set for every client on each call, even
