@@ -205,18 +205,22 @@ namespace EldaRix.IO.CAN
 				p.StartInfo.WorkingDirectory = fastloadprocessfolder;
 				p.StartInfo.Arguments = string.Format("\"{0}\"", this.ConfigFile);
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+				// The wait handle is created before the start so a quick exit can signal it; it is
+				// cleared if the start fails, so WaitForCompletion returns at once if no process
+				// was started.
+				this.m_processcompleteevent = new ManualResetEvent(false);
 				p.EnableRaisingEvents = true;
 				p.Exited += new EventHandler(fdprocess_Exited);
 
 				if (!p.Start())
+				{
+					this.m_processcompleteevent = null;
 					return false;
-
-				// The wait handle is created only after a successful start; WaitForCompletion
-				// returns at once if no process was started.
-				this.m_processcompleteevent = new ManualResetEvent(false);
+				}
 			}
 			catch
 			{
+				this.m_processcompleteevent = null;
 				return false;
 			}
 
