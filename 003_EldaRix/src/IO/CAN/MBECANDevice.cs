@@ -197,6 +197,7 @@ namespace EldaRix.IO.CAN
         public void SetUSBInterface(USB.USBDevice dev, byte port, byte ntx, byte nrx, uint txid, uint rxid)
         {
             Interface = dev;
+            InterfacePort = port;
             InterfaceTxMessage = ntx;
             InterfaceRxMessage = nrx;
             InterfaceTxId = txid;
@@ -214,6 +215,7 @@ namespace EldaRix.IO.CAN
         public void SetUSBInterface(USB.USBDevice dev, byte port, byte ntx, byte nrx, byte channel)
         {
             Interface = dev;
+            InterfacePort = port;
             InterfaceTxMessage = ntx;
             InterfaceRxMessage = nrx;
             // The transmit and receive ids are derived from the channel number.
@@ -1323,7 +1325,7 @@ namespace EldaRix.IO.CAN
             if (unlock.Length > 1) outbuf[5] = (byte)unlock[1];
             if (unlock.Length > 2) outbuf[6] = (byte)unlock[2];
 
-            DeviceResult res = Transaction(7, 1, outbuf, inbuf, 15);
+            DeviceResult res = Transaction(7, 3, outbuf, inbuf, 15);
             if (res == DeviceResult.Success)
             {
                 if (inbuf[0] != 228 ||
@@ -1336,7 +1338,7 @@ namespace EldaRix.IO.CAN
             }
             logdeviceresult(res);
 
-            return (DeviceResult.Success);
+            return (res);
         }
 
         /// <summary>
@@ -2169,7 +2171,7 @@ namespace EldaRix.IO.CAN
             inbuf[1] != 0 ||
             inbuf[2] != 112)
             {
-                return DeviceResult.Success;
+                return DeviceResult.Tertiary;
             }
 
             type = (byte)inbuf[3];
