@@ -24,6 +24,11 @@ namespace EldaRix.IO
         /// </summary>
         private volatile bool m_stopsearch;
 
+        /// <summary>
+        /// A search thread that was asked to stop and may still be finishing its pass.
+        /// </summary>
+        private Thread m_stoppingthread;
+
         #endregion
 
         #region Search Engine Management
@@ -160,10 +165,9 @@ namespace EldaRix.IO
 
             for (LinkedListNode<Device> node = DeviceBus.First; node != null; node = node.Next)
             {
-                // The exact-type test matches only plain SerialDevice entries, not subclasses.
-                // SerialECUDevice entries that this method adds may therefore not be caught as
+                // Only SerialECUDevice entries, which this method adds, are compared as
                 // duplicates here.
-                if (node.Value.GetType() == typeof(Serial.SerialDevice))
+                if (node.Value is Serial.SerialECUDevice)
                 {
                     if (((Serial.SerialDevice)node.Value).PortName == port)
                     {
@@ -334,6 +338,11 @@ namespace EldaRix.IO
             SearchThread.IsBackground = true;
             // The flag is cleared before Start so the new loop does not exit at once because of an
             // earlier StopSearch.
+            if (m_stoppingthread != null && m_stoppingthread != Thread.CurrentThread)
+            {
+                m_stoppingthread.Join();
+            }
+            m_stoppingthread = null;
             m_stopsearch = false;
             SearchThread.Start();
         }
@@ -373,6 +382,7 @@ namespace EldaRix.IO
             // Waits at most 100 ms. One pass sleeps at least 50 ms per node, so the thread may
             // still be running and closing devices after this returns.
             SearchThread.Join(100);
+            m_stoppingthread = SearchThread;
             SearchThread = null;
 
         }
