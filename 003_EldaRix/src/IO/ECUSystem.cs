@@ -936,11 +936,17 @@ namespace EldaRix.IO
             if (m_currenttransaction == null)
                 return;
             if (!m_currenttransaction.IsAlive)
+            {
+                Status = SystemStatus.Ready;
+                m_currenttransaction = null;
+                CurrentTransactionType = TransactionType.None;
                 return;
+            }
             CoreEvents.Log.Add(CoreEvents.CommonEventType.ECUCommsNote, "Stopping transaction.");
 
             //Cancel the thread if it is still running after a brief moment (rather than nothing at all, in case it relies on having SOME data streamed to it)
-            StopTransaction = true;
+            if (timeout != Timeout.Infinite)
+                StopTransaction = true;
 
             //If the SystemResult is in some way out-of-step with the rest of the system, we want to bail because we don't know what the connection
             //Device is doing when we ask it to stop - a POSSIBILITY is that it will "continue going" otherwise.
