@@ -66,7 +66,13 @@ namespace EldaRix.IO.Ethernet
 			if(m_client != null)
 			{
 				// Logging out while the client is still set, since LogOut checks IsOpen.
-				LogOut();
+				try
+				{
+					LogOut();
+				}
+				catch
+				{
+				}
 				m_client.Close();
 				m_client = null;
 			}
