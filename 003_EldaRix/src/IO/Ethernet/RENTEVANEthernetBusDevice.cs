@@ -94,7 +94,14 @@ namespace EldaRix.IO.Ethernet
 					}
 				}
 			}
-			state.Client.BeginReceive(new AsyncCallback(receivecallback),state);
+			try
+			{
+				state.Client.BeginReceive(new AsyncCallback(receivecallback),state);
+			}
+			catch(ObjectDisposedException)
+			{
+				// Close ran while this advert was handled; listening ends here.
+			}
 		}
 		public IPDevice GetFirstDeviceWithIP(IPAddress addr)
 		{
