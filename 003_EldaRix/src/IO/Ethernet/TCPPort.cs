@@ -82,6 +82,7 @@ namespace EldaRix.IO.Ethernet
 				// Write errors are swallowed, so callers learn of failure only through later
 				// reads.
 				e.ToString();
+				Close();
 			}
 		}
 		public int Read(byte[] buffer,int offset,int size)
