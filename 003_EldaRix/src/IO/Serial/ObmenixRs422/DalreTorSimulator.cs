@@ -20,7 +20,7 @@ namespace EldaRix.IO.Serial.ObmenixRs422
 
             for (ushort i = 0; i < 256; i++)
             {
-                ushort h = (ushort)(i ^ (i << 4));
+                ushort h = (ushort)((i ^ (i << 4)) & 0xFF);
 
                 CrcTable[i] = (ushort)((h << 8) ^ (h << 3) ^ (h >> 4));
             }
