@@ -56,10 +56,10 @@ namespace EldaRix.IO.Serial.ObmenixRs422
             }
             set
             {
-                // The scaled value is handed to floattomessagebytes, not ushorttomessagebytes,
-                // although the getter reads a ushort from these bytes.
+                // The scaled value is stored as a ushort, matching what the getter reads from
+                // these bytes.
                 float raw = value / 0.005f;
-                floattomessagebytes(raw, 3);
+                ushorttomessagebytes((ushort)raw, 3);
                 UpdateCrc();
             }
         }
@@ -78,7 +78,7 @@ namespace EldaRix.IO.Serial.ObmenixRs422
             set
             {
                 float raw = value / 0.005f;
-                floattomessagebytes(raw, 5);
+                ushorttomessagebytes((ushort)raw, 5);
                 UpdateCrc();
             }
         }
@@ -98,7 +98,7 @@ namespace EldaRix.IO.Serial.ObmenixRs422
             set
             {
                 float raw = value / 0.00001f;
-                floattomessagebytes(raw, 7);
+                uinttomessagebytes((uint)raw, 7);
                 UpdateCrc();
             }
         }
