@@ -494,7 +494,7 @@ namespace EldaRix.IO.Serial
                     Thread.Sleep(snooze);
                 spent = DateTime.Now - start;
             }
-            while (spent.Milliseconds <= firsttimeout);
+            while (spent.TotalMilliseconds <= firsttimeout);
 
             // see if there is any data
             if (ndata == -1)
@@ -512,6 +512,7 @@ namespace EldaRix.IO.Serial
             while (nread < nbytes)
             {
                 start = DateTime.Now;
+                ndata = -1;
                 // wait for next char, but only till the next timout
                 do
                 {
@@ -529,7 +530,7 @@ namespace EldaRix.IO.Serial
                         Thread.Sleep(snooze);
                     spent = DateTime.Now - start;
                 }
-                while (spent.Milliseconds <= nexttimeout);
+                while (spent.TotalMilliseconds <= nexttimeout);
 
                 // see if there is any data
                 if (ndata == -1)
