@@ -425,11 +425,15 @@ namespace EldaRix.IO.Serial
             while (elapsed.TotalMilliseconds <= timeout)
             {
                 result = dev.CheckMemoryStatus(MemoryCheckPage, MemoryCheckOffset, out status);
-                // A failed query or a status without the Valid bit returns the device result as
-                // mapped. A successful query that lacks Valid still maps from Success.
-                if ((result != DeviceResult.Success) || ((status & MemoryStatus.Valid) != MemoryStatus.Valid))
+                // A failed query returns the device result as mapped. A successful query that
+                // lacks the Valid bit returns MemoryAccessFail.
+                if (result != DeviceResult.Success)
                 {
                     return SystemResultFromDeviceResult(result);
+                }
+                if ((status & MemoryStatus.Valid) != MemoryStatus.Valid)
+                {
+                    return SystemResult.MemoryAccessFail;
                 }
 
                 // A CodeFlash status is returned as DefaultedData rather than as a failure code,
@@ -956,6 +960,16 @@ namespace EldaRix.IO.Serial
                 // walked.
                 if (frame != null)
                 {
+                    if (MultiPageRealtime)
+                    {
+                        if ((currenthigh != frame.HighAddress) || pagereset)
+                        {
+                            dev.SetRealtimePage(frame.HighAddress);
+                            currenthigh = frame.HighAddress;
+                            pagereset = false;
+                        }
+                    }
+
                     DeviceResult devresult = readframe(frame, dev);
                     if (devresult != DeviceResult.Success)
                     {
@@ -1296,10 +1310,9 @@ namespace EldaRix.IO.Serial
                     DeviceResult command = dev.SendCommand((byte)(CurrentFunction.Code), CurrentFunction.SerialProceed, CurrentFunction.Command);
                     result = SystemResultFromDeviceResult(command);
 
-                    // A non-Success result from SendCommand leads to waiting for the confirm byte
-                    // here, while Success returns straight away. The check as written waits only
-                    // when the send did not succeed.
-                    if (result != SystemResult.Success)
+                    // A Success result from SendCommand leads to waiting for the confirm byte
+                    // here, while a failed send returns straight away with its result.
+                    if (result == SystemResult.Success)
                     {
                         bool found = false;
                         byte data = 0;
