@@ -71,7 +71,7 @@ namespace EldaRix.IO.Serial.TestEquipment
         private Double getmaxvolts()
         {
             Telegram recv = io(Telegram.NewQuery(0x02, 0x00, 4), 4);
-            if (recv == null)
+            if (recv == null || !recv.IsValid)
                 return 0.0;
 
             // The four data bytes are reversed before conversion to a float, because the device
@@ -83,7 +83,7 @@ namespace EldaRix.IO.Serial.TestEquipment
         private Double getmaxamps()
         {
             Telegram recv = io(Telegram.NewQuery(0x03, 0x00, 4), 4);
-            if (recv == null)
+            if (recv == null || !recv.IsValid)
                 return 0.0;
 
             Array.Reverse(recv.Message, 0, recv.Message.Length);
