@@ -152,8 +152,8 @@ namespace EldaRix.IO.Serial.TestEquipment
             if (!IsOpen)
                 return null;
 
-            // With channel 0 this sends "*TRG; VAL0?".
-            String command = String.Format("*TRG; VAL{0}?", channel);
+            // Channel 0 is treated as channel 1, so with channel 0 this sends "*TRG; VAL1?".
+            String command = String.Format("*TRG; VAL{0}?", Math.Max(channel, 1));
             sendcommand(command);
 
             Byte[] data = new Byte[45];
