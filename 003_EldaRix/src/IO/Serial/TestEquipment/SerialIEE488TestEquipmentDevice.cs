@@ -54,7 +54,7 @@ namespace EldaRix.IO.Serial.TestEquipment
                 line = line.Trim(new char[] { 'V', 'A' });
 
                 // Convert to floating point
-                double val = Convert.ToDouble(line);
+                double val = Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture);
 
                 return val;
             }
