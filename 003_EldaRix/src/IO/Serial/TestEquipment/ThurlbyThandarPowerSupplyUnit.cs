@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Globalization;
 
 namespace EldaRix.IO.Serial.TestEquipment
 {
@@ -20,13 +21,13 @@ namespace EldaRix.IO.Serial.TestEquipment
         public void SetCurrentLimit(Double amps)
         {
             // Three decimals, so 1.23456 A is sent as "I 1.235".
-            String cmd = String.Format("I {0:F3}\n", amps);
+            String cmd = String.Format(CultureInfo.InvariantCulture, "I {0:F3}\n", amps);
             sendcommand(cmd);
         }
 
         public void SetVoltage(Double volts)
         {
-            String cmd = String.Format("V {0:F3}\n", volts);
+            String cmd = String.Format(CultureInfo.InvariantCulture, "V {0:F3}\n", volts);
             sendcommand(cmd);
         }
         public Nullable<Double> GetVoltage()
