@@ -163,11 +163,13 @@ namespace EldaRix.IO.USB
 
                 if (SetupDiEnumDeviceInterfaces(pHandle, IntPtr.Zero, ref cls, inx, ref pDI) == 0)
                 {
-                    if (GetLastError() == 0x103)  //ERROR_NO_MORE_ITEMS
+                    if (Marshal.GetLastWin32Error() == 0x103)  //ERROR_NO_MORE_ITEMS
                     {
                         stillinx = true;
                         break;
                     }
+                    stillinx = true;
+                    break;
                 }
                 UInt32 sz = 0;
 
