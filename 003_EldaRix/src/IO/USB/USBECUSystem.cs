@@ -1144,9 +1144,10 @@ namespace EldaRix.IO.USB
                 return result;
             }
 
-            // For more than 2 bytes, the next word supplies the upper 16 bits. For example, lsw
-            // 0x1234 and msw 0x5678 give 0x56781234, or 0x00567812 when shifted.
-            if (nbytes > 2)
+            // For more than 2 bytes, or 2 bytes from an odd address, the next word supplies the
+            // upper 16 bits. For example, lsw 0x1234 and msw 0x5678 give 0x56781234, or 0x00567812
+            // when shifted.
+            if (nbytes > 2 || (rightshift && nbytes > 1))
             {
                 result = Get16bitRealtime((ushort)(address + 2), out msw);
 
@@ -1156,11 +1157,25 @@ namespace EldaRix.IO.USB
                 }
             }
 
-            // When nbytes is 2 or less, msw stays 0 and the upper bits are zero. Bytes beyond
+            // When msw is not read, it stays 0 and the upper bits are zero. Bytes beyond
             // nbytes are not masked off.
             data = (uint)lsw + ((uint)msw << 16);
 
             if (rightshift) data = data >> 8;
+
+            if (rightshift && nbytes > 3)
+            {
+                ushort xw = 0;
+
+                result = Get16bitRealtime((ushort)(address + 4), out xw);
+
+                if (result != SystemResult.Success)
+                {
+                    return result;
+                }
+
+                data |= ((uint)(xw & 0x00FF)) << 24;
+            }
 
             return SystemResult.Success;
         }
