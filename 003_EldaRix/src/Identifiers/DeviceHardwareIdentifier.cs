@@ -79,13 +79,12 @@ namespace EldaRix.Identifiers
         public bool Matches(DeviceClassIdentifier id)
         {
             if (id == null) return false;
-            // A model match alone is enough. When the model differs, a matching variant also
-            // returns true.
-            if (String.Compare(id.Model, Model, true) == 0) return true;
+            // The model must match. When a variant is specified, it must match as well.
+            if (String.Compare(id.Model, Model, true) != 0) return false;
             if (SpecifiesVariant)
-                if (String.Compare(id.Variant.ToString(), Variant, true) == 0) return true;
+                if (String.Compare(id.Variant.ToString(), Variant, true) != 0) return false;
 
-            return false;
+            return true;
         }
 
         public override string ToString()
