@@ -193,8 +193,8 @@ namespace EldaRix.Identifiers
                 idcode = codefilename;
             }
 
-            // skip past the model part of the code according to the number of models
-            idcode = idcode.Substring(Models.Count * 4 - 1);
+            // skip past the 3-character model part of the code
+            idcode = idcode.Substring(3);
 
             // create the class identifier from the truncated filename.
             idcode = idcode.Substring(0, 5); // take first 5 chars out of idcode only
