@@ -53,12 +53,12 @@ namespace EldaRix.Identifiers
 
                 if (this.FirmwareMajor >= 'A' && this.FirmwareMajor <= 'Z')
                 {
-                    major = this.FirmwareMajor - (uint)'A';
+                    major = this.FirmwareMajor - (uint)'A' + 10u;
                 }
 
                 if (this.FirmwareMajor >= 'a' && this.FirmwareMajor <= 'z')
                 {
-                    major = this.FirmwareMajor - (uint)'a';
+                    major = this.FirmwareMajor - (uint)'a' + 10u;
                 }
 
                 // The major part is weighted by 1000, so a major of '2' with minor 45 gives 2045.
