@@ -255,14 +255,14 @@ namespace EldaRix.Logging.Onboard
             {
                 foreach (DataLoggerChannelRecord channel in TemplateChannels)
                 {
-                    result = channel.SynchronizeWithTemplate(template);
+                    result &= channel.SynchronizeWithTemplate(template);
                 }
             }
             if (TemplateConditions != null)
             {
                 foreach (DataLoggerConditionRecord condition in TemplateConditions)
                 {
-                    result = condition.SynchronizeWithTemplate(template);
+                    result &= condition.SynchronizeWithTemplate(template);
                 }
             }
             LinkedListNode<DataLoggerSector> sectornode;
@@ -353,6 +353,7 @@ namespace EldaRix.Logging.Onboard
             LinkedList<string> session, data;
             LinkedList<DataLoggerSector> sectorsinorder = sortsectorsinsessionorder(inputsectors);
             outputfiles = new LinkedList<string>();
+            bool result = true;
             
             session = new LinkedList<string>();
             data = new LinkedList<string>();
@@ -366,7 +367,7 @@ namespace EldaRix.Logging.Onboard
                 // becomes the base.
                 if (sectornode == sectorsinorder.First || thissession != sector.SessionIndex) {
                     if (data.Count > 0) {
-                        outputcsvsession(thissession, session, data, fragment, folder, fileprefix, extension, suspendresumemode, outputfiles);
+                        result &= outputcsvsession(thissession, session, data, fragment, folder, fileprefix, extension, suspendresumemode, outputfiles);
                     }
                     session = new LinkedList<string>(); data = new LinkedList<string>();
                     session = sector.CreateCSVHeader(timeunit, this.Id, this.SerialNumber, timestamp, ExtraCSVHeaderPostfixString);
@@ -384,10 +385,10 @@ namespace EldaRix.Logging.Onboard
                 // The last session is flushed here because no later session change will trigger
                 // it.
                 if (sectornode.Next == null && data.Count > 0) {
-                    outputcsvsession(thissession, session, data, fragment, folder, fileprefix, extension, suspendresumemode, outputfiles);
+                    result &= outputcsvsession(thissession, session, data, fragment, folder, fileprefix, extension, suspendresumemode, outputfiles);
                 }
             }
-            return true;
+            return result;
         }
 
         public void WriteCSVReportFiles(string folder, string fileprefix, string extension, bool fragment,
@@ -512,7 +513,9 @@ namespace EldaRix.Logging.Onboard
                                     try {
                                         File.Move(thepathname, newpathname);
                                     }
-                                    catch { }
+                                    catch {
+                                        newpathname = thepathname;
+                                    }
                                 }
                                 outputfiles.AddLast(newpathname);
                                 partcount++;
