@@ -178,6 +178,7 @@ namespace EldaRix.Logging.Onboard
             case DataLoggerSourceDataType.Data_24bit_Top16Only: return 0x80;
             case DataLoggerSourceDataType.Data_32bit_Top16Only: return 0xc0;
             case DataLoggerSourceDataType.Data_8bit_Field: return 0x20;
+            case DataLoggerSourceDataType.Data_16bit_Field: return 0x60;
             case DataLoggerSourceDataType.Data_24bit: return 0xa0;
             case DataLoggerSourceDataType.Data_32bit: return 0xe0;
             }
