@@ -505,7 +505,7 @@ namespace EldaRix.Logging.Onboard
         {
           this.createsegmentcommsobjects(sectornode.Value.SectorAddress, out data, out addr);
         }
-        this.ECU.GetLoadedData(data, addr, 0);
+        result &= this.ECU.GetLoadedData(data, addr, 0);
         if (!wholesector)
         {
           data.GetCellData(sectordata, 0, 0, (uint)SectorDataSize, false);
@@ -516,7 +516,7 @@ namespace EldaRix.Logging.Onboard
           data.GetCellData(sectordata, 0, (uint)DataStreamOffset, (uint)SectorDataSize, false);
         }
 
-        this.RawDataFile.SaveBlob(data, addr, 0);
+        result &= this.RawDataFile.SaveBlob(data, addr, 0);
         sectornode = sectornode.Next;
       }
 
