@@ -566,6 +566,7 @@ namespace EldaRix.Logging.Onboard
                       j += 1;
                       break;
                     case DataLoggerSourceDataType.Data_16bit:
+                    case DataLoggerSourceDataType.Data_16bit_Field:
                       newevent.Data = (uint)(data[c + j] + (data[c + j + 1] << 8));
                       j += 2;
                       break;
