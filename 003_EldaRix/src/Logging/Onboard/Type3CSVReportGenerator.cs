@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 
 using EldaRix.IO;
@@ -447,7 +448,7 @@ namespace EldaRix.Logging.Onboard
 				case Type3LoggerDateTimeReportType.SecondOffset:
 					{
 						TimeSpan total = datetime - m_sessionheader.StartDateTime;
-						m_writer.Write(total.TotalSeconds.ToString());
+						m_writer.Write(total.TotalSeconds.ToString(CultureInfo.InvariantCulture));
 						break;
 					}
 				case Type3LoggerDateTimeReportType.TimeOffset:
@@ -456,7 +457,7 @@ namespace EldaRix.Logging.Onboard
                         // and seconds come from the clock time.
                         int hour = datetime.Hour;
                         TimeSpan total = datetime - m_sessionheader.StartDateTime;
-                        int days = (int)total.TotalDays;
+                        int days = (datetime.Date - m_sessionheader.StartDateTime.Date).Days;
                         hour += days * 24;
 
                         m_writer.Write(String.Format("{0}h : {1:D02}m : {2:D02}.{3:D03}s", hour, datetime.Minute, datetime.Second, datetime.Millisecond));
@@ -510,7 +511,7 @@ namespace EldaRix.Logging.Onboard
 		{
 			if ( m_writer != null )
 			{
-				m_writer.BaseStream.Flush( );
+				m_writer.Flush( );
 			}
 		}
 
