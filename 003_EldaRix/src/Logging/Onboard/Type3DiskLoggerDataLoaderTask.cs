@@ -310,7 +310,7 @@ namespace EldaRix.Logging.Onboard
 				notifynewmessage(String.Format("Decoding file {0:X}...", m_currentfile));
 				// The time offset is the file number times 65536 plus the 512-byte header. For
 				// example, file 3 gives 3 × 65536 + 512 = 197120.
-				UInt64 timeOffset = (m_currentfile << 16) + 512u;
+				UInt64 timeOffset = ((UInt64)m_currentfile << 16) + 512u;
 				// Decoding starts at byte 512, after the header. The number 5 and header.Channels
 				// are passed as the Decode parameters expect.
 				LastDecodeResult = Type3LoggerData.Decode(
@@ -387,7 +387,7 @@ namespace EldaRix.Logging.Onboard
 						m_generator.BeginWrite(header, Template);
 					//Decode the data.
 					notifynewmessage(String.Format("Decoding file {0:X}...", m_currentfile));
-					UInt64 timeOffset = (m_currentfile << 16) + 512u;
+					UInt64 timeOffset = ((UInt64)m_currentfile << 16) + 512u;
 					LastDecodeResult = Type3LoggerData.Decode(
 						rawdata, 512, 65535, timeOffset, header.StartDateTime,
 						5, header.Channels, m_generator);
