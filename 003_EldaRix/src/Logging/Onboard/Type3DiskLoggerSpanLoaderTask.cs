@@ -189,7 +189,7 @@ namespace EldaRix.Logging.Onboard
 
 				this.NumberOfFilesIndexed = 0;
 				// Newest file, where the walk back starts; 300 gives file 2.
-				this.CurrentFileIndex = ((uint)nlogged >> 7);	// / 128;
+				this.CurrentFileIndex = ( NumberLoggedFiles > 0 ? NumberLoggedFiles - 1 : 0 );
 				this.CurrentResult = Result.Indexing;
 			}
 
@@ -339,6 +339,8 @@ namespace EldaRix.Logging.Onboard
 
 			if ( filequeue.Count == 0 )
 			{
+				CurrentResult = ( ( m_cancel == false ) ? Result.Success : Result.Cancelled );
+				this.notifyloadcomplete();
 				return;
 			}
 
