@@ -108,8 +108,8 @@ namespace EldaRix.Logging.Onboard
         }
 
         /// <summary>
-        /// Returns null if the file cannot be opened or read. The buffer handed on is always 512
-        /// bytes, so a shorter file reaches the byte overload zero-filled rather than short.
+        /// Returns null if the file cannot be opened or read. The buffer handed on holds at most 512
+        /// bytes, so a shorter file reaches the byte overload short rather than zero-filled.
         /// </summary>
         public static Type3LoggerFileHeader FromBytes(String pathname, UInt32 nfile)
         {
@@ -117,8 +117,7 @@ namespace EldaRix.Logging.Onboard
             {
                 using (BinaryReader r = new BinaryReader(File.OpenRead(pathname)))
                 {
-                    Byte[] b = new Byte[512];
-                    r.Read(b, 0, 512);
+                    Byte[] b = r.ReadBytes(512);
                     return Type3LoggerFileHeader.FromBytes(b, nfile);
                 }
             }
