@@ -346,7 +346,7 @@ namespace EldaRix.Logging
 			// Check end frames first
 			int lo = 0;
 			int hi = Frames.Count - 1;
-			int mid = lo + (hi - lo) / 2;
+			int mid = lo + (hi - lo + 1) / 2;
 			while (lo < hi)
 			{
 				if (Frames[lo].Time == tick)
@@ -363,13 +363,13 @@ namespace EldaRix.Logging
 				}
 				if (Frames[mid].Time < tick)
 				{ 
-					lo = mid + 1;
+					lo = mid;
 				}
 				else
 				{
 					hi = mid - 1;
 				}
-				mid = lo + (hi - lo) / 2;
+				mid = lo + (hi - lo + 1) / 2;
 			}
 			// With only one frame the loop never runs, so this check decides the result.
 			if (Frames[lo].Time > tick)
