@@ -80,6 +80,7 @@ namespace EldaRix.Logging
         {
             streamvalid = true;
             Data = new LinkedList<RecordedEvent>();
+            m_datasize = 0;
             if (br == null)
                 return false;
             bool gottime = false;
@@ -114,6 +115,7 @@ namespace EldaRix.Logging
                             streamvalid = false;
                             return false;
                         }
+                        m_datasize += evt.TotalStoredSize;
                         Data.AddLast(evt);
                     }
                     else
