@@ -1058,7 +1058,7 @@ namespace EldaRix
       {
         throw new Exception("Multiplication of two Long Matrices that have unmatched dimensions.");
       }
-      LongMatrix ans = new LongMatrix(a.NumberColumns, b.NumberRows);
+      LongMatrix ans = new LongMatrix(b.NumberColumns, a.NumberRows);
 
       for (int x = 0; x < ans.NumberColumns; x++)
       {
@@ -1066,7 +1066,7 @@ namespace EldaRix
         {
           int i;
           double t = 0;
-          for (i = 0; i < ans.NumberColumns; i++)
+          for (i = 0; i < a.NumberColumns; i++)
           {
             t += (double)a.Values[i, y] * (double)b.Values[x, i];
           }
@@ -1086,7 +1086,7 @@ namespace EldaRix
       {
         throw new Exception("Division of two Long Matrices that have unmatched dimensions.");
       }
-      LongMatrix ans = new LongMatrix(a.NumberColumns, b.NumberRows);
+      LongMatrix ans = new LongMatrix(b.NumberColumns, a.NumberRows);
 
       for (int x = 0; x < ans.NumberColumns; x++)
       {
@@ -1094,7 +1094,7 @@ namespace EldaRix
         {
           int i;
           double t = 0;
-          for (i = 0; i < ans.NumberColumns; i++)
+          for (i = 0; i < a.NumberColumns; i++)
           {
             t += (double)a.Values[i, y] / (double)b.Values[x, i];
           }
@@ -1179,14 +1179,14 @@ namespace EldaRix
         throw new Exception("Modulus division of two Long Matrices that have unmatched dimensions.");
       }
 
-      LongMatrix ans = new LongMatrix(a.NumberColumns, b.NumberRows);
+      LongMatrix ans = new LongMatrix(b.NumberColumns, a.NumberRows);
       for (int x = 0; x < ans.Values.GetLength(0); x++)
       {
         for (int y = 0; y < ans.Values.GetLength(1); y++)
         {
           int i;
           double t = 0.0;
-          for (i = 0; i < ans.Values.GetLength(0); i++)
+          for (i = 0; i < a.NumberColumns; i++)
           {
             // This is long % long, so a zero element in b throws DivideByZeroException, and the
             // result takes the sign of the a element.
@@ -1283,11 +1283,19 @@ namespace EldaRix
 
     public static bool operator ==(LongMatrix a, object b)
     {
+      if ((object)a == null)
+      {
+        return b == null;
+      }
       return a.Equals(b);
     }
 
     public static bool operator !=(LongMatrix a, object b)
     {
+      if ((object)a == null)
+      {
+        return b != null;
+      }
       if (!a.Equals(b))
       {
         return true;
