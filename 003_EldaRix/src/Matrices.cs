@@ -237,7 +237,7 @@ namespace EldaRix
                 throw new Exception("Multiplication of two Matrices that have unmatched dimensions.");
             }
 
-            DoubleMatrix product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            DoubleMatrix product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
@@ -246,7 +246,7 @@ namespace EldaRix
                     // The cell is reset so the += below starts from zero, whatever the (cols,
                     // rows) constructor leaves in the storage.
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] * b.Values[j, k]);
                     }
@@ -270,14 +270,14 @@ namespace EldaRix
                 throw new Exception("Multiplication of two Matrices that have unmatched dimensions.");
             }
 
-            DoubleMatrix product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            DoubleMatrix product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] * b.Values[j, k]);
                     }
@@ -301,14 +301,14 @@ namespace EldaRix
                 throw new Exception("Multiplication of two Matrices that have unmatched dimensions.");
             }
 
-            DoubleMatrix product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            DoubleMatrix product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] * b.Values[j, k]);
                     }
@@ -340,14 +340,14 @@ namespace EldaRix
                 throw new Exception("Division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] / b.Values[j, k]);
                     }
@@ -373,14 +373,14 @@ namespace EldaRix
                 throw new Exception("Division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] / b.Values[j, k]);
                     }
@@ -406,14 +406,14 @@ namespace EldaRix
                 throw new Exception("Division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] / b.Values[j, k]);
                     }
@@ -444,14 +444,14 @@ namespace EldaRix
                 throw new Exception("Modulus division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] % b.Values[j, k]);
                     }
@@ -477,14 +477,14 @@ namespace EldaRix
                 throw new Exception("Modulus division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] % b.Values[j, k]);
                     }
@@ -510,14 +510,14 @@ namespace EldaRix
                 throw new Exception("Modulus division of two Matrices that have unmatched dimensions.");
             }
 
-            product = new DoubleMatrix(a.NumberColumns, b.NumberRows);
+            product = new DoubleMatrix(b.NumberColumns, a.NumberRows);
 
             for (j = 0; j < product.NumberColumns; j++)
             {
                 for (i = 0; i < product.NumberRows; i++)
                 {
                     product.Values[j, i] = 0.0;
-                    for (k = 0; k < product.NumberColumns; k++)
+                    for (k = 0; k < a.NumberColumns; k++)
                     {
                         product.Values[j, i] += (a.Values[k, i] % b.Values[j, k]);
                     }
@@ -626,15 +626,23 @@ namespace EldaRix
         }
 
         /// <summary>
-        /// a must not be null, because Equals is called on it. b may be null, which gives false.
+        /// A null a equals only a null b. Otherwise a null b gives false.
         /// </summary>
         public static bool operator == (DoubleMatrix a, object b)
         {
+            if ((object)a == null)
+            {
+                return b == null;
+            }
             return a.Equals(b);
         }
 
         public static bool operator != (DoubleMatrix a, object b)
         {
+            if ((object)a == null)
+            {
+                return b != null;
+            }
             if (a.Equals(b))
             {
                 return false;
@@ -857,15 +865,23 @@ namespace EldaRix
         }
 
         /// <summary>
-        /// a must not be null, because Equals is called on it. A null b gives false.
+        /// A null a equals only a null b. Otherwise a null b gives false.
         /// </summary>
         public static bool operator == (BoolMatrix a, object b)
         {
+            if ((object)a == null)
+            {
+                return b == null;
+            }
             return a.Equals(b);
         }
 
         public static bool operator != (BoolMatrix a, object b)
         {
+            if ((object)a == null)
+            {
+                return b != null;
+            }
             if (a.Equals(b))
             {
                 return false;
