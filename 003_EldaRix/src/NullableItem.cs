@@ -96,18 +96,18 @@ namespace EldaRix
 
             // The stored value is compared with i_other as given, so another NullableItem is not
             // unwrapped.
-            return _value.Equals(i_other);
+            return _value != null && _value.Equals(i_other);
         }
         public override int GetHashCode()
         {
-            if (!HasValue)
+            if (!HasValue || _value == null)
                 return 0;
 
             return _value.GetHashCode();
         }
         public override string ToString()
         {
-            if (!HasValue)
+            if (!HasValue || _value == null)
                 return "";
 
             return _value.ToString();
