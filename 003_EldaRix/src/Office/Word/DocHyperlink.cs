@@ -40,7 +40,7 @@ namespace EldaRix.Office.Word
             Id = source.Id;
             // Relationship is dereferenced without a check, so a null relationship throws
             // NullReferenceException; unescaping turns "%20" into a space.
-            Url = Uri.UnescapeDataString(relationship.Uri.AbsoluteUri);
+            Url = Uri.UnescapeDataString(relationship.Uri.IsAbsoluteUri ? relationship.Uri.AbsoluteUri : relationship.Uri.OriginalString);
         }
     }
 }
