@@ -44,9 +44,10 @@ namespace EldaRix.Office.Word
 				if (styleid == null)
 					return 0;
 				// The level is the number after "Heading", for example Heading2 gives 2. A
-				// non-numeric suffix makes Convert throw, and a bare "Heading" gives 0.
-				if (styleid.StartsWith("Heading"))
-					return Convert.ToInt32(styleid.Substring(7));
+				// non-numeric suffix and a bare "Heading" give 0.
+				int level;
+				if (styleid.StartsWith("Heading") && Int32.TryParse(styleid.Substring(7), out level))
+					return level;
 				return 0;
 			}
 		}
