@@ -13,8 +13,8 @@ namespace EldaRix.Office.Word
 			get
 			{
 				List<DocTableRow> lrows = new List<DocTableRow>();
-				// Descendants includes the rows of nested tables too.
-				foreach (var row in m_source.Descendants<TableRow>())
+				// Elements takes only this table's own rows, not those of nested tables.
+				foreach (var row in m_source.Elements<TableRow>())
 				{
 					lrows.Add(new DocTableRow(row));
 				}
