@@ -20,9 +20,9 @@ namespace EldaRix.Office.Word
 				// A new list of new wrappers is built on every read; cache the result when
 				// indexing repeatedly.
 				List<DocTableCell> cells = new List<DocTableCell>();
-				// Descendants also yields cells of any table nested inside this row, so a nested
-				// table's cells appear here after or among this row's own cells.
-				foreach (TableCell c in m_source.Descendants<TableCell>())
+				// Only direct child cells are taken, so cells of any table nested inside this row
+				// do not appear here among this row's own cells.
+				foreach (TableCell c in m_source.Elements<TableCell>())
 				{
 					cells.Add(new DocTableCell(c));
 				}
