@@ -469,7 +469,10 @@ namespace EldaRix
 
             // The last three characters are the decimel numeric part. Just read
             // that as a 3-digit number.
-            version = Convert.ToInt32(firmwareid.Substring(1));
+            if (!Int32.TryParse(firmwareid.Substring(1), out version))
+            {
+                return -1;
+            }
 
             // The first character is a digit or alphabetic
             // after decoding 0-9, a=10, b=11, etc.
@@ -1039,9 +1042,16 @@ namespace EldaRix
         /// <returns></returns>
         public static bool IsFileInPath(string basepath, string pathname)
         {
-            // This is a case-insensitive plain prefix comparison, with no path normalisation.
-            basepath = basepath.ToUpper();
-            pathname = pathname.ToUpper();
+            // This is a case-insensitive prefix comparison on the fully resolved paths.
+            basepath = Path.GetFullPath(basepath).TrimEnd(Path.DirectorySeparatorChar).ToUpper();
+            pathname = Path.GetFullPath(pathname).ToUpper();
+
+            if (pathname == basepath)
+            {
+                return true;
+            }
+
+            basepath += Path.DirectorySeparatorChar;
 
             if (pathname.Length < basepath.Length)
             {
