@@ -215,9 +215,9 @@ namespace EldaRix.Test.Database.Record
                             }
                         }
                         m_CurrentFile++;
-                        // The file path is used as the format string, so a path containing braces
-                        // can throw FormatException and end the search.
-                        notifySearchProgress(String.Format(file.FullName, m_CurrentFile, m_TotalFiles), m_CurrentFile, m_TotalFiles);
+                        // The progress message shows the file path with the current and total
+                        // file counts.
+                        notifySearchProgress(String.Format("{0} ({1} of {2})", file.FullName, m_CurrentFile, m_TotalFiles), m_CurrentFile, m_TotalFiles);
                     }
                 }
             }
