@@ -201,6 +201,8 @@ namespace EldaRix.Test.Equipment
                 if (n_interval >= usInterval)
                     break;
             }
+            if (n > 22)
+                n = 22;
             // Zero interval means no usable timebase; Run then refuses to start.
             if (n_interval == 0)
             {
@@ -382,6 +384,8 @@ namespace EldaRix.Test.Equipment
                 s = 0;
             if (e >= m_Samples)
                 e = m_Samples - 1;
+            if (s > e)
+                return false;
             return true;
         }
 
