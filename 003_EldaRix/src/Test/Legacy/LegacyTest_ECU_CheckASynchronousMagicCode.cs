@@ -32,7 +32,7 @@ namespace EldaRix.Test.Legacy
             get
             {
                 // One more than the two values read below.
-                return 2;
+                return 3;
             }
         }
         /// <summary>
