@@ -32,9 +32,8 @@ namespace EldaRix.Test.Legacy
         {
             get
             {
-                // Two, yet two paths are read below, so a line with one extra parameter can still
-                // pass the count check.
-                return 2;
+                // The device key plus the two paths read below.
+                return 3;
             }
         }
         /// <summary>
