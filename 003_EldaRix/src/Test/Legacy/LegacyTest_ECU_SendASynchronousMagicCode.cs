@@ -35,7 +35,7 @@ namespace EldaRix.Test.Legacy
             {
                 // One more than the three values read below; there is no confirm code or timeout
                 // here.
-                return 3;
+                return 4;
             }
         }
         /// <summary>
