@@ -34,7 +34,7 @@ namespace EldaRix.Test.Legacy
             get
             {
                 // One more than the five values read below; the base read runs first.
-                return 5;
+                return 6;
             }
         }
         /// <summary>
