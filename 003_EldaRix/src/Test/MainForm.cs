@@ -376,7 +376,7 @@ namespace EldaRix.Test
             }
 
             // For example bit 3 gives a mask of 8, so a reading of 12 has it set and 4 does not.
-            Int64 bitvalue = 1 << this.BitNumber;
+            Int64 bitvalue = 1L << this.BitNumber;
 
             // Records whether this result came from the initialization pass, so it can be told
             // apart from a normal run.
@@ -414,7 +414,7 @@ namespace EldaRix.Test
                 return;
             }
 
-            Int64 bitvalue = 1 << this.BitNumber;
+            Int64 bitvalue = 1L << this.BitNumber;
 
             item.OnInitialization = (context == TestScriptActionContext.Init);
 
@@ -581,6 +581,10 @@ namespace EldaRix.Test
 
             item.ActualValue = channel.DefiningUnitScaledValue;
 
+            // The decimal value is stored before the text is built, so the Hexadecimal and Decimal
+            // cases read this step's value.
+            item.ActualDecimalValue = channel.DecimalValue;
+
             // Format only chooses the text shown. The numeric value stored is the same whatever
             // the format.
             switch (this.Format)
@@ -597,10 +601,6 @@ namespace EldaRix.Test
                     item.ActualResultText = channel.TextWithUnitSymbol;
                     break;
             }
-
-            // The decimal value is stored after the text is built, so the Hexadecimal and Decimal
-            // cases read ActualDecimalValue as it stood before this line.
-            item.ActualDecimalValue = channel.DecimalValue;
 
             item.LastMeasuredUnitSymbol = channel.DefiningUnitSymbol;
         }
