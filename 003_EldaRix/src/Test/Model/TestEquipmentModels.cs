@@ -38,7 +38,7 @@ namespace EldaRix.Test.Model
     public class RelayControllerModel : TestEquipmentModel
     {
 
-        [XmlAttribute("on")]
+        [XmlElement("on")]
         public SerializableLinkedList<int> ActiveRelays;
 
     }
@@ -98,7 +98,7 @@ namespace EldaRix.Test.Model
     #region OscilloscopeModel
 
     [XmlRoot("oscilloscopeModel")]
-    public class OscilloscopeModel
+    public class OscilloscopeModel : TestEquipmentModel
     {
         [XmlAttribute("minvolts")]
         public double? MinimumVoltage;
