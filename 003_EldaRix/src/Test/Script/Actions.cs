@@ -126,8 +126,8 @@ namespace EldaRix.Test.Script
             doc.Dispose();
 
             // Build a unique document here.
-            string docname = string.Format("{0}_{1}.docx",
-                Context.Procedure.Key, Context.Procedure.InitialRunTime.ToString("yyyyMMdd_HHmmss"));
+            string docname = string.Format("{0}_{1}_{2}.docx",
+                Context.Procedure.Key, Device, Context.Procedure.InitialRunTime.ToString("yyyyMMdd_HHmmss"));
 
             // Move the report from the temp to a real location.
             string savepathname = Path.Combine(Path.GetDirectoryName(tempname), docname);
