@@ -21,8 +21,8 @@ namespace EldaRix.Test.Script
          string line;
          int count=0;
 
-         // Seeded so the first parsed row sets both bounds; with no parsed rows, End - Start is a
-         // large negative number and TimeSpan.FromSeconds throws.
+         // Seeded so the first parsed row sets both bounds; with no parsed rows the bounds stay
+         // crossed and the duration is zero.
          Start = double.MaxValue;
          End = double.MinValue;
 
@@ -90,7 +90,7 @@ namespace EldaRix.Test.Script
          }
 
          // Uses the smallest and largest values, not the first and last rows.
-         Duration = TimeSpan.FromSeconds(End - Start);
+         Duration = (Start <= End) ? TimeSpan.FromSeconds(End - Start) : TimeSpan.Zero;
 
          if (suspended)
          {
