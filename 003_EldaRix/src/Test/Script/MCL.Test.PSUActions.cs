@@ -200,7 +200,7 @@ namespace EldaRix.Test.Script
                         izerocurrentok = false;
 
                     ifullcurrentok = true;
-                    if (this.Maximum != null && icurrentmeasured < this.Maximum)
+                    if (this.Maximum != null && icurrentmeasured > this.Maximum)
                         ifullcurrentok = false;
                 }
                 while ((izerocurrentok == false || ifullcurrentok == false) && (DateTime.Now - columeout).TotalMilliseconds < this.Timeout);
