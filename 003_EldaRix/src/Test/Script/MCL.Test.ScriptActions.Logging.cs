@@ -41,7 +41,7 @@ namespace EldaRix.Test.Script
                 throw new TestScriptActionException(this, Context, "No logger attached, you must call attachECUDataLogger first.");
             }
 
-            var uploadPath = @"D:\Temp\999LoggerTest\999LoggerTest.raw";
+            var uploadPath = Context.Folders.MakeLogFileOutputPath("999LoggerTest.raw");
 
             Context.Procedure.LoadLoggedRawFileOverFastCAN(iecu, this.Speed, uploadPath);
         }
