@@ -211,7 +211,7 @@ namespace EldaRix.Test.Script
             {
                 try
                 {
-                    stream = File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    stream = File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                 }
                 catch (Exception ex)
                 {
