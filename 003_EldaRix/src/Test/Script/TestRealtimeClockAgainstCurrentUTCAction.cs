@@ -217,7 +217,7 @@ namespace EldaRix.Test.Script
                 second = (int)chSecond.RawDecimalValue;
 
                 // Wait
-                if (iter > 1 && !equalValues)
+                if (!equalValues)
                 {
                     System.Threading.Thread.Sleep(1100);
                 }
