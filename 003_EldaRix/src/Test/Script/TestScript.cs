@@ -211,6 +211,8 @@ namespace EldaRix.Test.Script {
 		public static TestScript Load(string pathname) {
             TestScript script = XmlFiler<TestScript>.Read(pathname);
             if (script == null) { return null; }
+            if (script.Commands != null) { script.Commands.Synchronize(); }
+            script.Environment.PostRead();
 
             // Includes are resolved relative to the top-level script's path only. An include's own
             // Includes list is never read, so includes do not nest. Any include that fails to read
@@ -222,6 +224,7 @@ namespace EldaRix.Test.Script {
                 script.includeScript(incscript);
             }
 
+            script.PostRead();
             return script;
         }
 
@@ -371,7 +374,9 @@ namespace EldaRix.Test.Script {
         public override void PostRead(TestScript script) {
             this.Script = script;
             base.PostRead(script);
-            foreach (var item in this.Items) { item.PostRead(script); }
+            if (this.Items != null) {
+                foreach (var item in this.Items) { item.PostRead(script); }
+            }
         }
 
         public TestScriptGroup() : base() { }
