@@ -197,9 +197,8 @@ namespace EldaRix.Test.Script
                 // check if the control command is to be sent.
                 if ((!String.IsNullOrEmpty(this.ControlCommand)) && (this.ControlCommandTime != null))
                 {
-                    // Once the time has passed, this condition stays true, so the command is sent
-                    // again on every poll until the loop ends.
-                    if (ts.TotalMilliseconds >= this.ControlCommandTime.Value)
+                    // Once the time has passed, the command is sent on the first poll only.
+                    if (!controlCommandSent && ts.TotalMilliseconds >= this.ControlCommandTime.Value)
                     {
                         SystemResult r = s.System.SendCommandDirect(cmd.CommandCode, 0, cmd.CommandString, 0, 0);
 
