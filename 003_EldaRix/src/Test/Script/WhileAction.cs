@@ -20,8 +20,9 @@ namespace EldaRix.Test.Script
 		}
 
 		/// <summary>
-		/// No XML attribute name is given, so this property serialises under its own name.
+		/// Read from the timeout attribute, in the same way as value.
 		/// </summary>
+		[XmlAttribute("timeout")]
 		public string varTimeout { get; set; }
 
 		public double Timeout
