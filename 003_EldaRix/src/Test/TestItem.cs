@@ -135,7 +135,8 @@ namespace EldaRix.Test
 			{
 				// Counts rise only on an actual change, so setting Pass twice counts once; Root
 				// totals move with the item counts, and other states count nothing.
-				if (m_status != value)
+				// An item fresh from the deserializer has no Parent yet; its counts are already restored.
+				if (m_status != value && Parent != null)
 				{
 					// the current status will be lost, so count it.
 					switch (value)
