@@ -831,7 +831,7 @@ namespace EldaRix.Test
                 Equipment = new KeyedList<TestEquipment>();
             else
             {
-                IEnumerable<TestEquipment> except = Equipment.Cast<TestEquipment>().Where(e => e.OnInitialization == false);
+                IEnumerable<TestEquipment> except = Equipment.Cast<TestEquipment>().Where(e => e.OnInitialization == false).ToList();
 
                 if (except != null)
                     foreach (TestEquipment te in except)
@@ -2222,6 +2222,11 @@ namespace EldaRix.Test
 
             //Step 7 send boot-block
             ret = sendbootovercanbootblock(interf, blockdoc);
+            if (ret != RebootOverCANResult.Done)
+            {
+                interf.Close();
+                return ret;
+            }
 
             //Step 8 last response - give a longer timeout
             ret = getcanbootloaderstatus(interf, 500, 100);
