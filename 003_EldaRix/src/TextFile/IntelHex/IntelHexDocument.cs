@@ -96,9 +96,8 @@ namespace EldaRix.TextFile.IntelHex
             // split the offset into a segment part and a 16bit address part
             long offsetsegment = offset / 0x10000;
             // The offset is split so that it can be added separately to the segment and to the
-            // 16-bit record address; for example 0x12345 gives segment 0x1 and address 0x2345. The
-            // address part is added without a carry into the segment, so a record address plus
-            // this part that passes 0xFFFF wraps inside the same segment.
+            // 16-bit record address; for example 0x12345 gives segment 0x1 and address 0x2345. Any
+            // carry out of a record address plus this part is added to the segment.
             long offsetaddress = offset % 0x10000;
 
             // try to access the file
@@ -136,11 +135,11 @@ namespace EldaRix.TextFile.IntelHex
                         newblock = new DataBlock();
 
                         // set the new blocks values (applying the offset modulo to the page number)
-                        newblock.Segment = (ushort)(segmentbase + offsetsegment);
-                        // Cast to ushort so that address + offsetaddress wraps modulo 0x10000 and
-                        // does not carry into the segment; 0xF000 + 0x2000 becomes 0x1000 in the
-                        // same segment.
-                        newblock.Address = (ushort)(address + offsetaddress);
+                        long carriedaddress = address + offsetaddress;
+                        newblock.Segment = (ushort)(segmentbase + offsetsegment + (carriedaddress >> 16));
+                        // The carry out of address + offsetaddress is added to the segment; 0xF000 +
+                        // 0x2000 becomes 0x1000 in the next segment.
+                        newblock.Address = (ushort)(carriedaddress & 0xFFFF);
 
                         // init the data size of the block
                         newblock.Data = new byte[length];
@@ -311,10 +310,13 @@ namespace EldaRix.TextFile.IntelHex
                         case DataBlockAddressCompare.IsContigousWithEnd:
                         case DataBlockAddressCompare.Contains:
                         case DataBlockAddressCompare.IsContained:
-                            // The merge result is returned without checking later blocks, so a
-                            // merged block that now touches its next neighbour stays a separate
-                            // entry.
-                            return lnode.Value.Merge(newblock);
+                            // After the merge, any other block that the grown block now overlaps or
+                            // touches is merged with it as well.
+                            if (lnode.Value.Merge(newblock) == false)
+                            {
+                                return false;
+                            }
+                            return MergeNeighbours(lnode);
                     }
                 }
             }
@@ -335,6 +337,39 @@ namespace EldaRix.TextFile.IntelHex
         {
             // always merge these new blocks
             return AddBlock(newblock, true);
+        }
+
+        /// <summary>
+        /// Merge the target block into any other block it overlaps or touches
+        /// </summary>
+        /// <param name="target"></param>
+        /// <returns></returns>
+        private bool MergeNeighbours(LinkedListNode<DataBlock> target)
+        {
+            for (LinkedListNode<DataBlock> other = Blocks.First; other != null; other = other.Next)
+            {
+                if (other == target)
+                {
+                    continue;
+                }
+                switch (other.Value.CompareAddress(target.Value))
+                {
+                    case DataBlockAddressCompare.IsSame:
+                    case DataBlockAddressCompare.HasStartOverlap:
+                    case DataBlockAddressCompare.HasEndOverlap:
+                    case DataBlockAddressCompare.IsContigousWithStart:
+                    case DataBlockAddressCompare.IsContigousWithEnd:
+                    case DataBlockAddressCompare.Contains:
+                    case DataBlockAddressCompare.IsContained:
+                        if (other.Value.Merge(target.Value) == false)
+                        {
+                            return false;
+                        }
+                        Blocks.Remove(target);
+                        return MergeNeighbours(other);
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -801,6 +836,11 @@ namespace EldaRix.TextFile.IntelHex
             {
                 returnvalue |= IntelHexReadResult.NotStarted;
             }
+            else if ((stage != ReadIntelHexStage.Terminator1stChar) && (stage != ReadIntelHexStage.Terminator2ndChar) && (stage != ReadIntelHexStage.Complete))
+            {
+                // the line ended before its data and checksum were all read
+                returnvalue |= IntelHexReadResult.NotTerminated;
+            }
 
             // determine the type of the line read
             linetype = IntelHexLineType.Unknown;
@@ -901,14 +941,14 @@ namespace EldaRix.TextFile.IntelHex
                 if ((segmentonallblocks == true) || (lnode.Value.Segment != currentsegment) || ((lnode == Blocks.First) && (firstsegment == true)))
                 {
                     // write a 4bit or 16 bit segment record
-                    if (segment16bit == true || (lnode.Value.Segment >= 0xFF) )
+                    if (segment16bit == true || (lnode.Value.Segment >= 0x10) )
                     {
                         writer.Write(ToIntelHex16bitSegmentChangeString(lnode.Value.Segment, true));
                     }
                     else
                     {
                         // The byte cast is safe here because the 16-bit branch handles any segment
-                        // of 0xFF or more.
+                        // of 0x10 or more.
                         writer.Write(ToIntelHex8bitSegmentChangeString((byte)(lnode.Value.Segment), true));
                     }
                     currentsegment = lnode.Value.Segment;
@@ -928,6 +968,11 @@ namespace EldaRix.TextFile.IntelHex
                     {
                         linelength = linesize;
                     }
+                    // keep each line within the current 64 KiB segment
+                    if (linelength > 0x10000 - localaddress)
+                    {
+                        linelength = 0x10000 - localaddress;
+                    }
 
                     // form and write the data line to the file
                     writer.Write(ToIntelHexDataString(localaddress, lnode.Value.Data, iter, linelength, true));
@@ -935,11 +980,23 @@ namespace EldaRix.TextFile.IntelHex
 
                     // adjust iterations for next data run through
                     remainingdata -= linelength;
-                    // The ushort wraps past 0xFFFF. A block that crosses a 64 KiB boundary
-                    // therefore has its later lines written at low addresses under the same
-                    // segment, and no new segment record is emitted.
+                    // The ushort wraps past 0xFFFF at a 64 KiB boundary, where a new segment
+                    // record is written for the following lines.
                     localaddress += (ushort)linelength;
                     iter += linelength;
+                    if ((localaddress == 0) && (remainingdata > 0))
+                    {
+                        currentsegment++;
+                        if (segment16bit == true || (currentsegment >= 0x10))
+                        {
+                            writer.Write(ToIntelHex16bitSegmentChangeString(currentsegment, true));
+                        }
+                        else
+                        {
+                            writer.Write(ToIntelHex8bitSegmentChangeString((byte)(currentsegment), true));
+                        }
+                        writer.Flush();
+                    }
                 }
 
                 // skip to next node
@@ -1106,13 +1163,13 @@ namespace EldaRix.TextFile.IntelHex
             string returnvalue;
 
             // form the command line checksum (we don't need to compute this fully by putting the numbers into hex representation first and everything off is the numbers aren't line wrapped)
-            byte checksum = (byte)(4 + segment);
+            byte checksum = (byte)(4 + (byte)(segment << 4));
             checksum = (byte)~(checksum);
             checksum++;
 
             // form the line
             returnvalue = ":02000002";                          // everything before the segment value (record type and length)
-            returnvalue += String.Format("{0:X02}", (byte)(segment));  // segment is the last part of the sum as it will be in the range of the hex text numbers
+            returnvalue += String.Format("{0:X02}", (byte)(segment << 4));  // segment is the last part of the sum as it will be in the range of the hex text numbers
             returnvalue += "00";                                // low byte of the segment value is always zero
             returnvalue += String.Format("{0:X02}", checksum);  // add on the checksum
 
