@@ -316,13 +316,12 @@ namespace EldaRix.TextFile.Structured
             int lchk = -1;
 
             line.ToUpper();
-            line.Trim();
+            line = line.Trim();
 
             if (BlockLabelStartDelimiter != null && BlockLabelEndDelimiter != null)
             {
                 // ben is the first occurrence of the end delimiter. A block label is recognised
-                // only when that first occurrence is the last character of the line, so any
-                // leading or trailing spaces prevent the match.
+                // only when that first occurrence is the last character of the trimmed line.
                 bst = line.IndexOf(BlockLabelStartDelimiter);
                 ben = line.IndexOf(BlockLabelEndDelimiter);
             }
