@@ -98,6 +98,7 @@ public void Construct () {
    break;
    default:
     // None = unstructured text.
+    if (line != "") WriteLine(line);
     line = token.Value.Content;
     output = true;
    break;
@@ -110,7 +111,7 @@ public void Construct () {
    line = "";
   }//if (output)
  }//for (tokens)
- if (output) {
+ if (line != "") {
   if (line != null) WriteLine(line);
  }
 }//Construct
