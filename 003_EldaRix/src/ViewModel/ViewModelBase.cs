@@ -310,12 +310,12 @@ namespace EldaRix.ViewModel
         }
 
         /// <summary>
-        /// Replaces the collection object, so holders of the old collection see no change. Old
-        /// children keep their Parent.
+        /// Clears the existing collection in place, so holders of it see the change. Old
+        /// children lose their Parent.
         /// </summary>
         public void AttachOnlyChild(ViewModelBase child)
         {
-            Children = new ObservableCollection<ViewModelBase>();
+            RemoveAllChildren();
             AttachChild(child);
         }
 
