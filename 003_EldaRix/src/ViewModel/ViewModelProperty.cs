@@ -192,15 +192,29 @@ namespace EldaRix.ViewModel
 			this.Setter = setter;
 		}
 		/// <summary>
-		/// The value is set first and the baseline afterwards, so a modify-change notification may
-		/// fire for a state that is then cleared.
+		/// The value is set first and the baseline afterwards; a modify-change notification fires
+		/// only when the final state differs from the state before the call.
 		/// </summary>
 		public void ReInitialize(T value)
 		{
-			this.Value = value;
+			bool isModified = this.IsModified;
+			bool notifyModifiedChanged = this.NotifyModifiedChanged;
+			this.NotifyModifiedChanged = false;
+			try
+			{
+				this.Value = value;
+			}
+			finally
+			{
+				this.NotifyModifiedChanged = notifyModifiedChanged;
+			}
 			this.InitialValue = value;
 			this.IsInitialized = true;
 			this.IsTouched = false;
+			if (this.IsModified != isModified && this.NotifyModifiedChanged)
+			{
+				this.Owner.OnPropertyModifyChanged<T>(this);
+			}
 		}
 		/// <summary>
 		/// Assigning the same value again still runs notification and the dependant cascade.
