@@ -338,8 +338,10 @@ namespace EldaRix.VirtualECUManagement
         {
             if (!base.SetTemplate(template))
                 return false;
-            // A successful template change also sets the connection status, so a device that is
-            // Live drops back to Connected.
+            // A successful template change also sets the connection status of an attached device
+            // that is not Live.
+            if ((ECU == null) || (Status == VirtualECUStatus.Live))
+                return true;
             if (template != null)
                 Status = VirtualECUStatus.Connected;
             else
