@@ -323,6 +323,8 @@ namespace EldaRix.VirtualECUManagement
 
             if (newframe == null)
             {
+                CurrentFrame = null;
+                CurrentFrameIndex = 0;
                 cleardata();
                 return false;
             }
