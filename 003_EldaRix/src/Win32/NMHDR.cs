@@ -14,6 +14,6 @@ namespace EldaRix.Win32
       [FieldOffset(4)]
       public ushort idFrom;
       [FieldOffset(8)]
-      public ushort code;
+      public uint code;
    }
 }
