@@ -156,7 +156,7 @@ namespace EldaRix
                 case SourceTypes.NonNegativeInteger:
                     methodname = listtype ? "NonNegativeIntegerStringList" : "NonNegativeIntegerString"; break;
                 case SourceTypes.NonPositiveInteger:
-                    methodname = listtype ? "NonNegativeIntegerStringList" : "NonNegativeIntegerString"; break;
+                    methodname = listtype ? "NonPositiveIntegerStringList" : "NonPositiveIntegerString"; break;
                 case SourceTypes.PositiveInteger:
                     methodname = listtype ? "PositiveIntegerStringList" : "PositiveIntegerString"; break;
                 case SourceTypes.Double:
