@@ -596,14 +596,27 @@ namespace EldaRix
         /// file alongside the string exporters.
         /// </summary>
         public static string fromAnyTypeString(string input) { return (input); }
-        public static string[] fromAnyTypeStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromAnyTypeStringList(string inputlist) { return (splitExportedList(inputlist)); }
         public static string toAnyTypeString(string input) { return (input); }
         public static string toAnyTypeStringList(string[] array) { StringBuilder result = new StringBuilder(); foreach (string item in array) { result.Append(toAnyTypeString(item)); result.Append(' '); } return (result.ToString()); }
 
         public static string fromAnySimpleTypeString(string input) { return (input); }
-        public static string[] fromAnySimpleTypeStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromAnySimpleTypeStringList(string inputlist) { return (splitExportedList(inputlist)); }
         public static string toAnySimpleTypeString(string input) { return (input); }
         public static string toAnySimpleTypeStringList(string[] array) { StringBuilder result = new StringBuilder(); foreach (string item in array) { result.Append(toAnySimpleTypeString(item)); result.Append(' '); } return (result.ToString()); }
+
+        private static string[] splitExportedList(string inputlist)
+        {
+            if (inputlist.Length == 0)
+            {
+                return new string[0];
+            }
+            if (inputlist.EndsWith(" "))
+            {
+                inputlist = inputlist.Substring(0, inputlist.Length - 1);
+            }
+            return inputlist.Split(' ');
+        }
 
         #endregion
     }
