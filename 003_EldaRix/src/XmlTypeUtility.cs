@@ -537,7 +537,7 @@ namespace EldaRix
         {
             // The gDay, gMonth, gMonthDay, gYear and gYearMonth kinds are held as a full DateTime.
             // Fields missing from the pattern are filled in by the parser and carry no meaning.
-            return XmlConvert.ToDateTime(input, "dd");
+            return XmlConvert.ToDateTime(input, new string[] { "---dd", "dd" });
         }
 
         public static DateTime[] fromGDayStringList(string inputlist)
@@ -551,7 +551,7 @@ namespace EldaRix
 
         public static DateTime fromGMonthString(string input)
         {
-            return XmlConvert.ToDateTime(input, "MM");
+            return XmlConvert.ToDateTime(input, new string[] { "--MM", "MM" });
         }
 
         public static DateTime[] fromGMonthStringList(string inputlist)
@@ -565,7 +565,7 @@ namespace EldaRix
 
         public static DateTime fromGMonthDayString(string input)
         {
-            return XmlConvert.ToDateTime(input, "MM-dd");
+            return XmlConvert.ToDateTime(input, new string[] { "--MM-dd", "MM-dd" });
         }
 
         public static DateTime[] fromGMonthDayStringList(string inputlist)
@@ -698,45 +698,45 @@ namespace EldaRix
         /// </summary>
         public static string fromNormalizedString(string input) { return (input); }
         /// <summary>
-        /// Unlike the typed lists, this split keeps empty pieces. Double spaces or a trailing space
-        /// from the matching exporter leave "" items in the result. The same holds for every string
-        /// list importer below.
+        /// Unlike the typed lists, this split keeps empty pieces: double spaces leave "" items in
+        /// the result, while the trailing space from the matching exporter is dropped. The same
+        /// holds for every string list importer below.
         /// </summary>
-        public static string[] fromNormalizedStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromNormalizedStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromString(string input) { return (input); }
-        public static string[] fromStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromTokenString(string input) { return (input); }
-        public static string[] fromTokenStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromTokenStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromNameString(string input) { return (input); }
-        public static string[] fromNameStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromNameStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromNcNameString(string input) { return (input); }
-        public static string[] fromNcNameStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromNcNameStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromNotationString(string input) { return (input); }
-        public static string[] fromNotationStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromNotationStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromQNameString(string input) { return (input); }
-        public static string[] fromQNameStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromQNameStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromEntityString(string input) { return (input); }
         /// <summary>
         /// This is the list importer for Entity, and the plural name is what AddValueFieldToClass
         /// builds for the list form. The IdRefs and NmTokens pairs below work the same way.
         /// </summary>
-        public static string[] fromEntitiesStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromEntitiesStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromIdString(string input) { return (input); }
-        public static string[] fromIdStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromIdStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromIdRefString(string input) { return (input); }
-        public static string[] fromIdRefsStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromIdRefsStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         public static string fromNmTokenString(string input) { return (input); }
-        public static string[] fromNmTokensStringList(string inputlist) { return (inputlist.Split(' ')); }
+        public static string[] fromNmTokensStringList(string inputlist) { return (splitExportedList(inputlist)); }
 
         #endregion
     }
