@@ -117,13 +117,13 @@ namespace SDLogUtility
             if (Value > Maximum) Value = Maximum;
 
             // Build the year list
-            m_minyear = (Minimum.Year < 2000) ? 2000 : Minimum.Year;
+            m_minyear = (Minimum.Year < 2000) ? Math.Min(2000, Value.Year) : Minimum.Year;
             m_maxyear = (Maximum.Year > 2050) ? 2050 : Maximum.Year;
             Years = new ObservableCollection<string>(); for (i = m_minyear; i <= m_maxyear; i++) Years.Add(i.ToString());
             p_year.SelectedIndex = Value.Year - m_minyear;
 
             // Build the month list
-            m_minmonth = (Value.Year == m_minyear) ? Minimum.Month : 1;
+            m_minmonth = (Value.Year == Minimum.Year) ? Minimum.Month : 1;
             m_maxmonth = (Value.Year == m_maxyear) ? Maximum.Month : 12;
             Months = new ObservableCollection<string>(); for (i = m_minmonth; i <= m_maxmonth; i++) switch (i)
                 {
