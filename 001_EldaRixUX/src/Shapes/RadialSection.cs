@@ -58,9 +58,11 @@ namespace EldaRix.UX.Shapes
                 PolarPoint.NormalizeDegreeRange(Clockwise, ArcStart, ArcEnd, out startdegree, out enddegree);
 
                 // Equal start and end angles are treated as a full circle.
+                bool isfull = false;
                 if(startdegree == enddegree)
                 {
-                    enddegree = 360;
+                    enddegree = startdegree + 360;
+                    isfull = true;
                 }
 
                 PolarPoint innerstart = PolarPoint.FromDegrees(innerradiusx, innerradiusy, startdegree);
@@ -80,9 +82,18 @@ namespace EldaRix.UX.Shapes
                 pf.StartPoint = outerstart.ToCartesian(PivotPoint.X, PivotPoint.Y);
 
                 // Outer arc runs in the gauge direction, then the inner arc runs back the opposite
-                // way, so the figure closes as one band.
+                // way, so the figure closes as one band. A full circle goes round in two halves,
+                // since one arc cannot end where it starts.
+                if (isfull)
+                {
+                    pf.Segments.Add(new ArcSegment(PolarPoint.FromDegrees(outerradiusx, outerradiusy, startdegree + 180).ToCartesian(PivotPoint.X, PivotPoint.Y), new Size(outerradiusx, outerradiusy), 0.0, false, Clockwise ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, true));
+                }
                 pf.Segments.Add(new ArcSegment(outerend.ToCartesian(PivotPoint.X, PivotPoint.Y), new Size(outerradiusx, outerradiusy), 0.0, islargearc, Clockwise ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, true));
                 pf.Segments.Add(new LineSegment(innerend.ToCartesian(PivotPoint.X, PivotPoint.Y), true));
+                if (isfull)
+                {
+                    pf.Segments.Add(new ArcSegment(PolarPoint.FromDegrees(innerradiusx, innerradiusy, startdegree + 180).ToCartesian(PivotPoint.X, PivotPoint.Y), new Size(innerradiusx, innerradiusy), 0.0, false, Clockwise ? SweepDirection.Counterclockwise : SweepDirection.Clockwise, true));
+                }
                 pf.Segments.Add(new ArcSegment(innerstart.ToCartesian(PivotPoint.X, PivotPoint.Y), new Size(innerradiusx, innerradiusy), 0.0, islargearc, Clockwise ? SweepDirection.Counterclockwise : SweepDirection.Clockwise, true));
                 pf.Segments.Add(new LineSegment(outerstart.ToCartesian(PivotPoint.X, PivotPoint.Y), true));
 
