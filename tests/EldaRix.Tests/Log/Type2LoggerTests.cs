@@ -73,6 +73,30 @@ namespace EldaRix.Tests.Log
             }, lines.Skip(5).ToArray());
         }
 
+        /// <summary>
+        /// A replay set to a time between two frames of a span shows the frame at or before that
+        /// time, not no data.
+        /// </summary>
+        [Fact]
+        public void AReplayBetweenTwoFramesShowsTheEarlierFrame()
+        {
+            string folder = LoggerFiles.NewFolder();
+            string path = WriteImage(folder);
+            Ec3Document template = Ec3Document.FromEC2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "EC", "940BC05A.ec2"));
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(path, template, 4, 0, 10));
+            RecordedTimeline timeline = logger.WriteDataSet(template, RecordedTimebaseUnit.Milliseconds).AllTimelines.First.Value;
+
+            // The first span's frames are at 0, 100 and 200 ms.
+            Assert.Equal(100u, timeline.Spans[0].GetFrameForDataSpanTick(150).Time);
+            Assert.Equal(200u, timeline.Spans[0].GetFrameForDataSpanTick(250).Time);
+
+            VirtualECUPlayer player = new VirtualECUPlayer(timeline);
+            player.CurrentTime = 1150;
+            Assert.True(player.HasData);
+            Assert.Equal(1, player.CurrentFrameIndex);
+        }
+
         private static string describe(RecordedTimeline timeline)
         {
             return string.Join(" | ", timeline.Spans.Select(span => span.StartAction + "@" + span.StartTimeTickOffset + ": " +
