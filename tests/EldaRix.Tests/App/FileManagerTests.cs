@@ -73,5 +73,22 @@ namespace EldaRix.Tests.App
             Assert.Equal(ApplicationFolderPosition.User, position);
             Assert.Equal(template, localpath);
         }
+
+        /// <summary>
+        /// A folder whose name only begins with a default folder's name is not inside it, so a
+        /// template there has no path relative to the default folders.
+        /// </summary>
+        [Fact]
+        public void AFolderThatOnlySharesANamePrefixIsNotInside()
+        {
+            var host = new TestHost(m_root);
+            FileManager files = host.Files;
+
+            string template = Path.Combine(host.UserFolder + "2", "940BC05A.ec2");
+            Directory.CreateDirectory(Path.GetDirectoryName(template));
+            File.WriteAllText(template, "");
+            Assert.Null(files.GetRelativePathToDefaultLocalFolders(template, ApplicationFileType.AllTemplates));
+            Assert.Equal("940BC05A.ec2", files.GetRelativePathToDefaultLocalFolders(Path.Combine(host.UserFolder, "940BC05A.ec2"), ApplicationFileType.AllTemplates));
+        }
     }
 }
