@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -140,6 +141,42 @@ namespace EldaRix.Tests.Log
             string[] lines = File.ReadAllLines(path);
             Assert.Equal("Address,Engine Speed,Throttle Position (AVG),Engine Status", lines[2]);
             Assert.Equal("0x000000130206,,,", lines[4]);
+        }
+
+        /// <summary>
+        /// Offset times: seconds are written with a point whatever the culture, so they stay one
+        /// cell, and the hours of a time offset keep counting past midnight.
+        /// </summary>
+        [Fact]
+        public void OffsetTimesStayOneCellAndKeepCountingPastMidnight()
+        {
+            string folder = LoggerFiles.NewFolder();
+            DateTime start = new DateTime(2019, 12, 5, 23, 0, 0);
+            Type3LoggerFileHeader header = Type3LoggerFileHeader.FromBytes(
+                LoggerFiles.Write(folder, 0x13, 8, 0, start, 1, SpanIndexingTests.Channels, SpanIndexingTests.Even1), 0x13);
+            Ec3Document template = Ec3Document.FromEC2(datafile("EC", "940BC05A.ec2"));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("1.5,0x000000130206,,,", offsetrow(Type3LoggerDateTimeReportType.SecondOffset, header, template, folder, start.AddMilliseconds(1500)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal("25h : 30m : 00.000s,0x000000130206,,,", offsetrow(Type3LoggerDateTimeReportType.TimeOffset, header, template, folder, start.AddHours(2.5)));
+        }
+
+        private static string offsetrow(Type3LoggerDateTimeReportType type, Type3LoggerFileHeader header, Ec3Document template, string folder, DateTime time)
+        {
+            string path = Path.Combine(folder, "report.csv");
+            Type3CSVReportGenerator generator = new Type3CSVReportGenerator(new Type3LoggerReportSettings { DateTimeType = type }, null, path);
+            Assert.True(generator.BeginWrite(header, template));
+            generator.WriteRow(time, 0x130206);
+            generator.EndWriting();
+            return File.ReadAllLines(path)[4];
         }
 
         private static string columnline(UserProfile profile, Type3LoggerFileHeader header, Ec3Document template, string folder)
