@@ -96,5 +96,23 @@ namespace EldaRix.Tests.Log
             Assert.Equal(0x13u, task.Spans.First.Value.StartFile);
             Assert.Equal(1u, task.NumberOfFilesIndexed);
         }
+
+        /// <summary>
+        /// A folder with no logger files still completes, with no sessions, so the program is
+        /// told the scan has ended.
+        /// </summary>
+        [Fact]
+        public void AnEmptyFolderCompletesWithNoSpans()
+        {
+            string folder = LoggerFiles.NewFolder();
+            Type3DiskLoggerSpanLoaderTask task = new Type3DiskLoggerSpanLoaderTask(folder, false);
+            bool completed = false;
+            task.LoadComplete += () => completed = true;
+            RunToEnd(task);
+
+            Assert.True(completed);
+            Assert.Equal(Type3DiskLoggerSpanLoaderTask.Result.Success, task.CurrentResult);
+            Assert.Empty(task.Spans);
+        }
     }
 }
