@@ -126,7 +126,7 @@ namespace EldaRix.IO.Serial.TestEquipment
                 // The reply is a value and a unit separated by a comma; only the value is parsed,
                 // and any parse failure gives null.
                 StringUtility.SingleSplit(response, ",", out val, out engunit);
-                Double d = System.Convert.ToDouble(val);
+                Double d = System.Convert.ToDouble(val, System.Globalization.CultureInfo.InvariantCulture);
                 return d;
             }
             catch
@@ -148,7 +148,7 @@ namespace EldaRix.IO.Serial.TestEquipment
                 response = response.ToUpper();
                 response = response.Replace("CEL", "");
                 response = response.Replace("FAR", "");
-                Double d = System.Convert.ToDouble(response);
+                Double d = System.Convert.ToDouble(response, System.Globalization.CultureInfo.InvariantCulture);
                 return d;
             }
             catch
