@@ -30,5 +30,16 @@ namespace EldaRix.Tests.IO
             engine.SearchOnce();
             Assert.Equal(1, changes);
         }
+        [Fact]
+        public void APortAddedTwiceIsSearchedOnce()
+        {
+            DeviceSearchEngine engine = new DeviceSearchEngine();
+            SerialECUDevice dev = engine.AddSerialECUSearch("COM97", false, false);
+
+            // The port is already searched: the same entry comes back, or null when a duplicate
+            // is to fail, and no second entry is added to probe the port again.
+            Assert.Same(dev, engine.AddSerialECUSearch(97, false, false));
+            Assert.Null(engine.AddSerialECUSearch("com97", false, true));
+        }
     }
 }
