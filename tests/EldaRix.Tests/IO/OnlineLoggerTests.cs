@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 using EldaRix.Devices.Stub;
 using EldaRix.EC3;
@@ -173,6 +174,26 @@ namespace EldaRix.Tests.IO
             Assert.StartsWith("0x00000003,8,0,2019-12-05_11:00:00.000,", lines[4]);
             // The 17 header bytes follow: the marker first.
             Assert.Contains(",0xDA,0x53,", lines[4]);
+        }
+
+        [Fact]
+        public void AJobThatEndedBeforeItWasStoppedLeavesTheECUFreeForTheNext()
+        {
+            LoggingECUStandIn ecu = NewECU(WriteDisk());
+            VirtualECUDevice vecu = Connect(ecu, new Ec3Document());
+            ECUSystem sys = vecu.ECU;
+            ManualResetEvent done = new ManualResetEvent(false);
+            sys.TransactionComplete += delegate (ECUSystem s, TransactionType t) { done.Set(); };
+
+            // The code erase runs on its own thread; the stop (a late cancel) comes after its end.
+            Assert.Equal(SystemResult.Success, sys.EraseCode(TransactionRunMode.NewThreadAndReturn));
+            Assert.True(done.WaitOne(30000));
+            Assert.True(sys.CurrentTransaction.Join(10000));
+            Assert.Equal(SystemResult.Success, sys.StopCurrentTransaction(false));
+            Assert.Null(sys.CurrentTransaction);
+
+            // The next job runs instead of being refused as busy.
+            Assert.Equal(SystemResult.Success, sys.EraseCode(TransactionRunMode.ThisThread));
         }
     }
 }
