@@ -1,4 +1,7 @@
+using System.Text;
+
 using EldaRix.IO.ModBus;
+using EldaRix.IO.Serial.ObmenixRs422;
 using Xunit;
 
 namespace EldaRix.Tests.IO
@@ -34,6 +37,14 @@ namespace EldaRix.Tests.IO
             byte[] exception = new byte[] { 0x00, 0x83, 0x02, 0x91, 0x31 };
             ushort word;
             Assert.Equal(ModBusRTUUtil.Result.DeviceException, ModBusRTUUtil.GetRegisterU16(exception, exception.Length, out word));
+        }
+        [Fact]
+        public void AceLinkSimulatorFramesCarryTheCCITTCRC()
+        {
+            // The simulator's frame CRC is CRC-16/KERMIT (CCITT, reflected, start 0): the check
+            // value of "123456789" is 0x2189.
+            byte[] data = Encoding.ASCII.GetBytes("123456789");
+            Assert.Equal(0x2189, DalreTorSimulator.GetMessageCrc(data, (ushort)data.Length));
         }
     }
 }
