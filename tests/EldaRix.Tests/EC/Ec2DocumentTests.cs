@@ -94,6 +94,22 @@ namespace EldaRix.Tests.EC
         }
 
         [Fact]
+        public void DatasumPropertiesAreKeptWhenTheTemplateIsSaved()
+        {
+            string text = File.ReadAllText(SamplePath).Replace("[end PROPERTIES]",
+                "Datasum Method = Sum16\nDatasum Region Size = 800\nDatasum Store Segment = 2\nDatasum Store Address = FFE\n[end PROPERTIES]");
+            string path = TempFile("datasum.ec2");
+            Assert.True(ReadText(text).Write(path));
+
+            EC2Document second = new EC2Document();
+            Assert.True(second.Read(path, true));
+            Assert.Equal("SUM16", second.DataChecksumMethod);
+            Assert.Equal(0x800u, second.DataChecksumRegionSize);
+            Assert.Equal((ushort)2, second.DataChecksumStoreSegment);
+            Assert.Equal((ushort)0xFFE, second.DataChecksumStoreAddress);
+        }
+
+        [Fact]
         public void MissingPropertiesIsTheStructuralErrorTheReaderDefines()
         {
             string text = File.ReadAllText(SamplePath);
