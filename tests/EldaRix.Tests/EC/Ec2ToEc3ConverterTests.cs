@@ -1,5 +1,6 @@
 // Converter tests on the sample template described in Ec2DocumentTests.cs (Data/EC/940BC05A.ec2).
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using EldaRix.DeviceDescription.EC2;
@@ -177,6 +178,32 @@ namespace EldaRix.Tests.EC
             Assert.Equal(0xF00, read.Properties.CommentField.Data.Address);
             Assert.Equal(new[] { "CLT", "RUNTIME" },
                 read.UserInterface.UserItemTree.GetFolder("Engine|Sensors", '|', false).Nodes.Select(e => e.TargetUserItem.Key).ToArray());
+        }
+
+        [Fact]
+        public void Ec3DisplayRangeReadsTheSameUnderAnotherCulture()
+        {
+            EC2Document ec2 = Ec2DocumentTests.ReadText(File.ReadAllText(Ec2DocumentTests.SamplePath)
+                .Replace("Display Maximum = 25\n", "Display Maximum = 25.5\n"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+                Ec3Document doc = new Ec2ToEc3Converter().Convert(ec2, DocumentErrorLevel.RelationalError);
+                string path = TempFile("940BC05A.ec3");
+                Assert.True(Ec3Document.Write(path, doc));
+
+                // The same file opened where the decimal separator is a comma.
+                CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+                Ec3Document read = Ec3Document.Read(path);
+                Ec3AxisRange range = read.UserInterface.GetUserItem("FUEL").OutputAxis.DefaultRange;
+                Assert.Equal(0.0, range.LowerBound.DoubleConstant);
+                Assert.Equal(25.5, range.UpperBound.DoubleConstant);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
