@@ -55,5 +55,24 @@ namespace EldaRix.Tests.Core
             Assert.Equal(new[] { "RPM", "LIMIT" },
                 vm.UserInterface.Tree.Children.Single().Children.Cast<Ec3UserItemTreeNodeViewModel>().Select(i => i.UserItem.Key).ToArray());
         }
+
+        [Fact]
+        public void ReInitializedPropertyLeavesTheTreeUnmodified()
+        {
+            ItemViewModel root = new ItemViewModel();
+            ItemViewModel item = root.AddChild("Idle speed");
+
+            // Naming the child edits its title and marks the tree; a new baseline clears the marks.
+            Assert.True(root.IsAnyDescendantPropertyModified);
+            item.Title.ReInitialize("Idle speed");
+            Assert.False(item.IsAnyDescendantPropertyModified);
+            Assert.False(root.IsAnyDescendantPropertyModified);
+
+            // A new baseline on an unedited property leaves the tree unmarked.
+            item.Title.ReInitialize("Hot idle speed");
+            Assert.False(item.Title.IsModified);
+            Assert.False(item.IsAnyDescendantPropertyModified);
+            Assert.False(root.IsAnyDescendantPropertyModified);
+        }
     }
 }
