@@ -22,6 +22,31 @@ namespace EldaRix.Tests.Core
             Assert.Equal(3.0, Convert.ToDouble(Expression.TryParseInfix("8 - 3 - 2").Evaluate()));
         }
 
+        /// <summary>
+        /// A minus after a closing bracket subtracts, an "@" reference finds its variable, and a
+        /// real literal reads the same under a culture with a decimal comma.
+        /// </summary>
+        [Fact]
+        public void BracketMinusPrefixedVariableAndRealLiteralEvaluate()
+        {
+            Assert.Equal(4.0, Convert.ToDouble(Expression.TryParseInfix("(8 - 3) -1").Evaluate()));
+
+            Expression e = Expression.TryParseInfix("@gain[] * 2");
+            Assert.True(e.SetVariableValue<double>("gain", 3.0));
+            Assert.Equal(6.0, Convert.ToDouble(e.Evaluate()));
+
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(5.0, Convert.ToDouble(Expression.TryParseInfix("2.5 * 2").Evaluate()));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void SyntaxErrorIsReportedWithItsPosition()
         {
