@@ -52,6 +52,32 @@ namespace EldaRix.Tests.Pack
         }
 
         /// <summary>
+        /// Saving leaves the open package's files readable, so saving it again gives a .zraw that
+        /// opens with the same bytes.
+        /// </summary>
+        [Fact]
+        public void ZrawSavedTwiceOpensWithTheSameBytes()
+        {
+            byte[] raw = new byte[4096];
+            new Random(5).NextBytes(raw);
+            File.WriteAllBytes(Path.Combine(m_folder, "00000020.raw"), raw);
+
+            ZRAWFile zraw = new ZRAWFile();
+            Assert.True(zraw.New());
+            Assert.True(zraw.ImportFile(Path.Combine(m_folder, "00000020.raw")));
+            string path = Path.Combine(m_folder, "twice.zraw");
+            Assert.True(PackedFile.SaveAll(zraw, path, "SDLogUtility", "R07"));
+            Assert.Equal(raw, File.ReadAllBytes(Path.Combine(zraw.WorkingFolder, "00000020.raw")));
+            Assert.True(PackedFile.SaveAll(zraw, path, "SDLogUtility", "R07"));
+            zraw.Close();
+
+            ZRAWFile opened = PackedFile.Open<ZRAWFile>(path, true);
+            Assert.NotNull(opened);
+            Assert.Equal(raw, File.ReadAllBytes(Path.Combine(opened.WorkingFolder, "00000020.raw")));
+            opened.Close();
+        }
+
+        /// <summary>
         /// A BOX package opens as a BoxFile, with its code extracted where CodeExtractedPath says.
         /// </summary>
         [Fact]
