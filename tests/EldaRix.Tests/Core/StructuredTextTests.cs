@@ -47,5 +47,27 @@ namespace EldaRix.Tests.Core
                 "[PROPERTIES]", "Chip Start = 0", "Chip Length = 8000", "[end PROPERTIES]",
                 "[COLLECTIONS]", "[COLL_A]", "RPM, TPS, ECT", "[COLL_B]", "MAP", "[end COLLECTIONS]" }, lines);
         }
+
+        /// <summary>
+        /// Block labels and comments with spaces around them are still read as labels and
+        /// comments.
+        /// </summary>
+        [Fact]
+        public void IndentedLabelsAndCommentsAreRecognised()
+        {
+            string input =
+                "  [PROPERTIES] \n" +
+                "  # chip layout\n" +
+                "  Chip Length = 8000\n" +
+                " [end PROPERTIES]\n";
+            StructuredTextDocument doc = new StructuredTextDocument();
+            doc.SetDocumentType(StructuredTextType.RentevanInformation);
+            doc.AddClosedBlockLabels("PROPERTIES", "end PROPERTIES");
+            Assert.True(doc.Read(new MemoryStream(Encoding.ASCII.GetBytes(input)), true));
+
+            StructuredTextBlock properties = doc.GetRoot().GetFirstClosedBlockWithLabel("PROPERTIES");
+            Assert.NotNull(properties);
+            Assert.Equal(0x8000u, properties.GetFirstAttributeWithLabel("CHIP LENGTH").Get32bitHexValue());
+        }
     }
 }
