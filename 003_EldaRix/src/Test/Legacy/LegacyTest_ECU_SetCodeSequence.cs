@@ -32,9 +32,8 @@ namespace EldaRix.Test.Legacy
         {
             get
             {
-                // Four, though four values are read below, so a line with no extra parameter can
-                // pass the count check.
-                return 4;
+                // The device key plus the four values read below.
+                return 5;
             }
         }
         /// <summary>
