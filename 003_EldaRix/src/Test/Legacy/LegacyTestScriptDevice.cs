@@ -442,9 +442,8 @@ namespace EldaRix.Test.Legacy
         [XmlIgnore]
         public override int MinimumParameters
         {
-            // Only one parameter is counted as required even though two are read; the minimum is
-            // what the base checks, not the number of fields filled.
-            get { return 1; }
+            // The item key and the colour read below.
+            get { return 2; }
         }
 
         [XmlAttribute(AttributeName = "itemkey")]
@@ -459,7 +458,7 @@ namespace EldaRix.Test.Legacy
 
             DisplayItemKey = readstring();
             // The colour is read after the item key, so a script line gives the key first and then
-            // the colour. MinimumParameters is 1 here, so only the key is counted as required.
+            // the colour.
             Colour = readlegacyledcolour();
 
             return true;
