@@ -263,5 +263,42 @@ namespace EldaRix.Tests.Script
             File.Delete(Path.Combine(folder, "lib.xml"));
             Assert.Null(TestScript.Load(path));
         }
+
+        [Fact]
+        public void AWhileLoopStopsAtItsTimeout()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(@"<?xml version=""1.0""?>
+<testScript key=""RIG9"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""A"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <while value=""true"" timeout=""0.2"">
+      <Do>
+        <actions>
+          <nop />
+        </actions>
+      </Do>
+    </while>
+    <selectTest key=""A"" />
+    <setVar key=""v"" value=""1"" />
+    <setResultFromVar key=""v"" input=""Decimal"" />
+    <testValue value=""1"" />
+  </actions>
+</testScript>", out path);
+
+            HostProcedure procedure = new HostProcedure(path, folder);
+            System.Threading.Thread run = new System.Threading.Thread(() => procedure.Run());
+            run.IsBackground = true;
+            run.Start();
+
+            Assert.True(run.Join(20000), "the while loop ran past its timeout");
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("A").Status);
+        }
     }
 }
