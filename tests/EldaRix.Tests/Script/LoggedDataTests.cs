@@ -99,5 +99,45 @@ namespace EldaRix.Tests.Script
             Assert.Equal(TestFunctionStatus.Aborted, procedure.Status);
             Assert.Equal(TestFunctionStatus.Pending, procedure.GetTest("FIRST").Status);
         }
+
+        [Fact]
+        public void ASessionWithNoRowsHasAZeroDuration()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(@"<?xml version=""1.0""?>
+<testScript key=""RIG10"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""DURATION"" />
+        <item key=""ROWS"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <openLoggedDataSet loggertype=""Type3"" timebase=""SessionTime"">
+      <CSVFiles>
+        <File>$CSV$</File>
+      </CSVFiles>
+    </openLoggedDataSet>
+    <selectLoggedDataSessionOffset offset=""0"" />
+    <selectTest key=""DURATION"" />
+    <getLoggerTimelineDurationSeconds />
+    <testRange min=""0"" max=""0"" />
+    <selectTest key=""ROWS"" />
+    <getLoggerTimelineDataRowCount />
+    <testDecimalValue value=""0"" />
+  </actions>
+</testScript>", out path);
+            string csv = Path.Combine(folder, "empty.csv");
+            File.WriteAllText(csv, "Time (s),Address\r\n");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("$CSV$", csv));
+
+            HostProcedure procedure = new HostProcedure(path, folder);
+            procedure.Run();
+
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("DURATION").Status);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("ROWS").Status);
+        }
     }
 }
