@@ -73,5 +73,35 @@ namespace EldaRix.Tests.Legacy
             var february = search(new DateTime(2024, 2, 1), new DateTime(2024, 12, 31), true, true, true);
             Assert.Equal(TestFunctionStatus.Fail, Assert.Single(february).OverallResult);
         }
+
+        [Fact]
+        public void SearchReadsEveryRecordUnderAFolderWithBracesInItsName()
+        {
+            string braced = Path.Combine(m_base, "{Line 2}");
+            Directory.CreateDirectory(Path.Combine(braced, "PumpTest"));
+            foreach (string name in new[] { "PumpTest_20240110_101500.xml", "PumpTest_20240220_101500.xml" })
+            {
+                string target = Path.Combine(braced, "PumpTest", name);
+                File.Copy(Path.Combine(m_base, "PumpTest", name), target);
+                File.SetLastWriteTime(target, File.GetLastWriteTime(Path.Combine(m_base, "PumpTest", name)));
+            }
+
+            var query = new TestDatabaseQuery
+            {
+                SelectedTests = new[] { new TestScriptDatabaseItem { Key = "PumpTest", Title = "Pump", Type = TestScriptItemType.ModernScripted } },
+                StartDate = new DateTime(2024, 1, 1),
+                EndDate = new DateTime(2024, 12, 31),
+                IncludePasses = true,
+                IncludeFails = true
+            };
+            var db = new TestRecordDatabase(query);
+            db.AddLocalModernPaths(new[] { braced });
+            var done = new ManualResetEvent(false);
+            db.SearchComplete += () => done.Set();
+            db.Start();
+            Assert.True(done.WaitOne(20000));
+
+            Assert.Equal(2, db.Records.Count);
+        }
     }
 }
