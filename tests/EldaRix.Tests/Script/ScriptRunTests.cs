@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using EldaRix.Test;
 using EldaRix.Test.Script;
@@ -299,6 +300,21 @@ namespace EldaRix.Tests.Script
 
             Assert.True(run.Join(20000), "the while loop ran past its timeout");
             Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("A").Status);
+        }
+
+        [Fact]
+        public void ARerunThatKeepsInitializationDropsOnlyTheLaterEquipment()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(RigScript, out path);
+            HostProcedure procedure = new HostProcedure(path, folder);
+            procedure.Equipment.AddLast(new EldaRix.Test.Equipment.TestEquipment("PSU1", true));
+            procedure.Equipment.AddLast(new EldaRix.Test.Equipment.TestEquipment("DMM1", false));
+            procedure.Equipment.AddLast(new EldaRix.Test.Equipment.TestEquipment("SCOPE1", false));
+
+            procedure.Clear(false, false);
+
+            Assert.Equal(new[] { "PSU1" }, procedure.Equipment.Select(e => e.Key).ToArray());
         }
     }
 }
