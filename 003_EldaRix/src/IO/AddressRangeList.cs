@@ -578,7 +578,7 @@ namespace EldaRix.IO
                         // The cell index is startcell plus the chunk's byte offset in the load
                         // range divided by the cell size. With 2 bytes per cell, startcell 10 and
                         // an offset of 6, the chunk starts at cell 13.
-                        uint cellstart = (uint)(startcell + (((uint)el_chunkstartaddr) / el));
+                        uint cellstart = startcell + (((uint)el_chunkstartaddr) / el);
                         bool didallcopies;
                         // SetCellData takes a flag that is the inverse of littleendiansource, so a
                         // little-endian source passes false. Its didallcopies result is not
@@ -674,7 +674,7 @@ namespace EldaRix.IO
                     {
                         chunksize = ((((uint)chunkendaddr - (uint)chunkstartaddr) + 1));
                         cellnum = chunksize / el;
-                        uint cellstart = (uint)(startcell + (((uint)el_chunkstartaddr) / el));
+                        uint cellstart = startcell + (((uint)el_chunkstartaddr) / el);
                         // GetCellData takes the destination byte offset before the blob cell,
                         // which is the reverse of the argument order passed to SetCellData in
                         // LoadToBlob.

@@ -364,7 +364,7 @@ namespace EldaRix.IO
 		}
 		protected void logdeviceresult(DeviceResult res)
 		{
-			CoreEvents.Log.Add((res == DeviceResult.Success) ? CoreEvents.CommonEventType.DeviceCommsNote : CoreEvents.CommonEventType.DeviceCommsError,string.Format("Exit with result {0}",((DeviceResult)res).ToString()),1);
+			CoreEvents.Log.Add((res == DeviceResult.Success) ? CoreEvents.CommonEventType.DeviceCommsNote : CoreEvents.CommonEventType.DeviceCommsError,string.Format("Exit with result {0}",res.ToString()),1);
 		}
 		/// <summary>
 		/// Expects at least eight bytes. Eight ASCII digits are taken as text; otherwise the bytes

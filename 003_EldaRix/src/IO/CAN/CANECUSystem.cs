@@ -287,7 +287,7 @@ namespace EldaRix.IO.CAN
 
 					// The timeout grows with the chunk size. For example, a factor of 2 and a
 					// 256-byte chunk give 512.
-					devres = dev.UploadDataBuffer(classtype, segment, readbytes, address, (uint)(UploadBlockByteTimeOut * readbytes));
+					devres = dev.UploadDataBuffer(classtype, segment, readbytes, address, UploadBlockByteTimeOut * readbytes);
 					if (devres != DeviceResult.Success)
 					{
 						failures++;

@@ -1078,9 +1078,9 @@ namespace EldaRix.IO.CAN
 
             outbuf[0] = 3;
             outbuf[1] = 2;
-            outbuf[2] = (byte)cpumask;
-            outbuf[3] = (byte)segment;
-            outbuf[4] = (byte)nbytes;
+            outbuf[2] = cpumask;
+            outbuf[3] = segment;
+            outbuf[4] = nbytes;
             // The address is sent big-endian.
             outbuf[5] = (byte)((address & 0xff00) >> 8);
             outbuf[6] = (byte)(address & 0x00ff);
@@ -2174,14 +2174,14 @@ namespace EldaRix.IO.CAN
                 return DeviceResult.Tertiary;
             }
 
-            type = (byte)inbuf[3];
+            type = inbuf[3];
             // Big-endian 32-bit value. A top byte of 0x80 or more makes the int sum negative, and
             // the unchecked cast to UInt32 restores the original bits.
             capacity = (UInt32)((inbuf[4] << 24) + (inbuf[5] << 16) + (inbuf[6] << 8) + inbuf[7]);
-            channels = (byte)inbuf[8];
-            conditions = (byte)inbuf[9];
-            parameter1 = (byte)inbuf[10];
-            parameter2 = (byte)inbuf[11];
+            channels = inbuf[8];
+            conditions = inbuf[9];
+            parameter1 = inbuf[10];
+            parameter2 = inbuf[11];
             // The header size is big-endian in bytes 12 and 13.
             headersize = (UInt16)((inbuf[12] << 8) + inbuf[13]);
 
@@ -2230,7 +2230,7 @@ namespace EldaRix.IO.CAN
                 return DeviceResult.Tertiary;
             }
 
-            status = (byte)inbuf[3];
+            status = inbuf[3];
             // The byte count and the address are both big-endian 32-bit values.
             bytesused = (UInt32)((inbuf[4] << 24) + (inbuf[5] << 16) + (inbuf[6] << 8) + inbuf[7]);
             currentaddress = (UInt32)((inbuf[8] << 24) + (inbuf[9] << 16) + (inbuf[10] << 8) + inbuf[11]);

@@ -506,8 +506,8 @@ namespace EldaRix.IO.Serial
             {
                 // A non-zero segment is placed in the upper 16 bits of a 32-bit address. Example:
                 // segment 0x0002 with start address 0x1000 gives 0x00021000.
-                uint start = (uint)(((uint)segment << 16) + block.GetStartAddress());
-                uint end = (uint)(((uint)segment << 16) + block.GetEndAddress());
+                uint start = ((uint)segment << 16) + block.GetStartAddress();
+                uint end = ((uint)segment << 16) + block.GetEndAddress();
                 devresult = dev.SendLongUploadRequest(start, end, UsePINCode ? PINCode : (ushort)0xFFFF);
             }
 

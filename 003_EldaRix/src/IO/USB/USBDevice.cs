@@ -533,25 +533,25 @@ namespace EldaRix.IO.USB
 			// SupportedClasses, which AssignUSBDeviceFunction reads. The first byte becomes the
 			// most significant byte of cls0to63.
 			for (int index = 0; index < 8; index++){
-				SupportedClasses[ index ] = (byte)inblock[ 1 + index ];
+				SupportedClasses[ index ] = inblock[ 1 + index ];
 				cls0to63 = cls0to63 << 8;
 				cls0to63 += (ulong)inblock[ 1 + index ];
 				}
 			cls64to127 = 0;
 			for (int index = 8; index < 16; index++){
-				SupportedClasses[ index ] = (byte)inblock[ 1 + index ];
+				SupportedClasses[ index ] = inblock[ 1 + index ];
 				cls64to127 = cls64to127 << 8;
 				cls64to127 += (ulong)inblock[ 1 + index ];
 				}
 			cls128to191 = 0;
 			for (int index = 16; index < 24; index++){
-				SupportedClasses[ index ] = (byte)inblock[ 1 + index ];
+				SupportedClasses[ index ] = inblock[ 1 + index ];
 				cls128to191 = cls128to191 << 8;
 				cls128to191 += (ulong)inblock[ 1 + index ];
 				}
 			cls192to255 = 0;
 			for (int index = 24; index < 32; index++){
-				SupportedClasses[ index ] = (byte)inblock[ 1 + index ];
+				SupportedClasses[ index ] = inblock[ 1 + index ];
 				cls192to255 = cls192to255 << 8;
 				cls192to255 += (ulong)inblock[ 1 + index ];
 				}
@@ -648,7 +648,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success){
-			nports = (byte)inblock[ 1 ];
+			nports = inblock[ 1 ];
 			CoreEvents.Log.Add( CoreEvents.CommonEventType.DeviceCommsNote, String.Format( "# of ports = {0}", nports ) );
 			}
 		logdeviceresult( result );
@@ -864,7 +864,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, (uint)(bytestoread + 1), out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success){
-			bytesread = (byte)inblock[ 1 ];
+			bytesread = inblock[ 1 ];
 			// bytesread comes from the device and is not checked against bytestoread or against
 			// the caller's array length minus offset.
 			for (index = 0; index < bytesread; index++)
@@ -1128,7 +1128,7 @@ namespace EldaRix.IO.USB
 		if (result == DeviceResult.Success){
 			canresult = (USBCANResult)inblock[ 1 ];
 			LastUSBCANResult = canresult;
-			bytesread = (byte)inblock[ 2 ];
+			bytesread = inblock[ 2 ];
 			for (index = 0; (index < bytesread) && (index < data.Length); index++)
 				data[ index ] = inblock[ 3 + index ];
 			}
@@ -1148,7 +1148,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success){
-			lasterror = (byte)inblock[ 1 ];
+			lasterror = inblock[ 1 ];
 			CoreEvents.Log.Add( CoreEvents.CommonEventType.DeviceCommsNote, String.Format( "last CAN error = {0}", lasterror ) );
 			}
 		logdeviceresult( result );
@@ -1262,12 +1262,12 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 11, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success){
-			type = (byte)(inblock[ 1 ]);
+			type = inblock[ 1 ];
 			capacity = ((uint)inblock[ 2 ] << 24) + ((uint)inblock[ 3 ] << 16) + ((uint)inblock[ 4 ] << 8) + inblock[ 5 ];
-			channels = (byte)(inblock[ 6 ]);
-			conditions = (byte)inblock[ 7 ];
-			parameter1 = (byte)inblock[ 8 ];
-			parameter2 = (byte)inblock[ 9 ];
+			channels = inblock[ 6 ];
+			conditions = inblock[ 7 ];
+			parameter1 = inblock[ 8 ];
+			parameter2 = inblock[ 9 ];
 			headersize = (ushort)((inblock[ 10 ] << 8) + inblock[ 11 ]);
 			}
 		logdeviceresult( result );
@@ -1287,7 +1287,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 5, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success){
-			status = (byte)(inblock[ 1 ]);
+			status = inblock[ 1 ];
 			bytesused = ((uint)inblock[ 2 ] << 24) + ((uint)inblock[ 3 ] << 16) + ((uint)inblock[ 4 ] << 8) + inblock[ 5 ];
 			}
 		logdeviceresult( result );
@@ -1389,7 +1389,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success)
-			status = (byte)inblock[ 1 ];
+			status = inblock[ 1 ];
 		logdeviceresult( result );
 		return result;
 		}
@@ -1541,7 +1541,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success)
-			status = (byte)inblock[ 1 ];
+			status = inblock[ 1 ];
 		logdeviceresult( result );
 		return result;
 		}
@@ -1600,7 +1600,7 @@ namespace EldaRix.IO.USB
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 1, out inbytes );
         Interlock.ReleaseMutex();
 		if (result == DeviceResult.Success)
-			status = (byte)inblock[ 1 ];
+			status = inblock[ 1 ];
 		logdeviceresult( result );
 		return result;
 		}
@@ -1677,7 +1677,7 @@ namespace EldaRix.IO.USB
 		int index;
 		int len = 0;
 		if (result == DeviceResult.Success){
-			len = (byte)inblock[ 1 ];
+			len = inblock[ 1 ];
 			for (index = 0; index < len; index++)
 				code += (char)inblock[ 2 + index ];
 			}

@@ -296,7 +296,7 @@ namespace EldaRix.IO.Serial.TestEquipment
                 Message[0] = b;
                 // Only the lowest bit of the channel is kept, so channels are 0 or 1.
                 Message[1] = (Byte)(ch & 0x01);
-                Message[2] = (Byte)obj;
+                Message[2] = obj;
                 Array.Copy(data, 0, Message, 3, data.Length);
 
                 UInt16 sum = 0;
@@ -327,7 +327,7 @@ namespace EldaRix.IO.Serial.TestEquipment
                 b |= 0x40; // Query command
                 Message[0] = b;
                 Message[1] = (Byte)(ch & 0x01);
-                Message[2] = (Byte)obj;
+                Message[2] = obj;
 
                 UInt16 sum = 0;
                 for (int i = 0; i < 3; i++)
