@@ -573,7 +573,7 @@ namespace EldaRix
                 {
                     for (j = 0; j < this.NumberRows; j++)
                     {
-                        if (other.Values[i, j] != (double)this.Values[i, j])
+                        if (other.Values[i, j] != this.Values[i, j])
                         {
                             return false;
                         }
@@ -829,7 +829,7 @@ namespace EldaRix
                 {
                     for (j = 0; j < this.NumberRows; j++)
                     {
-                        if (other.Values[i, j] != (bool)this.Values[i, j])
+                        if (other.Values[i, j] != this.Values[i, j])
                         {
                             return false;
                         }

@@ -67,7 +67,7 @@ namespace EldaRix
             {
                 // Any failure gives 0: bad format, overflow, or a negative number. Callers cannot
                 // tell a real "0" from bad input.
-                return (UInt32)Convert.ToUInt32(str);
+                return Convert.ToUInt32(str);
             }
             catch
             {
@@ -86,7 +86,7 @@ namespace EldaRix
             try
             {
                 // Overflow and bad format both return 0, the same as a genuine "0".
-                return (Int32)Convert.ToInt32(str);
+                return Convert.ToInt32(str);
             }
             catch
             {
@@ -106,7 +106,7 @@ namespace EldaRix
             {
                 // Convert.ToInt32 returns 0 for a null string, so null input gives 0 here, not
                 // null.
-                return (Int32)Convert.ToInt32(str);
+                return Convert.ToInt32(str);
             }
             catch
             {
@@ -124,7 +124,7 @@ namespace EldaRix
         {
             try
             {
-                return (double)Convert.ToDouble(str);
+                return Convert.ToDouble(str);
             }
             catch
             {
@@ -142,7 +142,7 @@ namespace EldaRix
         {
             try
             {
-                return (double)Convert.ToDouble(str);
+                return Convert.ToDouble(str);
             }
             catch
             {
@@ -169,7 +169,7 @@ namespace EldaRix
                     str = str.Substring(2);
                 }
 
-                return (UInt32)Convert.ToUInt32(str, 16);
+                return Convert.ToUInt32(str, 16);
             }
             catch
             {

@@ -101,7 +101,7 @@ namespace EldaRix.Data
 
             // Example: BaseSegment 0x0008 and BaseOffset 0x1000 give start address 0x81000, so
             // address 0x81010 maps to offset 0x10.
-            uint startaddress = (uint)((uint)BaseSegment * 0x10000 + BaseOffset);
+            uint startaddress = (uint)BaseSegment * 0x10000 + BaseOffset;
 
 
             // Addresses below the base fail; no upper bound is checked here, so callers must check
@@ -117,7 +117,7 @@ namespace EldaRix.Data
         {
             startoffset = endoffset = 0;
 
-            uint baseaddress = (uint)((uint)BaseSegment * 0x10000 + BaseOffset);
+            uint baseaddress = (uint)BaseSegment * 0x10000 + BaseOffset;
 
 
             // Both ends must lie at or above the base and in order; the offset check below keeps
@@ -141,7 +141,7 @@ namespace EldaRix.Data
             // End is inclusive. Example: start 0x100 and size 0x20 give end 0x11F. A size so large
             // that the sum wraps gives an end below the start, which the next check rejects.
             uint endaddress = startaddress + size - 1;
-            uint baseaddress = (uint)((uint)BaseSegment * 0x10000 + BaseOffset);
+            uint baseaddress = (uint)BaseSegment * 0x10000 + BaseOffset;
 
 
             if (endaddress < startaddress || startaddress < baseaddress || endaddress < baseaddress) return (false);

@@ -235,7 +235,7 @@ namespace EldaRix.Logging.Onboard
             {
                 return false;
             }
-            CapacityInKb = (uint)(RawDataFile.Length / 1024);
+            CapacityInKb = RawDataFile.Length / 1024;
             MaximumChannels = channels;
             MaximumConditions = conditions;
             return true;

@@ -638,7 +638,7 @@ namespace EldaRix.Logging.Onboard
       bool result;
       // In a raw image, sector n starts at n * 65536. This matches the address used in
       // ReadDataFromAllSectorData.
-      int rawdataoffset = (int)(Type2DataLogger.SectorSize * this.SectorAddress);
+      int rawdataoffset = Type2DataLogger.SectorSize * this.SectorAddress;
 
       result = this.ReadData(this.Parent, this.Parent.RawDataFile.Data,
         (uint)(rawdataoffset + Type2DataLogger.DataStreamOffset), 
@@ -673,7 +673,7 @@ namespace EldaRix.Logging.Onboard
       this.Clear();
       this.SectorAddress = sectoraddress;
 
-      int rawdataoffset = (int)(Type2DataLogger.SectorSize * this.SectorAddress);
+      int rawdataoffset = Type2DataLogger.SectorSize * this.SectorAddress;
       result &= this.ReadHeader(this.Parent.RawDataFile.Data, rawdataoffset);
       result &= this.ReadChannelSetups(this.Parent.MaximumChannels, this.Parent.RawDataFile.Data, rawdataoffset + Type2DataLogger.ChannelTableOffset);
       result &= this.ReadConditionSetups(this.Parent.MaximumConditions, this.Parent.RawDataFile.Data, rawdataoffset + Type2DataLogger.ConditionTableOffset);
