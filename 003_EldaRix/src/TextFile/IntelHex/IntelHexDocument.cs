@@ -203,7 +203,7 @@ namespace EldaRix.TextFile.IntelHex
                         break;
                     case IntelHexLineType.Segment16Bit:
                         // set the base segment as defined
-                        segmentbase = (byte)(data[1]);
+                        segmentbase = data[1];
                         segmentbase |= (ushort)(data[0] << 8);
 
                         // force this into its own block if we do not allow merging
@@ -1113,7 +1113,7 @@ namespace EldaRix.TextFile.IntelHex
             returnvalue += tmp;
 
             // data address
-            tmp = String.Format("{0:X04}", (ushort)(address));
+            tmp = String.Format("{0:X04}", address);
             returnvalue += tmp;
 
             // fixed for a data line
@@ -1138,7 +1138,7 @@ namespace EldaRix.TextFile.IntelHex
             // check sum
             checksum = (byte)(~checksum);
             checksum += (byte)(1);
-            tmp = String.Format("{0:X02}", (byte)(checksum));
+            tmp = String.Format("{0:X02}", checksum);
             returnvalue += tmp;
 
             // line end with CR LF
@@ -1201,7 +1201,7 @@ namespace EldaRix.TextFile.IntelHex
 
             // form the line
             returnvalue = ":02000004";                          // everything before the segment value (record type and length)
-            returnvalue += String.Format("{0:X04}", (ushort)(segment));  // segment is the last part of the sum as it will be in the range of the hex text numbers
+            returnvalue += String.Format("{0:X04}", segment);  // segment is the last part of the sum as it will be in the range of the hex text numbers
             returnvalue += String.Format("{0:X02}", checksum);  // add on the checksum
 
             // close the line
@@ -1458,7 +1458,7 @@ namespace EldaRix.TextFile.IntelHex
             }
 
             // check block containing end address
-            uint endaddress = (uint)(address + size - 1);
+            uint endaddress = address + size - 1;
             // The whole range has to lie in the one block that holds the start address. A range
             // that spans two adjacent blocks which were never merged returns null.
             if (endaddress > startblock.AbsoluteEndAddress)
@@ -1468,7 +1468,7 @@ namespace EldaRix.TextFile.IntelHex
 
             // copy data from the data block to the page
             returnvalue = new byte[size];
-            if (startblock.CopyData(returnvalue, size, (uint)(address - startblock.AbsoluteAddress), 0) == false)
+            if (startblock.CopyData(returnvalue, size, address - startblock.AbsoluteAddress, 0) == false)
             {
                 return null;
             }

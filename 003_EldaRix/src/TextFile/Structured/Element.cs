@@ -45,7 +45,7 @@ public class StructuredTextElement : RENTEVANObject {
      // in place for the parent to read as a sibling.
      if (closelabel != null) { 
       StructuredTextBlock block = new StructuredTextBlock(reader, pos, ref endpos, type, errors);
-      SubElements.AddLast((StructuredTextElement)block);
+      SubElements.AddLast(block);
      } else return true; // Exits recursion
     break;
     case StructuredTextTokenType.EndBlockLabel:
@@ -61,7 +61,7 @@ public class StructuredTextElement : RENTEVANObject {
     {
       // Create and return an attribute with one or more values
       StructuredTextAttribute attribute = new StructuredTextAttribute(reader, pos, ref endpos, type, errors);
-      SubElements.AddLast((StructuredTextElement)attribute);
+      SubElements.AddLast(attribute);
      break;
     }
     case StructuredTextTokenType.Value:
@@ -69,19 +69,19 @@ public class StructuredTextElement : RENTEVANObject {
     {
      // Create and return a list of values
      StructuredTextList value = new StructuredTextList(reader, pos, ref endpos, type, errors);
-     SubElements.AddLast((StructuredTextElement)value);
+     SubElements.AddLast(value);
     }
     break;
     case StructuredTextTokenType.Comment:
     {
      StructuredTextComment comment = new StructuredTextComment(reader, ref endpos, type);
-     SubElements.AddLast((StructuredTextElement)comment);
+     SubElements.AddLast(comment);
     }
     break;
     default: // StructuredTextTokenType.None as unstructured text
     {
      UnstructuredText statement = new UnstructuredText(reader, ref endpos, type);
-     SubElements.AddLast((StructuredTextElement)statement);
+     SubElements.AddLast(statement);
     }
     break;
    }//switch
@@ -312,7 +312,7 @@ public class StructuredTextBlock : StructuredTextElement {
   start = start.Next; // Now safe to increment, we are already looking at a value.
   end = start;
   if ((token.Type != StructuredTextTokenType.BlockLabel) && 
-      (token.Type != StructuredTextTokenType.StartBlockLabel)) { errors.AddBlockError((int)token.LineNumber); return; }
+      (token.Type != StructuredTextTokenType.StartBlockLabel)) { errors.AddBlockError(token.LineNumber); return; }
   BlockLabel = token.Content;
   LineNumber = token.LineNumber;
   if (token.Type == StructuredTextTokenType.StartBlockLabel) { 
@@ -321,7 +321,7 @@ public class StructuredTextBlock : StructuredTextElement {
    // then replaces it with the end label actually found.
    ClosingBlockLabel = reader.GetClosingBlockLabel(BlockLabel); // This has been read already....
   }//if
-  if ((BlockLabel == null) || (BlockLabel == "")) errors.AddBlockLabelEmptyError((int)token.LineNumber);
+  if ((BlockLabel == null) || (BlockLabel == "")) errors.AddBlockLabelEmptyError(token.LineNumber);
   Read(reader, start, ref end, ref ClosingBlockLabel, type, errors);
  }//Constructor
 
@@ -379,7 +379,7 @@ public class StructuredTextAttribute : StructuredTextElement {
   end = start; // Lets at least have a meaningful end.... start...
   // end already points past the token, so the parent loop keeps moving even when this error is
   // reported.
-  if (token.Type != StructuredTextTokenType.AttributeLabel) { errors.AddAttributeError((int)token.LineNumber); return; }
+  if (token.Type != StructuredTextTokenType.AttributeLabel) { errors.AddAttributeError(token.LineNumber); return; }
   Attribute = token.Content;
   LineNumber = token.LineNumber;
   List = new StructuredTextList(reader, start, ref end, type, errors);
@@ -572,7 +572,7 @@ public class StructuredTextList : StructuredTextElement {
    StructuredTextToken token = end.Value;
    end = end.Next;
    if ((token.Type != StructuredTextTokenType.Value) &&
-       (token.Type != StructuredTextTokenType.LastValue)) { errors.AddListError((int)token.LineNumber); return; }
+       (token.Type != StructuredTextTokenType.LastValue)) { errors.AddListError(token.LineNumber); return; }
    LineNumber = token.LineNumber;
    Values.AddLast(token.Content);
    if (token.Type == StructuredTextTokenType.LastValue) return;
