@@ -2011,10 +2011,10 @@ namespace EldaRix.Test
             byte[] send = new byte[8];
             //build header
             send[0] = 0x00;
-            send[1] = (byte)(((ushort)seg) & 0xff);
-            send[2] = (byte)((((ushort)seg) >> 8) & 0xff);
-            send[3] = (byte)(((ushort)addr) & 0xff);
-            send[4] = (byte)((((ushort)addr) >> 8) & 0xff);
+            send[1] = (byte)(seg & 0xff);
+            send[2] = (byte)((seg >> 8) & 0xff);
+            send[3] = (byte)(addr & 0xff);
+            send[4] = (byte)((addr >> 8) & 0xff);
             send[5] = length;
             send[6] = data[0];
             send[7] = data[1];
@@ -2024,7 +2024,7 @@ namespace EldaRix.Test
             // room for only two data bytes. Every later frame carries a sequence byte plus seven
             // data bytes. For example, a 32-byte line goes out as 2 + 7 + 7 + 7 + 7 + 2 bytes,
             // which is six frames in all.
-            byte nwanttogetmore = length >= 2 ? (byte)2 : (byte)length;       //first message only carries two data bytes
+            byte nwanttogetmore = length >= 2 ? (byte)2 : length;       //first message only carries two data bytes
             byte alreadygotnext = 2;
             byte nft = 0x00;
 
@@ -2040,7 +2040,7 @@ namespace EldaRix.Test
 
                 // Continuation frames lose the header and carry at most seven data bytes. The
                 // final frame carries only whatever remains.
-                nwanttogetmore = currentout <= 7 ? (byte)currentout : (byte)7;     //next message will always be length 8 but seg address is lost, 7 only data is correct
+                nwanttogetmore = currentout <= 7 ? currentout : (byte)7;     //next message will always be length 8 but seg address is lost, 7 only data is correct
 
                 for (int ncan = 1; ncan < 8; ncan++)                 //inner is always 8 bytes but some of it might be garbage at the end of a block
                 {
@@ -2064,7 +2064,7 @@ namespace EldaRix.Test
 
             while ((System.DateTime.Now - start).TotalMilliseconds <= 5000.0)
             {
-                if (usbcan.RecieveCANMessage(0, m_bootrx, read) == DeviceResult.Success && ((byte)read[0]) == 0x00)
+                if (usbcan.RecieveCANMessage(0, m_bootrx, read) == DeviceResult.Success && read[0] == 0x00)
                 {
                     gotack = true;
                     break;

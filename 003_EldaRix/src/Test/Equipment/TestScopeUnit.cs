@@ -178,7 +178,7 @@ namespace EldaRix.Test.Equipment
             else
                 timeout = (short)autoTrigger_ms;
             // When disabled, 5 is passed as the trigger source instead of the channel number.
-            PicoScope.SetTrigger2(m_Handle, (short)(enable ? nChannel : 5), adc,(short)(isFalling ? 1 : 0),(int)delayPercent,timeout);
+            PicoScope.SetTrigger2(m_Handle, (short)(enable ? nChannel : 5), adc,(short)(isFalling ? 1 : 0),delayPercent,timeout);
             return true;
         }
 

@@ -628,7 +628,7 @@ namespace EldaRix.Test.Script
               }
               else
               {
-                thisValues[jch] = (double)value.Value;
+                thisValues[jch] = value.Value;
 
                 if (thisValues[jch] < min || thisValues[jch] > max)
                   nerrors++;
@@ -824,20 +824,20 @@ namespace EldaRix.Test.Script
                 case LoggerSampleMode.Average:
                   // Each new expected value is averaged with the running value, halving every
                   // time, so older samples weigh less. Integer division drops any fraction.
-                  expectedValueAverage = expectedValueAverage == null ? (int)expectedValue : expectedValueAverage + (int)expectedValue;
+                  expectedValueAverage = expectedValueAverage == null ? expectedValue : expectedValueAverage + expectedValue;
                   expectedValueAverage = expectedValueAverage / 2;
                   break;
                 case LoggerSampleMode.MinSeen:
-                  expectedValueAverage = expectedValueAverage == null ? (int)expectedValue : ((int)expectedValue < expectedValueAverage.Value && expectedValueAverage.HasValue ? (int)expectedValue : expectedValueAverage);
+                  expectedValueAverage = expectedValueAverage == null ? expectedValue : (expectedValue < expectedValueAverage.Value && expectedValueAverage.HasValue ? expectedValue : expectedValueAverage);
                   break;
                 case LoggerSampleMode.MaxSeen:
-                  expectedValueAverage = expectedValueAverage == null ? (int)expectedValue : ((int)expectedValue > expectedValueAverage.Value && expectedValueAverage.HasValue ? (int)expectedValue : expectedValueAverage);
+                  expectedValueAverage = expectedValueAverage == null ? expectedValue : (expectedValue > expectedValueAverage.Value && expectedValueAverage.HasValue ? expectedValue : expectedValueAverage);
                   break;
                 default:
                   // In Instant mode the expected value is loaded only at the start of each
                   // interval.
                   if ((rowsSinceLastValue % interval) == 0)
-                    expectedValueAverage = (int)expectedValue;
+                    expectedValueAverage = expectedValue;
                   break;
               }
 

@@ -167,7 +167,7 @@ namespace EldaRix.Test.Script
             string sss = String.Format("OA{0:D02}{1:D05}_{2:D05}", this.Channel, r, this.Time);
 
             WriteLine(String.Format("sendAnalogTestCommand: Device={0}, Code=0x{1:X04}, String={2}", 
-                this.Device, (ushort)SystemCode.ResourceControl, sss));
+                this.Device, SystemCode.ResourceControl, sss));
 
             if (s.System != null)
             {
@@ -176,7 +176,7 @@ namespace EldaRix.Test.Script
                 if ((res != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
-                        (ushort)SystemCode.ResourceControl, sss, res.ToString()));
+                        SystemCode.ResourceControl, sss, res.ToString()));
                 }
 
                 this.ManageCleanup();

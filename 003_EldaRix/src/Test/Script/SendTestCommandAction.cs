@@ -106,7 +106,7 @@ namespace EldaRix.Test.Script
 
             // The log line is written before sending, so it appears even when the send fails.
             WriteLine(String.Format("sendTestCommand: Device={0}, Code=0x{1:X04}, String={2}", 
-                this.Device, (ushort)SystemCode.ResourceControl, sss));
+                this.Device, SystemCode.ResourceControl, sss));
 
             if (s.System != null)
             {
@@ -115,7 +115,7 @@ namespace EldaRix.Test.Script
                 if ((r != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
-                        (ushort)SystemCode.ResourceControl, sss, r.ToString()));
+                        SystemCode.ResourceControl, sss, r.ToString()));
                 }
 
                 // Cleanup only runs after a send; the missing-connection path throws before
