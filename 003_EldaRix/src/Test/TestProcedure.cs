@@ -235,27 +235,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestProgressDelegate sigh_msvc;
-                TestProgressDelegate seriously;
+                TestProgressDelegate oldhandler;
+                TestProgressDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = progress_handler;
-                    seriously = (TestProgressDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = progress_handler;
+                    newhandler = (TestProgressDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref progress_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref progress_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestProgressDelegate sigh_msvc;
-                TestProgressDelegate seriously;
+                TestProgressDelegate oldhandler;
+                TestProgressDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = progress_handler;
-                    seriously = (TestProgressDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = progress_handler;
+                    newhandler = (TestProgressDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref progress_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref progress_handler, newhandler, oldhandler));
             }
         }
 
@@ -263,27 +263,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestCompleteDelegate sigh_msvc;
-                TestCompleteDelegate seriously;
+                TestCompleteDelegate oldhandler;
+                TestCompleteDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = complete_handler;
-                    seriously = (TestCompleteDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = complete_handler;
+                    newhandler = (TestCompleteDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref complete_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref complete_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestCompleteDelegate sigh_msvc;
-                TestCompleteDelegate seriously;
+                TestCompleteDelegate oldhandler;
+                TestCompleteDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = complete_handler;
-                    seriously = (TestCompleteDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = complete_handler;
+                    newhandler = (TestCompleteDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref complete_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref complete_handler, newhandler, oldhandler));
             }
         }
 
@@ -291,27 +291,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = selected_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = selected_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref selected_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref selected_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = selected_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = selected_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref selected_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref selected_handler, newhandler, oldhandler));
             }
         }
 
@@ -319,27 +319,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = failure_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = failure_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref failure_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref failure_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = failure_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = failure_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref failure_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref failure_handler, newhandler, oldhandler));
             }
         }
 
@@ -347,27 +347,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = updated_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = updated_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref updated_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref updated_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = updated_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = updated_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref updated_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref updated_handler, newhandler, oldhandler));
             }
         }
 
@@ -375,27 +375,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestNewGroupDelegate sigh_msvc;
-                TestNewGroupDelegate seriously;
+                TestNewGroupDelegate oldhandler;
+                TestNewGroupDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = newgroup_handler;
-                    seriously = (TestNewGroupDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = newgroup_handler;
+                    newhandler = (TestNewGroupDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref newgroup_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref newgroup_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestNewGroupDelegate sigh_msvc;
-                TestNewGroupDelegate seriously;
+                TestNewGroupDelegate oldhandler;
+                TestNewGroupDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = newgroup_handler;
-                    seriously = (TestNewGroupDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = newgroup_handler;
+                    newhandler = (TestNewGroupDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref newgroup_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref newgroup_handler, newhandler, oldhandler));
             }
         }
 
@@ -403,27 +403,27 @@ namespace EldaRix.Test
         {
             add
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = newtest_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Combine(sigh_msvc, value);
+                    oldhandler = newtest_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Combine(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref newtest_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref newtest_handler, newhandler, oldhandler));
             }
             remove
             {
-                TestSelectedDelegate sigh_msvc;
-                TestSelectedDelegate seriously;
+                TestSelectedDelegate oldhandler;
+                TestSelectedDelegate newhandler;
 
                 do
                 {
-                    sigh_msvc = newtest_handler;
-                    seriously = (TestSelectedDelegate)Delegate.Remove(sigh_msvc, value);
+                    oldhandler = newtest_handler;
+                    newhandler = (TestSelectedDelegate)Delegate.Remove(oldhandler, value);
                 }
-                while (sigh_msvc != System.Threading.Interlocked.CompareExchange(ref newtest_handler, seriously, sigh_msvc));
+                while (oldhandler != System.Threading.Interlocked.CompareExchange(ref newtest_handler, newhandler, oldhandler));
             }
         }
 
