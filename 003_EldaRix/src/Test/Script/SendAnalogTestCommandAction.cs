@@ -164,19 +164,19 @@ namespace EldaRix.Test.Script
 
             // Uses the same "OA" layout as sendTestCommand analog, with the raw value as parameter
             // 1 and time as parameter 2. Five digits hold any ushort.
-            string sss = String.Format("OA{0:D02}{1:D05}_{2:D05}", this.Channel, r, this.Time);
+            string commandstring = String.Format("OA{0:D02}{1:D05}_{2:D05}", this.Channel, r, this.Time);
 
             WriteLine(String.Format("sendAnalogTestCommand: Device={0}, Code=0x{1:X04}, String={2}", 
-                this.Device, SystemCode.ResourceControl, sss));
+                this.Device, SystemCode.ResourceControl, commandstring));
 
             if (s.System != null)
             {
-                SystemResult res = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, sss, 0, 0);
+                SystemResult res = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, commandstring, 0, 0);
 
                 if ((res != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
-                        SystemCode.ResourceControl, sss, res.ToString()));
+                        SystemCode.ResourceControl, commandstring, res.ToString()));
                 }
 
                 this.ManageCleanup();

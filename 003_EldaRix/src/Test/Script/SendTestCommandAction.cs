@@ -75,7 +75,7 @@ namespace EldaRix.Test.Script
             if (s == null)
                 throw new TestScriptActionException(this, Context, "Device " + Device + " not found.");
 
-            string sss = "";
+            string commandstring = "";
 
             // A type outside the cases below leaves the command string empty, and that empty
             // string is still logged and sent.
@@ -85,37 +85,37 @@ namespace EldaRix.Test.Script
                     // Layout is a two-letter prefix, channel padded to 2 digits, then two 5-digit
                     // parameters joined by an underscore; e.g. channel 3, 50, 100 gives
                     // "ON0300050_00100".
-                    sss = String.Format("ON{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("ON{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
                 case TestCommandType.digoff:
-                    sss = String.Format("OF{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("OF{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
                 case TestCommandType.pwm:
-                    sss = String.Format("OP{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("OP{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
                 case TestCommandType.crank:
-                    sss = String.Format("OC{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("OC{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
                 case TestCommandType.analog:
-                    sss = String.Format("OA{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("OA{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
                 case TestCommandType.servo:
-                    sss = String.Format("OS{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
+                    commandstring = String.Format("OS{0:D02}{1:D05}_{2:D05}", this.Channel, this.Parameter1, this.Parameter2);
                     break;
             }
 
             // The log line is written before sending, so it appears even when the send fails.
             WriteLine(String.Format("sendTestCommand: Device={0}, Code=0x{1:X04}, String={2}", 
-                this.Device, SystemCode.ResourceControl, sss));
+                this.Device, SystemCode.ResourceControl, commandstring));
 
             if (s.System != null)
             {
-                SystemResult r = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, sss, 0, 0);
+                SystemResult r = s.System.SendCommandDirect(SystemCode.ResourceControl, 0, commandstring, 0, 0);
                 // With noabort set, a non-OK result is ignored and cleanup still runs.
                 if ((r != SystemResult.Success) && (!this.NoAbort))
                 {
                     throw new TestScriptActionException(this, Context, String.Format("0x{0:X04}:{1} -> {2}",
-                        SystemCode.ResourceControl, sss, r.ToString()));
+                        SystemCode.ResourceControl, commandstring, r.ToString()));
                 }
 
                 // Cleanup only runs after a send; the missing-connection path throws before
