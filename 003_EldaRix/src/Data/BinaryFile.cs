@@ -617,13 +617,11 @@ namespace EldaRix.Data
         {
             uint seed = (uint)0xFADEEDDA;
             uint crc = seed;
-            uint ii = min;
-            uint iii = max;
             uint iv;
 
             // Walks 128-byte blocks downward from the block containing max to min; block order
             // affects the CRC result.
-            for (iv = (iii / 128) * 128; iv >= ii; iv -= 128)
+            for (iv = (max / 128) * 128; iv >= min; iv -= 128)
             {
                 bool isRangeIncluded = false;
 
