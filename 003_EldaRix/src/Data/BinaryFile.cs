@@ -617,11 +617,11 @@ namespace EldaRix.Data
         {
             uint seed = (uint)0xFADEEDDA;
             uint crc = seed;
-            uint iv;
+            uint offset;
 
             // Walks 128-byte blocks downward from the block containing max to min; block order
             // affects the CRC result.
-            for (iv = (max / 128) * 128; iv >= min; iv -= 128)
+            for (offset = (max / 128) * 128; offset >= min; offset -= 128)
             {
                 bool isRangeIncluded = false;
 
@@ -630,7 +630,7 @@ namespace EldaRix.Data
                 {
                     // A block is tested by its start address alone, so a block that only partly
                     // overlaps a range counts by where it begins.
-                    if (iv >= rangeNode.Value.StartAddress && iv <= rangeNode.Value.EndAddress)
+                    if (offset >= rangeNode.Value.StartAddress && offset <= rangeNode.Value.EndAddress)
                     {
                         isRangeIncluded = true;
                         break;
@@ -642,7 +642,7 @@ namespace EldaRix.Data
                     rangeNode = excludedRanges.First;
                     for (; rangeNode != null; rangeNode = rangeNode.Next)
                     {
-                        if (iv >= rangeNode.Value.StartAddress && iv <= rangeNode.Value.EndAddress)
+                        if (offset >= rangeNode.Value.StartAddress && offset <= rangeNode.Value.EndAddress)
                         {
                             isRangeIncluded = false;
                             break;
@@ -655,7 +655,7 @@ namespace EldaRix.Data
                     byte[] data = new byte[128];
                     // The loop variable is used as a byte offset into the image, not mapped
                     // through the base address.
-                    this.GetDataAtOffset(iv, 128, data);
+                    this.GetDataAtOffset(offset, 128, data);
                     ushort[] tmp = new ushort[64];
                     // The 128 bytes are reinterpreted as 64 16-bit words in the machine's byte
                     // order before updating the CRC.
@@ -666,7 +666,7 @@ namespace EldaRix.Data
 
                 // Stops here because the unsigned counter would wrap past zero and the loop
                 // condition would stay true when min is 0.
-                if (iv < 128) break;
+                if (offset < 128) break;
             }
 
             return crc;
