@@ -615,7 +615,7 @@ namespace EldaRix.Data
 
         public uint ComputeMBEXC2000_CRC32(uint min, uint max, LinkedList<AbsoluteAddressRange> includedRanges, LinkedList<AbsoluteAddressRange> excludedRanges)
         {
-            uint seed = (uint)0xFADEEDDA;
+            uint seed = 0xFADEEDDA;
             uint crc = seed;
             uint offset;
 
