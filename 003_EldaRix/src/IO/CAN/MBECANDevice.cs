@@ -1286,10 +1286,10 @@ namespace EldaRix.IO.CAN
                 }
             }
 
-            String xx;
+            String identifier;
             // The adapter identifier is queried after the data download ends; its result and text
             // are ignored.
-            Interface.GetIdentifier(out xx);
+            Interface.GetIdentifier(out identifier);
 
             logdeviceresult(res);
             return res;
