@@ -11,6 +11,7 @@ using System.IO;
 
 using EldaRix.IO;
 using EldaRix.IO.CAN;
+using EldaRix.Logging.Onboard;
 
 namespace EldaRix.Devices.Stub
 {
@@ -25,10 +26,7 @@ namespace EldaRix.Devices.Stub
         /// </summary>
         public const int FileSize = 0x10000;
         public const int SectorsPerFile = 128;
-        /// <summary>
-        /// DataLoggerType.Type3
-        /// </summary>
-        public const byte LoggerType = 0x93;
+        public const byte LoggerType = (byte)DataLoggerType.Type3;
 
         public string Identifier { get; private set; }
         public uint SerialNumber { get; private set; }
