@@ -116,7 +116,7 @@ namespace EldaRix.App.Tasks
         protected override void loaddefaulttext()
         {
             base.loaddefaulttext();
-            this.TextDefaultProgressMessage = (string)GarriNex.GetText("Str_FastExternalCANTask_UploadMessage");
+            this.TextDefaultProgressMessage = GarriNex.GetText("Str_FastExternalCANTask_UploadMessage");
         }
 
         protected override void run()
@@ -132,7 +132,7 @@ namespace EldaRix.App.Tasks
             }
 
             // The capacity is passed as the size expected from the load.
-            m_config = new CANECUFastDataLoadConfiguration(this.BaseSpeed, loadspeed, (string)this.TextDefaultProgressMessage, (long)m_logger.CapacityInBytes);
+            m_config = new CANECUFastDataLoadConfiguration(this.BaseSpeed, loadspeed, this.TextDefaultProgressMessage, m_logger.CapacityInBytes);
             m_config.AddDataLoggerSectors(m_logger);
 
             // Minimise the main window while the load is in progress

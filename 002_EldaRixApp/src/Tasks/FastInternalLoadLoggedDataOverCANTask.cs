@@ -87,9 +87,9 @@ namespace EldaRix.App.Tasks
         protected override void loaddefaulttext()
         {
             base.loaddefaulttext();
-            this.TextDefaultInitialHeader = (string)GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Header");
-            this.TextDefaultInitialMessage = (string)GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Initial");
-            this.TextDefaultProgressMessage = (string)GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Progress");
+            this.TextDefaultInitialHeader = GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Header");
+            this.TextDefaultInitialMessage = GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Initial");
+            this.TextDefaultProgressMessage = GarriNex.GetText("Str_CommsTask_FastInternalCANLoad_Progress");
         }
 
         /// <summary>
