@@ -55,7 +55,7 @@ namespace EldaRix.App.Projects
 		/// </summary>
 		public Project LoadCurrentProject<T>(string pathname) where T : Project
 			{
-			Project newp = (Project)Project.Load<T>(pathname);
+			Project newp = Project.Load<T>(pathname);
 
 			if(newp == null) return(null);
 
@@ -86,7 +86,7 @@ namespace EldaRix.App.Projects
 			string[] files = Directory.GetFiles(folder, pattern, includesubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly );
 			foreach(string filename in files)
 				{
-				T p = (T)Project.Load<T>(filename);
+				T p = Project.Load<T>(filename);
 
 				if(p != null) retlist.AddLast(p);
 				}

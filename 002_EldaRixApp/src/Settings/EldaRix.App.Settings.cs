@@ -364,8 +364,8 @@ namespace EldaRix.App.Settings
             // A stamp counts as permitted only if a matching entry exists and its IsPermitted is
             // true. An entry whose Setting_IsPermitted is null throws during this query.
             var query = from e in ValidBoxFileStamps
-                        where ((BoxFileStampSettings)e).Stamp == stamp &&
-                        ((BoxFileStampSettings)e).IsPermitted
+                        where e.Stamp == stamp &&
+                        e.IsPermitted
                         select e;
             if (query.Count() == 0) return false;
             else return true;
@@ -376,7 +376,7 @@ namespace EldaRix.App.Settings
         public BoxFileStampSettings GetBoxFileStampSettings(string stamp)
         {
             var query = from e in ValidBoxFileStamps
-                        where ((BoxFileStampSettings)e).Stamp == stamp
+                        where e.Stamp == stamp
                         select e;
             return query.FirstOrDefault();
         }
@@ -387,7 +387,7 @@ namespace EldaRix.App.Settings
         public void AddBoxFileStamp(string stamp, bool permitted)
         {
             var query = from e in ValidBoxFileStamps
-                        where ((BoxFileStampSettings)e).Stamp == stamp
+                        where e.Stamp == stamp
                         select e;
 
             if (query.Count() != 0)

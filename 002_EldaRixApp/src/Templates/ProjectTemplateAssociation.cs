@@ -35,9 +35,7 @@ namespace EldaRix.App.Templates
 			{
 			ProjectDeviceAssociation pda = this.Project.GetProjectDeviceAssociation(this.Key);
 
-			// Requires the template's identifier to be a DeviceAssociatedFileIdentifier; any other
-			// identifier type throws here.
-			string type =  Path.GetFileName(((DeviceAssociatedFileIdentifier)this.LoadedTemplate.Identifier).Path);
+			string type =  Path.GetFileName(this.LoadedTemplate.Identifier.Path);
 			string devicestring = null;
 
 			// A device type outside these four leaves the device text null, which string.Format
@@ -53,15 +51,12 @@ namespace EldaRix.App.Templates
 			return(string.Format("{0} {1} {2}", GarriNex.GetText("Str_TemplateFor"), pda.Model, devicestring)); 
 			}
 
-		/// <summary>
-		/// Assumes the association's ECU is a VirtualECU; the cast throws otherwise.
-		/// </summary>
 		public bool IsInUseByConnectedDevice
 			{
 			get
 				{
 				ProjectDeviceAssociation pda = this.Project.GetProjectDeviceAssociation(this.Key);
-				return(((VirtualECU)pda.ECU).IsConnected);
+				return(pda.ECU.IsConnected);
 				}
 			}
 		#endregion
