@@ -389,7 +389,7 @@ namespace EldaRix.UX.Chart2d
 					if (validpt && !String.IsNullOrEmpty(label) && IsLabelShown(i-1))
 					{
 						FormattedText ft=new FormattedText
-							((string)label,
+							(label,
 							CultureInfo.CurrentCulture,
 							FlowDirection.LeftToRight,
 							tf,

@@ -64,7 +64,7 @@ namespace EldaRix.UX.Diagrams
                         // The last node child seen decides m_diagramnode; it is the parent of a
                         // node item, not the node itself, and stays unchanged if no node children
                         // exist.
-                        m_diagramnode = (DiagramNodeViewModel)diagram.ViewModel.NodeParent;
+                        m_diagramnode = diagram.ViewModel.NodeParent;
                     }
                     if (diagram.ViewModel is DiagramLinkViewModel)
                         m_links.Add(diagram);

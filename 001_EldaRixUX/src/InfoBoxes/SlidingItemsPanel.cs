@@ -270,7 +270,7 @@ namespace EldaRix.UX.InfoBoxes
             Size size = new Size();
             for (int i = 0; i < InternalChildren.Count; i++)
             {
-                UIElement element = InternalChildren[i] as UIElement;
+                UIElement element = InternalChildren[i];
                 // measure the element at its bare minimum
                 element.Measure(constraint);
                 size.Width = Math.Max(size.Width, element.DesiredSize.Width);
