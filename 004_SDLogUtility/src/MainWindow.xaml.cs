@@ -211,7 +211,7 @@ namespace SDLogUtility
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // The tool release string here matches the one written into the saved zraw package.
-            this.Title = string.Format("SD-Log Manager {0}", "R07");
+            this.Title = string.Format("SD-Log Manager {0}", App.Version);
 
             // Library progress dialogs are shown modally on the UI thread through Invoke, which
             // blocks the calling worker thread until the dialog closes.
@@ -787,7 +787,7 @@ namespace SDLogUtility
 
             if (m_outputZRaw != null)
             {
-                SavePackedFileTask<ZRAWFile> savezraw = new SavePackedFileTask<ZRAWFile>(m_outputZRaw, m_outputZRawPath, "SDLogUtility", "R07", "Compressing raw file data...");
+                SavePackedFileTask<ZRAWFile> savezraw = new SavePackedFileTask<ZRAWFile>(m_outputZRaw, m_outputZRawPath, "SDLogUtility", App.Version, "Compressing raw file data...");
                 savezraw.Run();
                 if (!savezraw.Done)
                 {
