@@ -1095,7 +1095,7 @@ namespace SDLogUtility
                     this.p_enddate.Value = null;
                 }
 
-                bool surpesstimeoffsets = false;
+                bool timeoffsetsenabled = false;
                 // The offset boxes are enabled only for a single session of more than one file.
                 // Otherwise they are cleared and disabled.
                 if (m_loadspans.Count == 1)
@@ -1106,11 +1106,11 @@ namespace SDLogUtility
                         this.p_endtime.Value = m_loadspans.First.Value.EstimatedDuration;
                         this.p_starttime.IsEnabled = true;
                         this.p_endtime.IsEnabled = true;
-                        surpesstimeoffsets = true;
+                        timeoffsetsenabled = true;
                     }
                 }
 
-                if (!surpesstimeoffsets)
+                if (!timeoffsetsenabled)
                 {
                     this.p_starttime.Value = null;
                     this.p_endtime.Value = null;
@@ -1169,7 +1169,7 @@ namespace SDLogUtility
                 this.p_startdate.Maximum = enddate;
                 this.p_enddate.Minimum = startdate;
 
-                bool surpesstimeoffsets = false;
+                bool timeoffsetsenabled = false;
                 if (m_loadspans.Count == 1)
                 {
                     if (m_loadspans.First.Value.NumberFiles > 1)
@@ -1181,11 +1181,11 @@ namespace SDLogUtility
                         this.p_endtime.Value = enddate - m_loadspans.First.Value.StartDateTime;
                         this.p_starttime.IsEnabled = true;
                         this.p_endtime.IsEnabled = true;
-                        surpesstimeoffsets = true;
+                        timeoffsetsenabled = true;
                     }
                 }
 
-                if (!surpesstimeoffsets)
+                if (!timeoffsetsenabled)
                 {
                     this.p_starttime.Value = null;
                     this.p_endtime.Value = null;
