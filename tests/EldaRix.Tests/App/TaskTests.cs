@@ -333,7 +333,7 @@ namespace EldaRix.Tests.App
             for (int n = 1; n <= 2; n++)
             {
                 string name = string.Format("{0:X8}.raw", n);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(ecu.LoggerFolder, name)), raw.Skip(n * 0x10000).Take(0x10000));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(ecu.LoggerFolder, name)), raw.Skip(n * LoggingECUStandIn.FileSize).Take(LoggingECUStandIn.FileSize));
             }
         }
     }
