@@ -122,9 +122,7 @@ namespace EldaRix.App.Comms
                 {
                     if (node.Value.IsEnabled)
                     {
-                        string temp2 = node.Value.Name;
-
-                        m_searchengine.AddSerialECUSearch(temp2, align, false);
+                        m_searchengine.AddSerialECUSearch(node.Value.Name, align, false);
                         temp = true;
                     }
                 }
