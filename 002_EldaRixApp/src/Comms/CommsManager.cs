@@ -104,13 +104,13 @@ namespace EldaRix.App.Comms
             //collect search elements
             m_ismultican = true;
 
-            bool temp;
+            bool searchadded;
             // Alignment is the inverse of the multi-CAN flag. With the flag forced to true, align
             // is always false here.
             bool align = (m_ismultican ? (false) : (true));
             // Set when at least one search is added. If none is added, the engine is dropped and
             // the status becomes Disabled, not Active.
-            temp = false;
+            searchadded = false;
 
             //create finder
             this.Settings = settings;
@@ -123,7 +123,7 @@ namespace EldaRix.App.Comms
                     if (node.Value.IsEnabled)
                     {
                         m_searchengine.AddSerialECUSearch(node.Value.Name, align, false);
-                        temp = true;
+                        searchadded = true;
                     }
                 }
 
@@ -132,7 +132,7 @@ namespace EldaRix.App.Comms
             if (this.Settings.HasUSBCommsActiveSearch)
             {
                 m_searchengine.AddUSBSearch(false);
-                temp = true;
+                searchadded = true;
             }
 
             if (this.Settings.HasCANCommsActiveSearch)
@@ -143,12 +143,12 @@ namespace EldaRix.App.Comms
                     {
                         // The channel number is cast to byte, so values above 255 wrap around.
                         m_searchengine.AddAutoUSBCANSearch((byte)node.Value.StandardCANChannel, node.Value.DeviceBaudRate, align, false);
-                        temp = true;
+                        searchadded = true;
                     }
                 }
             }
 
-            if (!temp)
+            if (!searchadded)
             {
                 m_searchengine = null;
                 this.Status = CommsManagerStatus.Disabled;
