@@ -3,7 +3,6 @@ using System.Linq;
 
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using WordBody = DocumentFormat.OpenXml.Wordprocessing.Document;
 using EldaRix.Office.Word;
 using Xunit;
 
@@ -25,7 +24,7 @@ namespace EldaRix.Tests.Script
             using (WordprocessingDocument doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
             {
                 MainDocumentPart main = doc.AddMainDocumentPart();
-                main.Document = new WordBody(new Body(Field("OPERATOR", "1"), Field("SUPPLY", "2"), Field("STATION", "3")));
+                main.Document = new DocumentFormat.OpenXml.Wordprocessing.Document(new Body(Field("OPERATOR", "1"), Field("SUPPLY", "2"), Field("STATION", "3")));
             }
         }
 
