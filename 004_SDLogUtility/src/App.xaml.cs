@@ -35,9 +35,9 @@ namespace SDLogUtility
         {
             // Process command-line argument(s) 
             string[] args = Environment.GetCommandLineArgs(); 
-            // -1 marks that no speed was given. The check before the CAN speed prompt relies on
-            // it.
-            App.CANSpeed = (CANBaudRate)(-1); 
+            // Default (-1) marks that no speed was given. The check before the CAN speed prompt
+            // relies on it.
+            App.CANSpeed = CANBaudRate.Default; 
             App.RestartLogger = false;
             App.IsDebug = false;
             App.IsOffsetDateTime = false;
@@ -191,7 +191,7 @@ namespace SDLogUtility
             }
             // Only online ECU mode needs a bus speed. The two yes/no prompts cover the three
             // speeds offered.
-            if (App.Mode == ToolMode.ECU && App.CANSpeed == (CANBaudRate)(-1))
+            if (App.Mode == ToolMode.ECU && App.CANSpeed == CANBaudRate.Default)
             {
                 MessageBoxResult result = MessageBox.Show("Yes for 250 kbits/s?\n\nNo for 500 or 1000 kbits/s.", "CAN Speed", MessageBoxButton.YesNo);
                 if (result == MessageBoxResult.Yes) App.CANSpeed = CANBaudRate.At250kbps; else
