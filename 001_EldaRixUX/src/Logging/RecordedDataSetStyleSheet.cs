@@ -32,9 +32,10 @@ namespace EldaRix.UX.Logging
 
     public RecordedDataSetStyleSheetSettings()
     {
-      // The parameterless constructor, also used by XmlSerializer, fills both palettes with the 16
-      // default colours.
-      makedefaultpalette();
+      // The parameterless constructor, also used by XmlSerializer, leaves both palettes empty,
+      // since the serializer adds the saved colours to whatever the lists already hold.
+      DarkBackgroundPalette = new SerializableLinkedList<Color>();
+      LightBackgroundPalette = new SerializableLinkedList<Color>();
     }
     public RecordedDataSetStyleSheetSettings( RecordedDataSheetInitialArrangement arrange, RecordedDataSheetPaletteSize palette, bool darkbackground )
     {
@@ -58,7 +59,8 @@ namespace EldaRix.UX.Logging
         LightBackgroundPalette.Add( DefaultLightBackgroundPalette[n] );
     }
     /// <summary>
-    /// Public mutable static arrays. Changes affect every settings object created afterwards.
+    /// Public mutable static arrays. Changes affect every settings object created afterwards with
+    /// the three-argument constructor.
     /// </summary>
     public static Color[] DefaultDarkBackgroundPalette = new Color[] {
       Colors.Red, Colors.Lime, Colors.Blue,
