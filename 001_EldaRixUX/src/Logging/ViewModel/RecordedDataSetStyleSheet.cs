@@ -16,9 +16,9 @@ namespace EldaRix.UX.Logging.ViewModel
     public class RecordedDataSetStyleSettings
     {
         /// <summary>
-        /// Each settings instance copies these values into its own lists, so editing an instance's
-        /// palette leaves the defaults untouched. Editing these arrays affects only instances built
-        /// afterwards.
+        /// Each settings instance built with the three-argument constructor copies these values into
+        /// its own lists, so editing an instance's palette leaves the defaults untouched. Editing
+        /// these arrays affects only instances built afterwards.
         /// </summary>
         public static uint[] DefaultDarkBackgroundPalette = 
         {
@@ -77,14 +77,16 @@ namespace EldaRix.UX.Logging.ViewModel
 
         /// <summary>
         /// The parameterless constructor gives XmlSerializer something to build. The defaults are
-        /// Strip arrangement, a light background and the sixteen-colour palette.
+        /// Strip arrangement, a light background and the sixteen-colour palette size. Both palettes
+        /// start empty, since XmlSerializer adds the saved colours to whatever the lists hold.
         /// </summary>
         public RecordedDataSetStyleSettings()
         {
             Arrangement = RecordedDataSetStyleInitialArrangement.Strip;
             DarkBackground = false;
             PaletteSize = RecordedDataSetStylePaletteSize.SixteenColour;
-            makedefaultpalette();
+            DarkBackgroundPalette = new SerializableLinkedList<uint>();
+            LightBackgroundPalette = new SerializableLinkedList<uint>();
         }
 
         public RecordedDataSetStyleSettings(RecordedDataSetStyleInitialArrangement arrange,
