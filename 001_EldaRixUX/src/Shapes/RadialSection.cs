@@ -16,7 +16,7 @@ namespace EldaRix.UX.Shapes
         #region Dependency Property Declarations
         //indicates the radial thickness of the section
         public readonly static DependencyProperty ThicknessProperty = DependencyProperty.Register("Thickness", typeof(double),
-          typeof(RadialSection), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.None));
+          typeof(RadialSection), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.AffectsRender));
 
 
         #endregion
