@@ -123,53 +123,62 @@ namespace EldaRix.App.Tasks
 
 		protected void dotask()
 		{
-			// Make the output folder if it doesn't exist
-			if (!Directory.Exists(m_settings.OutputFolder) && m_settings.CanCreateFolder)
+			try
 			{
-				Directory.CreateDirectory(m_settings.OutputFolder);
-			}
+				// Make the output folder if it doesn't exist
+				if (!Directory.Exists(m_settings.OutputFolder) && m_settings.CanCreateFolder)
+				{
+					Directory.CreateDirectory(m_settings.OutputFolder);
+				}
 
-			// Load the data
-			int reportsettings;
-			// If loading fails, the dialog closes and the raw file stays where it was.
-			if (!m_logger.LoadDataFromRawFile(m_settings.RawPathname, out reportsettings))
-			{
+				// Load the data
+				int reportsettings;
+				// If loading fails, the dialog closes and the raw file stays where it was.
+				if (!m_logger.LoadDataFromRawFile(m_settings.RawPathname, out reportsettings))
+				{
+					CloseProgressBox();
+					return;
+				}
+
+				// Either copy or move the raw data file into the output folder.
+				String neworiginalpathname = Path.Combine(m_settings.OutputFolder, String.Format("{0}.raw", m_settings.FilenamePrefix));
+				if (!m_settings.LeaveOriginalRawFile)
+				{
+					// By default the raw file is moved, so it exists only in the output folder
+					// afterwards.
+					File.Move(m_settings.RawPathname, neworiginalpathname);
+				}
+				else
+				{
+					// This throws if a file with the same name is already in the output folder.
+					File.Copy(m_settings.RawPathname, neworiginalpathname);
+				}
+
+				// Now write the report files
+				LinkedList<String> createdpathnames;
+				switch (m_settings.Format)
+				{
+					case DecodeLoggedDataFromECUSettings.OutputFormat.CommaSeparatedValue65K:
+						m_logger.WriteCSVReportFiles(m_settings.OutputFolder, m_settings.FilenamePrefix, m_settings.FilenameExtension, true,
+							m_settings.SuspendResumeMode, m_settings.ZeroTime, m_settings.TimebaseUnit, DataLoggerTimebase.SessionTime, out createdpathnames);
+						break;
+				}
+
+				// Open it
+				if (m_settings.OpenFolderOnCompletion)
+				{
+					// Opens the folder in the system shell once the reports have been written.
+					Process.Start(m_settings.OutputFolder);
+				}
+
 				CloseProgressBox();
-				return;
 			}
-
-			// Either copy or move the raw data file into the output folder.
-			String neworiginalpathname = Path.Combine(m_settings.OutputFolder, String.Format("{0}.raw", m_settings.FilenamePrefix));
-			if (!m_settings.LeaveOriginalRawFile)
+			catch
 			{
-				// By default the raw file is moved, so it exists only in the output folder
-				// afterwards.
-				File.Move(m_settings.RawPathname, neworiginalpathname);
+				// A locked raw file, a same-named file in the output folder or a missing output folder
+				// stops the decode; the progress box still closes.
+				CloseProgressBox();
 			}
-			else
-			{
-				// This throws if a file with the same name is already in the output folder.
-				File.Copy(m_settings.RawPathname, neworiginalpathname);
-			}
-
-			// Now write the report files
-			LinkedList<String> createdpathnames;
-			switch (m_settings.Format)
-			{
-				case DecodeLoggedDataFromECUSettings.OutputFormat.CommaSeparatedValue65K:
-					m_logger.WriteCSVReportFiles(m_settings.OutputFolder, m_settings.FilenamePrefix, m_settings.FilenameExtension, true,
-						m_settings.SuspendResumeMode, m_settings.ZeroTime, m_settings.TimebaseUnit, DataLoggerTimebase.SessionTime, out createdpathnames);
-					break;
-			}
-
-			// Open it
-			if (m_settings.OpenFolderOnCompletion)
-			{
-				// Opens the folder in the system shell once the reports have been written.
-				Process.Start(m_settings.OutputFolder);
-			}
-
-			CloseProgressBox();
 		}
 	}
 }

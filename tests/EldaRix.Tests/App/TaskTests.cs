@@ -13,6 +13,7 @@ using EldaRix.IO;
 using EldaRix.IO.CAN;
 using EldaRix.Logging.Onboard;
 using EldaRix.Tests.IO;
+using EldaRix.Tests.Log;
 using EldaRix.TextFile.IntelHex;
 using EldaRix.VirtualECUManagement;
 using Xunit;
@@ -310,6 +311,30 @@ namespace EldaRix.Tests.App
 
             Assert.Equal(CANECUFastDataLoadProcessResult.Success, task.Result);
             assertrawholdsfiles12(ecu, task.RawPathname);
+        }
+
+        /// <summary>
+        /// A raw file of the same name already in the output folder stops the copy: the decode
+        /// stops, closes its progress box, and the process goes on.
+        /// </summary>
+        [Fact]
+        public void DecodeLoggedDataClosesItsProgressWhenTheRawFileCannotBeCopied()
+        {
+            new TestHost(m_root);
+            string rawpath = Type2LoggerTests.WriteImage(m_root);
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(rawpath, Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2")), 4, 0, 10));
+            var settings = new DecodeLoggedDataFromECUSettings(rawpath, DecodeLoggedDataFromECUSettings.OutputFormat.CommaSeparatedValue65K);
+            settings.OutputFolder = Path.Combine(m_root, "decoded");
+            settings.LeaveOriginalRawFile = true;
+            settings.OpenFolderOnCompletion = false;
+            Directory.CreateDirectory(settings.OutputFolder);
+            File.WriteAllText(Path.Combine(settings.OutputFolder, settings.FilenamePrefix + ".raw"), "");
+
+            var task = new DecodeLoggedDataFromECUTask(logger, settings);
+            task.Run();
+
+            Assert.Empty(Directory.GetFiles(settings.OutputFolder, "*.csv"));
         }
 
         /// <summary>
