@@ -191,6 +191,8 @@ namespace EldaRix.App.Comms
                 m_searchengine.StopSearch();
             else
                 GarriNex.Core.Data.StopComms();
+            // Start subscribes the sync handler again, so it is taken off here.
+            GarriNex.Core.Data.SyncSearchEvent -= new Action(this.Data_SyncSearchEvent);
             // Lists are replaced rather than cleared, so callers holding a reference to an old
             // list keep the old contents.
             m_searchengine = null;

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using EldaRix.App;
+using EldaRix.App.Data;
+using EldaRix.App.Settings;
 using EldaRix.App.Tasks;
 using EldaRix.Compression;
 using EldaRix.Data;
@@ -335,6 +338,31 @@ namespace EldaRix.Tests.App
             task.Run();
 
             Assert.Empty(Directory.GetFiles(settings.OutputFolder, "*.csv"));
+        }
+
+        /// <summary>
+        /// Comms stopped and resumed take the device-search sync handler once, not once per
+        /// start, and none is left to restart comms while they are stopped.
+        /// </summary>
+        [Fact]
+        public void CommsStoppedAndResumedHandleTheSearchSyncOnce()
+        {
+            var host = new TestHost(m_root);
+            var settings = new CommunicationSettings();
+            settings.IsCommsEnabled = true;
+            settings.IsSerialCommsEnabled = true;
+            settings.IsUSBCommsEnabled = false;
+            settings.AddSerialPort("COM97", true);
+            FieldInfo sync = typeof(DataManager).GetField("SyncSearchEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            host.Comms.Start(settings);
+            host.Comms.Stop();
+            Assert.Null(sync.GetValue(host.Data));
+            host.Comms.Resume();
+            host.Comms.Stop();
+            host.Comms.Resume();
+            Assert.Single(((Action)sync.GetValue(host.Data)).GetInvocationList());
+            host.Comms.Stop();
         }
 
         /// <summary>
