@@ -151,6 +151,8 @@ namespace EldaRix.App.Tasks
             if (m_config.StartFastLoad() == false)
             {
                 this.Result = CANECUFastDataLoadProcessResult.NoUSBInterface;
+                GarriNex.Invoke(new CommonVoidDelegate(GarriNex.RestoreMainWindow), new object[0]);
+                this.CloseProgressBox();
                 return;
             }
 

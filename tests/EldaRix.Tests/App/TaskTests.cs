@@ -317,6 +317,36 @@ namespace EldaRix.Tests.App
         }
 
         /// <summary>
+        /// When the download program cannot be started the external load fails, and still
+        /// restores the main window it minimised and closes its progress.
+        /// </summary>
+        [Fact]
+        public void FastExternalLoadThatCannotStartRestoresTheWindow()
+        {
+            new TestHost(m_root);
+            int restored = 0, finished = 0;
+            GarriNex.RestoreMainWindow = () => restored++;
+            Type2DataLogger logger = new Type2DataLogger();
+            Assert.True(logger.Create(Type2LoggerTests.WriteImage(m_root), Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2")), 4, 0, 10));
+            FastExternalLoadLoggedDataOverCANTask task = new FastExternalLoadLoggedDataOverCANTask(logger);
+            task.FinishProgress += () => finished++;
+            string program = CANECUFastDataLoadConfiguration.DefaultFastLoadProcessFilename;
+            CANECUFastDataLoadConfiguration.DefaultFastLoadProcessFilename = "NoSuchFastDownload.exe";
+            try
+            {
+                task.Run();
+            }
+            finally
+            {
+                CANECUFastDataLoadConfiguration.DefaultFastLoadProcessFilename = program;
+            }
+
+            Assert.Equal(CANECUFastDataLoadProcessResult.NoUSBInterface, task.Result);
+            Assert.Equal(1, restored);
+            Assert.Equal(1, finished);
+        }
+
+        /// <summary>
         /// A raw file of the same name already in the output folder stops the copy: the decode
         /// stops, closes its progress box, and the process goes on.
         /// </summary>
