@@ -140,9 +140,10 @@ namespace EldaRix.Data
 			else
 			{
 				// Eight-byte cells cannot use the shift above, because a shift of 64 on a UInt64
-				// would wrap, so the full Int64 range is used instead.
+				// would wrap, so the Int64 range is used instead: all of it when signed, and its
+				// non-negative half when unsigned.
 				if (sign) { m_decimalminimum = Int64.MinValue; m_decimalmaximum = Int64.MaxValue; }
-				else { m_decimalminimum = 0; m_decimalmaximum = (-1); }
+				else { m_decimalminimum = 0; m_decimalmaximum = Int64.MaxValue; }
 			}
 
 			Virgin = true;

@@ -23,5 +23,16 @@ namespace EldaRix.Tests.Core
             Assert.Equal(0x1234, loaded.GetCellData(0));
             Assert.Equal(0xBEEF, loaded.GetCellData(1));
         }
+
+        [Fact]
+        public void AnUnsignedEightByteCellKeepsTheValueWritten()
+        {
+            Blob blob = new Blob();
+            Assert.True(blob.Create(8, 1, false));
+            bool altered;
+            Assert.True(blob.SetCellData(0, 0x1234, out altered));
+            Assert.Equal(0x1234, blob.GetCellData(0));
+            Assert.True(blob.WithinDecimalBounds(0x1234));
+        }
     }
 }
