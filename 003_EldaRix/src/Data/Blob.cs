@@ -1196,8 +1196,10 @@ namespace EldaRix.Data
 
 				// Text is written from the cell's first byte and may run into the next cells, up
 				// to the end of the table. Writing past the end returns false after the earlier
-				// bytes are already written.
+				// bytes are already written; reversed text is written from its far end, so it
+				// returns false before any byte is written.
 				if ((cellbyte >= NumberBytes) || (this.Data == null) || (this.BytesPerCell == 0) || (text == null) || (text == "")) { return (false); }
+				if (((flags & DataStringFormat.Ascii) != DataStringFormat.Ascii) && (cellbyte + text.Length > NumberBytes)) { return (false); }
 
 				for (a = 0; a < text.Length; a++)
 				{

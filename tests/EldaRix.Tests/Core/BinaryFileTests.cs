@@ -34,5 +34,14 @@ namespace EldaRix.Tests.Core
             Assert.Equal(0x1234, blob.GetCellData(0));
             Assert.True(blob.WithinDecimalBounds(0x1234));
         }
+
+        [Fact]
+        public void ReverseAsciiTextPastTheTableEndIsRefused()
+        {
+            Blob blob = new Blob();
+            Assert.True(blob.Create(1, 2, false));
+            bool altered;
+            Assert.False(blob.SetValue(0, "ABC", DataStringFormat.ReverseAscii, out altered));
+        }
     }
 }
