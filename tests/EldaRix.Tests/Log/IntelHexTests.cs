@@ -78,5 +78,14 @@ namespace EldaRix.Tests.Log
 
             Assert.Equal(IntelHexReadResult.ParametersInvalid, result);
         }
+
+        [Fact]
+        public void GetUInt32ReturnsAllFourBytes()
+        {
+            IntelHexDocument doc = new IntelHexDocument();
+            Assert.Equal(IntelHexReadResult.Complete, doc.Import(new MemoryStream(Encoding.ASCII.GetBytes(Image)), null, true, 0));
+            Assert.True(doc.GetUInt32(0x00010, out var value));
+            Assert.Equal(0x13121110u, value);
+        }
     }
 }

@@ -1538,7 +1538,7 @@ namespace EldaRix.TextFile.IntelHex
         /// <param name="address"></param>
         /// <param name="val"></param>
         /// <returns></returns>
-        public bool GetUInt32(uint address, out ushort val)
+        public bool GetUInt32(uint address, out uint val)
         {
             // set the data void
             val = 0;
