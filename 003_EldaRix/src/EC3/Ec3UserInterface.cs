@@ -179,7 +179,7 @@ namespace EldaRix.EC3
 
         /// <summary>
         /// When there are two or more matches, the ones whose byte count differs from size are
-        /// removed. The last node is never checked, so it is always kept.
+        /// removed, while more than one is left; if none has that size, the last one is kept.
         /// </summary>
         public LinkedList<Ec3UserItem> GetAllRealUserItemsAtAddress(DataClass cls, UInt16 segment, UInt16 address, int size)
         {
@@ -192,7 +192,7 @@ namespace EldaRix.EC3
             while (link != null)
             {
                 nextlink = link.Next;
-                if (nextlink != null)
+                if (items.Count > 1)
                 {
                     if (link.Value.NumberBytes != size) items.Remove(link);
                 }

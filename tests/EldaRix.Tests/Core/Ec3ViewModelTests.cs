@@ -74,5 +74,17 @@ namespace EldaRix.Tests.Core
             Assert.False(item.IsAnyDescendantPropertyModified);
             Assert.False(root.IsAnyDescendantPropertyModified);
         }
+
+        [Fact]
+        public void UserItemsAtAnAddressAreNarrowedToTheRequestedSize()
+        {
+            Ec3Document doc = new Ec3Document();
+            Assert.True(doc.DataStructure.CreateRAMSpace());
+            Ec3AddressSpace ram = doc.DataStructure.GetAddressSpace(DataClass.RAM, 0, false);
+            Assert.NotNull(doc.UserInterface.CreateDataChannel("WORD_D", "WORD", ram, 0x100, 2, false, "Word", null));
+            Assert.NotNull(doc.UserInterface.CreateDataChannel("BYTE_D", "BYTE", ram, 0x100, 1, false, "Byte", null));
+
+            Assert.Equal(new[] { "WORD" }, doc.UserInterface.GetAllRealUserItemsAtAddress(DataClass.RAM, 0, 0x100, 2).Select(i => i.Key).ToArray());
+        }
     }
 }
