@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using EldaRix.EC3;
+using EldaRix.EC3.DataModel;
 using EldaRix.IO;
 using EldaRix.ViewModel;
 using EldaRix.ViewModel.EC3;
+using EldaRix.VirtualECUManagement;
 using Xunit;
 
 namespace EldaRix.Tests.Core
@@ -85,6 +87,18 @@ namespace EldaRix.Tests.Core
             Assert.NotNull(doc.UserInterface.CreateDataChannel("BYTE_D", "BYTE", ram, 0x100, 1, false, "Byte", null));
 
             Assert.Equal(new[] { "WORD" }, doc.UserInterface.GetAllRealUserItemsAtAddress(DataClass.RAM, 0, 0x100, 2).Select(i => i.Key).ToArray());
+        }
+
+        [Fact]
+        public void ADataItemReachesEveryLayerOfItsTable()
+        {
+            Ec3Document doc = new Ec3Document();
+            Assert.True(doc.DataStructure.CreateRAMSpace());
+            Ec3AddressSpace ram = doc.DataStructure.GetAddressSpace(DataClass.RAM, 0, false);
+            Ec3DataItem table = ram.CreateDataItem("TABLE_D", 0x200, Ec3DataItemDataType.Unsign_8, Ec3DataItemAccessType.Static, 4, 1, 3, false);
+            DataItem item = new VirtualECUDevice(doc).AddDataItem(table, 0, false);
+
+            Assert.NotNull(item.GetCell(0, 0, 2));
         }
     }
 }

@@ -116,7 +116,7 @@ namespace EldaRix.EC3.DataModel
 		/// <summary>
 		/// Extent of the data model in a third dimenstion, measured in number of entries
 		/// </summary>
-		public virtual int Depth { get { return m_bindingsourcedefinition.Height; } }
+		public virtual int Depth { get { return m_bindingsourcedefinition.Depth; } }
 
 		#endregion Properties
 
