@@ -74,5 +74,12 @@ namespace EldaRix.Tests.Core
 
             Assert.Throws<C16xExpressionSyntaxException>(() => new C16xExpression().FromInfixString("R0 + $"));
         }
+
+        [Fact]
+        public void C16xExpressionEndingInWhitespaceParses()
+        {
+            Assert.Equal(new[] { "R0", "2", "+" }, C16xExpression.TryParseInfix("R0 + 2 ").PostFixTokens.Select(t => t.Text).ToArray());
+            Assert.NotNull(C16xExpression.TryParseInfix("R0 + 2\t"));
+        }
     }
 }

@@ -180,9 +180,10 @@ namespace EldaRix.CodeAnalysis.C16x
                 // match.
                 tokens.AddLast(new C16xExpressionToken(tokentype, earliestfirstmatch.Groups[earliestfirstmatch.Groups.Count - 1].Value));
                 // Every successful match here is at least one character long, so i always moves
-                // forward and the loop ends.
+                // forward and the loop ends. Trailing spaces and tabs match no pattern, so the loop
+                // ends before them.
                 i = earliestfirstmatch.Index + earliestfirstmatch.Length;
-                if (i >= delspaces.Length) break;
+                if (i >= delspaces.TrimEnd(' ', '\t').Length) break;
                 continue;
             }
             return true;
