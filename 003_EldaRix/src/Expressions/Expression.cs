@@ -204,8 +204,10 @@ namespace EldaRix.Expressions
                 flag = tokens.Last.Value.IsGrammar && matchtype != ExpressionTokenType.CloseBracket;
 
                 // Scanning resumes just after the chosen match, not after i, so each token starts
-                // where its regex matched.
+                // where its regex matched. Trailing spaces and tabs match no pattern, so scanning
+                // ends before them.
                 i = first.Index + first.Length;
+                if (i >= s.TrimEnd(' ', '\t').Length) break;
             }
             return true;
         }

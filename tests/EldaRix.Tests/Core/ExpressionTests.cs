@@ -81,5 +81,12 @@ namespace EldaRix.Tests.Core
             Assert.Equal(new[] { "R0", "2", "+" }, C16xExpression.TryParseInfix("R0 + 2 ").PostFixTokens.Select(t => t.Text).ToArray());
             Assert.NotNull(C16xExpression.TryParseInfix("R0 + 2\t"));
         }
+
+        [Fact]
+        public void ExpressionEndingInWhitespaceEvaluates()
+        {
+            Assert.Equal(6.0, Convert.ToDouble(Expression.TryParseInfix("3 * 2 ").Evaluate()));
+            Assert.Equal(6.0, Convert.ToDouble(Expression.TryParseInfix("3 * 2\t").Evaluate()));
+        }
     }
 }
