@@ -176,6 +176,19 @@ namespace EldaRix.Tests.IO
             Assert.Contains(",0xDA,0x53,", lines[4]);
         }
 
+        /// <summary>
+        /// The data erase request reaches the interface (this stand-in answers its class as
+        /// unsupported) rather than being dropped unsent as NoResponse.
+        /// </summary>
+        [Fact]
+        public void EraseDataSendsItsRequestToTheInterface()
+        {
+            USBCANInterfaceStandIn usb = new USBCANInterfaceStandIn(null, "#985A0110", "00004321", null);
+            Assert.True(usb.Open());
+
+            Assert.Equal(DeviceResult.NoSupport, usb.EraseData(DataClass.Logger));
+        }
+
         [Fact]
         public void AJobThatEndedBeforeItWasStoppedLeavesTheECUFreeForTheNext()
         {

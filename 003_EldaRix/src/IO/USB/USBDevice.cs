@@ -1431,7 +1431,7 @@ namespace EldaRix.IO.USB
 		logstartmethod( cls );
 		byte[] inblock;
 		uint inbytes, outbytes;
-		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.USBEraseData, out outbytes, cls );
+		byte[] outblock = FormatRENTEVANRequest( MBEUSBRequestClass.USBProtocolDataTransfer, MBEUSBRequestFunction.USBEraseData, out outbytes, (byte)cls );
         Interlock.WaitOne();
 		DeviceResult result = RENTEVANTransaction( outblock, outbytes, out inblock, 0, out inbytes );
         Interlock.ReleaseMutex();
