@@ -132,7 +132,7 @@ namespace EldaRix.IO.USB
 					//------------------------
 					//  Read Driver install state from Device Info
 					if (Win32API.SetupDiGetDeviceRegistryProperty( h, ref devinfodata, Win32API.SetupDiGetDeviceRegistryPropertyEnum.SPDRP_INSTALL_STATE, out keytype, buffer, (uint)buffer.Length, out bufflen ))
-						driver.InstallState = (USBDevice.MBEUSBDriverInstallState)buffer[ 3 ];
+						driver.InstallState = (USBDevice.MBEUSBDriverInstallState)BitConverter.ToInt32( buffer, 0 );
 					//------------------------
 					//  Read driver details if OK
 					IntPtr pval = Win32API.SetupDiOpenDevRegKey( h, ref devinfodata, Win32API.DICS_FLAG.Global, 0, Win32API.DIREG.Driver, Win32API.RegSAM.Read );
