@@ -316,5 +316,29 @@ namespace EldaRix.Tests.Script
 
             Assert.Equal(new[] { "PSU1" }, procedure.Equipment.Select(e => e.Key).ToArray());
         }
+
+        private class FixedPSU : EldaRix.Test.Equipment.TestPowerSupplyUnit
+        {
+            public FixedPSU() : base("UNIT", false) { }
+            public override double GetMeasuredVoltage() { return 12.0; }
+            public override double GetMeasuredCurrent() { return 0.5; }
+        }
+
+        [Fact]
+        public void APSUArrayAddsSeriesVoltagesAndParallelCurrents()
+        {
+            var series = new EldaRix.Test.Equipment.TestPowerSupplyUnitArray("PSU", false, false);
+            var parallel = new EldaRix.Test.Equipment.TestPowerSupplyUnitArray("PSU", true, false);
+            for (int n = 0; n < 2; n++)
+            {
+                series.AddPSU(new FixedPSU());
+                parallel.AddPSU(new FixedPSU());
+            }
+
+            Assert.Equal(24.0, series.GetMeasuredVoltage(), 6);
+            Assert.Equal(0.5, series.GetMeasuredCurrent(), 6);
+            Assert.Equal(12.0, parallel.GetMeasuredVoltage(), 6);
+            Assert.Equal(1.0, parallel.GetMeasuredCurrent(), 6);
+        }
     }
 }

@@ -151,9 +151,9 @@ namespace EldaRix.Test.Equipment
                     total += unit.GetMeasuredVoltage();
                 }
 
-                // Averages the voltage when InParallel is false and sums it when true, so the
-                // result depends on how the caller set InParallel.
-                if (InParallel == false)
+                // A parallel bank shares one voltage, so the sum is averaged; in series the unit
+                // voltages add. Averaging on an empty list is avoided by the Count check.
+                if (InParallel == true)
                 {
                     total /= Units.Count;
                 }
