@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using EldaRix.Test.Legacy;
 using Xunit;
 
@@ -74,6 +75,20 @@ namespace EldaRix.Tests.Legacy
             var range = Assert.IsType<LegacyTest_VerifyTestRange>(cmds[5]);
             Assert.Equal(11.5, range.MinimumValue);
             Assert.Equal(12.5, range.MaximumValue);
+        }
+
+        [Fact]
+        public void ARelayCommandSavesAndLoadsAsXml()
+        {
+            var script = new LegacyTestScript();
+            Assert.True(script.Read(write("relays.rig", "Start Script", "RelaysOff, 5, 2", "End Script")));
+
+            var serializer = new XmlSerializer(typeof(LegacyTest_RelaysOff));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, script.Script.First.Value);
+            var loaded = (LegacyTest_RelaysOff)serializer.Deserialize(new StringReader(xml.ToString()));
+
+            Assert.Equal(new[] { 5, 2 }, loaded.RelayNumbers);
         }
 
         [Fact]

@@ -675,12 +675,12 @@ namespace EldaRix.Test.Legacy
 		public override int MinimumParameters { get { return 1; } }
 
 		/// <summary>
-		/// Serialized as &lt;relays&gt;&lt;relay&gt;n&lt;/relay&gt;…&lt;/relays&gt;. XmlSerializer
-		/// can handle LinkedList because it exposes Add through ICollection&lt;T&gt;.
+		/// Serialized as &lt;relays&gt;&lt;relay&gt;n&lt;/relay&gt;…&lt;/relays&gt;. A List, because
+		/// XmlSerializer needs an indexer and a public Add, which LinkedList lacks.
 		/// </summary>
 		[XmlArrayItem("relay")]
 		[XmlArray("relays")]
-		public LinkedList<int> RelayNumbers { get; set; }
+		public List<int> RelayNumbers { get; set; }
 
 
 		/// <summary>
@@ -694,7 +694,7 @@ namespace EldaRix.Test.Legacy
 
 			// The whole remaining parameter list becomes the relay numbers, so this must stay the
 			// last read.
-			RelayNumbers = this.readintlist();
+			RelayNumbers = new List<int>(this.readintlist());
 
 			return true;
 		}
@@ -710,12 +710,11 @@ namespace EldaRix.Test.Legacy
 			if (other == null)
 				return;
 
-			// Walk the nodes directly, because LinkedList has no indexer. Contains is a linear
-			// scan, so the merge costs about this count times other's count.
-			for (LinkedListNode<int> n = other.RelayNumbers.First; n != null; n = n.Next)
+			// Contains is a linear scan, so the merge costs about this count times other's count.
+			foreach (int n in other.RelayNumbers)
 			{
-				if (!RelayNumbers.Contains(n.Value))
-					RelayNumbers.AddLast(n.Value);
+				if (!RelayNumbers.Contains(n))
+					RelayNumbers.Add(n);
 			}
 		}
 	}
