@@ -4,6 +4,7 @@ using System.IO;
 using EldaRix.EC3;
 using EldaRix.Logging.Onboard;
 using EldaRix.Test;
+using EldaRix.Test.Script;
 using Xunit;
 
 namespace EldaRix.Tests.Script
@@ -85,6 +86,29 @@ namespace EldaRix.Tests.Script
             Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("GAPS").Status);
             Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("LONGEST").Status);
             Assert.Equal(TestFunctionStatus.Pass, procedure.Status);
+        }
+
+        /// <summary>
+        /// A whole-number channel from 0 to 3, fed its logged values one by one.
+        /// </summary>
+        private class NumberChannel : LoggerAnalysisNumberChannel
+        {
+            public NumberChannel() : base(null, "SPEED", "Speed", Ec3DataFormat.Decimal, 0, 3, null, null) { }
+
+            public LoggerAnalysisWaveform Feed(params string[] values)
+            {
+                foreach (string value in values) analyseValue(value);
+                return Waveform;
+            }
+        }
+
+        [Fact]
+        public void AChannelsWaveformIsFoundFromItsSteps()
+        {
+            Assert.Equal(LoggerAnalysisWaveform.Constant, new NumberChannel().Feed("2", "2", "2"));
+            Assert.Equal(LoggerAnalysisWaveform.LinearRampUp, new NumberChannel().Feed("0", "1", "2"));
+            Assert.Equal(LoggerAnalysisWaveform.LinearSawtoothUp, new NumberChannel().Feed("1", "2", "3", "0", "1", "2"));
+            Assert.Equal(LoggerAnalysisWaveform.Unknown, new NumberChannel().Feed("0", "1", "2", "1", "0"));
         }
 
         [Fact]

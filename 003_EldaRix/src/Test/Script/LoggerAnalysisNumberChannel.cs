@@ -70,35 +70,35 @@ namespace EldaRix.Test.Script
                   MaxInterval = thisInterval;
                }
 
-               // This check depends on the default value of Waveform, which is not set here.
+               // A fresh channel starts at Init, the enum's zero value; once Unknown, it stays so.
                if (Waveform != LoggerAnalysisWaveform.Unknown)
                {
                   if (m_lastInterval != null)
                   {
                      // Two equal steps in a row confirm or keep a shape; a steady step that
-                     // changes direction sets the shape back to Unknown.
+                     // changes direction sets the shape to Unknown.
                      if (m_lastInterval.Value == thisInterval)
                      {
                         if (thisInterval == 0)
-                           if ((Waveform == LoggerAnalysisWaveform.Unknown) || (Waveform == LoggerAnalysisWaveform.Constant))
+                           if ((Waveform == LoggerAnalysisWaveform.Init) || (Waveform == LoggerAnalysisWaveform.Constant))
                               Waveform = LoggerAnalysisWaveform.Constant;
                            else
                               Waveform = LoggerAnalysisWaveform.Unknown;
                         else if (thisInterval > 0)
                         {
                            // A sawtooth stays a sawtooth while it keeps rising by equal steps.
-                           if ((Waveform == LoggerAnalysisWaveform.Unknown) || (Waveform == LoggerAnalysisWaveform.LinearRampUp) || (Waveform == LoggerAnalysisWaveform.LinearSawtoothUp))
+                           if ((Waveform == LoggerAnalysisWaveform.Init) || (Waveform == LoggerAnalysisWaveform.LinearRampUp) || (Waveform == LoggerAnalysisWaveform.LinearSawtoothUp))
                            {
-                              if (Waveform == LoggerAnalysisWaveform.Unknown) Waveform = LoggerAnalysisWaveform.LinearRampUp;
+                              if (Waveform == LoggerAnalysisWaveform.Init) Waveform = LoggerAnalysisWaveform.LinearRampUp;
                            }
                            else
                               Waveform = LoggerAnalysisWaveform.Unknown;
                         }
                         else
                         {
-                           if ((Waveform == LoggerAnalysisWaveform.Unknown) || (Waveform == LoggerAnalysisWaveform.LinearRampDown) || (Waveform == LoggerAnalysisWaveform.LinearSawtoothDown))
+                           if ((Waveform == LoggerAnalysisWaveform.Init) || (Waveform == LoggerAnalysisWaveform.LinearRampDown) || (Waveform == LoggerAnalysisWaveform.LinearSawtoothDown))
                            {
-                              if (Waveform == LoggerAnalysisWaveform.Unknown) Waveform = LoggerAnalysisWaveform.LinearRampDown;
+                              if (Waveform == LoggerAnalysisWaveform.Init) Waveform = LoggerAnalysisWaveform.LinearRampDown;
                            }
                            else
                               Waveform = LoggerAnalysisWaveform.Unknown;
