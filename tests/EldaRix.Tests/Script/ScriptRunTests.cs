@@ -2,8 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using EldaRix.Devices.Stub;
+using EldaRix.EC3;
 using EldaRix.Test;
+using EldaRix.Test.Equipment;
 using EldaRix.Test.Script;
+using EldaRix.Tests.IO;
 using Xunit;
 
 namespace EldaRix.Tests.Script
@@ -315,6 +319,41 @@ namespace EldaRix.Tests.Script
             procedure.Clear(false, false);
 
             Assert.Equal(new[] { "PSU1" }, procedure.Equipment.Select(e => e.Key).ToArray());
+        }
+
+        [Fact]
+        public void ASentTableMarksItsItemDone()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(@"<?xml version=""1.0""?>
+<testScript key=""RIG11"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""A"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <selectTest key=""A"" />
+    <sendTable dev=""ECU"" key=""FUEL"" source=""fuel.bin"" />
+  </actions>
+</testScript>", out path);
+            byte[] image = new byte[0x1000];
+            new System.Random(6).NextBytes(image);
+            File.WriteAllBytes(Path.Combine(folder, "fuel.bin"), image);
+
+            Ec3Document template = Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2"));
+            LoggingECUStandIn ecu = OnlineLoggerTests.NewECU(OnlineLoggerTests.WriteDisk());
+            TestECUSystem device = new TestECUSystem("ECU") { System = OnlineLoggerTests.Connect(ecu, template).ECU, Template = template };
+            HostProcedure procedure = new HostProcedure(path, folder);
+            // The run starts by dropping all equipment, so the ECU joins once the run is under way.
+            procedure.TestSelected += delegate (TestItem item) { procedure.Equipment.AddLast(device); };
+
+            Assert.True(procedure.Run());
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("A").Status);
+            uint address = template.UserInterface.GetUserItem("FUEL").DataItem.Address;
+            Assert.Equal(image.Skip((int)address).Take(8), ecu.Data.Skip((int)address).Take(8));
         }
 
         private class FixedPSU : EldaRix.Test.Equipment.TestPowerSupplyUnit

@@ -71,6 +71,7 @@ namespace EldaRix.Test.Script
             // now we send the table using diagnostic tricks
             this.Context.Procedure.SendTable(s, t);
 
+            SetAsDone();
         }
 
         #endregion
