@@ -356,7 +356,7 @@ namespace EldaRix.Tests.Script
             Assert.Equal(image.Skip((int)address).Take(8), ecu.Data.Skip((int)address).Take(8));
         }
 
-        private class FixedPSU : EldaRix.Test.Equipment.TestPowerSupplyUnit
+        private class FixedPSU : TestPowerSupplyUnit
         {
             public FixedPSU() : base("UNIT", false) { }
             public override double GetMeasuredVoltage() { return 12.0; }
@@ -366,8 +366,8 @@ namespace EldaRix.Tests.Script
         [Fact]
         public void APSUArrayAddsSeriesVoltagesAndParallelCurrents()
         {
-            var series = new EldaRix.Test.Equipment.TestPowerSupplyUnitArray("PSU", false, false);
-            var parallel = new EldaRix.Test.Equipment.TestPowerSupplyUnitArray("PSU", true, false);
+            var series = new TestPowerSupplyUnitArray("PSU", false, false);
+            var parallel = new TestPowerSupplyUnitArray("PSU", true, false);
             for (int n = 0; n < 2; n++)
             {
                 series.AddPSU(new FixedPSU());
