@@ -78,6 +78,19 @@ namespace EldaRix.Tests.Legacy
         }
 
         [Fact]
+        public void ABoxFileDownloadReadsItsPathAndBothFlags()
+        {
+            var script = new LegacyTestScript();
+            Assert.True(script.Read(write("box.rig", "Start Script", "ECU_DownloadBoxFile, ECU1, settings.bx, false, true", "End Script")));
+
+            var box = Assert.IsType<LegacyTest_ECU_DownloadBoxFile>(Assert.Single(script.Script));
+            Assert.Equal("ECU1", box.DeviceKey);
+            Assert.Equal("settings.bx", box.Pathname);
+            Assert.False(box.DataFirst);
+            Assert.True(box.IntegrateWithCode);
+        }
+
+        [Fact]
         public void ARelayCommandSavesAndLoadsAsXml()
         {
             var script = new LegacyTestScript();

@@ -5,7 +5,7 @@ namespace EldaRix.Test.Legacy
     using System.Xml.Serialization;
 
     /// <summary>
-    /// Keyed action that sends a box file of vehicle settings; the path is the only value read from
+    /// Keyed action that sends a box file of vehicle settings; the path and both flags are read from
     /// the script line.
     /// </summary>
     public class LegacyTest_ECU_DownloadBoxFile : LegacyTestScriptDeviceKeyedCommand
@@ -33,7 +33,7 @@ namespace EldaRix.Test.Legacy
         {
             get
             {
-                // Four, though only the path is read below.
+                // The device key, the path and the two flags read below.
                 return 4;
             }
         }
@@ -47,9 +47,9 @@ namespace EldaRix.Test.Legacy
             {
                 return false;
             }
-            // DataFirst and IntegrateWithCode are not set by this read, so they keep their current
-            // values, false on a new object.
             Pathname = readstring();
+            DataFirst = readbool();
+            IntegrateWithCode = readbool();
             return true;
         }
 
