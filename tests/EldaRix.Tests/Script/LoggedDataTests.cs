@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text;
 
 using EldaRix.EC3;
 using EldaRix.Logging.Onboard;
@@ -109,6 +111,25 @@ namespace EldaRix.Tests.Script
             Assert.Equal(LoggerAnalysisWaveform.LinearRampUp, new NumberChannel().Feed("0", "1", "2"));
             Assert.Equal(LoggerAnalysisWaveform.LinearSawtoothUp, new NumberChannel().Feed("1", "2", "3", "0", "1", "2"));
             Assert.Equal(LoggerAnalysisWaveform.Unknown, new NumberChannel().Feed("0", "1", "2", "1", "0"));
+        }
+
+        [Fact]
+        public void SessionSecondsAreReadWithADotDecimalWhateverTheCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                LoggerAnalysisNumberTimeline timeline = new LoggerAnalysisNumberTimeline(null);
+                timeline.Analyse(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes("0.125,0x200,1\r\n5.25,0x210,2\r\n"))), null);
+
+                Assert.Equal(5.125, timeline.Duration.TotalSeconds, 6);
+                Assert.Equal(TimeSpan.FromSeconds(1), timeline.GetTimeFromStart("1.125"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

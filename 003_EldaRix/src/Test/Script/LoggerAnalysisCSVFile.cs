@@ -416,7 +416,7 @@ namespace EldaRix.Test.Script
               return false;
 
             double dt1;
-            if (!double.TryParse(strValueT1, out dt1))
+            if (!double.TryParse(strValueT1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dt1))
               return false;
 
             ushort ushortHigh = (ushort)tickHighValue.Value;

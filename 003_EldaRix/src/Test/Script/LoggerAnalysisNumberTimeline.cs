@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.IO;
 
@@ -37,9 +38,8 @@ namespace EldaRix.Test.Script
             {
                string timestr = parts.First.Value;
                double dt;
-               // Parsed with the current culture, so the decimal separator follows the machine
-               // settings.
-               if (double.TryParse(timestr, out dt))
+               // Parsed with the invariant culture, as the log writes seconds with a dot decimal.
+               if (double.TryParse(timestr, NumberStyles.Float, CultureInfo.InvariantCulture, out dt))
                {
                   if (dt < Start) Start = dt;
                   if (dt > End) End = dt;
@@ -107,7 +107,7 @@ namespace EldaRix.Test.Script
       public override TimeSpan? GetTimeFromStart(string timeStr)
       {   
          double v;
-         bool ok = double.TryParse(timeStr, out v);
+         bool ok = double.TryParse(timeStr, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
          if (ok) return TimeSpan.FromSeconds(v - Start);
          return null;
       }
