@@ -3,10 +3,13 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
+using EldaRix.Devices.Stub;
 using EldaRix.EC3;
 using EldaRix.Logging.Onboard;
 using EldaRix.Test;
+using EldaRix.Test.Equipment;
 using EldaRix.Test.Script;
+using EldaRix.Tests.IO;
 using Xunit;
 
 namespace EldaRix.Tests.Script
@@ -130,6 +133,38 @@ namespace EldaRix.Tests.Script
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void LoadingAllSessionsFromTheSDCardReadsTheMostRecentOne()
+        {
+            string path;
+            string folder = HostProcedure.WriteScript(@"<?xml version=""1.0""?>
+<testScript key=""RIG12"">
+  <groups>
+    <group key=""G1"">
+      <items>
+        <item key=""ROWS"" />
+      </items>
+    </group>
+  </groups>
+  <actions>
+    <selectTest key=""ROWS"" />
+    <loadLoggerAllSessionData dev=""ECU"" />
+    <getLoggerTimelineDataRowCount />
+    <testDecimalValue value=""2"" />
+  </actions>
+</testScript>", out path);
+            Ec3Document template = Ec3Document.FromEC2(Path.Combine("Data", "EC", "940BC05A.ec2"));
+            LoggingECUStandIn ecu = OnlineLoggerTests.NewECU(OnlineLoggerTests.WriteDisk());
+            TestECUSystem device = new TestECUSystem("ECU") { System = OnlineLoggerTests.Connect(ecu, template).ECU, Template = template };
+            HostProcedure procedure = new HostProcedure(path, folder);
+            procedure.TestSelected += delegate (TestItem item) { procedure.Equipment.AddLast(device); };
+
+            // The card holds sessions 7 and 8; session 8, in one file of two rows, is read.
+            Assert.True(procedure.Run());
+            Assert.Equal(2, device.SDLogSpans.Count);
+            Assert.Equal(TestFunctionStatus.Pass, procedure.GetTest("ROWS").Status);
         }
 
         [Fact]

@@ -179,9 +179,9 @@ namespace EldaRix.Test.Script
                 {
                     throw new TestScriptActionException(this, Context, "Failed to load usage data for the most recent session of data.");
                 }
-                // This path needs exactly one span, because span index 0 is then loaded as the
-                // session to read.
-                if (iecu.SDLogSpans.Count != 1)
+                // This path needs at least one span, because span index 0, the most recent
+                // session, is then loaded as the session to read.
+                if (iecu.SDLogSpans.Count < 1)
                 {
                     throw new TestScriptActionException(this, Context, "No data was logged (no recent session).");
                 }
