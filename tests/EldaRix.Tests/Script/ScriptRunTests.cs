@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 
 using EldaRix.Devices.Stub;
 using EldaRix.EC3;
@@ -378,6 +381,42 @@ namespace EldaRix.Tests.Script
             Assert.Equal(0.5, series.GetMeasuredCurrent(), 6);
             Assert.Equal(12.0, parallel.GetMeasuredVoltage(), 6);
             Assert.Equal(1.0, parallel.GetMeasuredCurrent(), 6);
+        }
+
+        [Fact]
+        public void ANetworkPSUThatFailsItsOpenHangsUp()
+        {
+            // The test plays a unit that answers each request with a byte that is no MODBUS reply,
+            // so the identity and limit reads fail. The open connects, then each of the four
+            // requests connects anew.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            TcpClient last = null;
+            Thread unit = new Thread(() =>
+            {
+                for (int n = 0; n < 5; n++)
+                {
+                    last = listener.AcceptTcpClient();
+                    if (last.GetStream().Read(new byte[64], 0, 64) > 0)
+                        last.GetStream().WriteByte(0);
+                }
+            });
+            unit.IsBackground = true;
+            unit.Start();
+            try
+            {
+                var psu = new TestEAPS9500NetworkPowerSupply("PSU", false);
+                Assert.False(psu.Open("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                Assert.True(unit.Join(10000));
+                // Hung up at once, not when the collector gets to it: the unit's end turns
+                // readable, with nothing to read.
+                Assert.True(last.Client.Poll(100000, SelectMode.SelectRead));
+                Assert.Equal(0, last.Available);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

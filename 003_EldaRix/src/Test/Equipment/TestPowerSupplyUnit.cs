@@ -701,8 +701,8 @@ namespace EldaRix.Test.Equipment
             IsOpen = base.Open();
             if (IsOpen == false)
             {
-                // On a failed open the port references are dropped; the serial port object itself
-                // is not closed here.
+                // On a failed open the serial port is closed and the port references are dropped.
+                m_serialport.Close();
                 m_serialport = null;
                 m_port = null;
             }
@@ -759,6 +759,7 @@ namespace EldaRix.Test.Equipment
             IsOpen = base.Open();
             if (IsOpen == false)
             {
+                m_netport.Close();
                 m_netport = null;
                 m_port = null;
             }
