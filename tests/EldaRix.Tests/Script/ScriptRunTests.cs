@@ -384,6 +384,14 @@ namespace EldaRix.Tests.Script
         }
 
         [Fact]
+        public void AnEAPSUThatIsNotOpenCloses()
+        {
+            var serial = new TestEAPS9500USBPowerSupply("PSU", false);
+            serial.Close();
+            Assert.False(serial.IsOpen);
+        }
+
+        [Fact]
         public void ANetworkPSUThatFailsItsOpenHangsUp()
         {
             // The test plays a unit that answers each request with a byte that is no MODBUS reply,

@@ -716,7 +716,7 @@ namespace EldaRix.Test.Equipment
             // still open.
             base.Close();
 
-            m_serialport.Close();
+            m_serialport?.Close();
 
             IsOpen = false;
         }
