@@ -389,6 +389,9 @@ namespace EldaRix.Tests.Script
             var serial = new TestEAPS9500USBPowerSupply("PSU", false);
             serial.Close();
             Assert.False(serial.IsOpen);
+            var network = new TestEAPS9500NetworkPowerSupply("PSU", false);
+            network.Close();
+            Assert.False(network.IsOpen);
         }
 
         [Fact]

@@ -772,7 +772,7 @@ namespace EldaRix.Test.Equipment
             // The local-control command must go out before the TCP link closes.
             base.Close();
 
-            m_netport.Close();
+            m_netport?.Close();
 
             IsOpen = false;
         }
