@@ -56,5 +56,16 @@ namespace EldaRix.Tests.Core
             Assert.Single(byname.Asap2DocumentErrors);
             Assert.Single(byname.DocumentErrors);
         }
+
+        [Fact]
+        public void QuotesInsideABlockCommentStayPartOfTheComment()
+        {
+            Asap2TextDocument doc = new Asap2TextDocument();
+            Assert.True(doc.Read(new MemoryStream(Encoding.ASCII.GetBytes(
+                "/* a \"quoted\" note */\n/* one \" quote */\n/begin GROUP G\n"))));
+
+            Assert.Equal(new[] { "3:StartElement\tGROUP", "3:String\tG" }, doc.Asap2Tokens.Select(e => e.ToString()).ToArray());
+            Assert.Empty(doc.DocumentErrors);
+        }
     }
 }

@@ -110,7 +110,7 @@ namespace EldaRix.TextFile.Annotated
 							continue;
 						}
 					}
-					if (node.Value == "\"")
+					if (node.Value == "\"" && !isincommentblock)
 					{
 						isinstringliteral = true;
 						DocumentTokens.AddLast( new AnnotatedDocumentToken( "", true, linenumber));
