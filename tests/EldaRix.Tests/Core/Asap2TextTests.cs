@@ -58,6 +58,19 @@ namespace EldaRix.Tests.Core
         }
 
         [Fact]
+        public void AnIncludedFileGivesItsTokensAndErrorsInPlaceOfTheInclude()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "/begin GROUP G\n/begin 12\n");
+            Asap2TextDocument doc = new Asap2TextDocument();
+            Assert.True(doc.Read(new MemoryStream(Encoding.ASCII.GetBytes("/include \"" + path + "\"\nX\n"))));
+            File.Delete(path);
+
+            Assert.Equal(new[] { "1:StartElement\tGROUP", "1:String\tG", "2:String\tX" }, doc.Asap2Tokens.Select(e => e.ToString()).ToArray());
+            Assert.Equal(Asap2DocumentErrorType.StartOfElementWithoutName, doc.Asap2DocumentErrors.Single().Type);
+        }
+
+        [Fact]
         public void QuotesInsideABlockCommentStayPartOfTheComment()
         {
             Asap2TextDocument doc = new Asap2TextDocument();

@@ -45,8 +45,8 @@ namespace EldaRix.TextFile.Annotated
 
 		/// <summary>
 		/// Walks DocumentTokens with one token of lookahead. Keywords that take a name consume two
-		/// tokens and emit at most one; when the name is invalid the following token is still
-		/// skipped.
+		/// tokens and emit at most one, save /include, which emits the included file's tokens; when
+		/// the name is invalid the following token is still skipped.
 		/// </summary>
 		protected bool readasap2tokens()
 		{
@@ -117,6 +117,14 @@ namespace EldaRix.TextFile.Annotated
 							{
 								// A failure to open is reported against the /include line.
 								Asap2DocumentErrors.AddLast(new Asap2DocumentError(Asap2DocumentErrorType.IncludeFileFailedToOpen, nodeptr.Value.LineNumber));
+							}
+							else
+							{
+								// The included tokens and errors take the place of the /include line,
+								// keeping the line numbers of the included file.
+								foreach (Asap2TextDocumentToken token in doc.Asap2Tokens) Asap2Tokens.AddLast(token);
+								foreach (Asap2DocumentError error in doc.Asap2DocumentErrors) Asap2DocumentErrors.AddLast(error);
+								foreach (AnnotatedDocumentError error in doc.DocumentErrors) DocumentErrors.AddLast(error);
 							}
 
 						}
