@@ -75,9 +75,9 @@ namespace EldaRix.Collections
 		/// Add the new item - override the normal 'add' and implement it as a call to 'add' with a comparison instead.
 		/// </summary>
 		/// <param name="item"></param>
-		public bool Add(T item)
+		public override void Add(T item)
 		{
-			return additem(item, false);
+			additem(item, false);
 		}
 		public bool Add(T item, bool noduplicates)
 		{

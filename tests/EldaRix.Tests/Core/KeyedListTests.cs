@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using EldaRix.Collections;
 using Xunit;
@@ -33,6 +34,18 @@ namespace EldaRix.Tests.Core
             // The freed key can be used again.
             Assert.NotNull(list.AddLast(item("rpm"), true));
             Assert.Null(list.AddLast(item("TPS"), true));
+        }
+
+        [Fact]
+        public void ASortedListSortsItemsAddedThroughItsCollectionInterface()
+        {
+            SortedLinkedList<int> list = new SortedLinkedList<int>(true);
+            ICollection<int> collection = list;
+            collection.Add(3);
+            collection.Add(1);
+            list.Add(2);
+
+            Assert.Equal(new[] { 1, 2, 3 }, list.ToArray());
         }
     }
 }
