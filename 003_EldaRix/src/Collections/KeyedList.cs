@@ -399,7 +399,7 @@ namespace EldaRix.Collections
 		/// and maintains the menu, regardless of the way someone sets the item.
 		/// </summary>
 		/// <param name="item">The item to add</param>
-		public void Add(T item)
+		public override void Add(T item)
 		{
 			// Add refuses duplicate keys and returns nothing, so a refused item is silently not
 			// added.
@@ -816,7 +816,7 @@ namespace EldaRix.Collections
 		/// and maintains the menu, regardless of the way someone sets the item.
 		/// </summary>
 		/// <param name="item">The item to add.</param>
-		public void Add(T item)
+		public override void Add(T item)
 		{
 			AddLast(item);
 		}
@@ -963,7 +963,7 @@ namespace EldaRix.Collections
 		/// This overrides the additem function that is used by the KeyedList parent without a key specification.
 		/// </summary>
 		/// <param name="item"></param>
-		public void Add(T item)
+		public override void Add(T item)
 		{
 			LinkedListNode<T> p = null;
 			for (LinkedListNode<T> n = First; n != null; n = n.Next)

@@ -37,6 +37,16 @@ namespace EldaRix.Tests.Core
         }
 
         [Fact]
+        public void AnItemAddedThroughTheCollectionInterfaceIsFoundByItsKey()
+        {
+            KeyedList<StringKeyedObject> list = new KeyedList<StringKeyedObject>();
+            StringKeyedObject rpm = item("Rpm");
+            ((ICollection<StringKeyedObject>)list).Add(rpm);
+
+            Assert.Same(rpm, list["RPM"]);
+        }
+
+        [Fact]
         public void ASortedListSortsItemsAddedThroughItsCollectionInterface()
         {
             SortedLinkedList<int> list = new SortedLinkedList<int>(true);
