@@ -586,8 +586,9 @@ namespace EldaRix.Collections
 		{
 			construct(getkeydelegate);
 			// The base constructor fills only the linked list, so the map must be rebuilt from the
-			// items here; a duplicate key leaves the map empty and the return value is ignored.
-			this.Synchronize();
+			// items here; a duplicate key cannot be mapped, so it throws.
+			if (!this.Synchronize())
+				throw new System.ArgumentException("The initial list holds items with duplicate keys.");
 		}
 
 

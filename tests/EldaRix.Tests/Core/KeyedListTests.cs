@@ -57,5 +57,11 @@ namespace EldaRix.Tests.Core
 
             Assert.Equal(new[] { 1, 2, 3 }, list.ToArray());
         }
+
+        [Fact]
+        public void AKeyedListBuiltFromItemsWithEqualKeysIsRefused()
+        {
+            Assert.Throws<ArgumentException>(() => new KeyedList<string, string>(s => s, new[] { "a", "a" }));
+        }
     }
 }
