@@ -292,15 +292,16 @@ namespace EldaRix.Data
 			return (true);
 		}
 
-		protected bool setcellfloat(uint n, double val)
+		protected bool setcellfloat(uint n, double val, out bool altered)
 		{
 			// Data insertion for scaled floating point values.
+
+			altered = false;
 
 			if ((Data == null) || (n >= m_numbercells) || ((m_bytespercell != 4) && (m_bytespercell != 8))) { return (false); }
 
 			byte a;
 			uint cell;
-			bool altered;
 
 			byte[] temp;
 
@@ -324,10 +325,7 @@ namespace EldaRix.Data
 			}
 
 			Virgin = false;
-			// Unlike the integer setters, this returns whether a byte changed, not whether the
-			// write succeeded. An unchanged value comes back as false, and callers through
-			// SetValue see that as failure.
-			return (altered);
+			return (true);
 		}
 
 		protected EC3.Ec3StateMapping gettextmapping(Int64 data)
@@ -729,8 +727,7 @@ namespace EldaRix.Data
 
 			if ((cell >= m_numbercells) || (Data == null)) { return (false); }
 
-			// The float path returns setcellfloat's changed flag, and altered stays false here.
-			if (m_isfloatingpoint) { return (setcellfloat(cell, val)); }
+			if (m_isfloatingpoint) { return (setcellfloat(cell, val, out altered)); }
 
 			// With no scaling, the double is cast straight to UInt64, and there is no clamp to the
 			// cell range.

@@ -43,5 +43,17 @@ namespace EldaRix.Tests.Core
             bool altered;
             Assert.False(blob.SetValue(0, "ABC", DataStringFormat.ReverseAscii, out altered));
         }
+
+        [Fact]
+        public void AFloatCellReportsAChangeAndAcceptsItsOwnValue()
+        {
+            Blob blob = new Blob();
+            Assert.True(blob.CreateFloatingPoint(1, 1, 1, false));
+            bool altered;
+            Assert.True(blob.SetValue(0, 1.5, out altered));
+            Assert.True(altered);
+            Assert.True(blob.SetValue(0, 1.5, out altered));
+            Assert.False(altered);
+        }
     }
 }
