@@ -2383,18 +2383,19 @@ namespace EldaRix.Data
                 return inputdp;
             }
 
-            // The probe is e raised to -inputdp, not a power of ten. For inputdp 2 this gives
-            // about 0.1353.
-            n = Math.Exp((double)inputdp * -1.0f);
+            // The probe is the smallest step at inputdp places: 10 raised to -inputdp, so 0.01 for
+            // inputdp 2.
+            n = Math.Pow(10, (double)inputdp * -1.0f);
 
             if (Convert(inunit, n, outunit, out dp)!=UnitConversionResult.Success)
             {
                 return inputdp;
             }
 
-            // The byte cast truncates toward zero. For Millimetre to Metre with inputdp 2: 0.1353
-            // / 1000 = 1.353E-4, -log10 is about 3.87, so 3 places are returned.
-            return (byte)(-1.0f * Math.Log10(Math.Abs(dp)));
+            // The byte cast truncates toward zero. For Millimetre to Metre with inputdp 2: 0.01
+            // / 1000 = 1E-5, -log10 is 5, so 5 places are returned. A step of 1 or more in the
+            // new unit, as for Metre to Millimetre, needs no places, so 0 is returned.
+            return (byte)Math.Max(0.0, -1.0f * Math.Log10(Math.Abs(dp)));
         }
 
         /// <summary>

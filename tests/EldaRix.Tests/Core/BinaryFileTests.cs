@@ -55,5 +55,13 @@ namespace EldaRix.Tests.Core
             Assert.True(blob.SetValue(0, 1.5, out altered));
             Assert.False(altered);
         }
+
+        [Fact]
+        public void DecimalPlacesFollowAUnitChangeEitherWay()
+        {
+            Assert.Equal(5, UnitDictionary.AdjustDecimalPlaces(UnitDictionary.StandardUnits.Millimetre, UnitDictionary.StandardUnits.Metre, 2));
+            Assert.Equal(1, UnitDictionary.AdjustDecimalPlaces(UnitDictionary.StandardUnits.Metre, UnitDictionary.StandardUnits.Millimetre, 4));
+            Assert.Equal(0, UnitDictionary.AdjustDecimalPlaces(UnitDictionary.StandardUnits.Metre, UnitDictionary.StandardUnits.Millimetre, 1));
+        }
     }
 }
