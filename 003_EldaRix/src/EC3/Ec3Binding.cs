@@ -250,6 +250,7 @@ namespace EldaRix.EC3
         /// <summary>
         /// Gets or sets the source, which if not null is also inferred to indicate binding to a virtual item
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public Ec3VirtualItem SourceVirtualItem
         {
             get { return m_source as Ec3VirtualItem; }
@@ -259,6 +260,7 @@ namespace EldaRix.EC3
         /// <summary>
         /// Gets or sets the source, which if not null is also inferred to indicate binding to a constant item
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public Ec3ConstantItem SourceConstantItem
         {
             get { return m_source as Ec3ConstantItem; }
@@ -505,8 +507,8 @@ namespace EldaRix.EC3
         {
             m_root = root;
 
-            // Virtual and constant item sources are not resolved here, so after loading they stay
-            // null unless assigned elsewhere, and the null check below throws for them.
+            // Every source except an inline constant is resolved from its stored keys, and the null
+            // check below throws for one that cannot be.
             if (m_sourcetype != Ec3BindingType.InlineConstant)
             {
                 switch (m_sourcetype)
@@ -526,6 +528,16 @@ namespace EldaRix.EC3
                         addressspace = m_root.DataStructure.AddressSpaces[m_parentitemkey];
                         Ec3DataItem dataitem = addressspace.DataItems[m_sourcekey];
                         m_source = dataitem.Bitfields[m_subitemkey];
+                        break;
+                    case Ec3BindingType.VirtualItem:
+                        // Virtual items are kept as calculated items or as flags.
+                        if (m_root.UserInterface.CalculatedItems.ContainsKey(m_sourcekey))
+                            m_source = m_root.UserInterface.CalculatedItems[m_sourcekey];
+                        else
+                            m_source = m_root.UserInterface.Flags[m_sourcekey];
+                        break;
+                    case Ec3BindingType.ConstantItem:
+                        m_source = m_root.UserInterface.ConstantItems[m_sourcekey];
                         break;
                 }
 

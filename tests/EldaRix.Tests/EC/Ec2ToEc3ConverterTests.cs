@@ -181,6 +181,34 @@ namespace EldaRix.Tests.EC
         }
 
         [Fact]
+        public void Ec3BindingsToVirtualAndConstantItemsReadBackToTheDocumentsItems()
+        {
+            Ec3Document doc = new Ec3Document();
+            Assert.True(doc.DataStructure.CreateRAMSpace());
+            Ec3AddressSpace ram = doc.DataStructure.GetAddressSpace(DataClass.RAM, 0, false);
+            Ec3UserItem rpm = doc.UserInterface.CreateDataChannel("RPM_D", "RPM", ram, 0x100, 2, false, "Engine speed", null);
+            Ec3UserItem total = doc.UserInterface.CreateDataChannel("TOTAL_D", "TOTAL", ram, 0x102, 2, false, "Total", null);
+            Ec3ConstantItem gain = new Ec3ConstantItem(doc, "GAIN", Ec3BindingDataType.Real);
+            gain.DoubleData = new[] { 2.0 };
+            doc.UserInterface.ConstantItems.AddLast(gain);
+            Ec3VirtualItem scaled = new Ec3VirtualItem(doc, "SCALED");
+            scaled.Sources.AddLast(new Ec3Binding(doc, rpm));
+            scaled.Sources.AddLast(new Ec3Binding(doc, gain));
+            doc.UserInterface.CalculatedItems.AddLast(scaled);
+            total.Source = new Ec3Binding(doc, scaled);
+            total.Source.VariableName = "x";
+            string path = TempFile("virtual.ec3");
+            Assert.True(Ec3Document.Write(path, doc));
+
+            Ec3Document read = Ec3Document.Read(path);
+
+            Ec3Binding source = read.UserInterface.GetUserItem("TOTAL").Source;
+            Assert.Same(read.UserInterface.CalculatedItems["SCALED"], source.SourceVirtualItem);
+            Assert.Equal("x", source.VariableName);
+            Assert.Same(read.UserInterface.ConstantItems["GAIN"], source.SourceVirtualItem.Sources.Last.Value.SourceConstantItem);
+        }
+
+        [Fact]
         public void Ec3DisplayRangeReadsTheSameUnderAnotherCulture()
         {
             EC2Document ec2 = Ec2DocumentTests.ReadText(File.ReadAllText(Ec2DocumentTests.SamplePath)
