@@ -374,8 +374,6 @@ namespace EldaRix.App.Tasks
             m_virtualecu = new VirtualECUDevice(doc);
             if (!m_virtualecu.Connect(dev, GarriNex.Core.Settings.ChecksumlessDataExpiryTime))
                 throw new Exception("ECUCommunicationsTask() failed to connect temporary virtual ECU object.");
-            // Only this constructor sets RestartCommsOnExit and Result. The other constructor
-            // leaves them at false and None.
             RestartCommsOnExit = true;
             Result = Status.None;
         }
@@ -391,6 +389,7 @@ namespace EldaRix.App.Tasks
             if (!vecud.IsConnected) throw new Exception("ECUCommunicationsTask() with disconnected virtual ECU.");
             if (!vecud.HasTemplate) throw new Exception("ECUCommunicationsTask() supplied virtual ECU must be resolved otherwise call constructor with device interface instead.");
             m_virtualecu = vecud;
+            RestartCommsOnExit = true;
         }
 
         ///Runs, and ensures correct handling of comms

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using EldaRix.App;
+using EldaRix.App.Comms;
 using EldaRix.App.Data;
 using EldaRix.App.Settings;
 using EldaRix.App.Tasks;
@@ -240,6 +241,30 @@ namespace EldaRix.Tests.App
 
             Assert.Equal(Status.Success, task.Result);
             Assert.Equal(data.Data, ecu.Data.Take(0x1000));
+        }
+
+        /// <summary>
+        /// A task on an existing virtual ECU suspends the running comms and resumes them after.
+        /// </summary>
+        [Fact]
+        public void SendAllDataToECUResumesTheCommsItSuspended()
+        {
+            LoggingECUStandIn ecu;
+            VirtualECUDevice vecu = connectsample(out ecu);
+            var settings = new CommunicationSettings();
+            settings.IsCommsEnabled = true;
+            settings.IsSerialCommsEnabled = true;
+            settings.IsUSBCommsEnabled = false;
+            settings.AddSerialPort("COM97", true);
+            GarriNex.Core.Comms.Start(settings);
+
+            SendAllDataToECUTask task = new SendAllDataToECUTask(vecu);
+            task.SetData(vecu.Template.GetTemplateDataFile());
+            task.Run();
+
+            Assert.Equal(Status.Success, task.Result);
+            Assert.Equal(CommsManagerStatus.Active, GarriNex.Core.Comms.Status);
+            GarriNex.Core.Comms.Stop();
         }
 
         /// <summary>
