@@ -330,7 +330,7 @@ namespace EldaRix.App.Comms
                             break;
                         }
                     case DeviceSearchEngine.EventType.NewBootDeviceFound: m_searchengine_NewBootDeviceFound(node.Value.Device); break;
-                    case DeviceSearchEngine.EventType.DeviceLost: this.m_searchengine_DeviceLost(node.Value.Device); break;
+                    case DeviceSearchEngine.EventType.DeviceLost: this.DeviceLost(node.Value.Device); break;
                     default: break;
                 }
 

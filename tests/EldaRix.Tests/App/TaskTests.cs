@@ -15,6 +15,7 @@ using EldaRix.EC3;
 using EldaRix.EC3.DataModel;
 using EldaRix.IO;
 using EldaRix.IO.CAN;
+using EldaRix.IO.Serial;
 using EldaRix.Logging.Onboard;
 using EldaRix.Tests.IO;
 using EldaRix.Tests.Log;
@@ -418,6 +419,36 @@ namespace EldaRix.Tests.App
             host.Comms.Resume();
             Assert.Single(((Action)sync.GetValue(host.Data)).GetInvocationList());
             host.Comms.Stop();
+        }
+
+        /// <summary>
+        /// A search batch that loses a device and then finds it again is handled in queue order,
+        /// even when the application thread runs posted work later: the device stays present.
+        /// </summary>
+        [Fact]
+        public void CommsSearchBatchLostThenFoundKeepsTheDevice()
+        {
+            new TestHost(m_root);
+            var settings = new CommunicationSettings();
+            settings.IsCommsEnabled = true;
+            settings.IsSerialCommsEnabled = true;
+            settings.IsUSBCommsEnabled = false;
+            settings.AddSerialPort("COM97", true);
+            var comms = new CommsManager();
+            comms.Start(settings);
+            comms.Suspend();
+            var posted = new List<Action>();
+            GarriNex.BeginInvoke = (function, parameters) => posted.Add(() => function.DynamicInvoke(parameters));
+            var dev = new SerialECUDevice(null);
+            var engine = (DeviceSearchEngine)typeof(CommsManager).GetField("m_searchengine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(comms);
+            engine.PendingEvents.AddLast(new DeviceSearchEngine.SyncEvent(DeviceSearchEngine.EventType.DeviceLost, dev));
+            engine.PendingEvents.AddLast(new DeviceSearchEngine.SyncEvent(DeviceSearchEngine.EventType.NewDeviceFound, dev));
+
+            typeof(CommsManager).GetMethod("Data_SyncSearchEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(comms, null);
+            posted.ForEach(post => post());
+
+            Assert.Contains(dev, comms.ECUDevices);
+            comms.Stop();
         }
 
         /// <summary>
