@@ -177,6 +177,23 @@ namespace EldaRix.Tests.IO
         }
 
         /// <summary>
+        /// A high-speed load of logger segment 1 closes the interface it opened once it is done.
+        /// </summary>
+        [Fact]
+        public void AHighSpeedSegmentLoadClosesTheInterface()
+        {
+            LoggingECUStandIn ecu = NewECU(WriteDisk());
+            VirtualECUDevice vecu = Connect(ecu, new Ec3Document());
+            AddressRange segment = new AddressRange();
+            Assert.True(segment.FromStartAndEnd(DataClass.Logger, 1, 0, 0xFFFF, false));
+            Assert.True(vecu.ECU.LoadAddressRange(segment));
+            vecu.ECU.CurrentHighSpeedTransfer = new ECUSystem.HighSpeedTransferProperties(ecu.StreamId);
+
+            Assert.Equal(SystemResult.Success, vecu.ECU.LoadDataHighSpeed(TransactionRunMode.ThisThread));
+            Assert.False(((MBECANDevice)vecu.ECU.GetPrimaryDevice()).IsOpen);
+        }
+
+        /// <summary>
         /// The data erase request reaches the interface (this stand-in answers its class as
         /// unsupported) rather than being dropped unsent as NoResponse.
         /// </summary>

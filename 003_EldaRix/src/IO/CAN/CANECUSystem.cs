@@ -995,6 +995,8 @@ namespace EldaRix.IO.CAN
 					loopcount--;
 			}
 
+			dev.Close();
+
 			// res holds the result of the last segment read, not a summary of the whole load.
 			logsystemresult(res);
 
