@@ -194,6 +194,21 @@ namespace EldaRix.Tests.IO
         }
 
         /// <summary>
+        /// A disk logger file read of file 0 closes the interface it opened once it is done.
+        /// </summary>
+        [Fact]
+        public void ADiskLoggerFileReadClosesTheInterface()
+        {
+            LoggingECUStandIn ecu = NewECU(WriteDisk());
+            VirtualECUDevice vecu = Connect(ecu, new Ec3Document());
+            string path = Path.Combine(LoggerFiles.NewFolder(), "00000000.raw");
+            vecu.ECU.CurrentHighSpeedTransfer = new ECUSystem.DiskLoggerFileReadProperties(ecu.StreamId, 0, path, false);
+
+            Assert.Equal(SystemResult.Success, vecu.ECU.LoadDiskLoggerFile(TransactionRunMode.ThisThread));
+            Assert.False(((MBECANDevice)vecu.ECU.GetPrimaryDevice()).IsOpen);
+        }
+
+        /// <summary>
         /// The data erase request reaches the interface (this stand-in answers its class as
         /// unsupported) rather than being dropped unsent as NoResponse.
         /// </summary>

@@ -1283,6 +1283,8 @@ namespace EldaRix.IO.CAN
 				}
 			}
 
+			dev.Close();
+
 			logsystemresult(res);
 
 			return res;
@@ -1303,6 +1305,8 @@ namespace EldaRix.IO.CAN
 			usbinf.SetBufferPointer(0);
 			byte[] data;
 			usbinf.ReadSegmentCapture(out data, 8.5, 40, 0);
+
+			dev.Close();
 		
 			logsystemresult(res);
 
