@@ -7,8 +7,10 @@ using EldaRix.Devices.Stub;
 using EldaRix.EC3;
 using EldaRix.IO;
 using EldaRix.IO.CAN;
+using EldaRix.IO.USB;
 using EldaRix.Logging.Onboard;
 using EldaRix.Tests.Log;
+using EldaRix.TextFile.IntelHex;
 using EldaRix.VirtualECUManagement;
 using Xunit;
 
@@ -55,9 +57,9 @@ namespace EldaRix.Tests.IO
         /// interface run the CAN search that DeviceSearchEngine.AddAutoUSBCANSearch(1, 500k)
         /// requests, and connects the ECU it finds as SD-Log Manager does.
         /// </summary>
-        internal static VirtualECUDevice Connect(LoggingECUStandIn ecu, Ec3Document template)
+        internal static VirtualECUDevice Connect(LoggingECUStandIn ecu, Ec3Document template, USBCANInterfaceStandIn usb = null)
         {
-            USBCANInterfaceStandIn usb = new USBCANInterfaceStandIn(null, "#985A0110", "00004321", ecu);
+            usb = usb ?? new USBCANInterfaceStandIn(null, "#985A0110", "00004321", ecu);
             Assert.True(usb.Open());
             string text;
             ulong c0, c1, c2, c3;
@@ -206,6 +208,37 @@ namespace EldaRix.Tests.IO
 
             Assert.Equal(SystemResult.Success, vecu.ECU.LoadDiskLoggerFile(TransactionRunMode.ThisThread));
             Assert.False(((MBECANDevice)vecu.ECU.GetPrimaryDevice()).IsOpen);
+        }
+
+        /// <summary>
+        /// An interface on whose bus the end of a code download (frame 3, 3) is lost, so the ECU
+        /// never acknowledges it.
+        /// </summary>
+        class LostCodeDownloadEndInterface : USBCANInterfaceStandIn
+        {
+            public LostCodeDownloadEndInterface(LoggingECUStandIn ecu) : base(null, "#985A0110", "00004321", ecu) { }
+
+            public override bool Transaction(byte[] outdata, uint noutbytes, byte[] indata, uint ninexpected, out uint ninbytes)
+            {
+                if (outdata[0] == (byte)MBEUSBRequestClass.MBECANSingleFrameTransactions && outdata[1] == (byte)MBEUSBRequestFunction.StartSingleFrameTransaction && outdata[11] == 3 && outdata[12] == 3)
+                    outdata[12] = 0;
+                return base.Transaction(outdata, noutbytes, indata, ninexpected, out ninbytes);
+            }
+        }
+
+        /// <summary>
+        /// A code download whose end the ECU never acknowledges fails rather than passing as done.
+        /// </summary>
+        [Fact]
+        public void ACodeDownloadWhoseEndIsNotAcknowledgedFails()
+        {
+            LoggingECUStandIn ecu = NewECU(WriteDisk());
+            VirtualECUDevice vecu = Connect(ecu, new Ec3Document(), new LostCodeDownloadEndInterface(ecu));
+            IntelHexDocument hex = new IntelHexDocument();
+            Assert.True(hex.AddData(new byte[256], 0, 0));
+            Assert.True(vecu.ECU.AddCodeToBuffer(hex, true));
+
+            Assert.Equal(SystemResult.BadResponse, vecu.ECU.SendCode(TransactionRunMode.ThisThread));
         }
 
         /// <summary>

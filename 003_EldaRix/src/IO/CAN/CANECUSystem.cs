@@ -662,6 +662,8 @@ namespace EldaRix.IO.CAN
 
 			// The download is closed once, after all blocks, rather than per block.
 			devres = dev.TerminateCodeDownload();
+			if (devres != DeviceResult.Success)
+				return commonerror(SystemResultFromDeviceResult(devres), out res, dev, string.Format("CAN TerminateCodeDownload operation failed with result {0}.", devres.ToString()));
 
 			dev.Close();
 
