@@ -46,5 +46,19 @@ namespace EldaRix.Tests.IO
             byte[] data = Encoding.ASCII.GetBytes("123456789");
             Assert.Equal(0x2189, DalreTorSimulator.GetMessageCrc(data, (ushort)data.Length));
         }
+
+        [Fact]
+        public void BatteryVoltageAndSystemFuelPressureKeepTheirOwnBytes()
+        {
+            // RevisionJ frame: battery voltage is byte 46 (0.2 V steps), fuel pressure byte 47
+            // (0.5 steps).
+            ObmenixIncomingMessage message = new ObmenixIncomingMessage(DalreTorProtocol.RevisionJ);
+            message.BatteryVoltage = 28.0f;
+            message.SystemFuelPressure = 60.0f;
+
+            Assert.Equal(28.0f, message.BatteryVoltage);
+            Assert.Equal(60.0f, message.SystemFuelPressure);
+            Assert.Equal(140, message.DataBytes[46]);
+        }
     }
 }

@@ -366,14 +366,12 @@ namespace EldaRix.IO.Serial.ObmenixRs422
         {
             get
             {
-                // Signed count in 0.2 V steps, so raw 140 reads as 28.0.
-                short raw = (short)messagebytestoushort(46);
-                return raw * 0.2f;
+                // One byte in 0.2 V steps, so raw 140 reads as 28.0; byte 47 is SystemFuelPressure.
+                return (float)DataBytes[46] * 0.2f;
             }
             set
             {
-                float raw = value / 0.2f;
-                ushorttomessagebytes((ushort)((short)raw), 46);
+                DataBytes[46] = (byte)(value / 0.2f);
                 UpdateCrc();
             }
         }
