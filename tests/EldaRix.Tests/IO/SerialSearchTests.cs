@@ -41,5 +41,26 @@ namespace EldaRix.Tests.IO
             Assert.Same(dev, engine.AddSerialECUSearch(97, false, false));
             Assert.Null(engine.AddSerialECUSearch("com97", false, true));
         }
+
+        /// <summary>
+        /// A serial device that shows the speed its port was set up with.
+        /// </summary>
+        class PortSpeedProbe : SerialDevice
+        {
+            public PortSpeedProbe() : base(null) { }
+            public int PortSpeed { get { return Port.BaudRate; } }
+        }
+
+        [Fact]
+        public void AnOpenWithoutASpeedUsesTheSpeedSetBeforeIt()
+        {
+            PortSpeedProbe dev = new PortSpeedProbe();
+            dev.PortName = @"\\.\COM97";
+            dev.BaudRate = 9600;
+
+            // The port does not open, but it was set up at 9600 rather than 0.
+            Assert.False(dev.Open());
+            Assert.Equal(9600, dev.PortSpeed);
+        }
     }
 }

@@ -19,6 +19,8 @@ namespace EldaRix.IO.Serial
         // public members
         public string PortName;
         protected Win32SerialPort Port;
+        // The speed last set or opened at, kept while the port is closed so Open() applies it.
+        int m_baudrate;
 
         // -------------------------------------------------------------------
         // properties
@@ -34,6 +36,7 @@ namespace EldaRix.IO.Serial
             }
             set
             {
+                m_baudrate = value;
                 if (Port == null)
                     return;
                 if (!Port.IsOpen)
@@ -61,8 +64,8 @@ namespace EldaRix.IO.Serial
 
         public override bool Open()
         {
-            // When the port is closed BaudRate reads 0, so this reopens with baud 0.
-            return Open(BaudRate);
+            // BaudRate reads 0 while the port is closed, so the speed last set or opened at is used.
+            return Open(m_baudrate);
         }
 
         public bool Open(int baud)
